@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZALRAZO.Core.Unity
+{
+    public class MaterialPool : Pool<Material>
+    {
+
+    }
+}

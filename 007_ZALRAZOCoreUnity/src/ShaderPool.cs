@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ZALRAZO.Core.Unity
+{
+    public class ShaderPool : Pool<Shader>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace ZALRAZO.License
+{
+    /// <summary>
+    /// Outcome of a license check, kept separate from the reason a license is invalid.
+    /// </summary>
+    public enum LicenseCheck
+    {
+        Accepted,
+        Rejected,
+        Failed
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZALRAZO.Unity
+{
+    /// <summary>
+    /// Holds shared constants.
+    /// </summary>
+    public class Environment
+    {
+        public const string REVISIONS_FILENAME = "revisions.json";
+    }
+}

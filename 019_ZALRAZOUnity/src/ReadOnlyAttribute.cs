@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ZALRAZO.Unity
+{
+	/// <summary>
+	/// Readonly property attribute.
+	/// Example:
+	/// [ReadOnly] public string text;
+	/// </summary>
+	public class ReadOnlyAttribute : PropertyAttribute {}
+}

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Unity.XR.SaveSystem;
+using UnityEngine;
+
+namespace ZALRAZO.Unity.XR
+{
+	/// <summary>
+	/// Builds, copies and serializes the per-material colour cache that an IColorable keeps for its
+	/// materials whose name contains "_editable".
+	/// </summary>
+	public static class ColorPickerCacheUtils
+	{
+		/// <summary>
+		/// With no renderers given, every MeshRenderer under the colorable is scanned. Each
+		/// editable material goes into the cache of its nearest IColorable parent, which need not
+		/// be the colorable passed in.
+		/// </summary>
+		public static void SetupCache(IColorable colorable, MeshRenderer[] meshRenderers = null)
+		{
+			if (meshRenderers == null)
+				meshRenderers = colorable.transform.GetComponentsInChildren<MeshRenderer>();
+			
+			for (int i = 0; i < meshRenderers.Length; i++)
+			{
+				for (int j = 0; j < meshRenderers[i].sharedMaterials.Length; j++)
+				{
+					if (meshRenderers[i].sharedMaterials[j].name.Contains("_editable"))
+					{
+						IColorable colorable2 = meshRenderers[i].GetComponentInParent<IColorable>();
+						
+						if (!colorable2.IsDestroyed())
+						{
+							if (colorable2.cachedColorData == null)
+								colorable2.cachedColorData = new List<ColorPickerCache>();
+
+							// Reading .materials creates per-renderer instances, so their names
+							// lose the " (Instance)" suffix here and keep matching the shared
+							// material name.
+							meshRenderers[i].materials[j].name = meshRenderers[i].materials[j].name.Replace(" (Instance)", string.Empty);
+							
+							int hash = 13;
+							// The key depends only on the material name, so two materials with the
+							// same name share one cache entry.
+							hash = hash * 7 + meshRenderers[i].materials[j].name.GetHashCode();
+
+							bool found = false;
+							for (int k = 0; k < colorable2.cachedColorData.Count; k++)
+							{
+								if (colorable2.cachedColorData[k].hash == hash)
+								{
+									found = true;
+									break;
+								}
+							}
+
+							// A repeat call leaves existing entries in place, so setup can be run
+							// again without duplicating entries.
+							if (!found)
+								colorable2.cachedColorData.Add(new ColorPickerCache(meshRenderers[i].materials[j], hash));
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Points each cache entry back at a shared material with the same name. If several
+		/// renderers match, the last one found wins.
+		/// </summary>
+		public static void RefreshCachedMaterialReferences(IColorable colorable)
+		{
+			MeshRenderer[] meshRenderers = colorable.gameObject.GetComponentsInChildren<MeshRenderer>(true);
+
+			for (int i = 0; i < colorable.cachedColorData.Count; i++)
+			{
+				for (int j = 0; j < meshRenderers.Length; j++)
+				{
+					for (int k = 0; k < meshRenderers[j].sharedMaterials.Length; k++)
+					{
+						if (meshRenderers[j].sharedMaterials[k].name == colorable.cachedColorData[i].material.name)
+							colorable.cachedColorData[i].material = meshRenderers[j].sharedMaterials[k];
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Entries are matched by index, so source and destination must hold the same editable
+		/// materials in the same order. Otherwise index i may point at a different material or run
+		/// past the destination list.
+		/// </summary>
+		public static void CloneColorableData(IColorable source, IColorable destination)
+		{
+			var rends = destination.gameObject.GetComponentsInChildren<MeshRenderer>(true);
+			SetupCache(destination, rends);
+
+			if (source.cachedColorData != null)
+			{
+				for (int i = 0; i < source.cachedColorData.Count; i++)
+				{
+					destination.cachedColorData[i].currentColor = source.cachedColorData[i].currentColor;
+
+					for (int j = 0; j < rends.Length; j++)
+					{
+						for (int k = 0; k < rends[j].sharedMaterials.Length; k++)
+						{
+							if (rends[j].sharedMaterials[k].name == source.cachedColorData[i].material.name)
+							{
+								// The destination gets its own copy of the source material, so
+								// later edits to one object leave the other unchanged.
+								destination.cachedColorData[i].material = new Material(source.cachedColorData[i].material);
+
+								rends[j].sharedMaterials[k] = destination.cachedColorData[i].material;
+								rends[j].materials[k] = destination.cachedColorData[i].material;
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The material is left null here. It has to be filled in afterwards, for example by
+		/// RefreshCachedMaterialReferences, before anything reads it.
+		/// </summary>
+		public static ColorPickerCache LoadFromJSON(JSONNode node)
+		{
+			ColorPickerCache cache = new ColorPickerCache(null, node["hash"].AsInt)
+			{
+				hasBeenEdited = node["hasBeenEdited"].AsBool,
+			};
+
+			JSONNode description = node["defaultColor"].AsObject;
+			cache.defaultColor = description.ReadJSONNode();
+			
+			description = node["currentColor"].AsObject;
+			cache.currentColor = description.ReadJSONNode();
+
+			return cache;
+		}
+		
+		public static JSONNode SaveToJSON(this ColorPickerCache colorPicker)
+		{
+			VersionsSaveFile.GetAllVersionConsts(colorPicker.GetType());
+			
+			JSONClass jSONNode = new JSONClass();
+			jSONNode["hash"].AsInt = colorPicker.hash;
+			jSONNode["hasBeenEdited"].AsBool = colorPicker.hasBeenEdited;
+			
+			JSONNode colorNode = jSONNode["defaultColor"].AsObject;
+			colorPicker.defaultColor.WriteJSONNode(colorNode);
+
+			colorNode = jSONNode["currentColor"].AsObject;
+			colorPicker.currentColor.WriteJSONNode(colorNode);
+
+			// materialName is written but LoadFromJSON never reads it back.
+			jSONNode["materialName"] = colorPicker.material.name;
+
+			return jSONNode;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using ZALRAZO.Unity.XR.Highlight;
+using ZALRAZO.Core.Utils.Attributes;
+
+namespace ZALRAZO.Unity.XR
+{
+    /// <summary>
+    /// Adds nothing of its own and targets ITargetDefault through DeviceBase.
+    /// </summary>
+    public class DeviceDefault : DeviceBase<ITargetDefault>
+    {
+    }
+}

@@ -1,0 +1,381 @@
+using ZALRAZO.Core;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.Utils;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Unity.EventSystems;
+using ZALRAZO.Unity.UI;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace ZALRAZO.Unity.XR.UI
+{
+  /// <summary>
+  /// A pop-up menu that shows while it holds the shared focus, fades toward partial opacity when
+  /// neither pointed at nor focused, and closes on a click that lands outside it.
+  /// </summary>
+  [RequireComponent(typeof(Canvas))]
+  [RequireComponent(typeof(GraphicRaycaster))]
+  public class UIContextMenu : SimpleAsyncInitable, IPointerExitHandler, IEventSystemHandler, IPointerEnterHandler
+  {
+    [SerializeField, Optional]
+    private EventTrigger _eventTrigger;
+    [SerializeField, Optional]
+    private RectTransform _anchor;
+    private bool _focused;
+    [NonSerialized]
+    private static UIContextMenu _focusedMenu;
+    [NonSerialized]
+    private static readonly List<UIContextMenu> _instances = new List<UIContextMenu>();
+    /// <summary>
+    /// Focus is remembered by GameObject name so a menu recreated with the same name takes focus
+    /// back in AsyncInit.
+    /// </summary>
+    [NonSerialized]
+    private static string _focusedMenuName;
+    private bool _visible;
+    private bool _pointerInside;
+    private CanvasGroup _canvasGroup;
+    private Canvas _canvas;
+    private GraphicRaycaster _graphicRaycaster;
+    private RectTransform _rectTransform;
+    private IUIManualLayout _layout;
+    private UILayoutFitCanvasHeight _canvasFit;
+    public override bool active
+    {
+      get
+      {
+        return this._active;
+      }
+      set
+      {
+        // Deactivating the focused menu releases the focus, which also hides it.
+        if (!value && (UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
+          UIContextMenu.focusedMenu = (UIContextMenu) null;
+        this._active = value;
+      }
+    }
+
+    public override string asyncInitFamily => "0039_UI_SCREENS";
+
+    public event EmptyEvent OnShow;
+
+    public event EmptyEvent OnHide;
+
+    public event MonoObjectEvent OnShowArgument;
+
+    public event MonoObjectEvent OnHideArgument;
+
+    public static UIContextMenu focusedMenu
+    {
+      get => UIContextMenu._focusedMenu;
+      set
+      {
+        // Assigning the current value again does nothing, so Show and Hide are not fired twice.
+        if ((UnityEngine.Object) UIContextMenu._focusedMenu == (UnityEngine.Object) value)
+          return;
+        // The previous menu is hidden before any checks on the new value, so assigning an inactive
+        // menu hides the old one while focus stays recorded on it.
+        if ((bool) (UnityEngine.Object) UIContextMenu._focusedMenu)
+          UIContextMenu._focusedMenu.Hide();
+        if ((UnityEngine.Object) value != (UnityEngine.Object) null)
+        {
+          // An inactive menu never takes focus.
+          if (!value.active)
+            return;
+          UIContextMenu._focusedMenu = value;
+          if ((bool) (UnityEngine.Object) UIContextMenu._focusedMenu)
+          {
+            UIContextMenu._focusedMenu.Show();
+            UIContextMenu._focusedMenuName = UIContextMenu._focusedMenu.gameObject.name;
+          }
+          else
+          {
+            if (IGameObjectHelper.IsComponentDestroyed((UnityEngine.Object) UnityEngine.EventSystems.EventSystem.current))
+              return;
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject((GameObject) null);
+          }
+        }
+        else
+        {
+          // Clearing focus also clears the event system selection so no control keeps keyboard or
+          // gamepad focus.
+          UIContextMenu._focusedMenu = value;
+          if (IGameObjectHelper.IsComponentDestroyed((UnityEngine.Object) UnityEngine.EventSystems.EventSystem.current))
+            return;
+          UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject((GameObject) null);
+        }
+      }
+    }
+
+    public bool isAndroid { get; set; }
+
+    private void SetVisible(bool state)
+    {
+      // The raycaster may still be unset if SetVisible runs before AsyncInit has fetched it.
+      if ((UnityEngine.Object) this._graphicRaycaster == (UnityEngine.Object) null)
+        this._graphicRaycaster = this._canvasGroup.GetComponent<GraphicRaycaster>();
+      // Only showing moves the menu onto its anchor; hiding leaves the position where it is.
+      if (state && (UnityEngine.Object) this._anchor != (UnityEngine.Object) null)
+        this.transform.position = this._anchor.position;
+      UIUtils.SetVisible(this._canvasGroup, this._canvas, (BaseRaycaster) this._graphicRaycaster, state);
+    }
+
+    private void Show()
+    {
+      // Without a CanvasGroup the menu was not initialised, so Show and Hide do nothing.
+      if (!((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+        return;
+      this.SetVisible(true);
+      // The layout is rebuilt after the canvas is made visible so sizes are measured on the shown
+      // canvas.
+      this.RebuildLayout();
+      this._visible = true;
+      // A failing subscriber is logged and never blocks the menu from changing state.
+      try
+      {
+        EmptyEvent onShow = this.OnShow;
+        if (onShow != null)
+          onShow();
+        MonoObjectEvent onShowArgument = this.OnShowArgument;
+        if (onShowArgument != null)
+          onShowArgument((UnityEngine.Object) null);
+      }
+      catch (Exception ex)
+      {
+        Debug.LogException(ex);
+      }
+    }
+
+    public void Hide()
+    {
+      if (!((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+        return;
+      this.SetVisible(false);
+      this._visible = false;
+      try
+      {
+        EmptyEvent onHide = this.OnHide;
+        if (onHide != null)
+          onHide();
+        MonoObjectEvent onHideArgument = this.OnHideArgument;
+        if (onHideArgument != null)
+          onHideArgument((UnityEngine.Object) null);
+      }
+      catch (Exception ex)
+      {
+        Debug.LogException(ex);
+      }
+    }
+
+    public override void Awake()
+    {
+      UIContextMenu._instances.Add(this);
+      base.Awake();
+    }
+
+    public override void OnDestroy()
+    {
+      if (UIContextMenu._instances != null)
+      {
+        UIContextMenu._instances.Remove(this);
+        // When the last menu goes away the shared static state is reset so a later scene starts
+        // with no focus.
+        if (UIContextMenu._instances.Count == 0)
+        {
+          UIContextMenu.focusedMenu = (UIContextMenu) null;
+          UIContextMenu._focusedMenuName = string.Empty;
+        }
+      }
+      base.OnDestroy();
+    }
+
+    public override IEnumerator AsyncInit()
+    {
+      // Waits one frame so sibling components exist before they are fetched.
+      yield return (object) null;
+      this._graphicRaycaster = this.GetComponent<GraphicRaycaster>();
+      this._canvasGroup = this.GetComponent<CanvasGroup>();
+      this._canvas = this.GetComponent<Canvas>();
+      this._rectTransform = this.GetComponent<RectTransform>();
+      this._layout = this.GetComponent<IUIManualLayout>();
+      this._canvasFit = this.GetComponent<UILayoutFitCanvasHeight>();
+      this._rectTransform.anchoredPosition = Vector2.zero;
+      // The listeners below need a trigger, so one is added when none was assigned.
+      if ((UnityEngine.Object) this._eventTrigger == (UnityEngine.Object) null)
+        this._eventTrigger = this.gameObject.AddComponent<EventTrigger>();
+  
+      EventTrigger.Entry entry1 = new EventTrigger.Entry();
+      entry1.eventID = EventTriggerType.PointerClick;
+      entry1.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      {
+        if (!this._eventTrigger.enabled || !(eventData is PointerEventData pointerEventData1))
+          return;
+        int button = (int) pointerEventData1.button;
+      }));
+      this._eventTrigger.triggers.Add(entry1);
+  
+      EventTrigger.Entry entry2 = new EventTrigger.Entry();
+      entry2.eventID = EventTriggerType.PointerEnter;
+      entry2.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      {
+        if (!this._eventTrigger.enabled)
+          return;
+        this._pointerInside = true;
+        // Entering a menu moves focus to it only while some menu already holds focus; with no menu
+        // focused, hovering never opens one.
+        if (!((UnityEngine.Object) UIContextMenu.focusedMenu != (UnityEngine.Object) null))
+          return;
+        UIContextMenu.focusedMenu = this;
+      }));
+      this._eventTrigger.triggers.Add(entry2);
+  
+      EventTrigger.Entry entry3 = new EventTrigger.Entry();
+      entry3.eventID = EventTriggerType.PointerExit;
+      entry3.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      {
+        if (!this._eventTrigger.enabled)
+          return;
+        this._pointerInside = false;
+      }));
+      this._eventTrigger.triggers.Add(entry3);
+      // Every menu starts hidden; only the remembered focused name brings one back to visible.
+      this._focused = false;
+      this.SetVisible(false);
+      if (!string.IsNullOrEmpty(UIContextMenu._focusedMenuName) && UIContextMenu._focusedMenuName == this.name)
+        UIContextMenu.focusedMenu = this;
+      this.asyncInitDone = true;
+      yield return (object) null;
+    }
+
+    private void LateUpdate()
+    {
+      if (!this.asyncInitDone || !((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+        return;
+      bool flag1 = false;
+      // The close-on-outside-click test runs only while shown and while the pointer is not both
+      // focusing and inside.
+      if (this._visible && (!this._focused || !this._pointerInside))
+      {
+        // With the world input module, pointers -1 and -2 are read; a click counts as outside only
+        // when neither press hit this menu's raycaster or its trigger object.
+        if (EventSystem.current.currentInputModule is WorldInputModule currentInputModule)
+        {
+          PointerEventData pointerEventData1 = currentInputModule.GetPointerEventData(-1);
+          PointerEventData pointerEventData2 = currentInputModule.GetPointerEventData(-2);
+          if ((pointerEventData1 != null || pointerEventData2 != null) && (pointerEventData1.eligibleForClick || pointerEventData2.eligibleForClick))
+          {
+            bool flag2 = false;
+            bool flag3 = false;
+            if ((UnityEngine.Object) pointerEventData1.pointerPressRaycast.module != (UnityEngine.Object) null)
+              flag2 = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject != (UnityEngine.Object) this.gameObject && (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+            if ((UnityEngine.Object) pointerEventData2.pointerPressRaycast.module != (UnityEngine.Object) null)
+              flag3 = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject != (UnityEngine.Object) this.gameObject && (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+            if (!flag2 && !flag3)
+              flag1 = true;
+          }
+        }
+        else if (Mouse.current.leftButton.wasPressedThisFrame || Mouse.current.rightButton.wasPressedThisFrame || Mouse.current.middleButton.wasPressedThisFrame)
+        {
+          // With a mouse, any button press while this menu's trigger is not the selected object
+          // closes it.
+          flag1 = (UnityEngine.Object) EventSystem.current.currentSelectedGameObject == (UnityEngine.Object) null || (UnityEngine.Object) EventSystem.current.currentSelectedGameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+        }
+        if (flag1)
+        {
+          // The focused menu closes through the setter so focus is cleared too; any other menu
+          // just hides.
+          if ((UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
+            UIContextMenu.focusedMenu = (UIContextMenu) null;
+          else
+            this.Hide();
+        }
+      }
+      // Target opacity and fade speed: hidden fades to 0 at rate 10, hovered or focused goes to 1
+      // at rate 10, otherwise dims to 0.8 at rate 5.
+      float num1 = 0.0f;
+      float num2 = 10f;
+      if (this._visible)
+      {
+        if (this._pointerInside || this._focused)
+        {
+          num1 = 1f;
+        }
+        else
+        {
+          num2 = 5f;
+          num1 = 0.8f;
+        }
+      }
+      // Frame-rate based easing: at 60 fps and rate 10 each frame covers about 17% of the
+      // remaining gap.
+      this._canvasGroup.alpha = Mathf.Lerp(this._canvasGroup.alpha, num1, Time.deltaTime * num2);
+      // Once a visible menu fades below 0.01 the canvas is switched off while _visible stays true.
+      if (!this._visible || (double) this._canvasGroup.alpha >= 0.00999999977648258)
+        return;
+      this.SetVisible(false);
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+      // Focus by hover is not tracked when isAndroid is set.
+      if (this.isAndroid)
+        return;
+      bool flag = false;
+      if ((UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject != (UnityEngine.Object) null)
+      {
+        UIContextMenu componentInParent = eventData.pointerCurrentRaycast.gameObject.GetComponentInParent<UIContextMenu>();
+        // Leaving onto a child of this same menu, or onto a "Blocker" object carrying a Button,
+        // keeps the focus.
+        if ((UnityEngine.Object) componentInParent != (UnityEngine.Object) null && (UnityEngine.Object) componentInParent == (UnityEngine.Object) this)
+          flag = true;
+        else if (eventData.pointerCurrentRaycast.gameObject.name == "Blocker" && (UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject.GetComponent<Button>() != (UnityEngine.Object) null)
+          flag = true;
+      }
+      if (flag)
+        return;
+      this._focused = false;
+    }
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+      if (this.isAndroid)
+        return;
+      this._focused = true;
+    }
+
+    public void RebuildLayout()
+    {
+      UILayoutFitCanvasHeight canvasFit = this._canvasFit;
+      if (canvasFit != null)
+        canvasFit.UpdateHeight();
+      // With no manual layout, or a disabled one, children are stretched to this transform
+      // instead.
+      if (this._layout == null || !((IGameObject) this._layout).enabled)
+        UIStretchToParent.PropagateToChildren(this.transform, this.transform);
+      else
+        this._layout.Rebuild();
+    }
+
+    /// <summary>
+    /// Rebuilds one frame later, after layout changes of this frame have been applied.
+    /// </summary>
+    public void RebuildLayoutDelayed() => this.StartCoroutine(this.RebuildLayoutCoroutine());
+
+    private IEnumerator RebuildLayoutCoroutine()
+    {
+      yield return (object) null;
+      this.RebuildLayout();
+    }
+
+    [ContextMenu("Stretch all childs")]
+    private void StretchUpdate() => UIStretchToParent.PropagateToChildren(this.transform, this.transform);
+  }
+}

@@ -1,0 +1,12 @@
+using ZALRAZO.Core.Unity.Interfaces;
+
+namespace ZALRAZO.Unity.XR
+{
+    /// <summary>
+    /// Something owned by a user.
+    /// </summary>
+    public interface IUserItem : IGameObject, IActivable
+    {
+        IUser activeUser { get; set; }
+    }
+}

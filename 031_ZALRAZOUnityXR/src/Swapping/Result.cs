@@ -1,0 +1,13 @@
+namespace ZALRAZO.Unity.XR.Swapping
+{
+    public enum Result
+    {
+        /// <summary>
+        /// None is zero, so a default Info reports no result.
+        /// </summary>
+        None,
+        Inertia,
+        Crank,
+        Precision
+    }
+}

@@ -1,0 +1,178 @@
+using ZALRAZO.Unity;
+using ZALRAZO.Unity.XR;
+using UnityEngine;
+using DG.Tweening;
+
+namespace ZALRAZO.Unity.XR
+{
+    /// <summary>
+    /// Rotates its handle to 90° or 0° on local Z to show locked or unlocked, mirroring the linked
+    /// ILockable.
+    /// </summary>
+    [AddComponentMenu("ZALRAZO/Target/Latch [ITargetDefault]")]
+    public class Latch : TargetBase, ITargetDefault, ISequence
+    {
+        #region Fields
+        public GameObject target;
+
+        private ILockable _lockable;
+        private Sequence _currentSequence = null;
+
+        /// <summary>
+        /// Last observed locked state, used to detect changes made outside the latch.
+        /// </summary>
+        private bool previousState;
+
+        /// <summary>
+        /// Guards against overlapping tweens; a lock or unlock request made while one runs returns
+        /// null and is dropped.
+        /// </summary>
+        private bool inProgress = false;
+        #endregion
+
+        #region Properties
+        public ILockable lockable
+        {
+            get
+            {
+                if(_lockable == null && target != null)
+                {
+                    _lockable = target.GetComponent<ILockable>();
+                }
+
+                return _lockable;
+            }
+        }
+        #endregion
+
+        #region Methods
+        private void Start()
+        {
+            if(lockable == null)
+            {
+                Debug.LogErrorFormat("{0} Target must implement ILockable", ReplayManager.prefix);
+            }
+        }
+
+        private void Update()
+        {
+            if (target != null)
+            {
+                // An external state change only animates (update = true) and does not call Lock or
+                // Unlock again on the lockable. Assumes lockable is non-null whenever target is
+                // set.
+                if (lockable.locked != previousState)
+                {
+                    if (lockable.locked)
+                    {
+                        Lock(true);
+                    }
+                    else
+                    {
+                        Unlock(true);
+                    }
+                }
+                previousState = lockable.locked;
+            }
+        }
+
+        private Sequence Lock(bool update = false)
+        {
+            if (!inProgress)
+            {
+                inProgress = true;
+                Sequence scaleHandleSequence = DOTween.Sequence();
+                Vector3 endValue = new Vector3(0, 0, 90);
+                scaleHandleSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
+                scaleHandleSequence.OnStart(delegate() {
+                    // Locking is applied when the animation starts, but unlocking only when it
+                    // completes.
+                    if (!update)
+                    {
+                        lockable.Lock();
+                    }
+                });
+                scaleHandleSequence.OnComplete(delegate() {
+                    inProgress = false;
+                });
+                _currentSequence = scaleHandleSequence;
+                return scaleHandleSequence;
+            }
+
+            return null;
+        }
+
+        private Sequence Unlock(bool update = false)
+        {
+            if (!inProgress)
+            {
+                inProgress = true;
+                Sequence scaleHandleSequence = DOTween.Sequence();
+                Vector3 endValue = new Vector3(0, 0, 0);
+                scaleHandleSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
+                // inProgress is cleared only here, so killing the sequence without completing it
+                // leaves the latch ignoring all later requests.
+                scaleHandleSequence.OnComplete(delegate() {
+                    if (!update)
+                    {
+                        lockable.Unlock();
+                    }
+                    inProgress = false;
+                });
+                _currentSequence = scaleHandleSequence;
+                return scaleHandleSequence;        
+            }
+
+            return null;
+        }
+
+        #region XR interactions
+        /*Handle pointer event for XR system */
+        public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
+        {
+            bool changeState = false;
+            changeState |= ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
+            return changeState;
+        }
+
+        public override void OnInteract(IUserDevice userDevice)
+        {
+            if (ValidateDevice(this, typeof(ITargetDefault), userDevice))
+            {
+                // Only a trigger press in this frame toggles the state.
+                if (userDevice.input.buttonDown.Contains(ButtonID.Trigger))
+                {
+                    if (lockable.locked)
+                    {
+                        this.Unlock(false);
+                    }
+                    else
+                    {
+                        this.Lock(false);
+                    }
+                }
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Passing true to Kill runs completion, which also clears inProgress.
+        /// </summary>
+        public void Kill(bool complete = false)
+        {
+            if (_currentSequence != null)
+            {
+                _currentSequence.Kill(complete);
+            }
+        }
+
+        public void Complete(bool withCallbacks = true)
+        {
+            if (_currentSequence != null)
+            {
+                _currentSequence.Complete(withCallbacks);
+            }
+        }
+        #endregion
+    }
+}

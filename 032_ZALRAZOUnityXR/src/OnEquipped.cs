@@ -1,0 +1,7 @@
+using UnityEngine.Events;
+
+namespace ZALRAZO.Unity.XR {
+    [System.Serializable]
+    public class OnEquipped : UnityEvent<ZALRAZO.Unity.XR.Side, IUser> {
+    }
+}

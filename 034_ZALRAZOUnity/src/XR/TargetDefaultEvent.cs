@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace ZALRAZO.Unity.XR
+{
+    [AddComponentMenu("ZALRAZO/Target/Target with Unity Events (TargetDefaultEvent) [ITargetDefault]")]
+    public class TargetDefaultEvent : TargetBaseEvent, ITargetDefault
+    {
+        /// <summary>
+        /// Events are raised only when the interaction passes validation for ITargetDefault;
+        /// returns true only in that case.
+        /// </summary>
+        public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
+        {
+            var flag = false;
+
+            if (Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice))
+            {
+                base.OnPointer(pointer, userDevice);
+                return true;
+            }
+
+            return flag;
+        }
+
+        /// <summary>
+        /// Device validation against ITargetDefault gates every interaction event.
+        /// </summary>
+        public override void OnInteract(IUserDevice userDevice = null)
+        {
+            if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
+                base.OnInteract(userDevice);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ZALRAZO.Unity.XR
+{
+	/// <summary>
+	/// Object that can be held in one hand of a user.
+	/// </summary>
+	public interface IHandheld : ZALRAZO.Unity.IGameObject
+	{
+		void Grab(Side side, IUser user);
+
+		void Release();
+	}
+}

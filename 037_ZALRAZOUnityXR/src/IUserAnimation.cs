@@ -1,0 +1,12 @@
+namespace ZALRAZO.Unity.XR
+{
+	/// <summary>
+	/// Animation applied to a user's hand and undone with Revert.
+	/// </summary>
+	public interface IUserAnimation : ZALRAZO.Unity.IGameObject
+	{
+		void Play(Side side, IUser user);
+
+		void Revert(Side side, IUser user);
+	}
+}
