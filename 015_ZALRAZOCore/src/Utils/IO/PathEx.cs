@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using ZetaLongPaths;
 using ZALRAZO.Core.Events;
 
 namespace ZALRAZO.Core.Utils.IO {

@@ -45,5 +45,6 @@ namespace ZALRAZO.Core.Utils.JSON {
 		/// callers.
 		/// </summary>
 		public static JSONFormat prettyPrint { get { return new JSONFormat() { indentCount = 4, keyValueSeparator = ": ", quoteAllKeys = true, quoteAllValues = false }; } }
+		public static JSONFormat PrettyPrint { get { return prettyPrint; } }
 	}
 }

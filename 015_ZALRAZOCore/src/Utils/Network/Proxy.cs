@@ -8,7 +8,7 @@ using ZALRAZO.Core.Encryption;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Core.Utils.Log;
-using ACH.ZALRAZO.Events;
+using ZALRAZO.Core.Events;
 
 namespace ZALRAZO.Core.Utils.Network {
 	/// <summary>

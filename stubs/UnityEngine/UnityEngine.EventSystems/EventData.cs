@@ -1,0 +1,96 @@
+// Stand-in for Unity's UnityEngine.EventSystems event data classes: plain data holders.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+	public abstract class AbstractEventData
+	{
+		protected bool m_Used;
+		public virtual void Reset() { m_Used = false; }
+		public virtual void Use() { m_Used = true; }
+		public virtual bool used => m_Used;
+	}
+
+	public class BaseEventData : AbstractEventData
+	{
+		private readonly EventSystem m_EventSystem;
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
+		public GameObject selectedObject
+		{
+			get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
+			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
+		}
+	}
+
+	public class AxisEventData : BaseEventData
+	{
+		public Vector2 moveVector { get; set; }
+		public MoveDirection moveDir { get; set; }
+		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveVector = Vector2.zero; moveDir = MoveDirection.None; }
+	}
+
+	public enum MoveDirection { Left, Up, Right, Down, None }
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+		public GameObject pointerEnter { get; set; }
+		public GameObject lastPress { get; private set; }
+		public GameObject rawPointerPress { get; set; }
+		public GameObject pointerDrag { get; set; }
+		public GameObject pointerClick { get; set; }
+		public RaycastResult pointerCurrentRaycast { get; set; }
+		public RaycastResult pointerPressRaycast { get; set; }
+		public List<GameObject> hovered = new List<GameObject>();
+		public bool eligibleForClick { get; set; }
+		public int pointerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 delta { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public float clickTime { get; set; }
+		public int clickCount { get; set; }
+		public Vector2 scrollDelta { get; set; }
+		public bool useDragThreshold { get; set; }
+		public bool dragging { get; set; }
+		public InputButton button { get; set; }
+		public Camera enterEventCamera => pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera;
+		public Camera pressEventCamera => pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera;
+		private GameObject m_PointerPress;
+		public GameObject pointerPress
+		{
+			get => m_PointerPress;
+			set { if (m_PointerPress == value) return; lastPress = m_PointerPress; m_PointerPress = value; }
+		}
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+		{
+			eligibleForClick = false;
+			pointerId = -1;
+			useDragThreshold = true;
+		}
+
+		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
+		public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
+	}
+
+	public struct RaycastResult
+	{
+		private GameObject m_GameObject;
+		public GameObject gameObject { get => m_GameObject; set => m_GameObject = value; }
+		public BaseRaycaster module;
+		public float distance;
+		public float index;
+		public int depth;
+		public int sortingLayer;
+		public int sortingOrder;
+		public Vector3 worldPosition;
+		public Vector3 worldNormal;
+		public Vector2 screenPosition;
+		public int displayIndex;
+		public bool isValid => module != null && module.IsActive();
+		public void Clear() { this = default; }
+		public override string ToString() { return "Name: " + m_GameObject + "\nmodule: " + module + "\ndistance: " + distance; }
+	}
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's UnityEngine.Playables namespace: the scripts only import it.
+namespace UnityEngine.Playables
+{
+	public enum PlayState { Paused, Playing }
+}
