@@ -135,6 +135,7 @@ namespace ZALRAZO.Unity
 
       recording = true;
 
+      _requestStop = false;
       _process = new Process();
       _process.StartInfo.FileName = XR.XREnvironment.ffmpegExePath;
       _process.StartInfo.Arguments = command;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
-using ZALRAZO.Core.Unity.Attributes;
 using ZALRAZO.Core.Unity.Culture;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;

@@ -1,7 +1,6 @@
 using System;
 using ZALRAZO.Unity;
 using UnityEngine;
-using BaseVARP;
 
 namespace ZALRAZO.Unity.XR
 {

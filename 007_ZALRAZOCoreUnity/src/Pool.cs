@@ -123,6 +123,23 @@ namespace ZALRAZO.Core.Unity
             return returnObj;
         }
 
+        /// <summary>
+        /// Every item of type U in the registered pools, in registration order; poolType limits the search to one pool class.
+        /// </summary>
+        public static List<U> GetObjectsOfType<U>(System.Type poolType) where U : T
+        {
+            List<U> result = new List<U>();
+            foreach (var pool in instances)
+            {
+                if (poolType != null && pool.GetType() != poolType)
+                    continue;
+                foreach (var o in pool.items)
+                    if (o is U u)
+                        result.Add(u);
+            }
+            return result;
+        }
+
         private static ZALRAZO.Core.Utils.Log.ILogger _logger;
         public static ZALRAZO.Core.Utils.Log.ILogger logger
         {

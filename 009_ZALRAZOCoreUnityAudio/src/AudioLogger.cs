@@ -18,7 +18,7 @@ namespace ZALRAZO.Core.Unity.Audio
                 // stays null until then.
                 if (_logger == null)
                 {
-                    ILogging loggingSystem = Utils.Implementator.Get<ILogging>();
+                    ILogging loggingSystem = ZALRAZO.Core.Utils.Implementator.Get<ILogging>();
                     if (loggingSystem != null)
                     {
                         _logger = loggingSystem.Get("UnityLogger", "AUDIO");

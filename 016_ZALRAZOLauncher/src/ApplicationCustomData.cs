@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using ZALRAZO.Core;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Core.Utils.Network;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 using UnityEngine;
 using Network = ZALRAZO.Core.Utils.Network.Network;
 

@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ZALRAZO.Core;
+using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 using ZALRAZO.Unity;
 
 namespace ZALRAZO.Launcher

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.XR.UserBase;
+using static ZALRAZO.Unity.XR.UserBase;
 
 namespace ZALRAZO.Launcher
 {

@@ -16,6 +16,8 @@ namespace ZALRAZO.Launcher
         public   const  string  LAUNCHER_MAIN_UI      = "040_LAUNCHER_MAIN_UI";
         public   const  string  LAUNCHER_STATISTICS   = "070_LAUNCHER_STATISTICS";
         public   const  string  LAUNCHER_DARKMODE     = "100_LAUNCHER_DARKMODE";
+        public   const  string  CHECK_INTERNAL_TOOLS  = "503_CHECK_INTERNAL_TOOLS";
+        public   const  string  LOADING_UI_SETTINGS   = "510_LOADING_UI_SETTINGS";
 
         /// <summary>
         /// Every family here has one step; the last argument is the label shown during loading, and
@@ -25,13 +27,15 @@ namespace ZALRAZO.Launcher
         {
             return	new AsyncInitFamilyData[]
             {
-                new  AsyncInitFamilyData  (LAUNCHER_BASE_CORE,    stepCount:1,  "Chargement des paramètres"),
-                new  AsyncInitFamilyData  (LAUNCHER_NEWS,         stepCount:1,  CultureManager.GetValue(LauncherCulture.GetButtonLangKey("news"), "Chargement des actualités")),
-                new  AsyncInitFamilyData  (ODOO_LOGIN_UI,         stepCount:1,  "Chargement des interfaces"),
-                new  AsyncInitFamilyData  (LAUNCHER_UI_APPS,      stepCount:1,  "Chargement des interfaces"),
-                new  AsyncInitFamilyData  (LAUNCHER_MAIN_UI,      stepCount:1,  "Chargement de l'interface principale"),
-                new  AsyncInitFamilyData  (LAUNCHER_STATISTICS,  stepCount:1,  "Chargement du module de statistiques"),
-                new  AsyncInitFamilyData  (LAUNCHER_DARKMODE,    stepCount:1,  "Chargement du thème sombre"),
+                new  AsyncInitFamilyData  (LAUNCHER_BASE_CORE,    maxSynchronousInits:1,  "Chargement des paramètres"),
+                new  AsyncInitFamilyData  (LAUNCHER_NEWS,         maxSynchronousInits:1,  CultureManager.GetValue(LauncherCulture.GetButtonLangKey("news"), "Chargement des actualités")),
+                new  AsyncInitFamilyData  (ODOO_LOGIN_UI,         maxSynchronousInits:1,  "Chargement des interfaces"),
+                new  AsyncInitFamilyData  (LAUNCHER_UI_APPS,      maxSynchronousInits:1,  "Chargement des interfaces"),
+                new  AsyncInitFamilyData  (LAUNCHER_MAIN_UI,      maxSynchronousInits:1,  "Chargement de l'interface principale"),
+                new  AsyncInitFamilyData  (LAUNCHER_STATISTICS,  maxSynchronousInits:1,  "Chargement du module de statistiques"),
+                new  AsyncInitFamilyData  (LAUNCHER_DARKMODE,    maxSynchronousInits:1,  "Chargement du thème sombre"),
+                new  AsyncInitFamilyData  (CHECK_INTERNAL_TOOLS, maxSynchronousInits:1,  "Vérification des outils internes"),
+                new  AsyncInitFamilyData  (LOADING_UI_SETTINGS,  maxSynchronousInits:1,  "Chargement des paramètres"),
             };
         }
     }

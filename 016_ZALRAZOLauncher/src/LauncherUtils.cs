@@ -1,6 +1,6 @@
 using System;
 using ZALRAZO.Core.Utils;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 using UnityEngine;
 
 namespace ZALRAZO.Launcher {

@@ -1,7 +1,7 @@
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Odoo.License;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -367,10 +367,10 @@ namespace ZALRAZO.Launcher
                             hasLoaded = true;
                             manifestTarget = manifestHeader.userType switch
                             {
-                                (int)XRUser.Non_VR => Target.Classic,
+                                (int)XRUser.Classic => Target.Classic,
                                 (int)XRUser.OpenXR => Target.OpenXR,
-                                (int)XRUser.CAVE => Target.Cave,
-                                (int)XRUser.Autonomous => Target.Autonomous,
+                                (int)XRUser.Cave => Target.Cave,
+                                (int)XRUser.AndroidOpenXR => Target.Autonomous,
                                 _ => Target.Unknown,
                             };
                         }
@@ -526,7 +526,7 @@ namespace ZALRAZO.Launcher
                 try
                 {
                     // A license counts only if it has serials and none of them is invalid.
-                    var activatedLicenses = LicensesActivation.licenseStates.Where(x => x.serials.Count > 0 && (!x.serials.Any(y => y.licenseState == ApplicationLicenseState.invalid)))
+                    var activatedLicenses = LicensesActivation.licenseStates.Where(x => x.serials.Count > 0 && (!x.serials.Any(y => y.licenseState == ApplicationLicenseState.noLicense)))
                         .ToList();
                     System.Collections.Generic.Dictionary<Target, int> lastCount2 = new System.Collections.Generic.Dictionary<Target, int>();
                     for (int i = 0; i < activatedLicenses.Count; i++)

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 
 namespace ZALRAZO.Launcher
 {

@@ -16,7 +16,9 @@ namespace ZALRAZO.Launcher
         OpenXR = 8,
         Cave = 16,
         Resources = 32,
-        Autonomous = 64
+        Autonomous = 64,
+        Quest = 128,
+        None = Unknown, Desktop = Classic, Meta = Rift, CAVE = Cave, Decstudio = Classic, All = 255
     }
 
     public delegate bool ChangeTargetEvent(Target target);

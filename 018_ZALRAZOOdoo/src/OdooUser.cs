@@ -5,7 +5,7 @@ using System.Net.Http;
 using ZALRAZO.Core.Encryption;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Utils.Logger;
+using ZALRAZO.Core.Utils.Log;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -46,12 +46,12 @@ namespace ZALRAZO.Odoo
             rootNode["partner_id"] = partnerID;
         }
 
-        public void FromJSON(JSONNode rootNode, JSONNode errorNode)
+        public void FromJSON(JSONNode rootNode, JSONNode errorNode = null)
         {
             serverError = errorNode;
             if (rootNode != null)
             {
-                int version = rootNode["odooUser_version"].GetInt(defaultValue: 0);
+                int version = rootNode["odooUser_version"].GetInt(aDefault: 0);
 
                 // base
                 name = rootNode["name"];

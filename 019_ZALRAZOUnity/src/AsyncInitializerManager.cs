@@ -2,14 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ZALRAZO.Encryption;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Encryption;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
-namespace ZALRAZO.Unity
+namespace ZALRAZO.Core.Unity.AsyncInit
 {
 	/// <summary>
 	/// Starts registered IAsyncInitable elements family by family, in the sort order of the family
@@ -304,6 +304,23 @@ namespace ZALRAZO.Unity
 				{new FamilyData(Families.__CULTURE_FINALIZE, 30, "Chargement de la langue"), new List<IAsyncInitable>(10)},
 				{new FamilyData(Families.__FINISH_FIRST_PASS, 1), new List<IAsyncInitable>(1)},
 			};
+
+			// The families of every AsyncInitFamiliesData class join the table; predeclared IDs keep their values.
+			foreach (Type type in TypeCache.types)
+			{
+				if (type.IsAbstract || !typeof(AsyncInitFamiliesData).IsAssignableFrom(type))
+					continue;
+				try
+				{
+					foreach (AsyncInitFamilyData family in ((AsyncInitFamiliesData)Activator.CreateInstance(type)).GetAsyncInitFamilies())
+						if (!_initables.ContainsKey(new FamilyData(family.id)))
+							_initables.Add(new FamilyData(family.id, family.maxSynchronousInits, family.loadingText), new List<IAsyncInitable>());
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
 		}
 		
 		private void OnDestroy()

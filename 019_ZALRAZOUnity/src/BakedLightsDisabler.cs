@@ -1,7 +1,8 @@
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Core.Unity.Extensions;
 using UnityEngine;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
 namespace ZALRAZO.Unity
 {

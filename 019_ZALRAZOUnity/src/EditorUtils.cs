@@ -1,8 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Core.Unity;
 using UnityEngine;
 
 namespace ZALRAZO.Unity
@@ -263,8 +264,8 @@ namespace ZALRAZO.Unity
         #endregion
 
         #region Logger
-        private static ZALRAZO.Utils.Log.ILogger _logger = null; //default
-        public static ZALRAZO.Utils.Log.ILogger logger
+        private static ZALRAZO.Core.Utils.Log.ILogger _logger = null; //default
+        public static ZALRAZO.Core.Utils.Log.ILogger logger
 		{
 			get
 			{

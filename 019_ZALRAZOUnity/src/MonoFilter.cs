@@ -1,4 +1,6 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Unity.Filters;
 using UnityEngine;
 
 namespace ZALRAZO.Unity {

@@ -7,5 +7,5 @@ namespace ZALRAZO.Unity
     /// reordered.
     /// </summary>
     public enum ExecuteWhen { Manually = 0, Awake = 1, Start = 2, OnEnable = 3, OnDisable = 4, Update = 5, LateUpdate = 6}
-    public enum SiblingMode { Before = 0, After = 1}
+    public enum SiblingMode { above = 0, below = 1}
 }

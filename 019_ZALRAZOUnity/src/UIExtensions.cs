@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace ZALRAZO.Unity
 {
-    public static class UIExtensions
+    public static partial class UIExtensions
     {
         /// <summary>
         /// Tweens the content so the target's top lines up with the viewport top; null target

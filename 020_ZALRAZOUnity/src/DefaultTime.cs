@@ -1,12 +1,13 @@
 using System.Diagnostics;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core;
+using ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
-using Logging = ZALRAZO.Utils.Implementator;
-using ILogging = ZALRAZO.Utils.Log.ILogging;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using Logging = ZALRAZO.Core.Utils.Implementator;
+using ILogging = ZALRAZO.Core.Utils.Log.ILogging;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 using Debug = UnityEngine.Debug;
 
 namespace ZALRAZO.Unity

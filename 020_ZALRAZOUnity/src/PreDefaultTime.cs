@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ZALRAZO.Unity.PlayMode;
+using ZALRAZO.Core;
+using static ZALRAZO.Core.Unity.PlayMode;
 
 namespace ZALRAZO.Unity
 {

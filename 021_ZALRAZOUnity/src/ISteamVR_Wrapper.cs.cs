@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity
 {

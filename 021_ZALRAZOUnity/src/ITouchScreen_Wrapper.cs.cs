@@ -1,3 +1,4 @@
+using ZALRAZO.Core.Unity.Interfaces;
 namespace ZALRAZO.Unity
 {
     using UnityEngine;

@@ -3,7 +3,7 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Unity.Validator;
 using UnityEngine;
-using Validator = ZALRAZO.Core.Unity.Validator.Validator;
+using Validator = ZALRAZO.Core.Unity.Validator;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -26,7 +26,8 @@ namespace ZALRAZO.Unity.XR
             Bottom,
             Hands,
             Shoes,
-            Custom
+            Custom,
+            Any,
         }
         
         [SerializeField] private Gender _gender;

@@ -2,6 +2,7 @@ using System.Collections;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Utils;
+using Log = ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -5,11 +5,8 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Unity.Utils.JSON;
-using ZALRAZO.Unity.XR.Core;
 using UnityEngine;
 using PathEx = ZALRAZO.Core.Utils.IO.PathEx;
-using ZALRAZO.Unity.XR.Core.Interfaces;
 using ZALRAZO.Core.Unity.Validator;
 
 namespace ZALRAZO.Unity.XR.Cave

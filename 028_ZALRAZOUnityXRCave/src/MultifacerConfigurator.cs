@@ -1,6 +1,5 @@
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Utils;
-using ZALRAZO.Unity.XR.Core;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR.Cave
@@ -31,7 +30,7 @@ namespace ZALRAZO.Unity.XR.Cave
         /// </summary>
         private void OnValidate()
         {
-            if (!ZALRAZO.Core.Unity.Utils.EditorUtils.prefabStageActive && custom != null)
+            if (!ZALRAZO.Unity.EditorUtils.prefabStageActive && custom != null)
             {
                 if (custom.displayCount < 0)
                 {

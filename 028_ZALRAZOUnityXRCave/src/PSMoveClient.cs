@@ -8,7 +8,6 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Core.Utils.Log;
-using ZALRAZO.Unity.XR.Core;
 using UnityEngine;
 using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 

@@ -68,7 +68,7 @@ namespace ZALRAZO.Unity.XR
 				if (blinkingElement == null)
 				{
 					blinkingElement = new BlinkingElements(_blinkData.blinkRate, _blinkData.blinkDuration);
-					blinkingElement.AddElement(gameObject, _blinkData.blinkColor, _blinkData.includeChildren, OutlineMode.Default);
+					blinkingElement.AddElement(gameObject, _blinkData.blinkColor, _blinkData.includeChildren, OutlineMode.OutlineAll);
 				}
 				_blinkData.DoBlink();
 			}

@@ -296,7 +296,7 @@ namespace ZALRAZO.Unity.XR
 			public OutlineMode outlineMode;
 			public bool includeChilds;
 
-			public ValidationData(GameObject gameObject, Highlight.Color color = Highlight.Color.CYAN, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.Normal)
+			public ValidationData(GameObject gameObject, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
 			{
 				this.gameObject = gameObject;
 				this.color = Highlighter.HighlightColorToColor(color);
@@ -312,7 +312,7 @@ namespace ZALRAZO.Unity.XR
 		/// <param name="color"> Color to Blink. </param>
 		/// <param name="includeChilds">Highlight all the child of current object</param>
 		/// <param name="outlineMode">The config of de outlineing mode</param>
-		public void ValidateElements(List<GameObject> objects, Highlight.Color color = Highlight.Color.CYAN, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.Normal)
+		public void ValidateElements(List<GameObject> objects, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
 		{
 			// Remove all gameobjects that are not in the list.
 			for (int i = _elements.Count - 1; i > -1; i--)
@@ -362,7 +362,7 @@ namespace ZALRAZO.Unity.XR
 			}
 		}
 
-		public void ValidateElements(IReadOnlyList<IGameObject> objects, Highlight.Color color = Highlight.Color.CYAN, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.Normal)
+		public void ValidateElements(IReadOnlyList<IGameObject> objects, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
 		{
 			// Remove all gameobjects that are not in the list.
 			for (int i = _elements.Count - 1; i > -1; i--)
@@ -473,7 +473,7 @@ namespace ZALRAZO.Unity.XR
 		/// <param name="color">The color corresponding to wich blink will produce.</param>
 		/// <param name="includeChilds">Highlight all the child of current object</param>
 		/// <param name="outlineMode">The config of de outlineing mode</param>
-		public void AddElement(GameObject go, Highlight.Color color = Highlight.Color.CYAN, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.Normal)
+		public void AddElement(GameObject go, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
 		{
 			// Check for duplicates.
 			if (go != null && _elements != null && !Contains(go))
@@ -482,7 +482,7 @@ namespace ZALRAZO.Unity.XR
 			}
 		}
 
-		public void AddElement(GameObject go, Color color, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.Normal)
+		public void AddElement(GameObject go, Color color, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
 		{
 			// Check for duplicates.
 			if (go != null && _elements != null && !Contains(go))

@@ -5,8 +5,6 @@ using ZALRAZO.Core.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using ZALRAZO.Core.Unity.Extensions;
-using ZALRAZO.Core.Utils.Attributes;
-using ZALRAZO.Core.Utils.Annotation;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -335,7 +335,7 @@ namespace ZALRAZO.Unity.XR
 
                 if (AudioManager.instance && FloorTypeSoundsLibrary.instance && user.activeFloorData != null && !user.activeFloorData.activeFloor.IsDestroyed())
                 {
-                    FloorTypeSoundsLibrary.instance.PlayFootStepSound(user.activeFloorData.activeFloor.floorType, base.transform, Vector3.zero, 7.0f);
+                    FloorTypeSoundsLibrary.instance.PlayFootStepSound(user.activeFloorData.activeFloor.floorType, base.transform.position, 1f, 1f, 1f, 7.0f);
                 }
 
                 float coefFactor = 1.0f;

@@ -87,7 +87,7 @@ namespace ZALRAZO.Unity.XR
 
 
 			var worldInputModule = xrPlayer.GetComponentInChildren<WorldInputModule>(true);
-			if (!IGameObjectHelper.IsDestroyed(worldInputModule))
+			if (!IGameObjectHelper.IsComponentDestroyed(worldInputModule))
 				worldInputModule.handleWorldScroll = true;
 
 			// Subscribed only after base init, so device swaps during base initialisation are not
@@ -215,7 +215,7 @@ namespace ZALRAZO.Unity.XR
 					// Time is frozen while the menu is open, and the view is shown instantly
 					// because scaled-time tweens would not progress.
 					Time.timeScale = 0.0f;
-					UIClassicView.instance.Show(instant: true);
+					UIClassicView.instance.Show();
 				}
 				else
 				{

@@ -1,13 +1,11 @@
 using ZALRAZO.Unity.XR.UI;
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.VFX;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Unity.Filters;
 using ZALRAZO.Core.Unity;
+using ZALRAZO.Unity.Filters;
 using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Utils.IO;
-using ZALRAZO.Core.Unity.Serialization.XML;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Unity.Types;
 using System;

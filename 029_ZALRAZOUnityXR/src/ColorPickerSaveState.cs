@@ -1,5 +1,4 @@
 using System;
-using ZALRAZO.Unity.XR.VersionControl;
 using ZALRAZO.Core.Unity.Interfaces;
 using UnityEngine;
 

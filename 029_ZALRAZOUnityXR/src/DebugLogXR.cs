@@ -1,8 +1,8 @@
 namespace ZALRAZO.Unity.XR
 {
-	using ZALRAZO.Unity.Interfaces;
 	using UnityEngine;
 	using System.Diagnostics;
+	using Debug = UnityEngine.Debug;
 
 	/// <summary>
 	/// Both methods are compiled out, including argument evaluation at call sites, unless

@@ -6,7 +6,6 @@ namespace ZALRAZO.Unity.XR
     using ZALRAZO.Core.Unity.Interfaces;
     using ZALRAZO.Core.Unity.Utils;
     using ZALRAZO.Core.Utils;
-    using ZALRAZO.Unity.Interfaces;
     using ZALRAZO.Unity.XR.Highlight;
     using UnityEngine;
 
@@ -237,7 +236,7 @@ namespace ZALRAZO.Unity.XR
                         {
                             //potential issue we search for any interactive from target list and not only yourself
                             //so we can have multiple things on the device which could answer
-                            Interfaces.ITargetInteractive targetFound = comp as Interfaces.ITargetInteractive;
+                            ITargetInteractive targetFound = comp as ITargetInteractive;
 
                             if (!IGameObjectHelper.IsDestroyed(targetFound)
                                 && targetFound.active

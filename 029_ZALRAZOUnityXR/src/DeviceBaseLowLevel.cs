@@ -1,7 +1,6 @@
 using System.Linq;
 using System;
 using UnityEngine;
-using ZALRAZO.Core.Utils.Attributes;
 using ZALRAZO.Unity.Types;
 using System.Collections.Generic;
 using ZALRAZO.Core.Unity;
@@ -87,7 +86,7 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		public RaycastHit activeHit { get; set; }
 
-		[SerializeField] protected Highlight.Color _highlightColor = Highlight.Color.purple;
+		[SerializeField] protected Highlight.Color _highlightColor = Highlight.Color.Purple;
 		protected RaycastHit[] _cachedHits = new RaycastHit[20];
 
 		/// <summary>

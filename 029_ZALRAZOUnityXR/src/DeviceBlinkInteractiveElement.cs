@@ -7,7 +7,6 @@ using ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;
-using ZALRAZO.Core.Utils.Attributes;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -24,7 +23,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public override Highlight.Color highlightColor
         {
-            get => Highlight.Color.orange;
+            get => Highlight.Color.Orange;
             set => Debug.Log("Not implemented");
         }
         public override void ReplayUpdate()

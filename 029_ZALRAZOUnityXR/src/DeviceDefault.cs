@@ -1,5 +1,4 @@
 using ZALRAZO.Unity.XR.Highlight;
-using ZALRAZO.Core.Utils.Attributes;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -1,5 +1,4 @@
 using ZALRAZO.Unity.XR.Generic;
-using ZALRAZO.Core.Utils.Attributes;
 using ZALRAZO.Unity.XR.Highlight;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using ZALRAZO.Core.Utils.Attributes;
 
 namespace ZALRAZO.Unity.XR
 {

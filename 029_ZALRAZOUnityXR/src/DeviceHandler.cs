@@ -4,7 +4,6 @@ using ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Unity.XR.Generic;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Core.Utils.Attributes;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;
 

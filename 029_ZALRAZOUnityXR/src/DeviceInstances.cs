@@ -22,7 +22,7 @@ namespace ZALRAZO.Unity.XR
 				if (_instance.IsDestroyed())
 				{
 					_instance = new GameObject("DeviceInstances", typeof(DeviceInstances)).GetComponent<DeviceInstances>();
-					_instance.transform.SetParent();
+					_instance.transform.SetParent(null);
 				}
 				return _instance;
 			}

@@ -6,7 +6,6 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Unity.Serialization;
-using ZALRAZO.Core.Utils.Attributes;
 using ZALRAZO.Core.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR

@@ -1,10 +1,7 @@
 using UnityEngine;
-using ZALRAZO.Unity.Extensions;
 using ZALRAZO.Unity.XR.Highlight;
-using ZALRAZO.Unity.Interfaces;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Utils.Attributes;
 using ZALRAZO.Core.Unity.Extensions;
 using DG.Tweening;
 using ZALRAZO.Core.Unity.Interfaces;

@@ -6,7 +6,6 @@ using ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Core.Unity.Utils;
-using ZALRAZO.Core.Utils.Attributes;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -19,7 +19,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     Side oppositeSide = userDevice.side == Side.Left ? Side.Right : Side.Left;
                     ButtonID buttonTips = userDevice.side == Side.Left ? ButtonID.TriggerTipsRight : ButtonID.TriggerTipsLeft;
-                    userDevice.activeUser.GetDevice(oppositeSide).input.UpdateButtonValues(buttonTips, true, true);
+                    userDevice.activeUser.GetDevice(oppositeSide).input.UpdateButtonValues(buttonTips, true, true, false);
                 }
             }
             // Always returns false, even when the press was forwarded.

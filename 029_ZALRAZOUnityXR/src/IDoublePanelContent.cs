@@ -1,4 +1,3 @@
-using Debug=ZALRAZO.Unity.Utils.Debug;
 using Object=UnityEngine.Object;
 using Type=System.Type;
 

@@ -6,11 +6,9 @@ using ZALRAZO.Odoo;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Core.Unity.UI.Interfaces;
-using ZALRAZO.Core.Unity.PlayMode;
+using static ZALRAZO.Core.Unity.PlayMode;
 using ZALRAZO.Unity.XR.Types;
-using ZALRAZO.Unity.XR.Interface;
 using UnityEngine.UI;
-using ZALRAZO.Core.Types;
 using ZALRAZO.Unity.XR.UI;
 using DG.Tweening;
 
@@ -74,7 +72,7 @@ namespace ZALRAZO.Unity.XR
                 _isVR = true;
                 _stretch.customPivot = _vrPivot;
                 _stretch.rectTransform.GetChild(0).GetComponent<IUIManualLayoutElement>().customPivot = Vector2.one * 0.5f;
-                (_text as ITextMeshProUGUI_Wrapper).horizontalAlignment = HorizontalAlignmentOptions.Center;
+                (_text as ITextMeshProUGUI_Wrapper).horizontalAlignment = ZALRAZO.Unity.Types.TextHorizontalAlignment.Center;
             }
 
             UIStretchToParent.PropagateToChildren(transform);

@@ -3,6 +3,7 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Unity.XR.UI;
 using UnityEngine;
+using Validator = ZALRAZO.Core.Unity.Validator;
 using UnityEngine.UI;
 
 namespace ZALRAZO.Unity.XR

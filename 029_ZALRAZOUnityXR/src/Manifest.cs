@@ -8,7 +8,6 @@ using ZALRAZO.Core.Utils.Log;
 using ZALRAZO.Unity.XR;
 
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.XR.Filters;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Core.Utils.Network;
@@ -43,6 +42,12 @@ namespace ZALRAZO.Unity.XR
                   Hidden,
                   Resource,
                   Video,
+                  Content,
+                  Switch,
+                  Web,
+                  Software,
+                  InShow,
+                  IBL,
               }
 
               [HideInInspector]

@@ -87,7 +87,7 @@ namespace ZALRAZO.Unity.XR
     /// <summary>
     /// The version key written above is not checked when reading.
     /// </summary>
-    public static MonoColorStruct ReadJSONNode(JSONNode parent)
+    public static MonoColorStruct ReadJSONNode(this JSONNode parent)
     {
       return new MonoColorStruct()
       {

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Logger = ZALRAZO.Core.Utils.Log.Logger;
 using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 using ILogging = ZALRAZO.Core.Utils.Log.ILogging;
 using ZALRAZO.Unity.Utils;

@@ -5,6 +5,7 @@ using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Unity.XR.UI;
 using DG.Tweening;
 using UnityEngine;
+using Validator = ZALRAZO.Core.Unity.Validator;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -172,7 +173,7 @@ namespace ZALRAZO.Unity.XR
             (_contentLayout as IUIManualLayout).Rebuild();
             // Observers get no notifications, because ShowNotification ignores them while the
             // manager is inactive.
-            active = NotifyManager.instance.activeUser.userType != Types.UserType.Observer;
+            active = NotifyManager.instance.activeUser.userType != UserType.Observer;
             
             yield return base.AsyncInit();
         }

@@ -1,6 +1,6 @@
 namespace ZALRAZO.Unity.XR {
     using System.IO;
-    using ZALRAZO.Odoo.OdooTicket;
+    using static ZALRAZO.Odoo.OdooTicket;
     using ZALRAZO.Core.Utils.IO;
 
     /// <summary>

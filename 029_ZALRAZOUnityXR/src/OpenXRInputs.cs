@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
-using ZALRAZO.Core.Unity.PlayMode;
-using ZALRAZO.Core.Unity.Utils.Loggers;
+using static ZALRAZO.Core.Unity.PlayMode;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.Types;
 using ZALRAZO.Unity.XR;

@@ -6,7 +6,6 @@ using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Unity.Fullscreen;
 using ZALRAZO.Unity.Utils;
 using DG.Tweening;
 using DG.Tweening.Core;

@@ -9,18 +9,6 @@ using ZALRAZO.Core.Utils.IO;
 namespace ZALRAZO.Unity.XR
 {
     /// <summary>
-    /// Add this script to an object that you DON'T want to be outlined
-    /// when there are multiple objects with <see cref="Outline"/> added to hierarchy
-    /// </summary>
-    public class OutlineCustomSettings : MonoBehaviour
-    {
-        /// <summary>
-        /// Select if you want to disable the make this object not outlined
-        /// </summary>
-        public bool noOutline = false;
-    }
-
-    /// <summary>
     /// Outline effect implementation
     /// </summary>
     [DisallowMultipleComponent]
@@ -530,35 +518,35 @@ namespace ZALRAZO.Unity.XR
             // behind occluders. In OutlineAndSilhouetteOnly the width is forced to 0.
             switch (_outlineMode)
             {
-                case OutlineMode.Off:
+                case OutlineMode.OutlineAll:
                     {
                         _outlineMaskMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Always);
                         _outlineFillMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Always);
                         _outlineFillMaterial.SetFloat(_shaderKey_OutlineWidth, _outlineWidth);
                         break;
                     }
-                case OutlineMode.Silhouette:
+                case OutlineMode.OutlineVisible:
                     {
                         _outlineMaskMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Always);
                         _outlineFillMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.LessEqual);
                         _outlineFillMaterial.SetFloat(_shaderKey_OutlineWidth, _outlineWidth);
                         break;
                     }
-                case OutlineMode.OutlineAndSilhouette:
+                case OutlineMode.OutlineHidden:
                     {
                         _outlineMaskMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Always);
                         _outlineFillMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Greater);
                         _outlineFillMaterial.SetFloat(_shaderKey_OutlineWidth, _outlineWidth);
                         break;
                     }
-                case OutlineMode.SilhouetteOnly:
+                case OutlineMode.OutlineAndSilhouette:
                     {
                         _outlineMaskMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.LessEqual);
                         _outlineFillMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Always);
                         _outlineFillMaterial.SetFloat(_shaderKey_OutlineWidth, _outlineWidth);
                         break;
                     }
-                case OutlineMode.OutlineAndSilhouetteOnly:
+                case OutlineMode.SilhouetteOnly:
                     {
                         _outlineMaskMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.LessEqual);
                         _outlineFillMaterial.SetFloat(_shaderKey_ZTest, (int)CompareFunction.Greater);

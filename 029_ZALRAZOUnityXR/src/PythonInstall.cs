@@ -1,6 +1,4 @@
 using System;
-using ZALRAZO.Unity.XR.SimpleAdminApi;
-using ZALRAZO.Unity.XR.Ad;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
@@ -8,7 +6,6 @@ using Object = System.Object;
 using System.IO;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Core.Unity;
-using ZALRAZO.Unity.XR.Unity;
 using Random = UnityEngine.Random;
 
 namespace ZALRAZO.Unity.XR

@@ -133,6 +133,13 @@ namespace ZALRAZO.Unity.XR
 
         static public ReplayManager instance => GetOrCreateInstance();
 
+        /// <summary>
+        /// Log prefix of 034's API: the current tick, or R[-] without a manager.
+        /// </summary>
+        public static string prefix => _instance ? $"R[{_instance._tick}]" : "R[-]";
+
+        public GameObject GetReplayObject(string id) => GetReplayComponent(id)?.gameObject;
+
         public static string GenerateReplayId()
         {
             return Guid.NewGuid().ToString();

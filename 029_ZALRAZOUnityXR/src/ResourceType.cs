@@ -1,5 +1,4 @@
 using System;
-using Debug=ZALRAZO.Unity.Utils.Debug;
 using Object=UnityEngine.Object;
 using Type=System.Type;
 
@@ -14,6 +13,7 @@ namespace ZALRAZO.Unity.XR
         Video = 1,
         Documentation = 2,
         Audio = 3,
-        Website = 4
+        Website = 4,
+        Document,
     }
 }

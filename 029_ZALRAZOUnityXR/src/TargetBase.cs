@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Unity.XR.Core.Interfaces;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR

@@ -1,6 +1,5 @@
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Interfaces;
-using ZALRAZO.Unity.Interfaces;
 using System.Collections;
 using UnityEngine;
 
@@ -102,14 +101,14 @@ namespace ZALRAZO.Unity.XR
                                 case HighlightMode.HighlightTarget:
                                     // userDevice defaults to null, but highlighting on enter needs
                                     // it to read the colour.
-                                    NotifyManager.highlight.On(target.gameObject,userDevice.highlightColor, highlightChildren, true, OutlineMode.SubmeshObject);
+                                    NotifyManager.highlight.On(target.gameObject,userDevice.highlightColor, highlightChildren, true, OutlineMode.OutlineAll);
                                     break;
                                 case HighlightMode.HighlightProxy:
-                                    NotifyManager.highlight.On(gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.SubmeshObject);
+                                    NotifyManager.highlight.On(gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.OutlineAll);
                                     break;
                                 case HighlightMode.HighlightBoth:
-                                    NotifyManager.highlight.On(target.gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.SubmeshObject);
-                                    NotifyManager.highlight.On(gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.SubmeshObject);
+                                    NotifyManager.highlight.On(target.gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.OutlineAll);
+                                    NotifyManager.highlight.On(gameObject, userDevice.highlightColor, highlightChildren, true, OutlineMode.OutlineAll);
                                     break;
                             }
                             break;

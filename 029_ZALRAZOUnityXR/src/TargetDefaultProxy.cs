@@ -2,7 +2,6 @@ using ZALRAZO.Core;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.License;
-using ZALRAZO.Unity.Interfaces;
 using UnityEngine;
 using UnityEngine.Events;
 

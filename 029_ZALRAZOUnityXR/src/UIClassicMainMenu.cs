@@ -178,7 +178,7 @@ namespace ZALRAZO.Unity.XR
             }
             HideOtherWindows();
         }
-        public override void Hide(bool result)
+        public override void Hide(bool result = false)
         {
             base.Hide(result);
             // Siblings are hidden only after AsyncInit has completed. A Hide during setup leaves

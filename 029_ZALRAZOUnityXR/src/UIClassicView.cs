@@ -75,7 +75,7 @@ namespace ZALRAZO.Unity.XR
             RebuildLayout();
         }
 
-        public override void Hide(bool result)
+        public override void Hide(bool result = false)
         {
             _graphicEventSystem.SetActive(false);
             _worldEventSystem.SetActive(true);

@@ -143,7 +143,7 @@ namespace ZALRAZO.Unity.XR
             base.Show(rebuildLayout);
         }
 
-        public override void Hide(bool result)
+        public override void Hide(bool result = false)
         {
             if (NotifyManager.isCollaborativeUserAssigned)
             {

@@ -5,7 +5,6 @@ using UnityEngine;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Unity.UI;
 using UnityEngine.UI;
-using ZALRAZO.Unity.Toast;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity;
 using ZALRAZO.Core.Unity.Serialization;

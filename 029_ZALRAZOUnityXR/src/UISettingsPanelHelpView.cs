@@ -240,7 +240,7 @@ namespace ZALRAZO.Unity.XR
         void ShowVideos()
         {
             // The returned task is discarded, so exceptions from ShowVideos are not observed here.
-            _ = UIWelcome.instance.ShowVideos();
+            UIWelcome.instance.ShowVideos();
         }
 
         void ClearShaderCache()
@@ -257,7 +257,7 @@ namespace ZALRAZO.Unity.XR
         {
             // LocalLow is derived from the Roaming application data path by stripping "\Roaming",
             // then appending "LocalLow".
-            string localLowPath = Core.Utils.IO.PathEx.CombineAndNormalize(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).Replace("\\Roaming", ""), "LocalLow");
+            string localLowPath = Core.Utils.IO.PathEx.CombineAndNormalize(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData).Replace("\\Roaming", ""), "LocalLow");
             string playerLogPath = Core.Utils.IO.PathEx.CombineAndNormalize(localLowPath, UnityEngine.Application.companyName, XREnvironment.productName, "Player.log");
             string folderPath;
             if (NotifyManager.isActiveUserAssigned)

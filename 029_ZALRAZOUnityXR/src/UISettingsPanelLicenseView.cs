@@ -101,12 +101,12 @@ namespace ZALRAZO.Unity.XR
 
         void OnClickLogout()
         {
-            MessageBox.instance.ShowMessageBox("Voulez-vous vous déconnecter du serveur de licence ? Vous devrez vous connecter avec un compte ZALRAZO pour continuer d'utiliser l'application.", "Se déconnecter du serveur de licences", null, MessageBoxButtons.YesNoCancel, Logout);
+            MessageBox.instance.ShowMessageBox("Voulez-vous vous déconnecter du serveur de licence ? Vous devrez vous connecter avec un compte ZALRAZO pour continuer d'utiliser l'application.", "Se déconnecter du serveur de licences", null, MessageBoxButtons.yesNoCancel, Logout);
         }
 
         async void Logout(DialogResult result)
         {
-            if (result == DialogResult.Yes)
+            if (result == DialogResult.yes)
             {
                 // Disabled first so a second click cannot start another logout while this one
                 // awaits.

@@ -42,12 +42,12 @@ namespace ZALRAZO.Unity.XR
 
             // Non-standard users never see this tab; headsets load only for a standard assigned
             // user.
-            if (NotifyManager.instance.activeUser.userType != UserBase.UserType.Standard)
+            if (NotifyManager.instance.activeUser.userType != UserType.VR)
             {
                 linkedButton.gameObject.SetActive(false);
             }
 
-            if(NotifyManager.isActiveUserAssigned && NotifyManager.instance.activeUser.userType == UserBase.UserType.Standard)
+            if(NotifyManager.isActiveUserAssigned && NotifyManager.instance.activeUser.userType == UserType.VR)
             {
                 LoadHeadsets();
             }
@@ -108,7 +108,7 @@ namespace ZALRAZO.Unity.XR
         public override void Refresh()
         {
             UserBase.ControllerType headsetType = (UserBase.ControllerType)XREnvironment.loadedSettings.headsetType;
-            if(_headsetsScriptableObject != null && NotifyManager.isActiveUserAssigned && NotifyManager.instance.activeUser.userType == UserBase.UserType.Standard)
+            if(_headsetsScriptableObject != null && NotifyManager.isActiveUserAssigned && NotifyManager.instance.activeUser.userType == UserType.VR)
             {
                 for(int i = 0; i < _headsetsScriptableObject.data.Length; ++i)
                 {

@@ -4,22 +4,15 @@ using ZALRAZO.Core.Unity.Audio;
 using ZALRAZO.Core.Unity.Events;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;
-using ZALRAZO.Core.Unity.PlayMode;
+using static ZALRAZO.Core.Unity.PlayMode;
 using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Odoo;
-using ZALRAZO.Unity.License.Model;
 using ZALRAZO.Unity.License.UI;
-using ZALRAZO.Unity.Locales;
-using ZALRAZO.Unity.Navigation;
-using ZALRAZO.Unity.User;
-using ZALRAZO.Unity.UserInventory;
 using ZALRAZO.Unity.Utils;
-using ZALRAZO.Unity.XExplorer.UI;
-using ZALRAZO.Unity.XR.Manifests;
 using ZALRAZO.Unity.XR.SaveSystem;
 using ZALRAZO.Unity.XR.Tutorial;
 using ZALRAZO.Unity.XR.UserInventory;
@@ -309,7 +302,7 @@ namespace ZALRAZO.Unity.XR {
                 // OS account name.
                 if (_userPath == null) {
                     _userPath = Path.Combine(XREnvironment.userRootPath, "gr_default");
-                    _userPath = Path.Combine(_userPath, Environment.UserName);
+                    _userPath = Path.Combine(_userPath, System.Environment.UserName);
                 }
                 return _userPath;
             }
@@ -1043,7 +1036,7 @@ namespace ZALRAZO.Unity.XR {
             }
 
             if (userFolder == null) {
-                userFolder = Path.Combine(Path.Combine(XREnvironment.userRootPath, "gr_default"), Environment.UserName);
+                userFolder = Path.Combine(Path.Combine(XREnvironment.userRootPath, "gr_default"), System.Environment.UserName);
             }
 
             string oldPath = userPath;

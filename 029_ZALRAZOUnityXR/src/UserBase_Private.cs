@@ -1,4 +1,3 @@
-using ZALRAZO.Unity.XR.Manifests;
 using ZALRAZO.Unity.XR.UserInventory;
 using System;
 using UnityEngine;
@@ -53,10 +52,10 @@ namespace ZALRAZO.Unity.XR {
         const int __JSON_EDITOR_SETTINGS_VERSION = 1;
         const int __JSON_USER_SETTINGS_VERSION = 1;
 
-        [NonSerialized]
-        public UserManifest.Data manifestData;
+        [field: NonSerialized]
+        public UserManifest.Data manifestData { get; set; }
 
-        [NonSerialized]
-        public ClassManifest.Data classManifestData;
+        [field: NonSerialized]
+        public ClassManifest.Data classManifestData { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZALRAZO.Core.Unity;
-using ZALRAZO.Unity.XR.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -58,13 +58,13 @@ namespace ZALRAZO.Unity.XR {
             
             _audioSource = gameObject.GetComponentOrAdd<AudioSource>();
             _audioSource.outputAudioMixerGroup =
-                AudioManager.instance.masterAudioMixer.FindMatchingGroups(AudioGroup.Character.ToString())[0];
+                AudioManager.instance.masterAudioMixer.FindMatchingGroups("Character")[0];
             _audioSource.spatialBlend = 0;
             _audioSource.loop = false;
             _audioSource.playOnAwake = false;
             var rt = transform.GetChild(0) as RectTransform;
             var stretch = rt.GetComponent<UIStretchToParent>();
-            if (NotifyManager.instance.activeUser.userType == BaseUser.UserTypes.Classic) {
+            if (NotifyManager.instance.activeUser.userType == UserType.Classic) {
                 stretch.customPivot = _classicPivot;
             }
             else {
@@ -226,7 +226,7 @@ namespace ZALRAZO.Unity.XR {
             var rt = transform.GetChild(0) as RectTransform;
             var stretchToParent = rt.GetComponent<IUIStretch>();
             Vector2 destination;
-            if (NotifyManager.instance.activeUser.userType == BaseUser.UserTypes.Classic) 
+            if (NotifyManager.instance.activeUser.userType == UserType.Classic) 
                 destination = new Vector2(rt.sizeDelta.x + stretchToParent.leftMargin + stretchToParent.rightMargin, -stretchToParent.topMargin);
             else
                 destination = -(rt.sizeDelta.y + (transform as RectTransform).sizeDelta.y * stretchToParent.customPivot.y) * Vector2.up;

@@ -1,7 +1,5 @@
 using System;
 using ZALRAZO.Core;
-using ZALRAZO.Core.Interfaces.Utils;
-using ZALRAZO.Core.IO;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Unity.Utils;

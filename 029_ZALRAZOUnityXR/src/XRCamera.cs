@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Extensions;
-using ZALRAZO.Core.Unity.VR;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR

@@ -7,15 +7,8 @@ using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Events;
-using ZALRAZO.Core.Unity.GameEvents;
-using ZALRAZO.Core.Unity.Validation;
 using System.Text.RegularExpressions;
-using ZALRAZO.Unity.XR.Core.Interfaces;
-using ZALRAZO.Unity.Events;
-using ZALRAZO.Unity.Interfaces;
 using ZALRAZO.Core.Unity.Interfaces;
-using ZALRAZO.Core.Unity.Interfaces.Events;
-using ZALRAZO.Unity.XR.Core.Events;
 using ZALRAZO.Core.Unity.Extensions;
 using PlayMode = ZALRAZO.Core.Unity.PlayMode;
 

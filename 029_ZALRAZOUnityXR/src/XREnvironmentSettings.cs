@@ -1,7 +1,6 @@
 using UnityEngine;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Unity.Interfaces.Events;
 
 namespace ZALRAZO.Unity.XR
 {

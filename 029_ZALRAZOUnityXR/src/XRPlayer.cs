@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRAZO.Unity.Interfaces;
 using UnityEngine;
 using ZALRAZO.Core.Unity.Validator;
-using ZALRAZO.Unity.Serialization;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Unity;
@@ -24,13 +22,9 @@ using UnityEngine.SceneManagement;
 using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Core.Utils.Network;
 using ZALRAZO.Core.Unity.Events;
-using ZALRAZO.Unity.Scene;
 using ZALRAZO.Core.Utils;
-using ZALRAZO.Core.Unity.Pools;
-using ZALRAZO.Unity.Core.Interfaces;
 using UI = ZALRAZO.Unity.XR.UI;
 using ZALRAZO.Unity.License;
-using StringExtensions = ZALRAZO.Core.Utils.StringExtensions;
 using Debug = UnityEngine.Debug;
 using ZALRAZO.Core.Unity.Interfaces;
 
@@ -215,7 +209,7 @@ namespace ZALRAZO.Unity.XR
             if (AsyncSceneLoader.masterInstance != null && AsyncSceneLoader.masterInstance.mainPlayer != null && AsyncSceneLoader.masterInstance.mainPlayer != this)
             {
                 this.enabled = false;
-                Object.DestroyImmediate(gameObject);
+                UnityEngine.Object.DestroyImmediate(gameObject);
                 return;
             }
 
@@ -271,7 +265,7 @@ namespace ZALRAZO.Unity.XR
                 ControllerInput.ClearPointerCounter();
 
                 ReplayManager.GetOrCreateInstance();
-                NotifyManager.GetOrCreateInstance(startIfNeeded: true);
+                NotifyManager.GetOrCreateInstance(true);
             }
 
             CheckUserType();
@@ -331,7 +325,7 @@ namespace ZALRAZO.Unity.XR
                 }
                 else
                 {
-                    licenseBase.licenseInput.transform.SetParent(UI.UICollaborativeView.instance.transform, false);
+                    licenseBase.licenseInput.transform.SetParent(UnityEngine.Object.FindObjectOfType<UI.UICollaborativeView>().transform, false);
                 }
 
                 licenseBase.licenseInput.OnClickQuit += () => NotifyManager.instance.Quit();
@@ -391,7 +385,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     if (!isCollab_ && !this.assistant.IsComponentDestroyed())
                     {
-                        Object.Destroy(this.assistant);
+                        UnityEngine.Object.Destroy(this.assistant);
                         this.assistant = null;
                     }
                     else if(isCollab_ && this.assistant.IsComponentDestroyed())
@@ -537,7 +531,7 @@ namespace ZALRAZO.Unity.XR
             //Initialize the cursor
             AsyncSceneLoader.UpdateMasterLoadingTexts("Chargement des curseurs");
             ZALRAZO.Unity.CursorManager.Init();
-            yield return new WaitUntil(() => ZALRAZO.Unity.CursorManager.loading == ZALRAZO.Unity.CursorManager.LoadingState.Complete);
+            yield return new WaitUntil(() => ZALRAZO.Unity.CursorManager.loading == ZALRAZO.Unity.CursorManager.LoadingState.loaded);
 
             //Initialize the players
             AsyncSceneLoader.UpdateMasterLoadingTexts("Initialisation du joueur");
@@ -763,7 +757,7 @@ namespace ZALRAZO.Unity.XR
 
         private void UILicenseCreationEvent(object o)
         {
-            if (GetIUser().userType == XRUser.Classic)
+            if (GetIUser().userType == (int)XRUser.Classic)
             {
             }
 

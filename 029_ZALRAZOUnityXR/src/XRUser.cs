@@ -1,5 +1,4 @@
 using System;
-using Debug=ZALRAZO.Unity.Utils.Debug;
 using Object=UnityEngine.Object;
 using Type=System.Type;
 

@@ -1,6 +1,5 @@
 namespace ZALRAZO.Unity.XR
 {
-	using ZALRAZO.Unity.Interfaces;
 	using UnityEngine;
 	using ZALRAZO.Core.Unity.Validator;
 

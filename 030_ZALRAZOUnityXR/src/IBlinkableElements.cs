@@ -19,17 +19,17 @@ namespace ZALRAZO.Unity.XR
         /// Unless stated otherwise, elements take the readable highlight colour, include their
         /// children and use the ALL outline mode.
         /// </summary>
-        void ValidateElements(List<GameObject> objects, Highlight.Color color = Highlight.Color.readable, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.ALL);
+        void ValidateElements(List<GameObject> objects, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll);
 
-        void ValidateElements(IReadOnlyList<Core.Unity.Interfaces.IGameObject> objects, Highlight.Color color = Highlight.Color.readable, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.ALL);
+        void ValidateElements(IReadOnlyList<Core.Unity.Interfaces.IGameObject> objects, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll);
 
-        void AddElement(GameObject go, Highlight.Color color = Highlight.Color.readable, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.ALL);
+        void AddElement(GameObject go, Highlight.Color color = Highlight.Color.Cyan, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll);
 
         /// <summary>
         /// Same as the overload above, but takes an explicit colour instead of a named highlight
         /// colour.
         /// </summary>
-        void AddElement(GameObject go, Color color, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.ALL);
+        void AddElement(GameObject go, Color color, bool includeChilds = true, OutlineMode outlineMode = OutlineMode.OutlineAll);
 
         bool Contains(GameObject go);
 

@@ -12,7 +12,15 @@ namespace ZALRAZO.Unity.XR
         Ordered = -1, // must be always index "0" in OrderingLevel!
         Unordered1 = 0, // must be always index "1" in OrderingLevel!
         Unordered2 = 1,
-        Unordered3 = 2
+        Unordered3 = 2,
+        AFTER,
+        Initialise,
+        Setup,
+        Terminate,
+        NORMAL,
+        Low,
+        BEFORE_NORMAL,
+        Unordered = Unordered1,
     }
 
     /// <summary>

@@ -44,7 +44,11 @@ namespace ZALRAZO.Unity.XR
         /// Get the current session path.
         /// If <paramref name="create"/> is true, will create the sessionpath.
         /// </summary>
-        string GetSessionPath(bool create);
+        string GetSessionPath(bool create = false);
+        string manifestFile { get; }
+        string classManifestFile { get; }
+        UserManifest.Data manifestData { get; set; }
+        ClassManifest.Data classManifestData { get; set; }
 
         string GetSessionLogPath(bool create);
 

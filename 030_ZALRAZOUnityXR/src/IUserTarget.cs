@@ -12,7 +12,12 @@ namespace ZALRAZO.Unity.XR
     {
         Enter,
         Stay,
-        Exit
+        Exit,
+        POINTER_EXIT = Exit,
+        POINTER_ENTER = Enter,
+        POINTER_STAY = Stay,
+        PointerExit = Exit,
+        PointerEnter = Enter,
     }
 
     public interface IUserTarget : IGameObject, IActivable

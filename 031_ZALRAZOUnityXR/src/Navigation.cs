@@ -10,7 +10,11 @@ namespace ZALRAZO.Unity.XR
             Head,
             HandLeft,
             HandRight,
-            BothHands
+            BothHands,
+            head = Head,
+            rightHand = HandRight,
+            leftHand = HandLeft,
+            bothHands = BothHands,
         }
 
         public enum Type
@@ -18,6 +22,12 @@ namespace ZALRAZO.Unity.XR
             Classic,
             Teleportation,
             Flying,
+            Free,
+            normal,
+            Wand,
+            CLASSIC = Classic,
+            TELEPORTATION = Teleportation,
+            FLYING = Flying,
         }
     }
 }

@@ -10,12 +10,22 @@ namespace ZALRAZO.Unity.XR
             Rotate,
             LocalRotation,
             WorldRotation,
+            straight,
+            ActiveBack,
+            animated,
+            YAxis = Rotate,
+            LocalEulerAngles = LocalRotation,
+            EulerAngles = WorldRotation,
         }
 
         public enum Target
         {
             None,
             Floor,
+            Anywhere,
+            FloorOrWall,
+            none = None,
+            floor = Floor,
         }
 
         /// <summary>
@@ -26,7 +36,15 @@ namespace ZALRAZO.Unity.XR
             Init,
             Pre,
             Peri,
-            Post
+            Post,
+            Done = Peri,
+            enter = Init,
+            moveStart = Pre,
+            moveEnd = Post,
+            Start = Init,
+            Middle = Pre,
+            Stop = Peri,
+            Stop2 = Post,
         }
 
         public delegate void OnTeleportDelegate(State state);

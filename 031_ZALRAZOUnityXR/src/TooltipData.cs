@@ -1,7 +1,6 @@
 using System;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Unity.Types.Extensions;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR

@@ -25,7 +25,74 @@ namespace ZALRAZO.Unity.XR
         Crouch,
         Sprint,
         StepBack,
-        Scroll
+        Scroll,
+        Axis_LeftStick_Hroizontal,
+        Axis_LeftStick_Vertical,
+        Axis_RightStick_Hroizontal,
+        Axis_RightStick_Vertical,
+        Action_A,
+        Action_SecondaryA,
+        Action_B,
+        Action_EscapeOptions,
+        Stick_LeftAlt,
+        Stick_RightAlt,
+        Misc_ScrollDelta,
+        Ducking,
+        Joystick_Click,
+        Touch,
+        Button_A,
+        PrimaryButton,
+        Axis_Trigger,
+        Axis_Grip,
+        Action_SecondaryB,
+        Action_Forward,
+        Action_Back,
+        Misc_ThirdPerson,
+        Misc_ScrollNext,
+        SecondaryTouch,
+        Grab,
+        SecondaryButton,
+        Trigger,
+        PrimaryTouch,
+        Primary,
+        Secondary,
+        TriggerTips,
+        TriggerTipsLeft,
+        TriggerTipsRight,
+        Thumbstick,
+        Pad,
+        Menu,
+        LGrip,
+        RGrip,
+        Trackpad,
+        Trackpad_LeftClick,
+        Trackpad_RightClick,
+        Trackpad_TopClick,
+        Trackpad_BottomClick,
+        Trackpad_LeftTouch,
+        Trackpad_RightTouch,
+        Trackpad_TopTouch,
+        Trackpad_BottomTouch,
+        PinchTrigger,
+        TRIGGER_PRESS,
+        TRIGGER,
+        GRIP,
+        ANY_BUTTON,
+        ANY,
+        THUMBSTICK_X,
+        THUMBSTICK_Y,
+        TELEPORT,
+        FACTO,
+        trigger,
+        start,
+        Select,
+        ButtonB,
+        ButtonA,
+        SecondaryShared,
+        TriggerMain,
+        TriggerBis,
+        Joystick,
+        PrimaryShared,
     }
 
     public enum AnimationSpeed
@@ -44,13 +111,20 @@ namespace ZALRAZO.Unity.XR
     public enum Axis
     {
         horizontal,
-        vertical
+        vertical,
+        X,
+        HORIZONTAL = horizontal,
+        VERTICAL = vertical,
     }
 
     public enum Side
     {
         Left,
-        Right
+        Right,
+        RIGHT = Right,
+        LEFT = Left,
+        left = Left,
+        right = Right,
     }
 
     public enum OutlineMode
@@ -67,6 +141,10 @@ namespace ZALRAZO.Unity.XR
         male,
         female,
         random,
+        NotSet,
+        Undefined,
+        Male = male,
+        Female = female,
     }
 
 
@@ -89,7 +167,13 @@ namespace ZALRAZO.Unity.XR
     public enum GroundOrigin
     {
         SystemCenter,
-        TrackedHead
+        TrackedHead,
+        Head,
+        Body,
+        TrackingReference,
+        Eyes,
+        SYSTEM_CENTER = SystemCenter,
+        TRACKED_HEAD = TrackedHead,
     }
 
     /// <summary>
@@ -101,7 +185,10 @@ namespace ZALRAZO.Unity.XR
         RenderingTime,
         Time,
         All,
-        None
+        None,
+        ElapsedTimeOnly,
+        HideRenderingTime,
+        HideFramerate,
     }
 
     /// <summary>
@@ -114,7 +201,10 @@ namespace ZALRAZO.Unity.XR
         Stored,
         Handheld,
         InBothHands,
-        Equipped
+        Equipped,
+        DropOff,
+        Container,
+        Dropping,
     }
 
     public enum ContainerItemAddResult
@@ -146,7 +236,12 @@ namespace ZALRAZO.Unity.XR
     {
         None,
         Click,
-        Grab
+        Grab,
+        Both,
+        Manipulation,
+        UserInterface,
+        WorldInput,
+        BeforeUI
     }
 
     /// <summary>
@@ -156,7 +251,10 @@ namespace ZALRAZO.Unity.XR
     {
         None,
         Discard,
-        Force
+        Force,
+        Both = None,
+        Forced = Force,
+        Forbidden = Discard,
     }
 
     /// <summary>
@@ -166,5 +264,7 @@ namespace ZALRAZO.Unity.XR
     {
         Locked,
         Headed,
+        TrackingReference,
+        Head = Headed,
     }
 }

@@ -1,12 +1,13 @@
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils.JSON;
 using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.UI;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Utils.Log;
-using ZALRAZO.Utils;
+using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -70,7 +71,7 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// Replay updates for this component keep their ordering.
         /// </summary>
-        public override ReplayManager.OrderingLevel orderingLevel => ReplayManager.OrderingLevel.KEEP_ORDER;
+        public override OrderingLevel orderingLevel => OrderingLevel.Ordered;
         public override string asyncInitFamily => "103_GENERAL_BEHAVIOURS";
 
         private void Start()
@@ -126,13 +127,13 @@ namespace ZALRAZO.Unity.XR
             }
         }
 
-        public override void ReplayUpdateRecording()
+        public override void ReplayUpdate()
         {
             // Keeps facing the user during recording; replay uses the recorded rotation instead.
             LookAtUser();
         }
 
-        public override void ReplayUpdateReplaying()
+        public void ReplayUpdateReplaying()
         {
             // Nothing is applied until a frame has been loaded.
             if (data.lastFrameLoaded)
@@ -148,7 +149,7 @@ namespace ZALRAZO.Unity.XR
             }
         }
 
-        public override void SaveData(long tick, long subtick)
+        public void SaveData(long tick, long subtick)
         {
             FrameData frameData = new FrameData()
             {
@@ -161,7 +162,7 @@ namespace ZALRAZO.Unity.XR
             data.SaveFrame(tick, subtick, frameData);
         }
 
-        public override void LoadData(long tick, long subtick, float ratio)
+        public void LoadData(long tick, long subtick, float ratio)
         {
             data.LoadFrame(tick, subtick, ratio);
         }
@@ -170,7 +171,7 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// A value of another type assigned here leaves data null.
         /// </summary>
-        public override IReplayData replayData { get { return data; } set { data = value as ReplayData<FrameData>; } }
+        public IReplayData replayData { get { return data; } set { data = value as ReplayData<FrameData>; } }
 
         /// <summary>
         /// Logging calls compile away unless DEBUG_CLICKDELAY is defined.
@@ -193,8 +194,8 @@ namespace ZALRAZO.Unity.XR
             logger.Error(format, paramList);
         }
 
-        private static ZALRAZO.Utils.Log.ILogger _logger;
-        public static ZALRAZO.Utils.Log.ILogger logger
+        private static ZALRAZO.Core.Utils.Log.ILogger _logger;
+        public static ZALRAZO.Core.Utils.Log.ILogger logger
         {
             get
             {

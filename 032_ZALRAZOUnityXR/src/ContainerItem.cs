@@ -2,10 +2,13 @@ using System.Diagnostics;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using System.Collections;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
 using ZALRAZO.Unity;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -25,7 +28,7 @@ namespace ZALRAZO.Unity.XR
         protected bool _autoCreateTooltip = true;
 
         /* Container associated to this item */
-        [ZALRAZO.Unity.Validator.Optional]
+        [ZALRAZO.Core.Unity.Validator.Optional]
         [Tooltip("Container associated to this item.")]
         public Container container;
 
@@ -133,7 +136,7 @@ namespace ZALRAZO.Unity.XR
             }
 
             // Create tooltip if none is assigned
-            if (Resources.pool && _autoCreateTooltip)
+            if (_autoCreateTooltip)
             {
                 GameObject prototype = Pool<GameObject>.Get("Tooltip", typeof(PrefabPool));
                 if (prototype)
@@ -179,7 +182,7 @@ namespace ZALRAZO.Unity.XR
             // parameter defaults to null.
             if (!userDevice.activeUser.IsDestroyed())
             {
-                changeState |= ValidateInteraction(PointerEvent.Enter, this, typeof(ITargetDefault), userDevice);
+                changeState |= Target.ValidateInteraction(PointerEvent.Enter, this, typeof(ITargetDefault), userDevice);
                 if (changeState)
                 {
                     // Show the tooltip if it exists.
@@ -189,7 +192,7 @@ namespace ZALRAZO.Unity.XR
                         // After trimming, the tooltip is shown only for text longer than one
                         // character, so an empty or single-character message stays hidden.
                         if (tooltip.text.Length > 1)
-                            tooltip.Show(true);
+                            tooltip.Show(transform.position, transform);
                     }
                 }
 
@@ -202,13 +205,13 @@ namespace ZALRAZO.Unity.XR
         {
             bool changeState = false;
 
-            changeState |= ValidateInteraction(PointerEvent.Exit, this, typeof(ITargetDefault), userDevice);
+            changeState |= Target.ValidateInteraction(PointerEvent.Exit, this, typeof(ITargetDefault), userDevice);
             if (changeState) 
             {
                 // Hide the tooltip if it exists.
                 if (tooltip != null)
                 {
-                    tooltip.Hide(true);
+                    tooltip.Hide();
                 }
             }
 
@@ -216,9 +219,9 @@ namespace ZALRAZO.Unity.XR
         }
         #endregion
 
-        public override void OnInteract(IUserDevice userDevice)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
-            ValidateDevice(this, typeof(ITargetDefault), userDevice);
+            return Target.ValidateDevice(this, typeof(ITargetDefault), userDevice);
         }
 
         #region Debug Logger
@@ -230,7 +233,7 @@ namespace ZALRAZO.Unity.XR
                 // available, and returns null until then.
                 if (_logger == null)
                 {
-                    ILogging loggingImpl = ZALRAZO.Utils.Implementator.Get<ILogging>();
+                    ILogging loggingImpl = ZALRAZO.Core.Utils.Implementator.Get<ILogging>();
                     if (loggingImpl != null)
                     {
                         _logger = loggingImpl.Get("UnityLogger", "CONTAINER_ITEM");

@@ -35,6 +35,8 @@ namespace ZALRAZO.Unity.XR
         {
             get { return _floorType; }
         }
+
+        public bool active { get { return enabled; } set { enabled = value; } }
         #endregion
 
         #region Methods

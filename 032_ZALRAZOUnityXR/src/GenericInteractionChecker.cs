@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -38,7 +39,7 @@ namespace ZALRAZO.Unity.XR
                     if (!_target.IsDestroyed() && _target.OnPointer(PointerEvent.Enter, _linkedDevice))
                     {
                         _linkedDevice.activeTargets.Add(_target);
-                        NotifyManager.highlight.On(_target.gameObject, Highlight.Color.WHITE);
+                        NotifyManager.highlight.On(_target.gameObject, Highlight.Color.White);
                     }
                 }
                 else if (!_target.IsDestroyed())

@@ -2,6 +2,7 @@ using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using DG.Tweening;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -131,16 +132,16 @@ namespace ZALRAZO.Unity.XR
         public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
         {
             bool changeState = false;
-            changeState |= ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
+            changeState |= Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
             return changeState;
         }
 
-        public override void OnInteract(IUserDevice userDevice)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
-            if (ValidateDevice(this, typeof(ITargetDefault), userDevice))
+            if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
                 // Only a trigger press in this frame toggles the state.
-                if (userDevice.input.buttonDown.Contains(ButtonID.Trigger))
+                if (userDevice.input.IsButtonDown(ButtonID.Action))
                 {
                     if (lockable.locked)
                     {
@@ -150,8 +151,10 @@ namespace ZALRAZO.Unity.XR
                     {
                         this.Lock(false);
                     }
+                    return true;
                 }
             }
+            return false;
         }
         #endregion
 

@@ -5,9 +5,11 @@ using DG.Tweening;
 using DG.Tweening.CustomPlugins;
 using UnityEngine;
 using UnityEngine.Events;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils.Log;
 using ZALRAZO.Unity;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -159,7 +161,7 @@ namespace ZALRAZO.Unity.XR
         {
             // In play mode the running tween is killed before a new one starts so two sequences
             // never drive the pivot together.
-            if (ZALRAZO.Unity.PlayMode.application.isPlaying)
+            if (ZALRAZO.Core.Unity.PlayMode.application.isPlaying)
             {
                 Kill();
                 UnlockSequence();
@@ -181,7 +183,7 @@ namespace ZALRAZO.Unity.XR
 
         public void ManualLock()
         {
-            if (ZALRAZO.Unity.PlayMode.application.isPlaying)
+            if (ZALRAZO.Core.Unity.PlayMode.application.isPlaying)
             {
                 Kill();
                 LockSequence();
@@ -360,14 +362,14 @@ namespace ZALRAZO.Unity.XR
                                 if (unlockingClip && state == State.Locked)
                                 {
                                     AudioManager.instance.PlayOneShot(
-                                        this.unlockingClip, this.transform.position, groupId:AudioManager.AudioGroup.NotLoop);
+                                        this.unlockingClip, this.transform.position, audioGroup:AudioManager.AudioGroup.SFX);
                                 }
                                 break;
                             case State.Unlocked:
                                 if (unlockedClip)
                                 {
                                     AudioManager.instance.PlayOneShot(
-                                        this.unlockedClip, this.transform.position, groupId:AudioManager.AudioGroup.NotLoop);
+                                        this.unlockedClip, this.transform.position, audioGroup:AudioManager.AudioGroup.SFX);
                                 }
                                 break;
                             case State.Locking:
@@ -376,14 +378,14 @@ namespace ZALRAZO.Unity.XR
                                 if (lockingClip && state == State.Unlocked)
                                 {
                                      AudioManager.instance.PlayOneShot(
-                                        this.lockingClip, this.transform.position, groupId:AudioManager.AudioGroup.NotLoop);
+                                        this.lockingClip, this.transform.position, audioGroup:AudioManager.AudioGroup.SFX);
                                 }
                                 break;
                             case State.Locked:
                                 if (lockedClip)
                                 {
                                      AudioManager.instance.PlayOneShot(
-                                        this.lockedClip, this.transform.position, groupId:AudioManager.AudioGroup.NotLoop);
+                                        this.lockedClip, this.transform.position, audioGroup:AudioManager.AudioGroup.SFX);
                                 }
                                 break;
                             default:
@@ -522,7 +524,7 @@ namespace ZALRAZO.Unity.XR
                 case PointerEvent.Enter:
                     result = OnPointerEnter(userDevice);
                     break;
-                case PointerEvent.Update:
+                case PointerEvent.Stay:
                     result = true; // Do nothing
                     break;
                 case PointerEvent.Exit:
@@ -561,11 +563,11 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// Interaction with the button.
         /// </summary>
-        public override void OnInteract(IUserDevice userDevice)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
             // Acts only on the frame Select is pressed, and only for a device allowed to act on an
             // ITargetKey.
-            if (Target.ValidateDevice(this, typeof(ITargetKey), userDevice) && userDevice.input.buttonDown.Contains(ButtonID.Select))
+            if (Target.ValidateDevice(this, typeof(ITargetKey), userDevice) && userDevice.input.IsButtonDown(ButtonID.Action))
             {
                 //If userDevice is not a key, handDevice will be null, and Mountable will not work
                 DeviceKey handDevice = userDevice as DeviceKey;
@@ -587,14 +589,16 @@ namespace ZALRAZO.Unity.XR
                         _mountable.PlaceOnMountpoint(keyMountpoint);
                     }
                 }
+                return true;
             }
+            return false;
         }
 
         #endregion
 
         #region Logs
-        static ZALRAZO.Utils.Log.ILogger _logger = null;
-		public static ZALRAZO.Utils.Log.ILogger logger
+        static ZALRAZO.Core.Utils.Log.ILogger _logger = null;
+		public static ZALRAZO.Core.Utils.Log.ILogger logger
 		{
 			get
 			{
@@ -602,7 +606,7 @@ namespace ZALRAZO.Unity.XR
                 {
 					// The logger is created once on first use; if no ILogging implementation
 					// exists it stays null and is looked up again next time.
-					var logging = ZALRAZO.Utils.Implementator.Get<Utils.Log.ILogging>();
+					var logging = ZALRAZO.Core.Utils.Implementator.Get<ZALRAZO.Core.Utils.Log.ILogging>();
                     if (logging != null)
                     {
 						_logger = logging.Get("UnityLogger", "MOVER");

@@ -1,14 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -132,10 +133,10 @@ namespace ZALRAZO.Unity.XR
 						// only from Opened.
 						switch (value)
 						{
-						case State.Opening: if (openingClip && state == State.Closed) AudioManager.instance.PlayOneShot(openingClip                        , transform, AudioManager.AudioGroup.SpatialOnly); break;
-						case State.Opened : if (openedClip)                           AudioManager.instance.PlayOneShot(openedClip                         , transform, AudioManager.AudioGroup.SpatialOnly); break;
-						case State.Closing: if (closingClip && state == State.Opened) AudioManager.instance.PlayOneShot(closingClip                        , transform, AudioManager.AudioGroup.SpatialOnly); break;
-						case State.Closed : if (closedClip)                           AudioManager.instance.PlayOneShot(closedClip                         , transform, AudioManager.AudioGroup.SpatialOnly); break;
+						case State.Opening: if (openingClip && state == State.Closed) AudioManager.instance.PlayOneShot(openingClip                        , transform, AudioManager.AudioGroup.SFX); break;
+						case State.Opened : if (openedClip)                           AudioManager.instance.PlayOneShot(openedClip                         , transform, AudioManager.AudioGroup.SFX); break;
+						case State.Closing: if (closingClip && state == State.Opened) AudioManager.instance.PlayOneShot(closingClip                        , transform, AudioManager.AudioGroup.SFX); break;
+						case State.Closed : if (closedClip)                           AudioManager.instance.PlayOneShot(closedClip                         , transform, AudioManager.AudioGroup.SFX); break;
 	
 						    default: break;
 						}
@@ -190,7 +191,7 @@ namespace ZALRAZO.Unity.XR
 		
 		protected MoverBase() {}
 
-		public override ReplayManager.OrderingLevel orderingLevel => ReplayManager.OrderingLevel.General;
+		public override OrderingLevel orderingLevel => OrderingLevel.Unordered1;
 		public override string                      asyncInitFamily => "103_GENERAL_BEHAVIOURS";
 
 		public override IEnumerator AsyncInit()
@@ -208,7 +209,8 @@ namespace ZALRAZO.Unity.XR
 		public abstract void ManualClose();
 		public abstract void SetAsOpen();
 		public abstract void SetAsClosed();
-		public abstract void OnInteract(IUserDevice userDevice);
+		public abstract bool OnInteract(IUserDevice userDevice);
+		public void SetColliderActive(bool active, bool includeChildren = false) { foreach (var c in includeChildren ? GetComponentsInChildren<Collider>() : GetComponents<Collider>()) c.enabled = active; }
 
 		/// <summary>
 		/// Returns null when no constraint added an appended move, so callers can tell whether
@@ -316,7 +318,7 @@ namespace ZALRAZO.Unity.XR
 			if (!locked)
 			{
 				if (lockedClip && AudioManager.instance)
-					AudioManager.instance.PlayOneShot(lockedClip, transform, AudioManager.AudioGroup.SpatialOnly);
+					AudioManager.instance.PlayOneShot(lockedClip, transform, AudioManager.AudioGroup.SFX);
 				locked = true;
             }
 		}
@@ -326,7 +328,7 @@ namespace ZALRAZO.Unity.XR
 			if (locked)
 			{
 				if (unlockedClip && AudioManager.instance)
-					AudioManager.instance.PlayOneShot(unlockedClip, transform, AudioManager.AudioGroup.SpatialOnly);
+					AudioManager.instance.PlayOneShot(unlockedClip, transform, AudioManager.AudioGroup.SFX);
 				locked = false;
             }
 		}

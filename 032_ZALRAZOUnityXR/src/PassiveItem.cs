@@ -1,5 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -31,7 +32,7 @@ namespace ZALRAZO.Unity.XR
 			{
 				if (lookAtUser == true)
 				{
-					transform.LookAt(activeUser.head.transform.position);
+					transform.LookAt(((IHuman)activeUser).head.transform.position);
 				}
 				else if (applyCustomRotation == true)
 				{
@@ -100,22 +101,24 @@ namespace ZALRAZO.Unity.XR
 			return hit;
 		}
 		
-		public override void OnInteract(IUserDevice userDevice)
+		protected override bool DoInteract(IUserDevice userDevice)
 		{
 			if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
 			{
-				if (userDevice.input.buttonDown.Contains(ButtonID.PrimaryAction))
+				if (userDevice.input.IsButtonDown(ButtonID.Action))
 				{
 					// Stops running tweens on this transform so they do not fight the grab.
 					transform.gameObject.transform.DOKill();
 					Grab(userDevice.side, userDevice.activeUser);
 				}
 				
-				if (userDevice.input.buttonDown.Contains(ButtonID.GrabAction))
+				if (userDevice.input.IsButtonDown(ButtonID.Release))
 				{
 					NotifyManager.instance.activeUser.Release(gameObject);
 				}
+				return true;
 			}
+			return false;
 		}
 	}
 }

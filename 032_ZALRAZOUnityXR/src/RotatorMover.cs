@@ -1,12 +1,13 @@
 using System.Collections;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Asyncs;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Utils.Log;
 using DG.Tweening;
 using DG.Tweening.CustomPlugins;
 using UnityEngine;
+using Plane = ZALRAZO.Unity.Utils.Plane;
 
 namespace ZALRAZO.Unity.XR {
     [AddComponentMenu("ZALRAZO/Target/Rotator (Mover) [ITargetDefault]")]
@@ -367,18 +368,18 @@ namespace ZALRAZO.Unity.XR {
             closedRotation = GetPivotRotation().eulerAngles;
         }
 
-        public override void OnInteract(IUserDevice userDevice) {
+        public override bool OnInteract(IUserDevice userDevice) {
             #region Validate inputs
             bool validate = false;
             if (_allowAllDevices) {
-                validate |= this.ValidateDevice(typeof(ITargetInteractive), userDevice);
+                validate |= Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice);
             }
-            validate |= this.ValidateDevice(typeof(ITargetDefault), userDevice);
+            validate |= Target.ValidateDevice(this, typeof(ITargetDefault), userDevice);
             #endregion
 
             if (validate) {
                 #region Trigger button down logic
-                if (userDevice.input.buttonDown.Contains(ButtonID.Trigger)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
                     if (userDevice.targetGrabbed && _useGrabHandMovement) {
                         #region Trigger button down move logic
                         userDevice.targetLocked = true;
@@ -438,7 +439,7 @@ namespace ZALRAZO.Unity.XR {
                 #endregion
 
                 #region Trigger button up logic
-                if (userDevice.input.buttonUp.Contains(ButtonID.Trigger)) {
+                if (userDevice.input.IsButtonUp(ButtonID.Action)) {
                     if (userDevice.targetLocked && _useGrabHandMovement) {
                         userDevice.targetLocked = false;
                         if (snapAngle > 0)
@@ -454,6 +455,7 @@ namespace ZALRAZO.Unity.XR {
                 }
                 #endregion
             }
+            return validate;
         }
 
         public override JSONNode SaveToJSON() {

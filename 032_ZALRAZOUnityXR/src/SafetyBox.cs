@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.Utils.Log;
-using ZALRAZO.XR.Core.Interfaces.Events;
-using ZALRAZO.XR.Core.Types;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Utils.Log;
 using DG.Tweening;
 using UnityEngine;
 
@@ -133,21 +131,22 @@ namespace ZALRAZO.Unity.XR {
                 Target.ValidateInteraction(pointer, this, typeof(ITargetInteractive), userDevice);
         }
 
-        public override void OnInteract(IUserDevice userDevice) {
-            if (this.ValidateDevice(typeof(ITargetDefault), userDevice)) {
-                if (userDevice.input.buttonDown.Contains(ButtonID.Trigger)) {
+        protected override bool DoInteract(IUserDevice userDevice) {
+            if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
 
                 }
             }
-            if (this.ValidateDevice(typeof(ITargetInteractive), userDevice)) {
-                if (userDevice.input.buttonDown.Contains(ButtonID.Trigger)) {
+            if (Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
 
                 }
             }
+            return false;
         }
 
-        private static ZALRAZO.Utils.Log.ILogger _logger;
-        public static ZALRAZO.Utils.Log.ILogger logger {
+        private static ZALRAZO.Core.Utils.Log.ILogger _logger;
+        public static ZALRAZO.Core.Utils.Log.ILogger logger {
             get {
                 if (_logger == null) {
                     var logging = Implementator.Get<ILogging>();

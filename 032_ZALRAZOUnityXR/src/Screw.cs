@@ -1,7 +1,6 @@
 using UnityEngine;
 using ZALRAZO.Unity;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.XR.Core.Interfaces.Events;
+using ZALRAZO.Core.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR {
     [AddComponentMenu("ZALRAZO/Target/Screw [ITargetScrewdriver]")]
@@ -17,11 +16,11 @@ namespace ZALRAZO.Unity.XR {
         public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice) {
             var right = false;
 
-            return right |= this.ValidateDevice(typeof(ITargetScrewdriver), userDevice);
+            return right |= Target.ValidateDevice(this, typeof(ITargetScrewdriver), userDevice);
         }
 
-        public override void OnInteract(IUserDevice userDevice) {
-            
+        protected override bool DoInteract(IUserDevice userDevice) {
+            return false;
         }
     }
 }

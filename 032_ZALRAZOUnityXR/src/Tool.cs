@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.Events;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -137,7 +138,7 @@ namespace ZALRAZO.Unity.XR
 
 			if (inventoryData != null)
 			{
-				if (inventoryData.storeBehaviour == UserInventory.StoreBehaviour.Persistent)
+				if (inventoryData.storeBehaviour == UserInventory.StoreBehaviour.autoWhenInit)
 				{
 					// Persistent items are added to the active user's inventory as soon as they
 					// are created.
@@ -303,7 +304,7 @@ namespace ZALRAZO.Unity.XR
 			}
 			else
 			{
-				UnityEngine.Debug.LogWarningFormat("{0} Equip ignored because user did not accept it", PlayMode.ReplayManager.prefix);
+				UnityEngine.Debug.LogWarningFormat("{0} Equip ignored because user did not accept it", ReplayManager.prefix);
 			}
 			return result;
 		}
@@ -384,7 +385,7 @@ namespace ZALRAZO.Unity.XR
 			}
 			else
 			{
-				UnityEngine.Debug.LogWarningFormat("{0} Take off ignored because user did not accept it", PlayMode.ReplayManager.prefix);
+				UnityEngine.Debug.LogWarningFormat("{0} Take off ignored because user did not accept it", ReplayManager.prefix);
 			}
 			return result;
 		}
@@ -453,15 +454,15 @@ namespace ZALRAZO.Unity.XR
 
 		//! Executes when a user device interracts with the tool.
 		/*! \param userDevice The device interacting with the item.*/
-		public override void OnInteract(IUserDevice userDevice)
+		protected override bool DoInteract(IUserDevice userDevice)
 		{
-			base.OnInteract(userDevice);
+			base.DoInteract(userDevice);
 			if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
 			{
 				switch (state)
 				{
 					case State.Settled:
-						if (userDevice.input.buttonDown.Contains(ButtonID.A))
+						if (userDevice.input.IsButtonDown(ButtonID.A))
 						{
 							if (bypassContainer)
 							{
@@ -478,7 +479,7 @@ namespace ZALRAZO.Unity.XR
 						break;
 
 					case State.Stored:
-						if (userDevice.input.buttonDown.Contains(ButtonID.A))
+						if (userDevice.input.IsButtonDown(ButtonID.A))
 						{
 							switch (type)
 							{
@@ -500,14 +501,14 @@ namespace ZALRAZO.Unity.XR
 									break;
 							}
 						}
-						else if (userDevice.input.buttonDown.Contains(ButtonID.B))
+						else if (userDevice.input.IsButtonDown(ButtonID.B))
 						{
 							Settle();
 						}
 						break;
 
 					case State.Dropped:
-						if (userDevice.input.buttonDown.Contains(ButtonID.A))
+						if (userDevice.input.IsButtonDown(ButtonID.A))
 						{
 							if (bypassContainer)
 							{
@@ -518,27 +519,29 @@ namespace ZALRAZO.Unity.XR
 								Settle();
 							}
 						}
-						else if (userDevice.input.buttonDown.Contains(ButtonID.B))
+						else if (userDevice.input.IsButtonDown(ButtonID.B))
 						{
 							Settle();
 						}
 						break;
 
 					case State.Handled:
-						if (userDevice.input.buttonDown.Contains(ButtonID.B))
+						if (userDevice.input.IsButtonDown(ButtonID.B))
 						{
 							Release();
 						}
 						break;
 
 					case State.Equipped:
-						if (userDevice.input.buttonDown.Contains(ButtonID.A))
+						if (userDevice.input.IsButtonDown(ButtonID.A))
 						{
 							Takeoff(userDevice.side, userDevice.activeUser);
 						}
 						break;
 				}
+				return true;
 			}
+			return false;
 		}
 
 		//! Pointer to the current running sequence.
@@ -560,15 +563,15 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		//! Logger of the Tool.
-		static Log.ILogger _logger;
+		static Core.Utils.Log.ILogger _logger;
 		//! Get logger for Tool behaviour.
-		public static Log.ILogger logger
+		public static Core.Utils.Log.ILogger logger
 		{
 			get
 			{
 				if (_logger == null)
 				{
-					var logging = Utils.Implementator.Get<Log.ILogging>();
+					var logging = Core.Utils.Implementator.Get<Core.Utils.Log.ILogging>();
 					if (logging != null)
 					{
 						_logger = logging.Get("UnityLogger", "TOOL");

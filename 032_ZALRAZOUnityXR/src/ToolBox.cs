@@ -65,7 +65,7 @@ namespace ZALRAZO.Unity.XR
 		{
 			get
 			{
-				Highlight.Color color = C.None;
+				Highlight.Color color = C.Clear;
 				switch (state)
 				{
 					case State.Open:
@@ -86,7 +86,7 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		//! Logger of the Tooltion. 
-		static Log.ILogger _logger;
+		static Core.Utils.Log.ILogger _logger;
 		//! Unity asynchronous startup.
 		public override IEnumerator AsyncInit()
 		{
@@ -359,13 +359,13 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		//! Get the logger for the toolbox.
-		public static Log.ILogger logger
+		public static Core.Utils.Log.ILogger logger
         {
             get
             {
                 if(_logger == null)
                 {
-                    var logging = Utils.Implementator.Get<Log.ILogging>();
+                    var logging = Core.Utils.Implementator.Get<Core.Utils.Log.ILogging>();
                     if (logging != null)
                     {
                         _logger = logging.Get("UnityLogger", "TOOLBOX");
@@ -395,11 +395,11 @@ namespace ZALRAZO.Unity.XR
 
 		//! Process interractions.
 		/*! \param userDevice The device used.*/
-		public override void OnInteract(IUserDevice userDevice)
+		protected override bool DoInteract(IUserDevice userDevice)
 		{
 			if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
 			{
-				if (userDevice.input.buttonDown.Contains(ButtonID.A))
+				if (userDevice.input.IsButtonDown(ButtonID.A))
 				{
 					if (state == State.Closing || state == State.Closed)
 					{
@@ -416,7 +416,7 @@ namespace ZALRAZO.Unity.XR
 			}
 			if (Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice))
 			{
-				if (userDevice.input.buttonDown.Contains(ButtonID.A))
+				if (userDevice.input.IsButtonDown(ButtonID.A))
 				{
 					var heldObject = userDevice.activeUser.GetDevice(userDevice.side);
 					//if the hand holds an object, release it
@@ -426,6 +426,7 @@ namespace ZALRAZO.Unity.XR
 					}
 				}
 			}
+			return true;
 		}
 	}
 }

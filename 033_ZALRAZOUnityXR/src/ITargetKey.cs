@@ -1,5 +1,6 @@
 using ZALRAZO.Unity.XR.Mountpoint;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {

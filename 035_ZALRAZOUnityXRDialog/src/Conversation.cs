@@ -1,5 +1,5 @@
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR.Dialog.UI;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,14 +1,16 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRAZO.Utils.Log;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Core.Utils.JSON;
 using DG.Tweening;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
 using ZALRAZO.Unity.XR.Dialog.UI;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR.Dialog
 {
@@ -440,7 +442,7 @@ namespace ZALRAZO.Unity.XR.Dialog
 
                     // The clip plays at the anchor on the Radio group; its AudioSource is kept so
                     // RepeatAudioClip can play it again.
-                    _currentAudio = AudioManager.instance.PlayOneShot(activeConversation.dialogAudioClip, anchor.transform, AudioManager.AudioGroup.Radio);
+                    _currentAudio = AudioManager.instance.PlayOneShot(activeConversation.dialogAudioClip, anchor.transform, AudioManager.AudioGroup.Voices);
                 }
 
                 try
@@ -721,7 +723,7 @@ namespace ZALRAZO.Unity.XR.Dialog
 
             string dialogDataReplayID = node["dialogDataReplayID"];
             
-            var dialogDataObject = ReplayManager.instance.GetReplayObject(dialogDataReplayID);           
+            var dialogDataObject = ReplayManager.instance.GetReplayComponent(dialogDataReplayID)?.gameObject;           
             if (dialogDataObject != null) {
                 var dialogData = dialogDataObject.GetComponent<DialogData>();
                 data = dialogData;
@@ -767,13 +769,13 @@ namespace ZALRAZO.Unity.XR.Dialog
             return node;
         }
 
-        public static ZALRAZO.Utils.Log.ILogger logger
+        public static ZALRAZO.Core.Utils.Log.ILogger logger
         {
             get
             {
                 if (_logger == null)
                 {
-                    var logging = ZALRAZO.Utils.Implementator.Get<ZALRAZO.Utils.Log.ILogging>();
+                    var logging = ZALRAZO.Core.Utils.Implementator.Get<ZALRAZO.Core.Utils.Log.ILogging>();
                     // Stays null when no ILogging is registered, in which case Log throws.
                     if (logging != null) _logger = logging.Get("UnityLogger", "UI_DIALOG");
                 }
@@ -782,7 +784,7 @@ namespace ZALRAZO.Unity.XR.Dialog
             }
         }
 
-        static ZALRAZO.Utils.Log.ILogger _logger;
+        static ZALRAZO.Core.Utils.Log.ILogger _logger;
 
         //Display a Message for debugging purpose
         [System.Diagnostics.Conditional("DEBUG_UI_DIALOG")]

@@ -1,5 +1,5 @@
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils.JSON;
 using System;
 using UnityEngine;
 using System.IO;

@@ -1,9 +1,10 @@
+using ZALRAZO.Core.Unity.Interfaces;
 namespace ZALRAZO.Unity.XR
 {
 	/// <summary>
 	/// Animation applied to a user's hand and undone with Revert.
 	/// </summary>
-	public interface IUserAnimation : ZALRAZO.Unity.IGameObject
+	public interface IUserAnimation : ZALRAZO.Core.Unity.Interfaces.IGameObject
 	{
 		void Play(Side side, IUser user);
 

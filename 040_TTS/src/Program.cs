@@ -146,7 +146,7 @@ namespace TTS
                                                 // The new message goes to the back of the pool and
                                                 // the oldest pooled one is spoken instead, so
                                                 // messages are played in arrival order.
-                                                missedCalls.Enqueue(message);
+                                                if (!missedCalls.Contains(message)) missedCalls.Enqueue(message);
                                                 message = missedCalls.Dequeue();
                                             }
 
@@ -159,7 +159,7 @@ namespace TTS
                                             // is therefore ignored.
                                             lastMessage = message;
                                         }
-                                        else 
+                                        else if (!missedCalls.Contains(message))
                                         {
                                             Console.WriteLine("A prompt is already running, pooling the message : {0}", message);
                                             missedCalls.Enqueue(message);

@@ -11,6 +11,8 @@ namespace DG.Tweening {
 	public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo, InCirc, OutCirc, InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce, Flash, InFlash, OutFlash, InOutFlash, INTERNAL_Zero, INTERNAL_Custom }
 	public enum LoopType { Restart, Yoyo, Incremental }
 	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+	public enum PathType { Linear, CatmullRom, CubicBezier }
+	public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
 	public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
 	public enum UpdateType { Normal, Late, Fixed, Manual }
 
@@ -34,7 +36,7 @@ namespace DG.Tweening {
 				if (!t.active || !t.playing || t.isSequenced) continue;
 				try {
 					if (t.target is UnityEngine.Object o && o == null) { t.DoKill(); continue; }
-					float d = t.isIndependentUpdate ? unscaledDeltaTime : deltaTime;
+					float d = (t.isIndependentUpdate ? unscaledDeltaTime : deltaTime) * t.timeScale;
 					if (t.delayElapsed < t.delay) { t.delayElapsed += d; if (t.delayElapsed < t.delay) continue; d = t.delayElapsed - t.delay; }
 					t.position += d;
 					t.Render(t.position, true);
@@ -66,12 +68,21 @@ namespace DG.Tweening {
 		internal static TweenerCore<Vector3, Vector3, VectorOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration, Func<Vector3, Vector3, float, Vector3> lerp) =>
 			Make<Vector3, VectorOptions>(getter, setter, endValue, duration, lerp);
 
+		public static TweenerCore<Quaternion, Quaternion, NoOptions> To(DG.Tweening.CustomPlugins.PureQuaternionPlugin plugin, DOGetter<Quaternion> getter, DOSetter<Quaternion> setter, Quaternion endValue, float duration) =>
+			Make<Quaternion, NoOptions>(getter, setter, endValue, duration, Quaternion.Slerp);
 		public static Sequence Sequence() => Add(new Sequence());
 
 		public static int Kill(object targetOrId, bool complete = false) {
 			int n = 0;
 			foreach (Tween t in s_Tweens.ToArray())
 				if (t.active && !t.isSequenced && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) { t.Kill(complete); n++; }
+			return n;
+		}
+
+		public static int KillAll(bool complete = false) {
+			int n = 0;
+			foreach (Tween t in s_Tweens.ToArray())
+				if (t.active && !t.isSequenced) { t.Kill(complete); n++; }
 			return n;
 		}
 
@@ -102,7 +113,12 @@ namespace DG.Tweening.Core {
 
 namespace DG.Tweening.Plugins.Options {
 	public struct FloatOptions { public bool snapping; }
+	public struct NoOptions { }
 	public struct VectorOptions { public bool snapping; }
 	public struct ColorOptions { public bool alphaOnly; }
 	public struct StringOptions { public bool richTextEnabled; public ScrambleMode scrambleMode; public string scrambleChars; }
+}
+
+namespace DG.Tweening.CustomPlugins {
+	public class PureQuaternionPlugin { static PureQuaternionPlugin _plug; public static PureQuaternionPlugin Plug() => _plug ?? (_plug = new PureQuaternionPlugin()); }
 }

@@ -54,6 +54,20 @@ namespace DG.Tweening {
 			DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration).On(target);
 		public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
 			DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration).On(target);
+		public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
+			DOTween.To(() => target.position, x => target.position = x, endValue, duration).On(target);
+		public static TweenerCore<Vector3, Vector3, VectorOptions> DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+			DOTween.To(() => target.eulerAngles, x => target.eulerAngles = x, endValue, duration,
+				(a, b, x) => a + (mode == RotateMode.FastBeyond360 ? b - a : Wrap(b - a)) * x).On(target);
+		public static TweenerCore<Vector3, Vector3, VectorOptions> DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10) =>
+			DOTween.To(() => target.position, x => target.position = x, path[path.Length - 1], duration, (a, b, x) => PathPoint(a, path, x)).On(target);
+		public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10) =>
+			DOTween.To(() => target.localPosition, x => target.localPosition = x, path[path.Length - 1], duration, (a, b, x) => PathPoint(a, path, x)).On(target);
+		static Vector3 PathPoint(Vector3 start, Vector3[] path, float x) {
+			// Piecewise linear through the waypoints, equal time per segment.
+			float f = Mathf.Clamp01(x) * path.Length; int i = Mathf.Min((int)f, path.Length - 1);
+			return Vector3.Lerp(i == 0 ? start : path[i - 1], path[i], f - i);
+		}
 		public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
 			DOTween.To(() => target.localEulerAngles, x => target.localEulerAngles = x, endValue, duration,
 				(a, b, x) => a + (mode == RotateMode.FastBeyond360 ? b - a : Wrap(b - a)) * x).On(target);
@@ -79,6 +93,10 @@ namespace DG.Tweening {
 			DOTween.To(() => target.color.a, a => { Color c = target.color; c.a = a; target.color = c; }, endValue, duration).On(target);
 		public static TweenerCore<float, float, FloatOptions> DOFade(this CanvasGroup target, float endValue, float duration) =>
 			DOTween.To(() => target.alpha, a => target.alpha = a, endValue, duration).On(target);
+		public static TweenerCore<float, float, FloatOptions> DOFade(this Material target, float endValue, float duration) =>
+			DOTween.To(() => target.color.a, x => { var c = target.color; c.a = x; target.color = c; }, endValue, duration).On(target);
+		public static TweenerCore<float, float, FloatOptions> DOTimeScale(this Tween target, float endValue, float duration) =>
+			DOTween.To(() => target.timeScale, x => target.timeScale = x, endValue, duration).SetTarget(target);
 		public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, string property, float duration) =>
 			DOTween.To(() => target.GetColor(property), x => target.SetColor(property, x), endValue, duration).On(target);
 

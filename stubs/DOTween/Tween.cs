@@ -6,6 +6,7 @@ using DG.Tweening.Core;
 namespace DG.Tweening {
 	public abstract class Tween {
 		public object id, target;
+		public float timeScale = 1f;
 		internal TweenCallback onStart, onUpdate, onComplete, onKill;
 		internal float duration, delay, position, delayElapsed;
 		internal int loops = 1;
@@ -48,6 +49,7 @@ namespace DG.Tweening {
 		internal Sequence() { ease = Ease.Linear; }
 
 		public Sequence Append(Tween t) => Insert(duration, t);
+		public Sequence AppendInterval(float interval) { duration += interval; return this; }
 		public Sequence Join(Tween t) => Insert(_lastAt, t);
 		public Sequence Insert(float atPosition, Tween t) {
 			t.isSequenced = true;

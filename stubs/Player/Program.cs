@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: runs the [RuntimeInitializeOnLoadMethod] methods, builds the start scene, runs frames until Application.Quit or a limit.
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -11,7 +12,24 @@ static class Program
 	// The scenes in build order: name -> builder of its root objects (PlayerLoop.CreateSceneObject(typeof(...))). Scene 0 starts.
 	static readonly (string name, Action build)[] Scenes =
 	{
+		("Intro", () => PlayerLoop.CreateSceneObject(typeof(ZALRAZO.Unity.Corporate.IntroManager))),
+		("Launcher", BuildLauncher),
 	};
+
+	// The launcher scene: loader, async init manager, messages, input, tooltips, and LauncherRoot's canvas with the parts it looks up.
+	static void BuildLauncher()
+	{
+		foreach (string root in new[] { "ZALRAZO.Core.Unity.AsyncInit.AsyncInitializerManager", "ZALRAZO.Unity.XR.NotifyManager", "UnityEngine.EventSystems.EventSystem", "ZALRAZO.Unity.UI.UIHighlightInformationPopupManager" })
+			if (Find(root) != null) PlayerLoop.CreateSceneObject(Find(root));
+		Component loader = PlayerLoop.CreateSceneObject(Find("ZALRAZO.Unity.XR.SimpleSceneLoader")).GetComponent(Find("ZALRAZO.Unity.XR.SimpleSceneLoader"));
+		loader.GetType().BaseType.BaseType.GetField("isMaster", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, true);
+		GameObject launcher = PlayerLoop.CreateSceneObject(Find("ZALRAZO.Launcher.UI.LauncherRoot"), typeof(RectTransform), typeof(Canvas), Find("ZALRAZO.Unity.XR.UI.UIStretchToParent"));
+		foreach (string[] part in new[] { new[] { "ZALRAZO.Launcher.UI.LauncherHeader" }, new[] { "ZALRAZO.Launcher.UI.LauncherMainUI", "UnityEngine.UI.ManualScrollRect" },
+			new[] { "ZALRAZO.Launcher.LauncherTagsManager" }, new[] { "ZALRAZO.Launcher.UI.LauncherNews" }, new[] { "ZALRAZO.Launcher.UI.LauncherDarkColorMode" }, new[] { "ZALRAZO.Launcher.PartnershipManager" } })
+			PlayerLoop.CreateSceneObject(Find(part[0]), new[] { typeof(RectTransform) }.Concat(part.Skip(1).Select(Find).Where(t => t != null)).ToArray()).transform.SetParent(launcher.transform, false);
+	}
+
+	static Type Find(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
 
 	static int Main(string[] args)
 	{

@@ -28,7 +28,7 @@ namespace ZALRAZO.Launcher.UI
 
         [SerializeField]
         [Required]
-        private PJLink _pjLink = default;
+        private Cave.PJLink _pjLink = default;
 
         public static bool isVisible => instance.visible;
 

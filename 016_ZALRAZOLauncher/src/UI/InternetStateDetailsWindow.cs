@@ -1,7 +1,5 @@
 using ZALRAZO.Core;
-using ZALRAZO.Core.EventSystems;
 using ZALRAZO.Core.Unity;
-using ZALRAZO.Core.Unity.ExtClasses;
 using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Odoo;

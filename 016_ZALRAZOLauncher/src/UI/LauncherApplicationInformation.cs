@@ -11,13 +11,9 @@ using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Odoo;
 using ZALRAZO.Odoo.License;
-using ZALRAZO.OpenXR;
-using ZALRAZO.OpenXR.Wrappers;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.Interfaces;
 using ZALRAZO.Unity.UI;
 using ZALRAZO.Unity.XR;
-using FuzzySharp;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -132,10 +128,10 @@ namespace ZALRAZO.Launcher.UI
 				_contactText.As<ITextMeshProUGUI_Wrapper>().text = string.Format("Pour plus d'informations, contactez {2} :\n\t - Mail : {0}\n\t - Téléphone : {1}", PartnershipManager.GetTextData("contactMail"),  PartnershipManager.GetTextData("contactPhone"), LauncherOptionsSettings.partner);
 			}
 
-			_contentNoLicense.SetActive(licenseState == ApplicationLicenseState.None);
-			_contentLicenseActivation.SetActive(licenseState != ApplicationLicenseState.None);
+			_contentNoLicense.SetActive(licenseState == ApplicationLicenseState.noLicense);
+			_contentLicenseActivation.SetActive(licenseState != ApplicationLicenseState.noLicense);
 			
-			if (licenseState == ApplicationLicenseState.None)
+			if (licenseState == ApplicationLicenseState.noLicense)
 			{
 				mainTitle = "Pas de licence disponible";
 				if (applicationCustomDataEntry.isSoon)
@@ -159,7 +155,7 @@ namespace ZALRAZO.Launcher.UI
 			{
 				headerTitle = string.Empty;
 				
-				if (licenseState == ApplicationLicenseState.Activation)
+				if (licenseState == ApplicationLicenseState.exists)
 				{
 					mainTitle = "Licence non activée";
 					modalTitle = string.Format("L'application <b>{0}</b> n'est pas encore activée sur cet ordinateur. Vous pouvez activer la licence sur cet écran.", _applicationCustomDataEntry.name);
@@ -229,7 +225,7 @@ namespace ZALRAZO.Launcher.UI
 									_cachedLienceKeys[buttonIndex].button.onClick.RemoveAllListeners();
 									_cachedLienceKeys[buttonIndex].button.onClick.AddListener(()=>OnClickActivateSerial(localIndex, localLocalIndex));
 									
-									_cachedLienceKeys[buttonIndex].SetActive(licenseData.serials[c].licenseState != ApplicationLicenseState.Active);
+									_cachedLienceKeys[buttonIndex].SetActive(licenseData.serials[c].licenseState != ApplicationLicenseState.activated);
 									// While the licence file needs online revalidation, rows stay
 									// visible but cannot be clicked.
 									_cachedLienceKeys[buttonIndex].button.interactable = !licenseData.needRevalidation;
@@ -309,7 +305,7 @@ namespace ZALRAZO.Launcher.UI
 									_cachedLienceKeys[buttonIndex].button.onClick.RemoveAllListeners();
 									_cachedLienceKeys[buttonIndex].button.onClick.AddListener(()=>OnClickActivateSerial(localIndex, localLocalIndex));
 									
-									_cachedLienceKeys[buttonIndex].ChangeLicenseState(licenseData.serials[c].licenseState != ApplicationLicenseState.Active);
+									_cachedLienceKeys[buttonIndex].ChangeLicenseState(licenseData.serials[c].licenseState != ApplicationLicenseState.activated);
 									_cachedLienceKeys[buttonIndex].UpdateSerialText(licenseData.serials[c]);
 									_cachedLienceKeys[buttonIndex].partnerID.gameObject.SetActive(!string.IsNullOrEmpty(licenseData.partnerID) && licenseData.partnerID != UserOdooLogin.instance.currentUser.partnerDisplayName);
 									_cachedLienceKeys[buttonIndex].partnerID.text = licenseData.partnerID;
@@ -417,12 +413,12 @@ namespace ZALRAZO.Launcher.UI
 
 						for (int c = 0; c < datas.Length; c++)
 						{
-							LauncherRoot.instance.mainUI.UpdateAppLicense(datas[c].applicationID, _target, ApplicationLicenseState.Active);	
+							LauncherRoot.instance.mainUI.UpdateAppLicense(datas[c].applicationID, _target, ApplicationLicenseState.activated);	
 						}
 					}
 					else
 					{
-						LauncherRoot.instance.mainUI.UpdateAppLicense(_applicationCustomDataEntry.applicationID, _target, ApplicationLicenseState.Active);	
+						LauncherRoot.instance.mainUI.UpdateAppLicense(_applicationCustomDataEntry.applicationID, _target, ApplicationLicenseState.activated);	
 					}
 
 					_downloadButton.interactable = activated && _requestDownload;
@@ -447,7 +443,7 @@ namespace ZALRAZO.Launcher.UI
 						
 						// The error stays hidden when the serial is already active, for example
 						// when activation failed but an earlier one had succeeded.
-						if (licenseData.serials[index].licenseState != ApplicationLicenseState.Active)
+						if (licenseData.serials[index].licenseState != ApplicationLicenseState.activated)
 						{
 							_licenseActivationError.As<ITextMeshProUGUI_Wrapper>().transform.parent.gameObject.SetActive(true);
 							_licenseActivationError.As<ITextMeshProUGUI_Wrapper>().text = string.Format("Impossible d'activer la licence {0} sur ce poste.\r\nLe message d'erreur suivant a été retourné par le serveur \"{1}\".", licenseData.serials[index].serial, licenseData.lastHttpMessage);

@@ -7,15 +7,13 @@ using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Core.Utils;
 using ZALRAZO.Odoo;
-using ZALRAZO.Odoo.Accounting;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.UI;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Manifest;
+using static ZALRAZO.Unity.XR.Manifest;
 using ZALRAZO.Unity.XR.UI;
-using ZALRAZO.Unity.XR.UserBase;
+using static ZALRAZO.Unity.XR.UserBase;
 using ZALRAZO.Launcher.UI.Settings;
-using ZALRAZO.Launcher.Unity;
 using FuzzySharp;
 using System;
 using System.Collections;
@@ -524,11 +522,11 @@ namespace ZALRAZO.Launcher.UI
                 // Results come sorted by fuzzy score against every known tag, and only the first
                 // five fill the slots. With no result at all, the slots keep whatever was shown
                 // before.
-                IEnumerable<Extractor.ExtractedResult<string>> result = Process.ExtractSorted(input, LauncherTagsManager.instance.tags.Select(x => x.tag).ToList());
+                IEnumerable<FuzzySharp.Extractor.ExtractedResult<string>> result = Process.ExtractSorted(input, LauncherTagsManager.instance.tags.Select(x => x.tag).ToList());
                 if (result.Count() > 0)
                 {
                     int c = 0;
-                    foreach (Extractor.ExtractedResult<string> tag in result)
+                    foreach (FuzzySharp.Extractor.ExtractedResult<string> tag in result)
                     {
                         if (c < _searchResults.Count)
                         {

@@ -7,10 +7,7 @@ using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Validator;
-using ZALRAZO.OpenXR;
-using ZALRAZO.OpenXR.Wrappers;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.Interfaces;
 using ZALRAZO.Unity.UI;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.UI;
@@ -195,7 +192,7 @@ namespace ZALRAZO.Launcher.UI
 					{
 						switch (item.resourceType)
 						{
-							case ResourceType.Document: sprite = _documentationSprite; break;
+							case ResourceType.Documentation: sprite = _documentationSprite; break;
 							case ResourceType.Video: sprite = _videoSprite; break;
 						}
 					}
@@ -244,7 +241,7 @@ namespace ZALRAZO.Launcher.UI
 				
 				switch (item.resourceType)
 				{
-					case ResourceType.Document:
+					case ResourceType.Documentation:
 						if (item.latestVersions.TryGetValue(Target.All, out Release release))
 						{
 							Process.Start(release.downloadURL);

@@ -79,7 +79,7 @@ namespace ZALRAZO.Launcher.UI
                 XREnvironment.applicationReference = "e-space ZALRAZO";
 
                 AsyncSceneLoaderBase.masterInstance.GetCanvasParent += () => { return transform.parent; };
-                (AsyncSceneLoaderBase.masterInstance as AsyncSceneLoader).SetupUsersReferences();
+                (AsyncSceneLoaderBase.masterInstance as AsyncSceneLoader).SetupUsersReferences(null, null);
                 AsyncSceneLoaderBase.masterInstance.FinalizeLoadingScreens(null);
 
                 _launcherRootCave.Init(this);
@@ -129,11 +129,11 @@ namespace ZALRAZO.Launcher.UI
 
             if (!Application.isEditor)
             {
-                XREnvironment.loadedSettings.eSpaceZALRAZOInstallFolder = Environment.CurrentDirectory;
+                XREnvironment.loadedSettings.eSpaceZALRAZOInstallFolder = System.Environment.CurrentDirectory;
             }
             else
             {
-                Debug.Log(Environment.CurrentDirectory);
+                Debug.Log(System.Environment.CurrentDirectory);
             }
 
             LauncherSettingsFile.Load();

@@ -30,7 +30,7 @@ namespace ZALRAZO.Launcher.UI
     {
         #region Attributes
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private GameObject _caveScreensPrefab;
 
         /// <summary>

@@ -1,4 +1,3 @@
-using ZALRAZO.Core.Interfaces;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Launcher.Cave.UI;
 using ZALRAZO.Unity;

@@ -138,7 +138,7 @@ namespace ZALRAZO.Launcher.UI
             string[] candidateRoots = new string[]
             {
                 PathEx.CombineAndNormalize(
-                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ZALRAZO"),
+                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "ZALRAZO"),
                 XREnvironment.loadedSettings.zalrazoRootFolder
             };
             foreach (string candidateRoot in candidateRoots)
@@ -213,7 +213,7 @@ namespace ZALRAZO.Launcher.UI
             Network.GetFileTask(
                 new Network.URLData(
                     "https://public-support.vendor.example/launcher-v2/e-space ZALRAZO.exe",
-                    RequestType.Get),
+                    RequestType.GET),
                 cachedFile, DownloadCompleted, DownloadProgress);
         }
 

@@ -1,6 +1,7 @@
 using ZALRAZO.Core;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.UI;
+using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Launcher.Cave.UI;
 using ZALRAZO.Odoo;
 using ZALRAZO.Unity;
@@ -18,28 +19,28 @@ namespace ZALRAZO.Launcher.UI
     {
         #region Attributes
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _options;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _faq;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _contact;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _licenses;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _remoteControl;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _exit;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _caveProjectors;
 
-        [SerializeField, Validator.Required]
+        [SerializeField, Core.Unity.Validator.Required]
         private UIAdvancedButton _caveHomography;
 
         #endregion Attributes

@@ -1,13 +1,12 @@
 using ZALRAZO.Core;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Interfaces;
-using ZALRAZO.Core.Utils.Exception;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.Network;
 using ZALRAZO.Launcher.Download;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Manifest.Data;
+using static ZALRAZO.Unity.XR.Manifest.Data;
 using ZALRAZO.Unity.XR.UI;
 using System;
 using System.Collections;

@@ -1,5 +1,4 @@
 using ZALRAZO.Core;
-using ZALRAZO.Core.EventSystems;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Unity.Interfaces;
@@ -198,7 +197,7 @@ namespace ZALRAZO.Launcher.UI
                     string pythonRemoteVersion = jsonData["python"].value;
                     string videoRemoteVersion = jsonData["video"].value;
 
-                    if (Environment.OSVersion.Version.Major < 10)
+                    if (System.Environment.OSVersion.Version.Major < 10)
                     {
                         pythonRemotePath = "https://tools.example/internal_tools/python_w7.exe";
                         pythonRemoteVersion = jsonData["python_w7"].value;
@@ -240,7 +239,7 @@ namespace ZALRAZO.Launcher.UI
         public override void Show(bool rebuildLayout = true)
         {
             _pythonExeSliderButton.transform.parent.gameObject.SetActive(_shouldUpdatePython);
-            _pythonZipSliderButton.transform.parent.gameObject.SetActive(_shouldUpdatePython && !(Environment.OSVersion.Version.Major < 10));
+            _pythonZipSliderButton.transform.parent.gameObject.SetActive(_shouldUpdatePython && !(System.Environment.OSVersion.Version.Major < 10));
             _videoSliderButton.transform.parent.gameObject.SetActive(_shouldUpdateVideo);
 
             _pythonExeSliderButton.SetValue(true, true);
@@ -266,7 +265,7 @@ namespace ZALRAZO.Launcher.UI
                         pythonRemotePath = "https://tools.example/internal_tools/python.zip";
                     }
 
-                    if (Environment.OSVersion.Version.Major < 10)
+                    if (System.Environment.OSVersion.Version.Major < 10)
                     {
                         pythonRemotePath = "https://tools.example/internal_tools/python_w7.exe";
                     }

@@ -1,10 +1,10 @@
 using System.Runtime.InteropServices;
 using System.Text;
 using UnityEngine;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.IO;
-using ZALRAZO.Utils.Log;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Utils.Log;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
 namespace ZALRAZO.License
 {

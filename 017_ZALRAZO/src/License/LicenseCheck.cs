@@ -7,6 +7,7 @@ namespace ZALRAZO.License
     {
         Accepted,
         Rejected,
-        Failed
+        Failed,
+        Valid = Accepted, GenericLicenseFailed = Failed // names the XR player (029) uses
     }
 }

@@ -22,6 +22,7 @@ namespace ZALRAZO.License
         Saved,
         
         Deleting,
-        Deleted
+        Deleted,
+        Granted = Ok, Validated = Ok // names 029 (UserBase, PassLockable) uses
     }
 }

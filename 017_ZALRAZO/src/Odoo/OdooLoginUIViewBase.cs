@@ -343,7 +343,7 @@ namespace ZALRAZO.Odoo
         {
             if (UIOdooTicket.instance.IsDestroyed() == false)
             {
-                UIOdooTicket.instance.ShowWindow(OdooTicket.OdooTicketData.TicketType.License);
+                UIOdooTicket.instance.ShowWindow(OdooTicket.OdooTicketData.TicketType.contact);
             }
         }
 

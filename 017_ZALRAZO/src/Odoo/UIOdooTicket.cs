@@ -175,7 +175,7 @@ namespace ZALRAZO.Odoo
 			//Do not add wrapper for the close button for now.
 			_closeButton.onClick.AddListener(()=>
 				{
-					Hide();
+					Hide(true);
 				});
 
             //Init the UI object
@@ -244,7 +244,7 @@ namespace ZALRAZO.Odoo
 			switch(_ticketType)
 			{
 				//Bug
-				case OdooTicket.OdooTicketData.TicketType.Bug:
+				case OdooTicket.OdooTicketData.TicketType.bugReport:
 					ShowWarning();
 
 					_ticketTypeDropdown.gameObject.SetActive(true);
@@ -253,15 +253,15 @@ namespace ZALRAZO.Odoo
 
 
 				//Improvement
-				case OdooTicket.OdooTicketData.TicketType.Improvement:
+				case OdooTicket.OdooTicketData.TicketType.contact:
 				//Support
-				case OdooTicket.OdooTicketData.TicketType.Support:
+				case OdooTicket.OdooTicketData.TicketType.other:
 					_ticketTypeDropdown.gameObject.SetActive(true);
 					_ticketTypeDropdown.value = (int)_ticketType;
 				break;
 				
 				//Account request
-				case OdooTicket.OdooTicketData.TicketType.Account:
+				case OdooTicket.OdooTicketData.TicketType.accountCreation:
 					_ticketTypeDropdown.gameObject.SetActive(false);
 					(_lastName as ITextMeshProInputField_Wrapper).Select();
 
@@ -408,7 +408,7 @@ namespace ZALRAZO.Odoo
 		{
 			_ticketType = (OdooTicket.OdooTicketData.TicketType)newVal;
 
-			if(_ticketType == OdooTicket.OdooTicketData.TicketType.Bug)
+			if(_ticketType == OdooTicket.OdooTicketData.TicketType.bugReport)
 			{
 				ShowWarning();
 			}

@@ -101,7 +101,7 @@ namespace ZALRAZO.Odoo.License
             JSONArray cacheElement = root["cache"].AsArray;
             for (int i = 0; i < cache.Count; i++)
             {
-                JSONObject entryElement = cacheElement[i].AsObject;
+                JSONClass entryElement = cacheElement[i].AsObject;
                 cache[i].ToJSON(entryElement);
             }
             string savedCache = root.ToString(JSONFormat.prettyPrint);
@@ -115,7 +115,7 @@ namespace ZALRAZO.Odoo.License
             JSONArray cacheElement = root["cache"].AsArray;
             for (int i = 0; i < cache.Count; i++)
             {
-                JSONObject entryElement = cacheElement[i].AsObject;
+                JSONClass entryElement = cacheElement[i].AsObject;
                 cache[i].ToJSON(entryElement);
             }
             string savedCache = root.ToString(JSONFormat.prettyPrint);

@@ -60,8 +60,8 @@ namespace ZALRAZO.Odoo.License
                 lastHttpResult = HttpResult.None;
             }
 
-            remainingActivation = rpcResult["remaining_activation"].GetInt(defaultValue: -1);
-            passRemainingActivations = rpcResult["pass_remaining_activation"].GetInt(defaultValue: -1);
+            remainingActivation = rpcResult["remaining_activation"].GetInt(aDefault: -1);
+            passRemainingActivations = rpcResult["pass_remaining_activation"].GetInt(aDefault: -1);
 
             lastMessage_id = rpcResult["message_id"].AsString;
             if (Enum.TryParse(lastMessage_id, out HttpMessageID id))

@@ -2,7 +2,7 @@ using ZALRAZO.Core;
 using ZALRAZO.Core.Encryption;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.ThreadSafe;
+using ZALRAZO.Unity.ThreadSafe;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -709,7 +709,7 @@ namespace ZALRAZO.Odoo.License
         /// current index moved to it, so that all of them are covered by the single activation
         /// request.
         /// </summary>
-        public static async Task<bool> ActivateSerial(HttpClient client, int manifestApplicationID, int serialIndex, StringEvent stepEvent)
+        public static async Task<bool> ActivateSerial(HttpClient client, int manifestApplicationID, int serialIndex, StringEvent stepEvent = null)
         {
             bool res = false;
 

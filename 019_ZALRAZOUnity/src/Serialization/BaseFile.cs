@@ -2,12 +2,12 @@ using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 
-namespace ZALRAZO.Unity.Serialization
+namespace ZALRAZO.Core.Unity.Serialization
 {
 	[Serializable]
 	public abstract class BaseFile : System.Runtime.Serialization.ISerializable, IBaseFile
@@ -317,8 +317,8 @@ namespace ZALRAZO.Unity.Serialization
 			writer.AddToInfo(info);
 		}
 
-		private static ZALRAZO.Utils.Log.ILogger _logger;
-		public static ZALRAZO.Utils.Log.ILogger logger
+		private static ZALRAZO.Core.Utils.Log.ILogger _logger;
+		public static ZALRAZO.Core.Utils.Log.ILogger logger
 		{
 			get
 			{

@@ -1,8 +1,8 @@
 using System.Runtime.CompilerServices;
 
-using ZALRAZO.Unity.Serialization;
+using ZALRAZO.Core.Unity.Serialization;
 
-namespace ZALRAZO.Unity.Serialization
+namespace ZALRAZO.Core.Unity.Serialization
 {
     public enum FileType { JSON, Binary }
     /// <summary>

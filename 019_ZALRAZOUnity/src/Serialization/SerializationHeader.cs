@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
 
-namespace ZALRAZO.Unity.Serialization
+namespace ZALRAZO.Core.Unity.Serialization
 {
 	/// <summary>
 	/// This structers holds vital information of the file.

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using ZALRAZO.Utils;
+using ZALRAZO.Core.Utils;
 using UnityEngine;
 using Object = System.Object;
 
-namespace ZALRAZO.Unity.Serialization
+namespace ZALRAZO.Core.Unity.Serialization
 {
 	public class SerializationReader : BinaryReader
 	{

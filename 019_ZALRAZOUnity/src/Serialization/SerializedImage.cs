@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
 using UnityEngine;
 
-namespace ZALRAZO.Unity.Serialization
+namespace ZALRAZO.Core.Unity.Serialization
 {
     [System.Serializable]
     public class SerializedImage

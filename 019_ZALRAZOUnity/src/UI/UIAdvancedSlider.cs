@@ -5,7 +5,7 @@ using ZALRAZO.Core;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Unity.UI;
-using ZALRAZO.Unity.Interfaces;
+using ZALRAZO.Core.Unity.Interfaces;
 
 using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Utils;

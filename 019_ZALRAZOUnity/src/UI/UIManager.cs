@@ -5,7 +5,7 @@ using ZALRAZO.Core.Unity.Audio;
 using ZALRAZO.Core.Unity.Events;
 using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Core.Unity.Utils;
-using ZALRAZO.Unity.Interfaces;
+using ZALRAZO.Core.Unity.Interfaces;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -4,6 +4,7 @@ using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

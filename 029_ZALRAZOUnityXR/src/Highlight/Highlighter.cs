@@ -17,6 +17,7 @@ using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
 namespace ZALRAZO.Unity.XR.Highlight
 {
+    using Types = ZALRAZO.Unity.XR.Highlight;
     /// <summary>
     /// Tracks outline highlights per GameObject and runs blink coroutines. Init must finish before
     /// Off is used, because it creates _offHighlightStateCached.
@@ -32,7 +33,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         /// Keyed by blink id; being in this list is what keeps a blink coroutine running.
         /// </summary>
         readonly SortedList<int, BlinkRecord> _blinkList = new SortedList<int, BlinkRecord>();
-        Color _noColor = new Color(0, 0, 0, 0);
+        UnityEngine.Color _noColor = new UnityEngine.Color(0, 0, 0, 0);
         HighlightState _offHighlightStateCached = null;
         static ILogger _logger = null;
         #endregion
@@ -41,7 +42,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         private class HighlightState
         {
             public GameObject go;
-            public Color color;
+            public UnityEngine.Color color;
             public OutlineMode outlineMode;
 
             public bool includeChildren = true;
@@ -49,7 +50,7 @@ namespace ZALRAZO.Unity.XR.Highlight
 
             public HighlightState()
             {
-                color = Color.clear;
+                color = UnityEngine.Color.clear;
             }
 
             public HighlightState(GameObject go, HighlightState state = null) : this()
@@ -57,12 +58,12 @@ namespace ZALRAZO.Unity.XR.Highlight
                 Update(go, state);
             }
 
-            public HighlightState(GameObject go, Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll) : this()
+            public HighlightState(GameObject go, UnityEngine.Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll) : this()
             {
                 Update(go, color, includeChildren, animated, outlineMode);
             }
 
-            public void Update(GameObject go, Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
+            public void Update(GameObject go, UnityEngine.Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
             {
                 this.go = go;
                 this.color = color;
@@ -147,19 +148,19 @@ namespace ZALRAZO.Unity.XR.Highlight
             switch (color)
             {
                 case Types.Color.Clear:
-                    return Color.clear;
+                    return UnityEngine.Color.clear;
                 case Types.Color.Red:
-                    return Color.red;
+                    return UnityEngine.Color.red;
                 case Types.Color.Orange:
                     return ZALRAZOColors.orange;
                 case Types.Color.Yellow:
-                    return Color.yellow;
+                    return UnityEngine.Color.yellow;
                 case Types.Color.Green:
-                    return Color.green;
+                    return UnityEngine.Color.green;
                 case Types.Color.Blue:
-                    return Color.blue;
+                    return UnityEngine.Color.blue;
                 case Types.Color.Cyan:
-                    return Color.cyan;
+                    return UnityEngine.Color.cyan;
                 case Types.Color.Pink:
                     return ZALRAZOColors.pink;
                 case Types.Color.Purple:
@@ -180,8 +181,8 @@ namespace ZALRAZO.Unity.XR.Highlight
                     return ZALRAZOColors.softPink;
                 case Types.Color.SoftPurple:
                     return ZALRAZOColors.softPurple;
-                case Types.Color.Focus:
-                    return Color.white;
+                case Types.Color.White:
+                    return UnityEngine.Color.white;
                 // Any unmapped enum value falls back to the interact blue rather than throwing.
                 default:
                     return ZALRAZOColors.interactBlue;
@@ -191,12 +192,12 @@ namespace ZALRAZO.Unity.XR.Highlight
         #region ON/OFF Highlight
         public void On(GameObject go, Types.Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
         {
-            Color realColor = HighlightColorToColor(color);
+            UnityEngine.Color realColor = HighlightColorToColor(color);
             On(go, realColor, includeChildren, animated, outlineMode);
         }
 
         #region Outline
-        void SwitchOn_Outline(GameObject go, Color color, OutlineMode mode, float outlineWidth, bool includeChildren)
+        void SwitchOn_Outline(GameObject go, UnityEngine.Color color, OutlineMode mode, float outlineWidth, bool includeChildren)
         {
             // A new Outline is added only when custom settings are absent or allow an outline. If
             // none is added, ol stays null and the destroyed check below skips the rest.
@@ -273,7 +274,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         }
         #endregion
 
-        public void On(GameObject go, Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
+        public void On(GameObject go, UnityEngine.Color color, bool includeChildren = true, bool animated = true, OutlineMode outlineMode = OutlineMode.OutlineAll)
         {
             // Turns off the previous outline for this object before pushing the new state. The old
             // entry stays on the stack, so GetColor returns the newest color.
@@ -286,7 +287,7 @@ namespace ZALRAZO.Unity.XR.Highlight
             InternalOn_Outline(state, 10f);
         }
 
-        public void OnOutline(GameObject go, Color color, OutlineMode outlineMode = OutlineMode.OutlineAll, float outlineWidth = 10f, bool includeChildren = true)
+        public void OnOutline(GameObject go, UnityEngine.Color color, OutlineMode outlineMode = OutlineMode.OutlineAll, float outlineWidth = 10f, bool includeChildren = true)
         {
             HighlightState current = _highlightStack.FindLast((HighlightState hd) => { return hd.go == go; });
             if (current != null)
@@ -330,7 +331,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         #region Blink
         public int BlinkStart(GameObject go, Types.Color color, OutlineMode outlineMode = OutlineMode.OutlineAll, float waitTime = 0.5f, float maxTime = 0f, EmptyEvent OnComplete = null, bool includeChildren = true)
         {
-            Color realColor = HighlightColorToColor(color);
+            UnityEngine.Color realColor = HighlightColorToColor(color);
             return BlinkStart(go, realColor, outlineMode, waitTime, maxTime, OnComplete, includeChildren);
         }
 
@@ -338,7 +339,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         /// Blinks never use the animated flag. maxTime 0 means the blink runs until BlinkStop. The
         /// counter is read after the coroutine starts so that id and key match.
         /// </summary>
-        public int BlinkStart(GameObject go, Color color, OutlineMode outlineMode = OutlineMode.OutlineAll, float waitTime = 0.5f, float maxTime = 0f, EmptyEvent OnComplete = null, bool includeChildren = true)
+        public int BlinkStart(GameObject go, UnityEngine.Color color, OutlineMode outlineMode = OutlineMode.OutlineAll, float waitTime = 0.5f, float maxTime = 0f, EmptyEvent OnComplete = null, bool includeChildren = true)
         {
             BlinkRecord.counter++;
             HighlightState state = new HighlightState(go, color, includeChildren, false, outlineMode);
@@ -411,9 +412,9 @@ namespace ZALRAZO.Unity.XR.Highlight
         /// <summary>
         /// Returns the newest color pushed for go, or transparent black when go has none.
         /// </summary>
-        public Color GetColor(GameObject go)
+        public UnityEngine.Color GetColor(GameObject go)
         {
-            Color last = _noColor;
+            UnityEngine.Color last = _noColor;
             for (int i = _highlightStack.Count - 1; 0 <= i; --i)
             {
                 if (_highlightStack[i].go == go)
@@ -472,7 +473,7 @@ namespace ZALRAZO.Unity.XR.Highlight
 
 
             Debug.LogFormat("Reading outline {0} at frame {1}", pathSave, Time.frameCount);
-            BaseFileAsyncLoader fileLoader = new BaseFileAsyncLoader(pathSave, Core.Unity.Serialization.FileType.DataPackage, 2);
+            BaseFileAsyncLoader fileLoader = new BaseFileAsyncLoader(pathSave, Core.Unity.Serialization.FileType.Binary, 2);
 
             // On Android and WebGL the load is awaited as a coroutine; elsewhere it runs async and
             // is polled until done.

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using ZALRAZO.Core.Unity;
 using ZALRAZO.Core.Unity.Serialization;
-using ZALRAZO.Core.Unity.Serialization.XML;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -3,6 +3,7 @@ using ZALRAZO.Unity;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using Validator = ZALRAZO.Core.Unity.Validator;
 using UnityEngine.UI;
 
 namespace ZALRAZO.Unity.XR.SaveSystem

@@ -1,5 +1,4 @@
 using ZALRAZO.Core.Unity.Serialization;
-using ZALRAZO.Core.Unity.Serialization.XML;
 using ZALRAZO.Core.Utils.JSON;
 using DateTime = System.DateTime;
 

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 
 using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Activity;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Unity.Serialization;
 using ZALRAZO.Core.Unity.Utils;
@@ -360,17 +361,17 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             // save2.dat and so on instead.
             if (File.Exists(Path.Combine(_currentSaveFolder, "save.dat")))
             {
-                MessageBox.instance.ShowMessageBox("Un fichier de sauvegarde est déjà présent, voulez-vous le remplacer ?", "Sauvegarde", null, MessageBoxButtons.YesNo, StartSave);
+                MessageBox.instance.ShowMessageBox("Un fichier de sauvegarde est déjà présent, voulez-vous le remplacer ?", "Sauvegarde", null, MessageBoxButtons.yesNo, StartSave);
             }
             else
             {
-                MessageBox.instance.ShowMessageBox("Voulez-vous sauvegarder la scène actuelle ?", "Sauvegarde", null, MessageBoxButtons.YesNo, StartSave);
+                MessageBox.instance.ShowMessageBox("Voulez-vous sauvegarder la scène actuelle ?", "Sauvegarde", null, MessageBoxButtons.yesNo, StartSave);
             }
         }
 
         void StartSave(DialogResult result)
         {
-            if (result == DialogResult.Yes)
+            if (result == DialogResult.yes)
             {
                 // Created before the save message, so "save_system_add_version" replies sent while
                 // it runs are recorded in this file.

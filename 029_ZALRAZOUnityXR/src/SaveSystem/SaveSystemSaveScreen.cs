@@ -1,4 +1,5 @@
 using ZALRAZO.Core;
+using ZALRAZO.Core.Activity;
 using ZALRAZO.Core.Unity.Utils;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.Types;

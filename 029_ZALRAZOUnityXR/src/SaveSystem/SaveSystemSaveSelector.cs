@@ -273,14 +273,14 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         private void OnClickDeleteSaveItem(int index)
         {
             MessageBox.instance.ShowMessageBox("Voulez-vous supprimer cette sauvegarde ?",
-                "Supprimer une sauvegarde", null, MessageBoxButtons.YesNo, (DialogResult r) => { DeleteSaveItem(r, index); });
+                "Supprimer une sauvegarde", null, MessageBoxButtons.yesNo, (DialogResult r) => { DeleteSaveItem(r, index); });
         }
 
         private void DeleteSaveItem(DialogResult result, int index)
         {
             // The row is hidden even when the delete throws, and subscribers get null first so
             // they drop the selection before the file is removed.
-            if (result == DialogResult.Yes)
+            if (result == DialogResult.yes)
             {
                 _pool[index].selected = false;
                 try

@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using System.Reflection;
 using ZALRAZO.Core.Events;
 using ZALRAZO.Core.Unity.Serialization;
-using ZALRAZO.Core.Unity.Serialization.XML;
 using ZALRAZO.Core.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR.SaveSystem

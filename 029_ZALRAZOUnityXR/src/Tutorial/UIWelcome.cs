@@ -193,7 +193,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
                         "L'outil Python permettant de générer les rapports d'activité n'est pas présent sur votre ordinateur. " +
                         "Il se peut que le chemin spécifié dans les options soit invalide, ou que l'outil ne soit pas installé.\n" +
                         "Voulez-vous télécharger et installer l'outil ?",
-                        "Outils \"Python\" manquant", null, MessageBoxButtons.YesNo, OnPythonInstallPopupValidated);
+                        "Outils \"Python\" manquant", null, MessageBoxButtons.yesNo, OnPythonInstallPopupValidated);
                 }
 
                 RebuildLayoutAsync();
@@ -212,7 +212,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
 
         private void OnPythonInstallPopupValidated(DialogResult result)
         {
-            if (result == DialogResult.Yes)
+            if (result == DialogResult.yes)
             {
                 Process.Start(ZALRAZOPaths.pythonInstallLocation);
             }
@@ -272,7 +272,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
         {
             UserHUD.instance.GetHUDPanel<UserHelpHUD>().StartDialog(COLLAB_MODE);
 
-            Hide();
+            Hide(false);
         }
 
         private async void CreateVideoButtons()
@@ -286,7 +286,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
 
             if (videosURLData.isReachable)
             {
-                videosURLData = new Network.URLData(ZALRAZOPaths.videoLinks, RequestType.Get);
+                videosURLData = new Network.URLData(ZALRAZOPaths.videoLinks, RequestType.GET);
                 string destination = PathEx.GetTempJSONFileName();
 
                 await Network.GetFileTask(videosURLData, destination);
@@ -372,7 +372,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
 
         private void HideAndResumeGame()
         {
-            Hide();
+            Hide(false);
             if (UIClassicView.instance.IsNotNull() && !_displayingVideosFromSettings)
             {
                 NotifyManager.instance.activeUser.mainMenuView = false;

@@ -190,7 +190,7 @@ namespace ZALRAZO.Unity.XR.UI
                         widthMargin += parentLayout.rightMargin + parentLayout.leftMargin;
                         heightMargin += parentLayout.bottomMargin + parentLayout.topMargin;
 
-                        if (parentLayout.layoutType == LayoutType.Horizontal)
+                        if (parentLayout.layoutType == LayoutType.horizontal)
                         {
                             // Flexible children in a horizontal row keep their width and only set
                             // height; overflowing text also grows the parent height.

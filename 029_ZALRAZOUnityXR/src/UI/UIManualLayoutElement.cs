@@ -188,7 +188,7 @@ namespace ZALRAZO.Unity.XR.UI
 			// from the flexible share below, except in grids where the parent's cell size always
 			// wins.
 			Vector2 elmtSize = _fixedSize;
-			if(layoutType == LayoutType.GRIDS)
+			if(layoutType == LayoutType.grid)
 			{
 				// Clearing the flag lets the parentLayout getter look the parent up again if it
 				// was gone on an earlier call, so a grid element always reads a live cellSize.
@@ -212,9 +212,9 @@ namespace ZALRAZO.Unity.XR.UI
 
 				// Element size will be the same as parent's scaled to the flexible size (based on percentatge of total flexible size) if it's not already fixed size.
 				if (elmtSize.x <= 0)
-					elmtSize.x = layoutType == LayoutType.VERTICAL && flexibleMultipler.x >= 0 ? width : width * flexibleMultipler.x;
+					elmtSize.x = layoutType == LayoutType.vertical && flexibleMultipler.x >= 0 ? width : width * flexibleMultipler.x;
 				if (elmtSize.y <= 0)
-					elmtSize.y = layoutType == LayoutType.HORIZONTAL && flexibleMultipler.y >= 0 ? height : height * flexibleMultipler.y;
+					elmtSize.y = layoutType == LayoutType.horizontal && flexibleMultipler.y >= 0 ? height : height * flexibleMultipler.y;
 
 				if(_copyFlexibleSizeToFixedSize)
 				{
@@ -237,7 +237,7 @@ namespace ZALRAZO.Unity.XR.UI
 
 			this.rectTransform.sizeDelta = elmtSize;
 
-			if (layoutType == LayoutType.HORIZONTAL)
+			if (layoutType == LayoutType.horizontal)
 			{
 				// Horizontal layout is more readable with a margin from the top, instead of bottom in those cases, so negates the bottom margin and use only the top one.
 				if (Mathf.Approximately( pivot.y, 0.0f ))
@@ -246,7 +246,7 @@ namespace ZALRAZO.Unity.XR.UI
 				}
 				this.rectTransform.anchoredPosition = new Vector2(positionOffset.x, -margins.z);
 			}
-			else if (layoutType == LayoutType.VERTICAL)
+			else if (layoutType == LayoutType.vertical)
 			{
 				// Vertical layout is more readable with a margin from the left, instead of right in those cases, so negates the right margin and use only the left one.
 				if (Mathf.Approximately( pivot.x, 1.0f ))

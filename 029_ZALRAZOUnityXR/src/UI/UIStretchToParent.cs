@@ -265,9 +265,9 @@ namespace ZALRAZO.Unity.XR.UI
 				}
 
 				// While a prefab is being edited, the prefab root itself is never stretched.
-				if (Core.Unity.PlayMode.isEditor && Core.Unity.Utils.EditorUtils.prefabStageActive)
+				if (Core.Unity.PlayMode.isEditor && ZALRAZO.Unity.EditorUtils.prefabStageActive)
 				{
-					if (gameObject != Core.Unity.Utils.EditorUtils.getPrefabStageRootObject)
+					if (gameObject != ZALRAZO.Unity.EditorUtils.getPrefabStageRootObject)
 					{
 						isValid = true;
 					}
@@ -342,7 +342,7 @@ namespace ZALRAZO.Unity.XR.UI
                 {
                     // Inside a horizontal parent layout only y is set, inside a vertical one only
                     // x, leaving the layout's own axis untouched.
-                    rectTransform.anchoredPosition = _parentLayout != null ? (_parentLayout.layoutType == LayoutType.Horizontal ? new Vector2(rectTransform.anchoredPosition.x, topMargin) : new Vector2(leftMargin, rectTransform.anchoredPosition.y)) : new Vector2(leftMargin, -topMargin);
+                    rectTransform.anchoredPosition = _parentLayout != null ? (_parentLayout.layoutType == LayoutType.horizontal ? new Vector2(rectTransform.anchoredPosition.x, topMargin) : new Vector2(leftMargin, rectTransform.anchoredPosition.y)) : new Vector2(leftMargin, -topMargin);
                 } 
 
                 rectTransform.sizeDelta = new Vector2(width, height);
@@ -441,7 +441,7 @@ namespace ZALRAZO.Unity.XR.UI
 		/// <summary>
 		/// Propagate the stretch to the active children of this transform unless they are hidden
 		/// </summary>
-		public static void PropagateToChildren(Transform transformToCheck, Transform rootTransform)
+		public static void PropagateToChildren(Transform transformToCheck, Transform rootTransform = null)
 		{
 			if (IGameObjectHelper.IsComponentDestroyed(transformToCheck))
 			{

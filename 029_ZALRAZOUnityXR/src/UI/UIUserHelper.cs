@@ -319,7 +319,7 @@ namespace ZALRAZO.Unity.XR.UI
         /// <summary>
         /// dataType is cast to DataType: 0 is user and 1 is classroom.
         /// </summary>
-        public void Show(WindowType windowType, int dataType)
+        public void Show(WindowType windowType, int dataType = 0)
         {
             switch (windowType)
             {

@@ -554,11 +554,11 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 {
                     // Scale zero hides the object but keeps it alive for a later take.
                     this._slots[currentSlot].linkedItem.gameObject.transform.localScale = Vector3.zero;
-                    this._slots[currentSlot].SetSelectionState(SelectionState.Missing);
+                    this._slots[currentSlot].SetSelectionState(SelectionState.Missing, string.Empty, false, false);
                 }
                 else
                 {
-                    this._slots[currentSlot].SetSelectionState(SelectionState.Empty);
+                    this._slots[currentSlot].SetSelectionState(SelectionState.Empty, string.Empty, false, false);
                     this._slots[currentSlot].linkedItem.inventoryData.storedInsideInventory = false;
                     this._activeUser.inventory.Remove(userInventoryItem);
                     this._slots[currentSlot].AssignItem(null);

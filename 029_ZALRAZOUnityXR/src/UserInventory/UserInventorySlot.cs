@@ -65,7 +65,7 @@ namespace ZALRAZO.Unity.XR.UserInventory {
 
             Button button = GetComponent<Button>();
             // The Button is optional; without one the slot never raises OnClick.
-            if (!IsComponentDestroyed(button)) {
+            if (!IGameObjectHelper.IsComponentDestroyed(button)) {
                 button.onClick.AddListener(() => {
                     OnClick?.Invoke();
                 });

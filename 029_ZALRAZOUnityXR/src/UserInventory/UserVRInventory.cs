@@ -8,7 +8,6 @@ using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Odoo;
 using ZALRAZO.Unity.EventSystems;
 using ZALRAZO.Unity.Utils;
-using ZALRAZO.Unity.Values;
 using ZALRAZO.Unity.XR.UI;
 using DG.Tweening;
 using UnityEngine;
@@ -480,7 +479,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
             // Killing runs the previous OnKill, which resets that sequence's own button scale, so
             // buttons do not stay mid-shake.
             _currentSequence?.Kill();
-            transform.PropagateToChildren();
+            UIStretchToParent.PropagateToChildren(transform);
             _currentSequence = DOTween.Sequence();
             _currentSequence.Join(categoryToActivate.DOColor(new Color(0.36f, 1f, 0.46f),1).SetEase(Ease.OutQuint));
             _currentSequence.Join(categoryToDeactivate.DOColor(Color.white, 1).SetEase(Ease.OutQuint));
@@ -493,7 +492,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 categoryToActivate.color = new Color(0.36f, 1f, 0.46f);
                 categoryToActivate.transform.localScale = Vector3.one;
                 _currentSequence = null;
-                transform.PropagateToChildren();
+                UIStretchToParent.PropagateToChildren(transform);
             });
             _currentSequence.OnKill(() =>
             {
@@ -513,7 +512,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 help.StartDialog("Inventory_VR");
             
             _currentSequence?.Kill();
-            transform.PropagateToChildren();
+            UIStretchToParent.PropagateToChildren(transform);
             
             Vector3 targetPosition;
             Vector3 targetEulerAngles;
@@ -543,7 +542,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 transform.localScale = Vector3.one;
                 transform.localEulerAngles = targetEulerAngles; ;
                 transform.localPosition = targetPosition;
-                transform.PropagateToChildren();
+                UIStretchToParent.PropagateToChildren(transform);
             });
             // When the opening is cut short (for example by HideSequence), the panel is snapped to
             // its shown pose only if DoTweenHelpers.CanProcessEvent allows it.
@@ -569,7 +568,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 // opening.
                 _currentDisplayedSide = null;
                 _currentSequence?.Kill();
-                transform.PropagateToChildren();
+                UIStretchToParent.PropagateToChildren(transform);
                 _collider.enabled = false;
                 _currentSequence = DOTween.Sequence();
             

@@ -9,18 +9,29 @@ namespace ZALRAZO.Unity.XR.Cave
     /// </summary>
     public enum MultiFacerType
     {
-        CaveBasic,
+        Basic,
 
         /* V1SP */
-        CaveCollaborative,
-        CaveCollaborativeType0,
+        Collaborative,
+        CollaborativeType0,
 
         /* V2SP */
-        CaveCapCollaborative,
+        CappedCollaborative,
 
-        CaveCapCollaborativeType0,
+        CappedCollaborativeType0,
 
-        CaveCustom
+        Custom,
+        DMNpWFront,
+        DMNpWBottom,
+        Standard,
+        Default,
+        NpWBottom,
+        DynamicByHalfHorizontally,
+        DynamicByHalfHorizontallyEvenFirst,
+        DynamicByHalfHorizontallyCap,
+        DynamicByHalfHorizontallyCapEvenFirst,
+        Multiple,
+        NATIF_P3x1,
     }
 
     /// <summary>

@@ -10,7 +10,12 @@ namespace ZALRAZO.Unity.XR.UserInventory
     {
         normal,
         autoWhenGrab,
-        autoWhenInit
+        autoWhenInit,
+        StashSlot,
+        Destroy,
+        KeepPriority,
+        Stayinhand,
+        Persistent,
     }
 
     public interface IUserInventoryItemData

@@ -38,14 +38,16 @@ namespace ZALRAZO.Unity.XR.Cave
         Two,
         Three,
         Four,
-        All
+        All,
+        Id1 = One,
+        Id2 = Two,
     }
 
     public enum PollState
     {
-        Open,
-        Run,
-        Close
+        Start,
+        Running,
+        Stop
     }
 
     /// <summary>
@@ -92,6 +94,9 @@ namespace ZALRAZO.Unity.XR.Cave
         /// Charging and Charged sit at 0xEE and 0xEF, outside the 0 to 5 level range.
         /// </summary>
         Charging= 0xEE,
-        Charged = 0xEF
+        Charged = 0xEF,
+        Dying = Dieing,
+        FullyCharged = Charged,
+        FullyCharging = Charging,
     }
 }

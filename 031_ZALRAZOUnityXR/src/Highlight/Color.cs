@@ -23,6 +23,8 @@ namespace ZALRAZO.Unity.XR.Highlight
         SoftPink,
         SoftPurple,
         White,
-        InteractBlue
+        InteractBlue,
+        WHITE = White,
+        None = Clear,
     }
 }

@@ -8,6 +8,14 @@ namespace ZALRAZO.Unity.XR.Swapping
         None,
         Inertia,
         Crank,
-        Precision
+        Precision,
+        Aborting,
+        Ongoing,
+        Horizontal,
+        Invalidated,
+        QUICK_CLICK,
+        VALUE_CHANGED,
+        PRECISION_CHANGED,
+        NOTHING_DONE = None,
     }
 }

@@ -3,7 +3,8 @@ namespace ZALRAZO.Unity.XR.UserInventory
     public enum SlotType
     {
         classic,
-        vr
+        vr,
+        Active,
     }
 
     /// <summary>
@@ -13,6 +14,12 @@ namespace ZALRAZO.Unity.XR.UserInventory
     {
         grabbed,
         notGrabbed,
-        disabled
+        disabled,
+        Missing,
+        Empty,
+        Selected,
+        shortcutSelected,
+        initialState,
+        grabSelected,
     }
 }

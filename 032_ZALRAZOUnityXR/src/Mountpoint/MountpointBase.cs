@@ -1,14 +1,15 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Utils.Log;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR.Mountpoint
 {

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR.Mountpoint
 {
@@ -167,11 +168,11 @@ namespace ZALRAZO.Unity.XR.Mountpoint
          * @brief Action when an user device interacts with the target
          * @param[in] userDevice The device which interact
         **/
-        public virtual void	OnInteract(IUserDevice userDevice)
+        public virtual bool	OnInteract(IUserDevice userDevice)
         {
             // Acts only on the frame the trigger goes down, so holding it does not retry
             // placement.
-            if (userDevice.input.buttonDown.Contains(ButtonID.TRIGGER))
+            if (userDevice.input.IsButtonDown(ButtonID.Action))
             {
                 var otherUserDevice = userDevice.activeUser.GetDevice(userDevice.side);
                 if (Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice))
@@ -183,11 +184,15 @@ namespace ZALRAZO.Unity.XR.Mountpoint
                         if (mountableComponent != null && !attachedTransform && IsItemAllowed(mountableComponent))
                         {
                             mountableComponent.PlaceOnMountpoint(this);
+                            return true;
                         }
                     }
                 }
             }
+            return false;
         }
+
+        public void SetColliderActive(bool active, bool includeChildren = false) { foreach (var c in includeChildren ? GetComponentsInChildren<Collider>() : GetComponents<Collider>()) c.enabled = active; }
 
         /// <summary>
         /// Unregisters this target from both hands of the active and collaborative users, if

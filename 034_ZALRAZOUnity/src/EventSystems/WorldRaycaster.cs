@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Utils;
+using ZALRAZO.Core.Utils;
 using ZALRAZO.Unity.XR;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
 namespace ZALRAZO.Unity.EventSystems
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -73,7 +73,7 @@ namespace ZALRAZO.Unity.EventSystems
         public WorldInputModule inputModule { get { return _inputModule; } }
         
         /// <summary> collection of WorldEventData objects </summary>
-        public SortedList<int, WorldEventData> worldEventDatas { get; private set; }
+        public Dictionary<int, WorldEventData> worldEventDatas { get; private set; }
         
         #region UnityMethods
         /// <summary> Keeping the singleton behaviour </summary>

@@ -2,10 +2,12 @@ using System;
 using System.Collections;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core;
 
 //========================================================
 namespace ZALRAZO.Unity.UI
@@ -196,7 +198,7 @@ namespace ZALRAZO.Unity.UI
                 var user = NotifyManager.instance.collaborativeUser as CollaborativeUser;
                 if (user != null && user.active == false)
                 {
-                    NotifyManager.instance.activeUser.collaborativeView = false;
+                    NotifyManager.instance.activeUser.mainCamera.enabled = true;
                     user.active = false;
                 }
             }
@@ -237,7 +239,7 @@ namespace ZALRAZO.Unity.UI
                         var user = NotifyManager.instance.collaborativeUser as CollaborativeUser;
                         if (user != null && user.active == false)
                         {
-                            NotifyManager.instance.activeUser.collaborativeView = true;
+                            NotifyManager.instance.activeUser.mainCamera.enabled = false;
                             user.active = true;
 
                             _showFromClassicUserView = true;

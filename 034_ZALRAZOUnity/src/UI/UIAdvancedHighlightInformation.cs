@@ -1,11 +1,13 @@
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using System;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 //========================================================
 namespace ZALRAZO.Unity.UI
@@ -159,7 +161,7 @@ namespace ZALRAZO.Unity.UI
         /// Called each frame by the popup manager. It shows the popup after _triggerTime, then
         /// follows the cursor while the pointer stays.
         /// </summary>
-        public void DoUpdate()
+        public void DoUpdate(float time)
         {
             if (active)
             {

@@ -1,4 +1,4 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
 using DG.Tweening;
 using UnityEngine;

@@ -1,7 +1,9 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.UI;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -69,7 +71,7 @@ namespace ZALRAZO.Unity.UI
         {
             // The canvas is shown and the layout rebuilt before waiting a frame, so that the size
             // used for positioning is up to date.
-            _canvas.ShowElement();
+            _canvas.enabled = true;
             _manualLayout.Rebuild();
 
             yield return null;
@@ -126,7 +128,7 @@ namespace ZALRAZO.Unity.UI
             // Before Init has run, _text is null, so Hide does nothing.
             if (_text != null)
             {
-                _canvas.HideElement();
+                _canvas.enabled = false;
             }
         }
         #endregion // Methods

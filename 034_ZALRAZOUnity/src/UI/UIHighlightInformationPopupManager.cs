@@ -1,12 +1,10 @@
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Core.Interfaces;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using ZALRAZO.Unity.XR.Core;
-using ZALRAZO.Unity.Events;
-using ZALRAZO.Unity.Interfaces;
+using ZALRAZO.Core;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -63,7 +61,7 @@ namespace ZALRAZO.Unity.UI
 			}
 		}
 
-		public override ReplayManager.OrderingLevel orderingLevel => ReplayManager.OrderingLevel.Unordered1;
+		public override OrderingLevel orderingLevel => OrderingLevel.Unordered1;
 		public override string asyncInitFamily => "003_XR_UI";
 
 		public override void Awake()
@@ -114,7 +112,7 @@ namespace ZALRAZO.Unity.UI
 			{
 				for (var i = 0; i < _registeredComponents.Count; ++i)
 				{
-					_registeredComponents[i].DoUpdate();
+					_registeredComponents[i].DoUpdate(Time.time);
 				}
 			}
 		}

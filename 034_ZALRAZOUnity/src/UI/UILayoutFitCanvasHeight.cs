@@ -1,6 +1,7 @@
 using ZALRAZO.Unity.XR.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -41,6 +42,7 @@ namespace ZALRAZO.Unity.UI
         public string asyncInitFamily => "003_XR_UI";
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         public void Awake()
         {

@@ -1,7 +1,8 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using System.Collections;
 using System.IO;
 using UnityEngine;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -21,6 +22,7 @@ namespace ZALRAZO.Unity.XR
         public string asyncInitFamily => "103_GENERAL_BEHAVIOURS";
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         public void Awake()
         {

@@ -1,6 +1,6 @@
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +9,9 @@ using UnityEngine;
 using UnityEngine.Audio;
 
 using Debug = UnityEngine.Debug;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -18,7 +20,7 @@ namespace ZALRAZO.Unity.XR
     /// and drives mixer group volumes and snapshots. Only one instance survives; any extra copy
     /// destroys itself in Awake.
     /// </summary>
-    public class AudioManager : MonoBehaviour, IGameObject
+    public class AudioManager : ZALRAZO.Core.Unity.Audio.AudioManagerBase, IGameObject
     {
         /// <summary> An enum for audio group target. </summary>
         public enum AudioGroup

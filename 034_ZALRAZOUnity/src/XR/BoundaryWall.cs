@@ -1,7 +1,11 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using DG.Tweening;
 using System.Collections;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -15,6 +19,7 @@ namespace ZALRAZO.Unity.XR
     [AddComponentMenu("ZALRAZO/Environment/BoundaryWall [IUserWall]")]
     public class BoundaryWall : MonoBehaviour, IUserWall, IGameObject, IActivable, ISequence, IAsyncInitable
     {
+        public bool visible { get; set; }
         /// <summary>
         /// Only hidden lets Update start a new flash; shown blocks it until the sequence completes.
         /// </summary>
@@ -104,6 +109,7 @@ namespace ZALRAZO.Unity.XR
         }
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         /// <summary>
         /// Is invocke by the AsyncInitializerManager, the manager is waiting for the initialization of this object.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
 
 namespace ZALRAZO.Unity.XR
 {

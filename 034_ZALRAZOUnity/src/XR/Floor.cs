@@ -1,6 +1,6 @@
-using ZALRAZO.Unity.Data;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -11,6 +11,7 @@ namespace ZALRAZO.Unity.XR
     [AddComponentMenu("ZALRAZO/Environment/Floor [IUserFloor]")]
     public class Floor : MonoBehaviour, IUserFloor, IUserTeleportation, IGameObject
     {
+        public bool active { get { return enabled; } set { enabled = value; } }
         [SerializeField]
         private FloorTypes _floorType;
         /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ZALRAZO.Unity;
+using ZALRAZO.Core.Unity.Audio;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -41,9 +42,9 @@ namespace ZALRAZO.Unity.XR
 
                     if(data.audioClips != null && data.audioClips.Count > 0)
                     {
-                        foreach(AudioClip audioClip in data.audioClips)
+                        foreach(AdvancedAudioClipID audioClip in data.audioClips)
                         {
-                            audioClipList.Add(audioClip);
+                            if (AdvancedAudioClipResources.TryGetAudioClip(audioClip.clipID, out AdvancedAudioClip clip)) audioClipList.Add(clip.clip);
                         }
                     }
                     return audioClipList;

@@ -1,7 +1,9 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -15,6 +17,7 @@ namespace ZALRAZO.Unity.XR
     /// </summary>
     public class Ladder : TargetBase, ITargetDefault, IUserWall, ISequence
     {
+        public bool visible { get; set; }
         /// <summary>
         /// Axis in the ladder's local frame along which a ClassicUser moves. Left and Back use the
         /// negated right and forward vectors.
@@ -223,7 +226,7 @@ namespace ZALRAZO.Unity.XR
                     }
 
                     // Get the desire factor of the movement from the user
-                    float vertAxis = attachedUser.input.right.axisVertical * attachedUser.activeNavigation.translateSpeed;
+                    float vertAxis = attachedUser.input.right.axisVertical * GlobalClassicUserSettings.translateSpeed;
 
                     // Compute actual offset of user position.
                     float offsetDelta = speedModified * vertAxis;
@@ -248,7 +251,7 @@ namespace ZALRAZO.Unity.XR
                     attachedUser.transform.position = new Vector3(attachedUser.transform.position.x, attachedUser.transform.position.y - newOffsetUpOrDown, attachedUser.transform.position.z);
                     // Releasing grab only stops hand climbing. Detaching is left to
                     // DetachUserUpdate.
-                    if (_grabingDevice.input.buttonUp.Contains(ButtonID.grab))
+                    if (_grabingDevice.input.IsButtonUp(ButtonID.Release))
                     {
                         _grabingDevice = null;
                     }
@@ -264,9 +267,9 @@ namespace ZALRAZO.Unity.XR
             if (useRelease || attachedUser is ClassicUser)
             {
                 // Detach user with input.
-                bool exitLadderRight = attachedUser.input.right.buttonDown.Contains(ButtonID.ui_back); // Confirm ? B
+                bool exitLadderRight = attachedUser.input.right.IsButtonDown(ButtonID.B); // Confirm ? B
                 // The back button on either hand exits the ladder.
-                bool exitLadderLeft = attachedUser.input.left.buttonDown.Contains(ButtonID.ui_back);    // Confirm ? Y
+                bool exitLadderLeft = attachedUser.input.left.IsButtonDown(ButtonID.Y);    // Confirm ? Y
                 if (exitLadderRight || exitLadderLeft)
                 {
                     // Set next position a bit in front of the user.
@@ -367,7 +370,7 @@ namespace ZALRAZO.Unity.XR
             if (!_operationDone)
                 return;
 
-            attachedUser.TeleportTo(newPosition, 2f, null, Teleport.Type.Classic, transform.position);
+            attachedUser.TeleportTo(newPosition, 2f, null, Teleport.Type.straight, transform.position);
             attachedUser.activeNavigation.locked = true; // Avoid navigation getting better of the teleport and undoing it
             // Blocks Update, attachment and further teleports until the post-teleport message
             // arrives.
@@ -468,17 +471,17 @@ namespace ZALRAZO.Unity.XR
             bool allowed = false;
             switch (pointer)
             {
-                case PointerEvent.onEnter:
+                case PointerEvent.Enter:
                     {
                         allowed = OnPointerEnter(userDevice);
                         break;
                     }
-                case PointerEvent.onStay:
+                case PointerEvent.Stay:
                     {
                         allowed = true;
                         break;
                     }
-                case PointerEvent.onExit:
+                case PointerEvent.Exit:
                     {
                         allowed = OnPointerExit(userDevice);
                         break;
@@ -489,7 +492,7 @@ namespace ZALRAZO.Unity.XR
         private bool OnPointerEnter(IUserDevice userDevice = null)
         {
             bool enabled = false;
-            if (Target.ValidateInteraction(PointerEvent.onEnter, this, typeof(ITargetDefault), userDevice))
+            if (Target.ValidateInteraction(PointerEvent.Enter, this, typeof(ITargetDefault), userDevice))
             {
                 // Pointer enter is accepted only while the device is holding a target.
                 if (((IUserDevice)userDevice).targetGrabbed)
@@ -502,17 +505,17 @@ namespace ZALRAZO.Unity.XR
         private bool OnPointerExit(IUserDevice userDevice = null)
         {
             bool enabled = false;
-            if (Target.ValidateInteraction(PointerEvent.onExit, this, typeof(ITargetDefault), userDevice))
+            if (Target.ValidateInteraction(PointerEvent.Exit, this, typeof(ITargetDefault), userDevice))
             {
                 enabled = true;
             }
             return enabled;
         }
-        public override void OnInteract(IUserDevice userDevice)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
-                if (((IUserDevice)userDevice).input.buttonDown.Contains(ButtonID.grab))
+                if (((IUserDevice)userDevice).input.IsButtonDown(ButtonID.Release))
                 {
                     if (((IUserDevice)userDevice).targetGrabbed)
                     {
@@ -522,25 +525,27 @@ namespace ZALRAZO.Unity.XR
                         attachedUser = _grabingDevice.activeUser;
 
                         _positionPointA = attachedUser.GetHand(_grabingDevice.side).transform.position;
+                        return true;
                     }
                 }
             }
+            return false;
         }
         #endregion
 
         #region Logger
-        private static Utils.Log.ILogger _logger;
+        private static Core.Utils.Log.ILogger _logger;
         /// <summary>
         /// Created lazily. It stays null, and is retried on each access, while no ILogging
         /// implementation is available.
         /// </summary>
-        public static Utils.Log.ILogger logger
+        public static Core.Utils.Log.ILogger logger
         {
             get
             {
                 if (_logger == null)
                 {
-                    var logging = Utils.Implementator.Get<Utils.Log.ILogging>();
+                    var logging = Core.Utils.Implementator.Get<Core.Utils.Log.ILogging>();
                     if (logging != null)
                     {
                         _logger = logging.Get("UnityLogger", "LADDER");

@@ -1,5 +1,7 @@
 using UnityEngine;
 using DG.Tweening;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -104,7 +106,7 @@ namespace ZALRAZO.Unity.XR
                 var user = NotifyManager.instance.activeUser;
                 // Only the active user, and only while grounded on this floor, receives the
                 // frame's delta, so that user rides along with the platform.
-                if ((user.activeFloor as IGameObject).gameObject == floor && user.isGrounded)
+                if ((user.activeFloorData.activeFloor as IGameObject).gameObject == floor && user.isGrounded)
                 {
                     ((IGameObject)user).transform.position += delta;
                 }

@@ -1,13 +1,12 @@
 using UnityEngine;
 using UnityEngine.XR;
 
-using Unity;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using ZALRAZO.Utils.IO;
+using ZALRAZO.Core.Utils.IO;
 
 namespace ZALRAZO.Unity.XR
 {

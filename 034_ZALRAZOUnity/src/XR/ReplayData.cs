@@ -4,8 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -154,11 +155,21 @@ public class ReplayData<T> : IReplayData where T : new()
         get { return _lastFrameSaved; }
     }
 
+    public bool SaveFrame(long tick, long subtick, T fd)
+    {
+        // A frame equal to the last stored one is only keyed again, not stored twice.
+        _lastFrameSaved = frameData.Count == 0 || !frameData[frameData.Count - 1].Equals(fd);
+        if (_lastFrameSaved) frameData.Add(fd);
+        keyFraming[tick] = frameData.Count - 1;
+        _tick = tick;
+        return _lastFrameSaved;
+    }
+
     private string GetOwnerName()
     {
         if (replayable != null)
         {
-            return ((ZALRAZO.Unity.IGameObject) replayable).gameObject.name;
+            return ((ZALRAZO.Core.Unity.Interfaces.IGameObject) replayable).gameObject.name;
         }
         return String.Empty;
     }

@@ -12,7 +12,8 @@ namespace ZALRAZO.Unity.XR
         private bool _active = true;
 
         public abstract bool OnPointer(PointerEvent pointer, IUserDevice userDevice);
-        public abstract void OnInteract(IUserDevice userDevice);
+        public abstract bool OnInteract(IUserDevice userDevice);
+        public void SetColliderActive(bool active, bool includeChildren = false) { foreach (var c in includeChildren ? GetComponentsInChildren<Collider>() : GetComponents<Collider>()) c.enabled = active; }
 
         public virtual bool active
         {
@@ -26,7 +27,7 @@ namespace ZALRAZO.Unity.XR
         public override void OnDestroy()
         {
             base.OnDestroy();
-            TargetBase.GenericDestroyTarget(this);
+            Target.GenericDestroyTarget(this);
         }
     }
 }

@@ -1,6 +1,8 @@
 using UnityEngine;
 using ZALRAZO.Unity.XR.SaveSystem;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -28,7 +30,7 @@ namespace ZALRAZO.Unity.XR
             // The transform is restored before the physics flags, so a kinematic change applies to
             // the reloaded pose.
             base.LoadFromJSON(node);
-            if (!IGameObjectHelper.IsDestroyed(this))
+            if (!IGameObjectHelper.IsComponentDestroyed(this))
             {
                 var rb = GetComponent<Rigidbody>();
                 if (!IGameObjectHelper.IsComponentDestroyed(rb))

@@ -1,6 +1,9 @@
 using UnityEngine;
 using ZALRAZO.Unity.XR.SaveSystem;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -49,7 +52,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public virtual void LoadFromJSON(JSONNode node)
         {
-            if (!IGameObjectHelper.IsDestroyed(this))
+            if (!IGameObjectHelper.IsComponentDestroyed(this))
             {
                 var position = node["position"].AsObject.ReadVector3();
                 var rotation = node["rotation"].AsObject.ReadQuaternion();

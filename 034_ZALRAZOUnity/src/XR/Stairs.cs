@@ -8,6 +8,7 @@ namespace ZALRAZO.Unity.XR
     [AddComponentMenu("ZALRAZO/Environment/Stairs [IUserStairs]")]
     public class Stairs : MonoBehaviour, IUserStairs
     {
+        public bool active { get { return enabled; } set { enabled = value; } }
         [SerializeField]
         private FloorTypes _floorType;
         [SerializeField]

@@ -1,4 +1,6 @@
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -47,7 +49,7 @@ namespace ZALRAZO.Unity.XR
 
             switch (pointer)
             {
-                case PointerEvent.Entering:
+                case PointerEvent.Enter:
                     try
                     {
                         OnEnter?.Invoke();
@@ -71,7 +73,7 @@ namespace ZALRAZO.Unity.XR
 
                     break;
 
-                case PointerEvent.Exiting:
+                case PointerEvent.Exit:
                     try
                     {
                         OnExit?.Invoke();
@@ -87,7 +89,7 @@ namespace ZALRAZO.Unity.XR
             return false;
         }
 
-        public override void OnInteract(IUserDevice userDevice)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
             // Nothing is raised without a device whose user is still alive.
             if (userDevice != null && !IGameObjectHelper.IsDestroyed(userDevice.activeUser))
@@ -103,8 +105,8 @@ namespace ZALRAZO.Unity.XR
 
                 // Both checks read buttonDown, so Release fires on the frame that button goes
                 // down, not on a lift.
-                var buttonDown = userDevice.input.buttonDown.Contains(ButtonID.Action);
-                var buttonUp = userDevice.input.buttonDown.Contains(ButtonID.Release);
+                var buttonDown = userDevice.input.IsButtonDown(ButtonID.Action);
+                var buttonUp = userDevice.input.IsButtonDown(ButtonID.Release);
 
                 // Action and Release are checked independently, so both events can fire in the
                 // same frame.
@@ -133,7 +135,9 @@ namespace ZALRAZO.Unity.XR
                         Debug.LogException(e);
                     }
                 }
+                return buttonDown || buttonUp;
             }
+            return false;
         }
     }
 }

@@ -25,10 +25,9 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// Device validation against ITargetDefault gates every interaction event.
         /// </summary>
-        public override void OnInteract(IUserDevice userDevice = null)
+        protected override bool DoInteract(IUserDevice userDevice)
         {
-            if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
-                base.OnInteract(userDevice);
+            return Target.ValidateDevice(this, typeof(ITargetDefault), userDevice) && base.DoInteract(userDevice);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -51,6 +52,7 @@ namespace ZALRAZO.Unity.XR
         }
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         /// <summary>
         /// Registers in Awake so the async initializer runs AsyncInit in the components family.

@@ -1,4 +1,4 @@
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -9,6 +10,7 @@ namespace ZALRAZO.Unity.XR
     [AddComponentMenu("ZALRAZO/Environment/Trigger [IUserWall]")]
     public class Trigger : MonoBehaviour, IUserWall, IActivable
     {
+        public bool visible { get; set; }
         [System.Serializable]
         public class OnTriggerType : UnityEngine.Events.UnityEvent<IUser> { }
         public OnTriggerType OnTriggerEnter;

@@ -1,6 +1,4 @@
-using ZALRAZO.Unity.ObjectManagement;
-using ZALRAZO.Utils.JSON;
-using ZALRAZO.XR.Eyetracking;
+using ZALRAZO.Core.Utils.JSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ namespace ZALRAZO.Unity.XR
     [AddComponentMenu("ZALRAZO/Environment/Wall [IUserWall]")]
     public class Wall : MonoBehaviour, IUserWall
     {
+        public bool visible { get; set; }
         [SerializeField]
         private bool _active = true;
 

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -44,6 +46,7 @@ namespace ZALRAZO.Unity.XR
         public IControllerModel activeModel { get; set; }
         public string asyncInitFamily => "001_XR_CORE";
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         #endregion
 
@@ -141,7 +144,7 @@ namespace ZALRAZO.Unity.XR
                         // Init the controller with this device for each controller models
                         for (int i = 0; i < _controllers.Length; i++)
                             {
-                            _controllers[i].Init(_xrInputDevice);
+                            _controllers[i].Init(NotifyManager.instance.activeUser.input.Get(_side));
                             }
                         }
 
@@ -154,7 +157,7 @@ namespace ZALRAZO.Unity.XR
             else if (device.characteristics.HasFlag(InputDeviceCharacteristics.HeadMounted))
                 {
                 // Select the controller model according to the connected headset
-                string controllerType = HeadsetUser.GetHeadsetTypeFromHeadsetName((XRUser)NotifyManager.instance.activeUser.userType, device.name);
+                string controllerType = ((UserBase.ControllerType)XREnvironment.loadedSettings.headsetType).ToString();
 
                 // An unknown headset name falls back to HTCVive; a name that fails to parse leaves
                 // the type at TryParse's default.

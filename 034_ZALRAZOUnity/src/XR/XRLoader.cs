@@ -1,10 +1,10 @@
 #define DEBUG_XR
 
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.Interfaces;
-using ZALRAZO.Utils;
-using ZALRAZO.Utils.IO;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Utils.Log;
 using System;
 using System.Diagnostics;
 using UnityEngine;
@@ -45,14 +45,14 @@ namespace ZALRAZO.Unity.XR
             return true;
         }
 
-        private static ZALRAZO.Utils.Log.ILogger _logger;
-        public static ZALRAZO.Utils.Log.ILogger logger
+        private static ZALRAZO.Core.Utils.Log.ILogger _logger;
+        public static ZALRAZO.Core.Utils.Log.ILogger logger
         {
             get
             {
                 if (_logger == null)
                 {
-                    var loggingImp = Implementator.Get<ZALRAZO.Utils.Log.ILogging>();
+                    var loggingImp = Implementator.Get<ZALRAZO.Core.Utils.Log.ILogging>();
                     if (loggingImp != null)
                     {
                         _logger = loggingImp.Get("UnityLogger", "XR");
@@ -108,13 +108,13 @@ namespace ZALRAZO.Unity.XR
             if (IsDestroyed(preDefaultTime))
             {
                 Log("Re-assign preDefaultTime static");
-                preDefaultTime = ReplayManager.preDefaultTime;
+                preDefaultTime = PreDefaultTime.instance;
             }
 
             if (IsDestroyed(postDefaultTime))
             {
                 Log("Re-assign preDefaultTime static");
-                postDefaultTime = ReplayManager.postDefaultTime;
+                postDefaultTime = PostDefaultTime.instance;
             }
 
             // Mirrors the statics into the read-only inspector fields so they can be seen while

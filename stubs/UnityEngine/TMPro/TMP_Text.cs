@@ -1,4 +1,7 @@
-// Stand-in for TextMesh Pro's TMP_Text, TextMeshProUGUI and TextMeshPro: hold their string and font settings; nothing is drawn, no glyph metrics.
+// Stand-in for TextMesh Pro's TMP_Text, TextMeshProUGUI and TextMeshPro: hold their string and font settings; nothing is drawn, no glyph metrics
+// (for link hits the visible characters are taken as spread evenly over one line of the rect).
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -23,7 +26,7 @@ namespace TMPro
 		public HorizontalAlignmentOptions horizontalAlignment { get; set; } = HorizontalAlignmentOptions.Left;
 		public VerticalAlignmentOptions verticalAlignment { get; set; } = VerticalAlignmentOptions.Top;
 		public float wordSpacing { get; set; }
-		public TMP_TextInfo textInfo => m_textInfo;
+		public TMP_TextInfo textInfo { get { m_textInfo.Parse(m_text); return m_textInfo; } }
 		public virtual float preferredWidth => 0;
 		public virtual float preferredHeight => 0;
 
@@ -37,17 +40,46 @@ namespace TMPro
 	public class TMP_TextInfo
 	{
 		public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
+		public int characterCount;
+
+		internal void Parse(string text)
+		{
+			var links = new List<TMP_LinkInfo>();
+			int count = 0;
+			foreach (Match m in Regex.Matches(text ?? string.Empty, "</?link(=\"?([^\">]*)\"?)?>|<[^>]+>|[^<]+|<"))
+			{
+				if (m.Value.StartsWith("</link") && links.Count > 0) { TMP_LinkInfo l = links[links.Count - 1]; l.linkTextLength = count - l.linkTextfirstCharacterIndex; links[links.Count - 1] = l; }
+				else if (m.Value.StartsWith("<link")) links.Add(new TMP_LinkInfo { linkId = m.Groups[2].Value, linkTextfirstCharacterIndex = count });
+				else if (m.Value[0] != '<' || m.Length == 1) count += m.Length;
+			}
+			linkInfo = links.ToArray();
+			characterCount = count;
+		}
 	}
 
 	public struct TMP_LinkInfo
 	{
 		internal string linkId;
+		public int linkTextfirstCharacterIndex;
+		public int linkTextLength;
 		public string GetLinkID() { return linkId ?? string.Empty; }
 	}
 
 	public static class TMP_TextUtilities
 	{
-		public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera) { return -1; }
+		public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera)
+		{
+			TMP_TextInfo info = text.textInfo;
+			RectTransform rt = text.rectTransform;
+			if (info.characterCount == 0 || !RectTransformUtility.RectangleContainsScreenPoint(rt, position, camera)) return -1;
+			Rect r = rt.rect;
+			Vector3 a = rt.TransformPoint(new Vector2(r.xMin, r.yMin)), b = rt.TransformPoint(new Vector2(r.xMax, r.yMax));
+			if (camera != null) { a = camera.WorldToScreenPoint(a); b = camera.WorldToScreenPoint(b); }
+			int index = Mathf.Clamp((int)((position.x - a.x) / (b.x - a.x) * info.characterCount), 0, info.characterCount - 1);
+			for (int i = 0; i < info.linkInfo.Length; i++)
+				if (index >= info.linkInfo[i].linkTextfirstCharacterIndex && index < info.linkInfo[i].linkTextfirstCharacterIndex + info.linkInfo[i].linkTextLength) return i;
+			return -1;
+		}
 	}
 
 	public abstract class TMP_Asset : ScriptableObject { }

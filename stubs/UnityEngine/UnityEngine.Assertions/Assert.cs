@@ -9,3 +9,7 @@ namespace UnityEngine.Assertions
 		}
 	}
 }
+namespace UnityEngine.Assertions.Must
+{
+	public static class MustExtensions { }
+}

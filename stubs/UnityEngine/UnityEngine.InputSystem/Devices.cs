@@ -19,6 +19,9 @@ namespace UnityEngine.InputSystem
 		}
 
 		public KeyControl escapeKey => Key("escape");
+		public KeyControl enterKey => Key("enter");
+		public KeyControl numpadEnterKey => Key("numpadEnter");
+		public KeyControl tabKey => Key("tab");
 		public KeyControl spaceKey => Key("space");
 		public KeyControl leftShiftKey => Key("leftShift");
 		public KeyControl leftAltKey => Key("leftAlt");

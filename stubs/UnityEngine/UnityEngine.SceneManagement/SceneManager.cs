@@ -30,6 +30,7 @@ namespace UnityEngine.SceneManagement
 		readonly SceneData m_Data;
 		internal Scene(SceneData data) { m_Data = data; }
 		public string name => m_Data?.name;
+		public string path => m_Data?.name;
 		public int buildIndex => m_Data?.buildIndex ?? -1;
 		public int handle => m_Data?.handle ?? 0;
 		public bool isLoaded => m_Data != null && m_Data.loaded;

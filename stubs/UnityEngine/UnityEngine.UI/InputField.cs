@@ -13,6 +13,7 @@ namespace UnityEngine.UI
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public string text { get => m_Text; set => SetText(value); }
+		public ContentType contentType { get; set; }
 
 		protected InputField() { }
 

@@ -19,7 +19,6 @@ using CancellationToken = System.Threading.CancellationToken;
 using CancellationTokenSource = System.Threading.CancellationTokenSource;
 using OperationCanceledException = System.OperationCanceledException;
 using HttpRequestMessage = System.Net.Http.HttpRequestMessage;
-using ZALRAZO.Unity.License.LicenseModels;
 
 namespace ZALRAZO.Unity.License
 {

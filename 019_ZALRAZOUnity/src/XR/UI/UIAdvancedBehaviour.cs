@@ -1,12 +1,15 @@
 using System.Collections;
-using ZALRAZO.Utils.Log;
+using ZALRAZO.Core;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity.UI.Interfaces;
+using ZALRAZO.Core.Utils.Log;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using ZALRAZO.Unity.Serialization;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Serialization;
+using ZALRAZO.Core.Unity.Validator;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
-using ILogger = ZALRAZO.Utils.Log.ILogger;
+using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 
 namespace ZALRAZO.Unity.XR.UI
 {
@@ -45,7 +48,7 @@ namespace ZALRAZO.Unity.XR.UI
         
         [SerializeField]
         protected bool                  _changeSelfRendering    = false;
-        protected UISubAdvancedEntityBase[]     _childEntities;
+        protected IUISubAdvancedEntityBase[]     _childEntities;
         
         private RectTransform           _rectTransform;
         public  RectTransform           rectTransform
@@ -76,6 +79,7 @@ namespace ZALRAZO.Unity.XR.UI
 
         public abstract string asyncInitFamily { get; }
         public bool            asyncInitDone { get; protected set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         public virtual IEnumerator AsyncInit()
         {
@@ -85,7 +89,7 @@ namespace ZALRAZO.Unity.XR.UI
             
             // true includes inactive children. The result also includes components on this
             // GameObject itself.
-            _childEntities = GetComponentsInChildren<UISubAdvancedEntityBase>(true);
+            _childEntities = GetComponentsInChildren<IUISubAdvancedEntityBase>(true);
             if( !_changeSelfRendering )
             {
                 for (int i = 0; i < _childEntities.Length; i++)
@@ -95,7 +99,7 @@ namespace ZALRAZO.Unity.XR.UI
                         var entities = _childEntities;
                         // The new size is Length - 1, which holds only while a single sub entity
                         // sits on this object's transform.
-                        _childEntities = new UISubAdvancedEntityBase[entities.Length - 1];
+                        _childEntities = new IUISubAdvancedEntityBase[entities.Length - 1];
                         int idx = 0;
                         for (int j = 0; j < entities.Length; j++)
                         {
@@ -117,6 +121,7 @@ namespace ZALRAZO.Unity.XR.UI
             // This is set only after every part's Init returns. An exception there leaves it
             // false.
             asyncInitDone = true;
+            OnAsyncInitDone?.Invoke(this);
         }
         #endregion // IAsyncInitable
         
@@ -197,7 +202,7 @@ namespace ZALRAZO.Unity.XR.UI
                 // retried on each access.
                 if (_logger == null)
                 {
-                    ILogging logHandler = ZALRAZO.Utils.Implementator.Get<ILogging>();
+                    ILogging logHandler = ZALRAZO.Core.Utils.Implementator.Get<ILogging>();
                     if (logHandler != null)
                         _logger = logHandler.Get("UnityLogger", "TABLET");
                 }

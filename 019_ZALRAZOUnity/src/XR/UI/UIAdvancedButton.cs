@@ -1,18 +1,17 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace ZALRAZO.Unity.XR.UI
+namespace ZALRAZO.Core.Unity.UI
 {
     /// <summary>
     /// Button wrapper that forwards pointer and move events to the base behaviour only while the
     /// button is usable.
     /// </summary>
-    public class UIAdvancedButton : UIAdvancedBehaviour
+    public class UIAdvancedButton : UIAdvancedBehaviour<Button>
     {
-        [Required]
-        public Button button;
+        public Button button => selectable;
 
         public bool interactable
         {
@@ -35,7 +34,7 @@ namespace ZALRAZO.Unity.XR.UI
             {
                 for (int i = 0; i < _childEntities.Length; i++)
                 {
-                    _childEntities[i].SetActive(state);
+                    _childEntities[i].SetGraphicActive(state);
                 }
             }
         }

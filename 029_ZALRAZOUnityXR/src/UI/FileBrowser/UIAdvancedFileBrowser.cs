@@ -209,8 +209,8 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 				if (this.CreateShortcut(XREnvironment.userRootPath, "Utilisateurs", CustomFolderAddType.shortcut, false)) yield return null;
 				if (this.CreateShortcut(XREnvironment.appExePath, "Exécutables", CustomFolderAddType.shortcut, false)) yield return null;
 
-				if (this.CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Documents", CustomFolderAddType.shortcut, false)) yield return null;
-				if (this.CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "Images", CustomFolderAddType.shortcut, false)) yield return null;
+				if (this.CreateShortcut(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "Documents", CustomFolderAddType.shortcut, false)) yield return null;
+				if (this.CreateShortcut(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyPictures), "Images", CustomFolderAddType.shortcut, false)) yield return null;
                 
 				// Saved shortcuts are created deletable. Entries whose folder no longer exists are
 				// skipped with a warning and stay in the file.
@@ -715,7 +715,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 		/// file stores its parent folder. File.GetAttributes throws if the selected path is
 		/// missing.
 		/// </summary>
-		public override void Hide(bool result)
+		public override void Hide(bool result = false)
 		{
 			if(_defaultPageIsLastClosedPage && result)
 			{

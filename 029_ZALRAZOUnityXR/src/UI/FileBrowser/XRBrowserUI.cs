@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Validator = ZALRAZO.Core.Unity.Validator;
 using UnityEngine.UI;
 using ZALRAZO.Core;
 using ZALRAZO.Core.Unity;

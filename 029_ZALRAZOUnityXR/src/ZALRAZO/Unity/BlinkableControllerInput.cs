@@ -41,7 +41,7 @@ namespace ZALRAZO.Unity
         public void ConfigureBlinkingButton(Side side, ButtonID button, bool autoBlink = true)
         {
             // Every configured button blink uses yellow, overriding any colour set before.
-            this.blinkData.blinkColor = Highlight.Color.yellow;
+            this.blinkData.blinkColor = XR.Highlight.Color.Yellow;
             this.side = side;
             this.currentButton = button;
 

@@ -1,8 +1,10 @@
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Utils.JSON;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity
 {
@@ -115,7 +117,7 @@ namespace ZALRAZO.Unity
 
                 if (!string.IsNullOrEmpty(replayID))
                 {
-                    GameObject rObject = ReplayManager.instance.GetReplayObject(replayID);
+                    GameObject rObject = ReplayManager.instance.GetReplayComponent(replayID)?.gameObject;
                     if (rObject != null)
                     {
                         // Goes through Add, so allowFilling and duplicate checks also apply while

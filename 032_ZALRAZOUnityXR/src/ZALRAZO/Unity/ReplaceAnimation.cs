@@ -3,6 +3,7 @@ using UnityEngine;
 using ZALRAZO.Unity.XR;
 using DG.Tweening;
 using System.Collections.Generic;
+using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity
 {
@@ -107,7 +108,7 @@ namespace ZALRAZO.Unity
                     // Set after the world pose so the copy keeps its world placement and the
                     // hand-local tweens start from there.
                     _instances[count].transform.parent = user.GetHand(side).transform;
-                    Copycat.CopyMeshFromTo(child.gameObject, _instances[count]);
+                    MeshUtils.CopyMeshFromTo(child.gameObject, _instances[count]);
                     _instances[count].GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                     foreach (MonoBehaviour mb in _instances[count].GetComponents<MonoBehaviour>())
                     {
@@ -126,7 +127,7 @@ namespace ZALRAZO.Unity
                 _instances.Add(new GameObject(string.Format("{0}(Animation)", transform.name)));
                 _instances[count].transform.SetPositionAndRotation(transform.position, transform.rotation);
                 _instances[count].transform.parent = user.GetHand(side).transform;
-                Copycat.CopyMeshFromTo(gameObject, _instances[count]);
+                MeshUtils.CopyMeshFromTo(gameObject, _instances[count]);
                 _instances[count].GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 foreach (MonoBehaviour mb in _instances[count].GetComponents<MonoBehaviour>())
                 {

@@ -1,12 +1,12 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR.UI;
-using ZALRAZO.Unity.XR.web;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UE = UnityEngine;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR.Tutorial
 {

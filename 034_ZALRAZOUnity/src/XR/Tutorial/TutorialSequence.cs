@@ -1,6 +1,8 @@
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using UnityEngine;
 using UnityEngine.UI;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR.Tutorial
 {
@@ -47,6 +49,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
         public string asyncInitFamily => "003_XR_UI";
 
         public bool asyncInitDone { get; protected set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         public void Awake()
         {
@@ -176,7 +179,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
                                     var button = controller.activeModel.GetButton(buttonID);
                                     if (button != null)
                                     {
-                                        _blinkingElements.AddElement(button.gameObject, Highlight.Color.White, true, Outline.Mode.OutlineAll);
+                                        _blinkingElements.AddElement(button.gameObject, Highlight.Color.White, true, OutlineMode.OutlineAll);
                                     }
                                 }
                             }

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils.IO;
-using ZALRAZO.Utils.JSON;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Utils.JSON;
 using UnityEngine;
+using ZALRAZO.Core.Unity.Utils;
 
 namespace ZALRAZO.Unity.XR.Tutorial
 {

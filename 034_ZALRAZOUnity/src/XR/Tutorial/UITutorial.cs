@@ -1,9 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.UI;
 using System.Collections.Generic;
 using ZALRAZO.Unity.XR.UI;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR.Tutorial
 {
@@ -43,6 +44,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
         public string asyncInitFamily => "003_XR_UI";
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
         #endregion
 
         public void Awake()
@@ -165,7 +167,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
 
         public void Hide()
         {
-            GetComponent<UIWindow>().Hide();
+            GetComponent<UIWindow>().Hide(false);
         }
     }
 }

@@ -1,6 +1,8 @@
 using UnityEngine;
 using ZALRAZO.Unity.UI.WebBrowser;
-using ZALRAZO.Utils.IO;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Unity.Utils;
 
 namespace ZALRAZO.Unity.XR.UI
 {
@@ -21,6 +23,7 @@ namespace ZALRAZO.Unity.XR.UI
         public string asyncInitFamily => "003_XR_UI";
 
         public bool asyncInitDone { get; private set; }
+        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         public void Awake()
         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ZALRAZO.XR;
 using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Unity.XR.UI

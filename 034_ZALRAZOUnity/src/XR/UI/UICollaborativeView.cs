@@ -2,10 +2,10 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.ScriptableObjects;
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.Validator;
-using ZALRAZO.Utils.IO;
+using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Unity.XR.Cave;
 
 namespace ZALRAZO.Unity.XR.UI
 {
@@ -23,7 +23,7 @@ namespace ZALRAZO.Unity.XR.UI
 
         private CollaborativeUser collaborativeUser;
 
-        private Framerate.Statistics statistics = new Framerate.Statistics();
+        private FramerateStatistics statistics = new FramerateStatistics();
         private StatisticView statisticView;
 
         public GameObject modal;
@@ -107,11 +107,11 @@ namespace ZALRAZO.Unity.XR.UI
                     this._stats = this._statsTransform.GetComponent<ITextMeshProUGUI_Wrapper>();
                 }
 
-                this.statistics.Update(Time.unscaledTime, Time.unscaledDeltaTime, Time.timeSinceLevelLoad);
+                this.statistics.Update(StatisticView.All, Time.unscaledTime, Time.unscaledDeltaTime, Time.timeSinceLevelLoad);
 
                 switch (this.statisticView)
                 {
-                    case StatisticView.time:
+                    case StatisticView.Time:
                         this._stats.text = this.statistics.elapsedTimeAsText;
                         // Single-line views use a fixed size of 14; only the two-line "all" view
                         // auto-sizes. "none" leaves the font settings as they were.
@@ -119,33 +119,33 @@ namespace ZALRAZO.Unity.XR.UI
                         this._stats.fontSize = 14;
                         break;
 
-                    case StatisticView.fps:
+                    case StatisticView.FPS:
                         this._stats.text = this.statistics.framerateAsColoredText;
                         this._stats.autoSize = false;
                         this._stats.fontSize = 14;
                         break;
 
-                    case StatisticView.rt:
+                    case StatisticView.RenderingTime:
                         this._stats.text = this.statistics.renderingTimeAsText;
                         this._stats.autoSize = false;
                         this._stats.fontSize = 14;
                         break;
 
-                    case StatisticView.all:
+                    case StatisticView.All:
                         // The alignment widths 7 and 8 keep the rendering time and framerate
                         // columns lined up on the second line.
                         this._stats.text = $"{this.statistics.elapsedTimeAsText}\n{this.statistics.renderingTimeAsText,7} {this.statistics.framerateAsColoredText,8}";
                         this._stats.autoSize = true;
                         break;
 
-                    case StatisticView.none:
+                    case StatisticView.None:
                         this._stats.text = string.Empty;
                         break;
                 }
                 
                 if (NotifyManager.isActiveUserAssigned)
                 {
-                    if (NotifyManager.instance.activeUser is RiftUser && Application.isEditor && this.collaborativeUser && this.collaborativeUser.mainCamera.enabled)
+                    if (NotifyManager.instance.activeUser.userType == UserType.RiftUser && Application.isEditor && this.collaborativeUser && this.collaborativeUser.mainCamera.enabled)
                     {
                         // A depth of 50 draws the collaborative camera above the headset camera in
                         // the editor.
@@ -169,10 +169,10 @@ namespace ZALRAZO.Unity.XR.UI
                         }
                         else
                         {
-                            Stereo.MultiFacer.CaveSettings multiFacerSettings;
-                            Stereo.MultiFacer.Type type;
-                            Stereo.MultiFacer.LoadType(out type, out multiFacerSettings);
-                            Stereo.MultiFacer.ExtractCollaborativeScreenSettings(multiFacerSettings, out isScreenIndexValid, out numberOfRows, out numberOfColumns, out screenIndex, out column);
+                            MultiFacer.CaveSettings multiFacerSettings;
+                            MultiFacerType type;
+                            MultiFacer.LoadType(out type, out multiFacerSettings);
+                            MultiFacer.ExtractCollaborativeScreenSettings(multiFacerSettings, out isScreenIndexValid, out numberOfRows, out numberOfColumns, out screenIndex, out column);
                         }
                         if (this.collaborativeUser && this.collaborativeUser.mainCamera.enabled)
                         {
@@ -216,7 +216,7 @@ namespace ZALRAZO.Unity.XR.UI
 
             // Names already on disk are skipped, so earlier screenshots in the session folder are
             // never overwritten; the counter keeps the last number used.
-            if (LongPathEx.FileExists(LongPathEx.Combine(folder, $"{RootName}.png")))
+            if (System.IO.File.Exists(LongPathEx.Combine(folder, $"{RootName}.png")))
             {
                 var available = false;
                 do
@@ -224,7 +224,7 @@ namespace ZALRAZO.Unity.XR.UI
                     this.screenshotCounter ++;
                     RootName = string.Format("image_{0:D4}", this.screenshotCounter);
 
-                    if (!LongPathEx.FileExists(LongPathEx.Combine(folder, $"{RootName}.png")))
+                    if (!System.IO.File.Exists(LongPathEx.Combine(folder, $"{RootName}.png")))
                     {
                         available = true;
                     }
@@ -246,32 +246,32 @@ namespace ZALRAZO.Unity.XR.UI
 
         public void DisableView()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.disabled;
+            this.collaborativeUser.active = false;
         }
 
         public void UserViewAsFPS()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.userFPS;
+            this.collaborativeUser.view = CollaborativeUser.ViewType.UserView;
         }
 
         public void UserViewAsTPS()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.userTPS;
+            this.collaborativeUser.view = CollaborativeUser.ViewType.ThirdPersonView;
         }
 
         public void CollaborativeViewAsFPS()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.collaborativeFPS;
+            this.collaborativeUser.view = CollaborativeUser.ViewType.FreeMovement;
         }
 
         public void CollaborativeViewAsCAO()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.collaborativeCAO;
+            this.collaborativeUser.view = CollaborativeUser.ViewType.FreeMovement;
         }
 
         public void CollaborativeViewAsTOP()
         {
-            this.collaborativeUser.view = CollaborativeUser.View.collaborativeTOP;
+            this.collaborativeUser.view = CollaborativeUser.ViewType.FreeMovement;
         }
 
         private void SwitchStatisticView()
@@ -279,17 +279,17 @@ namespace ZALRAZO.Unity.XR.UI
             // Cycles fps, rt, time, all, none and back to fps.
             switch (this.statisticView)
             {
-                case StatisticView.fps: this.statisticView = StatisticView.rt; break;
-                case StatisticView.rt: this.statisticView = StatisticView.time; break;
-                case StatisticView.time: this.statisticView = StatisticView.all; break;
-                case StatisticView.all: this.statisticView = StatisticView.none; break;
-                case StatisticView.none: this.statisticView = StatisticView.fps; break;
+                case StatisticView.FPS: this.statisticView = StatisticView.RenderingTime; break;
+                case StatisticView.RenderingTime: this.statisticView = StatisticView.Time; break;
+                case StatisticView.Time: this.statisticView = StatisticView.All; break;
+                case StatisticView.All: this.statisticView = StatisticView.None; break;
+                case StatisticView.None: this.statisticView = StatisticView.FPS; break;
             }
         }
 
         public void OpenReplayFolder()
         {
-            Utils.IO.PathEx.Open(NotifyManager.sessionPath);
+            ZALRAZO.Core.Utils.IO.PathEx.Open(NotifyManager.sessionPath);
         }
 
         public void Quit()

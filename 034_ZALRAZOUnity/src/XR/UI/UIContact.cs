@@ -3,10 +3,11 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using DG.Tweening;
-using ZALRAZO.Unity.Validator;
+using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.Extensions;
-using ZALRAZO.Utils;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Core.Unity.Extensions;
 
 namespace ZALRAZO.Unity.XR.UI
 {

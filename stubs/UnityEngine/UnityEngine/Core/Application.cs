@@ -68,7 +68,9 @@ namespace UnityEngine
 	{
 		public static bool visible { get; set; } = true;
 		public static CursorLockMode lockState { get; set; }
-		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+		/// <summary>The texture last set (null: the system cursor).</summary>
+		public static Texture2D texture { get; private set; }
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { Cursor.texture = texture; }
 	}
 
 	public static class Resources

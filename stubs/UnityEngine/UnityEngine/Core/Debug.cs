@@ -22,6 +22,7 @@ namespace UnityEngine
 		public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
 		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
+		public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarningFormat(format, args);
 		public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
 		public static void LogError(object message, Object context) => LogError(message);
 		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));

@@ -92,6 +92,11 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			Type collider = type == PrimitiveType.Sphere ? typeof(SphereCollider) : type == PrimitiveType.Cube ? typeof(BoxCollider)
+				: type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? typeof(CapsuleCollider) : typeof(MeshCollider);
+			return new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), collider);
+		}
 	}
 }

@@ -372,10 +372,11 @@ namespace UnityEngine
 		}
 
 		// ---- scene objects with their serialized references filled ----
-		/// <summary>Creates a GameObject with the component, fills its null serialized references, then wakes it (Awake/OnEnable).</summary>
-		public static GameObject CreateSceneObject(Type rootComponent)
+		/// <summary>Creates a GameObject with the component (after the `with` components), fills its null serialized references, then wakes it (Awake/OnEnable).</summary>
+		public static GameObject CreateSceneObject(Type rootComponent, params Type[] with)
 		{
 			GameObject g = new GameObject(rootComponent.Name, false);
+			foreach (Type t in with) AddComponent(g, t, false);
 			AddComponent(g, rootComponent, false);
 			foreach (Component c in g.m_Components.ToArray()) Fill(c, g, 0, new HashSet<Type> { rootComponent });
 			if (SceneManager.Building) s_Pending.Add(g);

@@ -2,7 +2,7 @@
 namespace UnityEngine
 {
 	[System.Flags]
-	public enum DrivenTransformProperties { None = 0, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchorMinX = 16, AnchorMinY = 32, AnchorMaxX = 64, AnchorMaxY = 128, Anchors = 240, SizeDeltaX = 4096, SizeDeltaY = 8192 }
+	public enum DrivenTransformProperties { None = 0, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchoredPosition = 6, AnchorMinX = 16, AnchorMinY = 32, AnchorMaxX = 64, AnchorMaxY = 128, Anchors = 240, SizeDeltaX = 4096, SizeDeltaY = 8192, SizeDelta = 12288 }
 
 	public struct DrivenRectTransformTracker
 	{

@@ -17,7 +17,8 @@ namespace UnityEngine
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 
 		public void MovePosition(Vector3 position) => transform.position = position;
-		public void AddForce(Vector3 force, ForceMode mode) { }
+		public void WakeUp() { }
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
 		public void AddRelativeForce(Vector3 force, ForceMode mode) { }
 	}
 

@@ -261,9 +261,9 @@ namespace ZALRAZO.Unity.XR
             if (!toolsPopup.IsDestroyed() && toolsPopup.availableTools != null)
             {
                 List<string> targetOptions = new List<string>(10);
-                foreach (Target target in Enum.GetValues(typeof(Target)))
+                foreach (Launcher.Target target in Enum.GetValues(typeof(Launcher.Target)))
                 {
-                    if(target != Target.None)
+                    if(target != Launcher.Target.None)
                         targetOptions.Add(target.ToString());
                 }
 
@@ -588,7 +588,7 @@ namespace ZALRAZO.Unity.XR
             {
                 if (_linkedTool != null)
                 {
-                    _linkedTool.linkedTargets = (Target)(byte)value;
+                    _linkedTool.linkedTargets = (Launcher.Target)(byte)value;
                     LauncherRoot.GetPopupFromType<VRToolsPopup>().ApplySettings();
                 }
             }

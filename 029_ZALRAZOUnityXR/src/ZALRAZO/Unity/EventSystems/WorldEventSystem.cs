@@ -199,7 +199,7 @@ namespace ZALRAZO.Unity.EventSystems
                 if (baseRaycaster is WorldRaycaster) continue;
 
                 // Check it's visible
-                var visible = ZALRAZO.Core.Unity.Utils.UIUtils.IsCanvasGroupVisible(_cachedCanvases[baseRaycaster], verbose: false);
+                var visible = ZALRAZO.Core.Unity.Utils.UIUtils.IsCanvasGroupVisible(_cachedCanvases[baseRaycaster], false);
                 if (visible) baseRaycaster.Raycast(eventData, raycastResults);
             }
 

@@ -1,0 +1,3 @@
+namespace ZALRAZO.Core.Extensions { }
+
+namespace ZALRAZO.Core.Utils.Extensions { }

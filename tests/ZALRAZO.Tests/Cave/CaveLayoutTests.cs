@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZALRAZO.Launcher.UI;
+using ZALRAZO.Launcher.UI.Settings;
+using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.Cave;
+
+namespace ZALRAZO.Tests.Cave
+{
+	[Collection("PlayerLoop")]
+	public class CaveLayoutTests : IDisposable
+	{
+		readonly string _file = MultiFacer.GetDataFilePath();
+		readonly string _kept;
+
+		public CaveLayoutTests()
+		{
+			PlayerLoop.Reset();
+			Screen.SetResolution(7680, 1080, true);
+			XREnvironment.IsCAVE();
+			_kept = File.Exists(_file) ? File.ReadAllText(_file) : null;
+		}
+
+		public void Dispose()
+		{
+			if (_kept != null) File.WriteAllText(_file, _kept);
+			else File.Delete(_file);
+			PlayerLoop.Reset();
+			Screen.SetResolution(1920, 1080, false);
+			XREnvironment.IsCAVE();
+		}
+
+		[Fact]
+		public void CaveLayoutIsSavedAndLaysOutTheOverlays()
+		{
+			LauncherCaveSettingsScreen screen = WarpingTests.CreatePopup<LauncherCaveSettingsScreen>();
+
+			ProjectorsTests.Field<Button>(screen, "_createCollaborative").onClick.Invoke();
+			Assert.Contains(MultiFacerType.Collaborative.ToString(), File.ReadAllText(_file));
+			Assert.True(MultiFacer.LoadType(out MultiFacerType type, out MultiFacer.CaveSettings settings));
+			Assert.Equal(MultiFacerType.Collaborative, type);
+			Assert.False(ProjectorsTests.Field<GameObject>(screen, "_capInclinaison").activeSelf);
+
+			ProjectorsTests.Field<Button>(screen, "_createCapCollaborative").onClick.Invoke();
+			Assert.True(MultiFacer.LoadType(out type, out settings));
+			Assert.Equal(MultiFacerType.CappedCollaborative, type);
+			Assert.True(ProjectorsTests.Field<GameObject>(screen, "_capInclinaison").activeSelf);
+
+			// The front overlay takes its place from the saved layout.
+			OverlayCaveScreen front = new GameObject("front", typeof(RectTransform)).AddComponent<OverlayCaveScreen>();
+			typeof(OverlayCaveScreen).GetField("_id", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(front, (int)OverlayCaveScreen.Side.front);
+			front.Init(settings);
+			float width = Screen.currentResolution.width / settings.displayCount;
+			Assert.Equal(new Vector2(2 * width + width / 2f, 0), ((RectTransform)front.transform).anchoredPosition);
+			Assert.Same(front, OverlayCaveScreen.GetOverlayCaveScreen(OverlayCaveScreen.Side.front));
+		}
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Reflection;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Utils;
+using ZALRAZO.Core.Utils.Log;
+using Xunit;
+
+namespace ZALRAZO.Tests.CoreUnity
+{
+	[Collection("Console")]
+	public class UnityLoggerTests
+	{
+		internal static string Capture(Action action)
+		{
+			TextWriter old = Console.Out;
+			var sw = new StringWriter();
+			Console.SetOut(sw);
+			try { action(); }
+			finally { Console.SetOut(old); }
+			return sw.ToString().Replace("\r\n", "\n");
+		}
+
+		[Fact]
+		public void ChannelsAreSwitchedBeforeTheSceneAndWriteThroughTheUnityLog()
+		{
+			typeof(UnityLoggerControl).GetMethod("RuntimeInitialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			PlayMode.InitMainThreadID();
+			ILogging logging = Implementator.Get<ILogging>();
+			ILogger xr = logging.Get("UnityLogger", "XR");
+			ILogger npc = logging.Get("UnityLogger", "NPC");
+			Assert.IsType<UnityLogger>(xr);
+			Assert.True(xr.enabled);
+			Assert.False(npc.enabled);
+
+			string text = Capture(() =>
+			{
+				xr.Info("door {0} opened", 3);
+				npc.Info("npc hidden");
+				xr.indentLevel = 1;
+				xr.Warn("first deeper");
+				xr.Warn("second deeper");
+				xr.indentLevel = 0;
+			});
+			Assert.Contains("[XR] door 3 opened\n", text);
+			Assert.DoesNotContain("npc hidden", text);
+			// The first message after going deeper opens the branch (┏━), the next ones continue it (┣━).
+			Assert.Contains("[XR] [WARNING] ┏━ first deeper", text);
+			Assert.Contains("[XR] [WARNING] ┣━ second deeper", text);
+		}
+
+		[Fact]
+		public void OffMainThreadMessagesCarryTheThreadId()
+		{
+			PlayMode.InitMainThreadID();
+			ILogger logger = new UnityLogger("THREADED");
+			string text = Capture(() =>
+			{
+				var t = new System.Threading.Thread(() => logger.Info("from worker"));
+				t.Start();
+				t.Join();
+			});
+			Assert.Matches(@"\[THREADED\] Ⓣ:\d+ from worker", text);
+		}
+	}
+}

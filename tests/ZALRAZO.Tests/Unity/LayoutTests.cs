@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using ZALRAZO.Unity.UI;
+using Xunit;
+
+namespace ZALRAZO.Tests.Unity
+{
+	[Collection("PlayerLoop")]
+	public class LayoutTests : IDisposable
+	{
+		public LayoutTests() { PlayerLoop.Reset(); }
+		public void Dispose() { PlayerLoop.Reset(); }
+
+		[Fact]
+		public void SortedGridPlacesChildrenInItsOrderAndFitterTakesItsHeight()
+		{
+			GameObject grid = new GameObject("grid", typeof(RectTransform));
+			RectTransform gridRect = (RectTransform)grid.transform;
+			gridRect.sizeDelta = new Vector2(320, 0);
+			RectTransform[] cells = "abcde".Select(c =>
+			{
+				var cell = (RectTransform)new GameObject(c.ToString(), typeof(RectTransform)).transform;
+				cell.SetParent(gridRect, false);
+				return cell;
+			}).ToArray();
+			SortedGridLayoutGroup layout = grid.AddComponent<SortedGridLayoutGroup>();
+			layout.cellSize = new Vector2(100, 50);
+			layout.spacing = new Vector2(10, 10);
+			layout.rectChildrenOrder.AddRange(new[] { cells[2], cells[0] });
+			ManualContentSizeFitter fitter = grid.AddComponent<ManualContentSizeFitter>();
+			fitter.verticalFit = ManualContentSizeFitter.FitMode.PreferredSize;
+			int changes = 0;
+			layout.OnLayoutChange += () => changes++;
+
+			layout.CalculateLayoutInputHorizontal();
+			fitter.SetLayoutHorizontal();
+			layout.SetLayoutHorizontal();
+			layout.CalculateLayoutInputVertical();
+			fitter.SetLayoutVertical();
+			layout.SetLayoutVertical();
+
+			Assert.Equal(1, changes);
+			Assert.Equal(new Vector2(320, 110), gridRect.sizeDelta);
+			Assert.Equal(new[] { "c", "a", "b", "d", "e" }, layout.rectChildrenOrder.Select(r => r.name));
+			Assert.Equal(new Vector2(50, -25), cells[2].anchoredPosition);
+			Assert.Equal(new Vector2(160, -25), cells[0].anchoredPosition);
+			Assert.Equal(new Vector2(270, -25), cells[1].anchoredPosition);
+			Assert.Equal(new Vector2(160, -85), cells[4].anchoredPosition);
+			Assert.Equal(new Vector2(100, 50), cells[3].sizeDelta);
+		}
+	}
+}

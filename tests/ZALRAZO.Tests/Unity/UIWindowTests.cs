@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Unity.UI;
+using Xunit;
+
+namespace ZALRAZO.Tests.Unity
+{
+	[Collection("PlayerLoop")]
+	public class UIWindowTests : IDisposable
+	{
+		public UIWindowTests() { PlayerLoop.Reset(); PlayerLoop.frameDelta = 0.1f; }
+		public void Dispose() { PlayerLoop.frameDelta = 0f; PlayerLoop.Reset(); }
+
+		static UIWindow NewWindow(List<string> events)
+		{
+			UIWindow window = new GameObject("window", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<UIWindow>();
+			window.OnShow += sender => events.Add("show");
+			window.OnHide += (sender, result) => events.Add("hide " + result);
+			return window;
+		}
+
+		[Fact]
+		public void WindowsOpenAndCloseThroughTheManager()
+		{
+			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			var events = new List<string>();
+			UIWindow window = NewWindow(events), other = NewWindow(new List<string>());
+			CanvasGroup group = window.GetComponent<CanvasGroup>();
+			for (int i = 0; i < 50 && !(window.asyncInitDone && other.asyncInitDone); i++) PlayerLoop.RunFrame();
+			Assert.True(window.asyncInitDone && other.asyncInitDone);
+			// A window never shown fades out and closes itself once, reporting no result.
+			Assert.Equal(new[] { "hide False" }, events);
+			Assert.False(other.GetComponent<CanvasGroup>().interactable);
+			events.Clear();
+			int visibleBefore = UIBase.visibleCount;
+
+			window.Show();
+			PlayerLoop.RunFrames(60);
+			Assert.True(window.visible);
+			Assert.Equal(visibleBefore + 1, UIBase.visibleCount);
+			Assert.True(group.alpha > 0.99f && group.interactable);
+
+			window.Hide(true);
+			PlayerLoop.RunFrames(60);
+			Assert.False(window.visible);
+			Assert.True(group.alpha < 0.01f && !group.interactable);
+			Assert.Equal(visibleBefore, UIBase.visibleCount);
+			Assert.Equal(new[] { "show", "hide True" }, events);
+		}
+	}
+}

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using PSMove;
+using UnityEngine;
+using Xunit;
+using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.Cave;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class CaveTests : IDisposable
+	{
+		readonly string _file = MultiFacer.GetDataFilePath();
+		readonly string _kept;
+
+		public CaveTests()
+		{
+			PlayerLoop.Reset();
+			_kept = File.Exists(_file) ? File.ReadAllText(_file) : null;
+		}
+
+		public void Dispose()
+		{
+			if (_kept != null) File.WriteAllText(_file, _kept);
+			else File.Delete(_file);
+			PlayerLoop.Reset();
+		}
+
+		[Fact]
+		public void MultiFacerSavesACustomRoomAndLoadsItBack()
+		{
+			MultiFacer.SaveType(MultiFacerType.Custom, new MultiFacer.CaveSettings { width = 3, height = 2.5f, depth = 4, displayCount = 5, capAngle = 29 });
+
+			Assert.True(MultiFacer.LoadType(out MultiFacerType type, out MultiFacer.CaveSettings settings));
+			Assert.Equal(MultiFacerType.Custom, type);
+			Assert.Equal(3, settings.width);
+			Assert.Equal(4, settings.depth);
+			Assert.Equal(5, settings.displayCount);
+			Assert.Equal(29, settings.capAngle);
+		}
+
+		[Fact]
+		public void OffAxisProjectionFramesAScreenSeenOffCentre()
+		{
+			GameObject quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+			ProjectionScreen screen = quad.AddComponent<ProjectionScreen>();
+			screen.width = 2;
+			screen.height = 2;
+			quad.transform.position = new Vector3(0.5f, 0, 2);
+			Camera camera = new GameObject("Eye").AddComponent<Camera>();
+			camera.nearClipPlane = 1;
+			camera.farClipPlane = 101;
+			camera.gameObject.AddComponent<OffAxisProjection>().screen = screen;
+
+			PlayerLoop.RunFrame();
+
+			// Seen from the eye the wall spans x tangents -0.25..0.75 and y tangents -0.5..0.5.
+			Matrix4x4 m = camera.projectionMatrix;
+			Assert.Equal(2f, m[0, 0], 4);
+			Assert.Equal(0.5f, m[0, 2], 4);
+			Assert.Equal(2f, m[1, 1], 4);
+			Assert.Equal(-1.02f, m[2, 2], 4);
+			Assert.Equal(-1f, m[3, 2], 4);
+		}
+
+		[Fact]
+		public void PSMoveClientReadsAPadPacketFromThePadService()
+		{
+			using (PadServer server = new PadServer())
+			{
+				server.SetPad(1, (byte)DsState.Connected, (byte)DsBattery.High, (byte)DsConnection.BTH, (byte)DsModel.DS3, new byte[] { 0, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E });
+				PSMoveClient client = new GameObject("PSMove").AddComponent<PSMoveClient>();
+				PlayerLoop.RunFrame();
+
+				Assert.Null(client.Poll(PollState.Start));
+				server.SendPad(1);
+				DsPacket packet = client.Poll(PollState.Running);
+				client.Poll(PollState.Stop);
+
+				Assert.Equal(DsPadId.Two, packet.Detail.pad);
+				Assert.Equal(DsBattery.High, packet.Detail.charge);
+				Assert.Equal("00:1A:2B:3C:4D:5E", packet.Detail.local);
+				Assert.Equal(DsConnection.BTH, client.Detail(DsPadId.Two).mode);
+			}
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using UnityEngine;
+using Xunit;
+using ZALRAZO.License;
+using ZALRAZO.Unity.XR;
+using HighlightColor = ZALRAZO.Unity.XR.Highlight.Color;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class NotifyAndHighlightTests : IDisposable
+	{
+		public NotifyAndHighlightTests() { PlayerLoop.Reset(); }
+		public void Dispose() { PlayerLoop.Reset(); }
+
+		[Fact]
+		public void NotifyManagerDeliversTheLicenceStateToAPassLockable()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			PassLockable lockable = new GameObject("Locked feature").AddComponent<PassLockable>();
+			int locks = 0, unlocks = 0;
+			lockable.Link(() => locks++, () => unlocks++);
+
+			NotifyManager.SendMessage(null, "license_state_changed", LicenseState.Expired, "", new string[0]);
+			Assert.True(lockable.lockState);
+
+			NotifyManager.SendMessage(null, "license_state_changed", LicenseState.Validated, "Premium", new string[0]);
+			Assert.False(lockable.lockState);
+			Assert.Equal(1, locks);
+			Assert.Equal(2, unlocks);
+		}
+
+		[Fact]
+		public void HighlighterOutlinesATargetAndSwitchesItOff()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
+
+			NotifyManager.highlight.On(target, HighlightColor.Orange);
+			Outline outline = target.GetComponent<Outline>();
+			Assert.NotNull(outline);
+			Assert.Equal(ZALRAZOColors.orange, outline.outlineColor);
+			Assert.True(outline.active);
+
+			NotifyManager.highlight.Off(target);
+			Assert.False(outline.active);
+		}
+	}
+}

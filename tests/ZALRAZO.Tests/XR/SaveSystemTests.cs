@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using Xunit;
+using ZALRAZO.Core.Unity.Serialization;
+using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.SaveSystem;
+
+namespace ZALRAZO.Tests.XR
+{
+	public class SaveSystemTests : IDisposable
+	{
+		readonly string _dir = Path.Combine(Path.GetTempPath(), "xr-save-" + Guid.NewGuid().ToString("N"));
+
+		public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
+
+		[Fact]
+		public void ASaveIsZippedWithItsManifestAndVersionsAndReadBack()
+		{
+			// Written and zipped as SaveSystemGlobalUI's save does, then read as its load does.
+			string content = Directory.CreateDirectory(Path.Combine(_dir, "content")).FullName;
+			new SaveSystemManifestFile { title = "Atelier", user = "Jean", activity = "Soudure", sceneName = "Main", sceneBuildIndex = 2, date = new DateTime(2026, 12, 13) }
+				.Serialize(Path.Combine(content, "manifest.json"));
+			VersionsSaveFile versions = new VersionsSaveFile();
+			versions.AddVersion(3, typeof(ReplayTransform));
+			versions.Serialize(Path.Combine(content, "00_versions.json"));
+			string save = Path.Combine(_dir, "save.dat");
+			ZipFile.CreateFromDirectory(content, save);
+
+			string extracted = Path.Combine(_dir, "extracted");
+			using (ZipArchive archive = ZipFile.OpenRead(save)) archive.ExtractToDirectory(extracted);
+			SaveSystemManifestFile manifest = BaseFile.DeserializeBase(Path.Combine(extracted, "manifest.json")) as SaveSystemManifestFile;
+			typeof(VersionsSaveFile).GetMethod("Load", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { Path.Combine(extracted, "00_versions.json") });
+
+			Assert.Equal("Atelier", manifest.title);
+			Assert.Equal("Soudure", manifest.activity);
+			Assert.Equal(2, manifest.sceneBuildIndex);
+			Assert.Equal(new DateTime(2026, 12, 13), manifest.date);
+			Assert.True(VersionsSaveFile.TryGetVersion(typeof(ReplayTransform), out int version));
+			Assert.Equal(3, version);
+		}
+	}
+}
