@@ -10,6 +10,7 @@ using UnityEngine;
 using ZALRAZO.Core;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Core.Utils.Network;
 using ZALRAZO.Odoo;
 using ZALRAZO.Odoo.License;
 using ZALRAZO.Unity;
@@ -64,7 +65,7 @@ namespace ZALRAZO.Launcher
         }
 
         /// <summary>
-        /// Checks the sign-in server and the content server (its address is loaded first); offline mode reports both unreachable.
+        /// Checks the sign-in server and the content server (their address and the proxy settings are loaded first); offline mode reports both unreachable.
         /// </summary>
         public static IEnumerator CheckInternetConnection()
         {
@@ -72,6 +73,12 @@ namespace ZALRAZO.Launcher
             {
                 ZALRAZOPaths.LoadData();
                 yield return new WaitUntil(() => ZALRAZOPaths.loadingDone);
+            }
+
+            if (Proxy.proxyData == null)
+            {
+                _ = Proxy.UpdateWebProxy(true, false);
+                yield return new WaitUntil(() => !Proxy.busy);
             }
 
             bool odoo = false, support = false;

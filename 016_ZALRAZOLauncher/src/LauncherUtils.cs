@@ -48,6 +48,14 @@ namespace ZALRAZO.Launcher {
 
 			return value;
 		}
+
+		/// <summary>
+		/// Display form of an identifier: capitalised, with a space where a lower-case letter meets an upper-case one ("openXR" gives "Open XR").
+		/// </summary>
+		public static string FormatName(string input) {
+			if (string.IsNullOrEmpty(input)) return input;
+			return char.ToUpper(input[0]) + System.Text.RegularExpressions.Regex.Replace(input.Substring(1), "(?<=[a-z])(?=[A-Z])", " ");
+		}
 		#endregion
 	}
 }

@@ -18,5 +18,10 @@ namespace ZALRAZO.Unity
 			new string(text.Normalize(NormalizationForm.FormD).Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
 
 		public static string RemoveMultipleSpaces(this string text) => Regex.Replace(text, " {2,}", " ");
+
+		/// <summary>
+		/// Keeps letters, digits, spaces, '_', '-' and '.', so the text can name a file.
+		/// </summary>
+		public static string RemoveSpecialCharacters(this string text) => Regex.Replace(text, @"[^\w\s\-.]", string.Empty);
 	}
 }

@@ -400,7 +400,7 @@ namespace ZALRAZO.Unity.XR
 
             if (_active)
             {
-                ui.canvas.canvas.ShowElement();
+                UIUtils.ShowElement(ui.canvas.canvas.gameObject);
                 // The refreshes run both before and after UpdateAvatar, so both IK rigs are
                 // refreshed around the activation switch.
                 avatarMale.GetComponent<IAvatarVRIK_Wrapper>().ForceRefresh();
@@ -411,7 +411,7 @@ namespace ZALRAZO.Unity.XR
             }
             else
             {
-                ui.canvas.canvas.HideElement();
+                UIUtils.HideElement(ui.canvas.canvas.gameObject);
                 avatarFemale.SetActive(false);
                 avatarMale.SetActive(false);
             }

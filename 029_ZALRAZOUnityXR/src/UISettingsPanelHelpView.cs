@@ -298,7 +298,7 @@ namespace ZALRAZO.Unity.XR
         {
             if (!IGameObjectHelper.IsDestroyed((Core.Unity.Interfaces.IGameObject)Odoo.UIOdooTicket.instance))
             {
-                _ = Odoo.UIOdooTicket.instance.ShowWindow(Odoo.UIOdooTicket.Mode.Contact);
+                Odoo.UIOdooTicket.instance.ShowWindow(Odoo.OdooTicket.OdooTicketData.TicketType.contact);
             }
         }
 
@@ -306,7 +306,7 @@ namespace ZALRAZO.Unity.XR
         {
             if (!IGameObjectHelper.IsDestroyed((Core.Unity.Interfaces.IGameObject)Odoo.UIOdooTicket.instance))
             {
-                _ = Odoo.UIOdooTicket.instance.ShowWindow(Odoo.UIOdooTicket.Mode.Issue);
+                Odoo.UIOdooTicket.instance.ShowWindow(Odoo.OdooTicket.OdooTicketData.TicketType.bugReport);
             }
         }
 

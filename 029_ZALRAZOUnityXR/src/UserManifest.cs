@@ -204,7 +204,7 @@ namespace ZALRAZO.Unity.XR
                                 // userManifest.json, so later saves go to the new name.
                                 if (Path.GetFileNameWithoutExtension(file) == "manifest")
                                 {
-                                    manifestFile = file.RenameFile("userManifest.json");
+                                    manifestFile = PathEx.RenameFile(file, "userManifest.json");
                                 }
 
                                 success = true;

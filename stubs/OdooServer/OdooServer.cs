@@ -54,6 +54,8 @@ namespace OdooServer
 			if (LicenseStandIn.Handles(path)) answer = LicenseStandIn.Answer(path);
 			else switch (path)
 			{
+				case "/":
+					return;
 				case "/web/session/authenticate":
 					if (Get(p, "login") == _login && Get(p, "password") == _password)
 					{
@@ -81,6 +83,7 @@ namespace OdooServer
 				case "/api/helpdesk/v1/Ticket/New":
 					int number;
 					lock (tickets) { tickets.Add(p); number = tickets.Count; }
+					Console.WriteLine($"Odoo stand-in: ticket HD{number:D5} stored: {Get(p, "subject")} ({Get(p, "project")})");
 					result = new Dictionary<string, object> { ["ticket"] = $"HD{number:D5}" };
 					break;
 				case "/api/launcher/v1/Manifest":

@@ -23,10 +23,20 @@ static class Program
 			if (Find(root) != null) PlayerLoop.CreateSceneObject(Find(root));
 		Component loader = PlayerLoop.CreateSceneObject(Find("ZALRAZO.Unity.XR.SimpleSceneLoader")).GetComponent(Find("ZALRAZO.Unity.XR.SimpleSceneLoader"));
 		loader.GetType().BaseType.BaseType.GetField("isMaster", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, true);
+		FieldInfo screen = loader.GetType().BaseType.GetField("_loadingScreen", BindingFlags.Instance | BindingFlags.NonPublic);
+		UnityEngine.Object.DestroyImmediate(((Component)screen.GetValue(loader)).gameObject);
+		screen.SetValue(loader, UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), loader.transform).GetComponent(screen.FieldType));
 		GameObject launcher = PlayerLoop.CreateSceneObject(Find("ZALRAZO.Launcher.UI.LauncherRoot"), typeof(RectTransform), typeof(Canvas), Find("ZALRAZO.Unity.XR.UI.UIStretchToParent"));
 		foreach (string[] part in new[] { new[] { "ZALRAZO.Launcher.UI.LauncherHeader" }, new[] { "ZALRAZO.Launcher.UI.LauncherMainUI", "UnityEngine.UI.ManualScrollRect" },
 			new[] { "ZALRAZO.Launcher.LauncherTagsManager" }, new[] { "ZALRAZO.Launcher.UI.LauncherNews" }, new[] { "ZALRAZO.Launcher.UI.LauncherDarkColorMode" }, new[] { "ZALRAZO.Launcher.PartnershipManager" } })
-			PlayerLoop.CreateSceneObject(Find(part[0]), new[] { typeof(RectTransform) }.Concat(part.Skip(1).Select(Find).Where(t => t != null)).ToArray()).transform.SetParent(launcher.transform, false);
+		{
+			// A part shipped as an Addressables prefab (address = class name) is built from it, else from its class alone.
+			string address = part[0].Substring(part[0].LastIndexOf('.') + 1);
+			if (UnityEngine.AddressableAssets.Addressables.LoadResourceLocationsAsync(address).WaitForCompletion().Count > 0)
+				UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion(), launcher.transform);
+			else
+				PlayerLoop.CreateSceneObject(Find(part[0]), new[] { typeof(RectTransform) }.Concat(part.Skip(1).Select(Find).Where(t => t != null)).ToArray()).transform.SetParent(launcher.transform, false);
+		}
 	}
 
 	static Type Find(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);

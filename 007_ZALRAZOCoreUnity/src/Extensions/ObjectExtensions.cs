@@ -25,3 +25,14 @@ namespace ZALRAZO.Core.Unity
         public static T As<T>(this UnityEngine.Object obj) where T : class => obj as T;
     }
 }
+
+namespace ZALRAZO.Core.Unity.Extensions
+{
+    public static class ComponentExtensions
+    {
+        /// <summary>
+        /// "Name<Type>", the name of the component's object and the component's type.
+        /// </summary>
+        public static string GetName(this UnityEngine.Component component) => $"{component.name}<{component.GetType().Name}>";
+    }
+}

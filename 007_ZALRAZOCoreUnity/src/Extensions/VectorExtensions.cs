@@ -12,6 +12,11 @@ namespace ZALRAZO.Core.Unity.Extensions
             return Mathf.Abs(a.x - b.x) <= tolerance && Mathf.Abs(a.y - b.y) <= tolerance && Mathf.Abs(a.z - b.z) <= tolerance;
         }
 
+        public static bool EqualsTo(this Quaternion a, Quaternion b, float tolerance = 0.00001f)
+        {
+            return Mathf.Abs(a.x - b.x) <= tolerance && Mathf.Abs(a.y - b.y) <= tolerance && Mathf.Abs(a.z - b.z) <= tolerance && Mathf.Abs(a.w - b.w) <= tolerance;
+        }
+
         /// <summary>
         /// Each component rounded to the given number of decimals.
         /// </summary>

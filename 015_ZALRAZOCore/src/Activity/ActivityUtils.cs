@@ -64,6 +64,14 @@ namespace ZALRAZO.Core.Activity
             return nameBuilder.ToString();
         }
         /// <summary>
+        /// The signed-in user's name, or the system's user name when nobody is signed in.
+        /// </summary>
+        public static string RetrieveUserName(string userName)
+        {
+            return string.IsNullOrEmpty(userName) ? Environment.UserName : userName;
+        }
+
+        /// <summary>
         /// Removes NGUI color codes from the input string
         /// </summary>
         /// <param name="input"></param>

@@ -79,7 +79,7 @@ namespace ZALRAZO.Launcher.UI
 
         public static void StaticHide()
         {
-            instance.Hide();
+            instance.Hide(false);
         }
 
         public void OnClickYes()

@@ -89,14 +89,14 @@ namespace ZALRAZO.Launcher.UI
         {
             if (LauncherRoot.GetPopupFromType<UISettingsPanel>().ShowPanelOfType<UISettingsPanelNetworkView>())
             {
-                Hide();
+                Hide(false);
             }
         }
 
         private void OnClickShowZALRAZOSupportOnWeb(Object sender, UnityEngine.EventSystems.PointerEventData ped)
         {
             Process.Start(ZALRAZOPaths.zalrazoServer);
-            Hide();
+            Hide(false);
         }
     }
 }

@@ -138,7 +138,7 @@ namespace ZALRAZO.Launcher.UI
 
             // The callback runs before hiding, and an exception from it is logged so the box still
             // closes.
-            Hide();
+            Hide(false);
         }
 
         public void OnClickNo()

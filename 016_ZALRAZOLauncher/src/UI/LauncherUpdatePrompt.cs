@@ -143,7 +143,7 @@ namespace ZALRAZO.Launcher.UI
                                     appCheckbox.transform.GetChild(0).GetComponentInChildren<Image>().sprite = systemButton.sprite;
                                 }
 
-                                appCheckbox.transform.GetChild(0).GetComponent<ZALRAZO.Unity.UI.UIAdvancedHighlightInformation>().text = Core.Utils.String.FormatName(item.Key.ToString());
+                                appCheckbox.transform.GetChild(0).GetComponent<ZALRAZO.Unity.UI.UIAdvancedHighlightInformation>().text = LauncherUtils.FormatName(item.Key.ToString());
 
                                 string installedVersion = null;
 
@@ -257,7 +257,7 @@ namespace ZALRAZO.Launcher.UI
             yield return new WaitUntil(() => { return ZALRAZO.Launcher.Download.DownloadManager.isProcessing == false; });
 
             _loadingObject.SetActive(false);
-            Hide();
+            Hide(false);
 
             try
             {

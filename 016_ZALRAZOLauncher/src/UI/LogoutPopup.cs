@@ -46,7 +46,7 @@ namespace ZALRAZO.Launcher.UI
             // delete-credentials toggle.
             _logoutDeleteCredentials = GetComponentInChildren<UISliderButton>(true);
 
-            Hide();
+            Hide(false);
 
             _logoutValidateButton.onClick.AddListener(OnClickLogout);
             // Child 1 of the validate button is used as its loading indicator.
@@ -55,7 +55,7 @@ namespace ZALRAZO.Launcher.UI
 
             UpdateStateText(string.Empty);
 
-            _logoutCloseButton.onClick.AddListener(() => { Hide(); });
+            _logoutCloseButton.onClick.AddListener(() => { Hide(false); });
 
             yield return null;
         }
@@ -116,7 +116,7 @@ namespace ZALRAZO.Launcher.UI
             _loadingObject.SetActive(false);
 
             transform.GetChild(0).GetComponent<EventTrigger>().enabled = true;
-            Hide();
+            Hide(false);
             OnLogoutDone?.Invoke();
         }
 

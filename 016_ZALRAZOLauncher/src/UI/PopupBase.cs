@@ -36,7 +36,7 @@ namespace ZALRAZO.Launcher.UI
             {
                 var pointerDownEntry = new EventTrigger.Entry();
                 pointerDownEntry.eventID = EventTriggerType.PointerClick;
-                pointerDownEntry.callback.AddListener((eventData) => { Hide(); });
+                pointerDownEntry.callback.AddListener((eventData) => { Hide(false); });
                 eventTrigger.triggers.Add(pointerDownEntry);
             }
 

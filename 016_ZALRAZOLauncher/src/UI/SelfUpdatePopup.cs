@@ -268,7 +268,7 @@ namespace ZALRAZO.Launcher.UI
         }
         private void Hide()
         {
-            base.Hide();
+            base.Hide(false);
         }
         #endregion // methods
     }

@@ -129,7 +129,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnClickContact(Object sender, UnityEngine.EventSystems.PointerEventData ped)
         {
-            LauncherRoot.GetPopupFromType<UIOdooTicket>().ShowWindow(OdooTicket.OdooTicketData.TicketType.Problem);
+            LauncherRoot.GetPopupFromType<UIOdooTicket>().ShowWindow(OdooTicket.OdooTicketData.TicketType.bugReport);
         }
 
         private void OnClickLicense(Object sender, UnityEngine.EventSystems.PointerEventData ped)

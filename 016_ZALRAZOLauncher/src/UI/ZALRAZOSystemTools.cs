@@ -90,7 +90,7 @@ namespace ZALRAZO.Launcher.UI
             _pythonZipSliderButton.OnValueChanged += PythonZipSliderValueChanged;
             _startDownloadButton.onClick.AddListener(StartDownload);
 
-            _closeButton.onClick.AddListener(() => Hide());
+            _closeButton.onClick.AddListener(() => Hide(false));
 
             _progressBarLayout = (_progressText as ITextMeshProUGUI_Wrapper).transform.parent.GetComponent<IUIManualLayout>();
             _progressBarLayoutElement = _progressBarLayout.transform.GetChild(0).GetComponent<IUIManualLayoutElement>();

@@ -1,7 +1,7 @@
 // Stand-in for the Addressables content catalog: the `Addressables/` data folder, one JSON file per address:
 // {"address": "...", "guid": "...", "labels": [...], "type": "Full.Type.Name", "fields": {...}}  (an asset: ScriptableObject, Texture2D... ; no type = blank of the asked type)
 // {"address": "...", "labels": [...], "name": "...", "components": ["Type", {"type": "Type", "fields": {...}}], "children": [{"name": ..., "components": [...], "children": [...]}]}  (a prefab)
-// A field naming an Object takes an address, or "." / "./Child/Path" for an object or component inside the same prefab; null references are then filled by PlayerLoop.
+// A field naming an Object takes an address, or "." / "./Child/Path" for an object or component inside the same prefab (a field typed Object gets that object's last component); null references are then filled by PlayerLoop.
 // Folder: env ADDRESSABLES_PATH, else the first `Addressables/` found upward from the current directory or the program's directory.
 using System;
 using System.Collections;
@@ -171,6 +171,7 @@ namespace UnityEngine.AddressableAssets {
 				string s = v.ValueKind == JsonValueKind.String ? v.GetString() : null;
 				if (s == null || _root == null || !(s == "." || s.StartsWith("./"))) return s == null ? null : Load(s, t);
 				Transform tr = s == "." ? _root : _root.Find(s.Substring(2));
+				if (tr != null && t == typeof(Object)) return tr.GetComponents<Component>().Last();
 				return tr == null ? null : t == typeof(GameObject) ? tr.gameObject : (object)tr.GetComponent(t);
 			}
 			if (v.ValueKind == JsonValueKind.String) return Activator.CreateInstance(t, v.GetString());

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using CaveDevices;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Xunit;
 using ZALRAZO.Core.Utils.IO;
@@ -14,7 +15,6 @@ using ZALRAZO.Launcher;
 using ZALRAZO.Launcher.Cave;
 using ZALRAZO.Launcher.Cave.UI;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.UI;
 using ZALRAZO.Unity.XR;
 using PowerStatus = ZALRAZO.PJLink.Commands.PowerCommand.PowerStatus;
 
@@ -66,9 +66,8 @@ namespace ZALRAZO.Tests.Cave
 		// A projector's row as the UIProjector prefab makes it.
 		static UIProjector CreateUIProjector(Projector projector)
 		{
-			GameObject go = PlayerLoop.CreateSceneObject(typeof(UIProjector));
-			new GameObject("scroll").AddComponent<ScrollPropagator>().transform.SetParent(go.transform, false);
-			UIProjector ui = go.GetComponent<UIProjector>();
+			GameObject prefab = Addressables.LoadAssetAsync<GameObject>("UIProjector").WaitForCompletion();
+			UIProjector ui = UnityEngine.Object.Instantiate(prefab).GetComponent<UIProjector>();
 			ui.Init(projector);
 			return ui;
 		}

@@ -7,6 +7,7 @@ using Xunit;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Launcher;
 using ZALRAZO.Launcher.Cave;
 using ZALRAZO.Launcher.UI;
 using ZALRAZO.Launcher.Cave.UI;
@@ -106,6 +107,7 @@ namespace ZALRAZO.Tests.Cave
 			File.WriteAllText(_file, "{\"homography\":[[1,0,8],[0,1,0],[0,0,1]]}");
 			// Stand-in for the last launch process the launcher runs after a warp.
 			string lastLaunch = PathEx.CombineAndNormalize(XREnvironment.appExePath, LauncherStatic.lastLaunchProcessPath);
+			Directory.CreateDirectory(XREnvironment.appExePath);
 			File.WriteAllText(lastLaunch, "#!/bin/sh\n");
 			File.SetUnixFileMode(lastLaunch, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 			long boot = DateTime.Now.AddHours(-1).Ticks;

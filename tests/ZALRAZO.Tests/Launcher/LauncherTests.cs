@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using ZALRAZO.Core.Unity.Culture;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Launcher;
 using ZALRAZO.Launcher.Download;
@@ -11,6 +12,7 @@ using ZALRAZO.Launcher.UI;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using Network = ZALRAZO.Core.Utils.Network.Network;
+using Target = ZALRAZO.Launcher.Target;
 
 namespace ZALRAZO.Tests.Launcher
 {
@@ -173,6 +175,39 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.False(LauncherStatic.isODOOReachable);
 			Assert.True(LauncherStatic.globalInternetState);
 			Assert.Equal(2, changes);
+		}
+
+		[Fact]
+		public void VRToolsAreKeptInTheSettingsAndStartedForTheirTargets()
+		{
+			string tool = Path.Combine(root, "tool.sh");
+			File.WriteAllText(tool, "#!/bin/sh\ntouch \"$(dirname \"$0\")/tool-ran\"\n");
+			File.SetUnixFileMode(tool, (UnixFileMode)0x1ED);
+			LauncherOptionsSettings.vrTools = $"Tool,{tool},{(byte)Target.OpenXR}";
+			VRToolsPopup popup = PlayerLoop.CreateSceneObject(typeof(VRToolsPopup)).GetComponent<VRToolsPopup>();
+			Run(popup.AsyncInit());
+
+			popup.AddVRToolData();
+			Assert.True(popup.RemoveVRToolData(popup.availableTools[1]));
+			popup.ApplySettings();
+			Assert.Equal($"Tool,{tool},{(byte)Target.OpenXR}", LauncherOptionsSettings.vrTools);
+
+			popup.TryShow(new[] { Target.Classic });
+			Assert.False(File.Exists(Path.Combine(root, "tool-ran")));
+			popup.TryShow(new[] { Target.OpenXR });
+			RunUntil(() => File.Exists(Path.Combine(root, "tool-ran")), 5);
+			Assert.True(File.Exists(Path.Combine(root, "tool-ran")));
+			LauncherOptionsSettings.Reset();
+		}
+
+		[Fact]
+		public void LauncherTextsFollowTheChosenLanguage()
+		{
+			CultureManager.currentLanguage = Language.EN;
+			Assert.Equal("Login", CultureManager.GetValue(LauncherCulture.GetButtonLangKey("login")));
+			CultureManager.currentLanguage = Language.FR;
+			Assert.Equal("Se connecter", CultureManager.GetValue(LauncherCulture.GetButtonLangKey("login")));
+			Assert.Equal("Chargement des actualités", CultureManager.GetValue(LauncherCulture.GetLoadingLangKey("news")));
 		}
 
 		[Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using OdooServer;
 using UnityEngine;
@@ -140,13 +141,31 @@ namespace ZALRAZO.Tests.Odoo
 			Assert.False(LicensesActivation.CheckLicenseActivated(101, "classic"));
 			Assert.False(File.Exists(LicensePaths.GetLicenseFilePath(101)));
 
-			ApplicationLicense license = new GameObject("license").AddComponent<ApplicationLicense>();
-			license.OnLicenseCheck += _ => ZALRAZO.License.LicenseCheck.Accepted;
-			await license.Init(false);
-			Assert.True(license.firstInitDone);
-			Assert.False(await license.RunNetworkPassOrLicenseActivation());
-			Assert.Equal(LicenseState.Invalid, license.licenseState);
-			Assert.False(license.classicSupported);
+			// The program's own licence of an application: awaits come back on the player's frames.
+			SynchronizationContext context = SynchronizationContext.Current;
+			try
+			{
+				ApplicationLicense license = new GameObject("license").AddComponent<ApplicationLicense>();
+				license.OnLicenseCheck += _ => ZALRAZO.License.LicenseCheck.Accepted;
+				Pump(license.Init(false));
+				Assert.True(license.firstInitDone);
+				Task<bool> activation = license.RunNetworkPassOrLicenseActivation();
+				Pump(activation);
+				Assert.False(activation.Result);
+				Assert.Equal(LicenseState.Invalid, license.licenseState);
+				Assert.False(license.classicSupported);
+			}
+			finally
+			{
+				PlayerLoop.Reset();
+				SynchronizationContext.SetSynchronizationContext(context);
+			}
+		}
+
+		static void Pump(Task task)
+		{
+			for (int i = 0; i < 2000 && !task.IsCompleted; i++) { PlayerLoop.RunFrame(); Thread.Sleep(5); }
+			Assert.True(task.IsCompletedSuccessfully);
 		}
 
 		[Fact]

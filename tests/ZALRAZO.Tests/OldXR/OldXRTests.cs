@@ -93,13 +93,15 @@ namespace ZALRAZO.Tests.OldXR
 			lck.lockableTarget = door.transform;
 			lck.lockType = Lock.Type.PlaceSwitchRemove;
 			lck.unlockedRotation = new Vector3(0, 0, 90);
+			PlayerLoop.RunFrame();
 			lck.state = Lock.State.Locked;
-			RunUntil(() => latch.transform.localEulerAngles.z > 89f);
+			PlayerLoop.RunFrames(20);
 			Assert.Equal(90f, latch.transform.localEulerAngles.z, 1);
 
 			keyhole.attachedTransform = new GameObject("Key").transform;
 			Assert.False(keyhole.active);
-			RunUntil(() => lck.state == Lock.State.Unlocked && latch.transform.localEulerAngles.z < 1f);
+			RunUntil(() => lck.state == Lock.State.Unlocked);
+			PlayerLoop.RunFrames(20);
 
 			Assert.Equal(Lock.State.Unlocked, lck.state);
 			Assert.False(door.locked);
@@ -153,14 +155,21 @@ namespace ZALRAZO.Tests.OldXR
 		{
 			string folder = TutorialStep.GetSaveFolder();
 			string file = Path.Combine(folder, "test_tutorial.json");
-			File.WriteAllText(file, "{\"steps\":[{\"text\":\"Grab\"},{\"text\":\"Teleport\",\"arguments\":[{\"type\":\"buttonID\",\"value\":\"Teleport\"}]},{\"text\":\"Done\"}]}");
+			File.WriteAllText(file, "{\"steps\":[{\"text\":\"Grab\",\"arguments\":[]},{\"text\":\"Teleport\",\"arguments\":[{\"type\":\"buttonID\",\"value\":\"Teleport\"}]},{\"text\":\"Done\",\"arguments\":[]}]}");
 			try
 			{
+				// The steps blink the active user's controllers, so a user is brought up as XRPlayer does.
+				ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
+				user.AwakeInit();
+				user.StartCoroutine(user.StartInit());
+				RunUntil(() => user.initDone);
+				NotifyManager.SendMessage(user, "user_change", true);
 				AsyncInitializerManager manager = PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>();
 				manager.locked = false;
 				var tutorial = new GameObject("Tutorial").AddComponent<TutorialCaveInputs>();
 				Set(tutorial, "_jsonFile", "test_tutorial.json");
 				RunUntil(() => tutorial.asyncInitDone);
+				Assert.True(tutorial.asyncInitDone);
 				// What the tutorial's own ShowTutorial does once init is over.
 				typeof(TutorialSequenceBase).GetProperty("steps").SetValue(tutorial, TutorialStep.ReadJSONFile(tutorial.jsonFile, true));
 

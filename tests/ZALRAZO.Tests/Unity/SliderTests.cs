@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Unity.UI;
 using Xunit;
 
@@ -87,6 +88,33 @@ namespace ZALRAZO.Tests.Unity
 			Assert.True(preview.gameObject.activeSelf);
 			advanced.OnPointerExit(new PointerEventData(null));
 			Assert.False(preview.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AdvancedButtonRaisesClicksAndHighlightsItsPartsOnlyWhileUsable()
+		{
+			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
+			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
+			icon.transform.SetParent(go.transform, false);
+			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
+			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.ColorTint);
+			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			PlayerLoop.RunFrames(10);
+			Assert.True(button.asyncInitDone);
+			int clicks = 0;
+			button.OnClick += (sender, ped) => { Assert.Same(button, sender); clicks++; };
+
+			button.OnPointerClick(new PointerEventData(null));
+			button.OnPointerEnter(new PointerEventData(null));
+			Assert.Equal(part.colorBlock.highlightedColor, icon.GetComponent<Image>().color);
+			button.OnPointerExit(new PointerEventData(null));
+			Assert.Equal(part.colorBlock.normalColor, icon.GetComponent<Image>().color);
+
+			button.interactable = false;
+			button.OnPointerClick(new PointerEventData(null));
+			button.OnPointerEnter(new PointerEventData(null));
+			Assert.Equal(1, clicks);
+			Assert.Equal(part.colorBlock.normalColor, icon.GetComponent<Image>().color);
 		}
 	}
 }

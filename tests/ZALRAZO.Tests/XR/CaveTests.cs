@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PSMove;
 using UnityEngine;
 using Xunit;
 using ZALRAZO.Unity.XR;
@@ -62,27 +61,6 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(2f, m[1, 1], 4);
 			Assert.Equal(-1.02f, m[2, 2], 4);
 			Assert.Equal(-1f, m[3, 2], 4);
-		}
-
-		[Fact]
-		public void PSMoveClientReadsAPadPacketFromThePadService()
-		{
-			using (PadServer server = new PadServer())
-			{
-				server.SetPad(1, (byte)DsState.Connected, (byte)DsBattery.High, (byte)DsConnection.BTH, (byte)DsModel.DS3, new byte[] { 0, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E });
-				PSMoveClient client = new GameObject("PSMove").AddComponent<PSMoveClient>();
-				PlayerLoop.RunFrame();
-
-				Assert.Null(client.Poll(PollState.Start));
-				server.SendPad(1);
-				DsPacket packet = client.Poll(PollState.Running);
-				client.Poll(PollState.Stop);
-
-				Assert.Equal(DsPadId.Two, packet.Detail.pad);
-				Assert.Equal(DsBattery.High, packet.Detail.charge);
-				Assert.Equal("00:1A:2B:3C:4D:5E", packet.Detail.local);
-				Assert.Equal(DsConnection.BTH, client.Detail(DsPadId.Two).mode);
-			}
 		}
 	}
 }

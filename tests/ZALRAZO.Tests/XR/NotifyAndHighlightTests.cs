@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using ZALRAZO.Core.Unity;
 using ZALRAZO.License;
 using ZALRAZO.Unity.XR;
 using HighlightColor = ZALRAZO.Unity.XR.Highlight.Color;
@@ -34,7 +35,12 @@ namespace ZALRAZO.Tests.XR
 		public void HighlighterOutlinesATargetAndSwitchesItOff()
 		{
 			NotifyManager.GetOrCreateInstance(true);
+			MaterialPool materials = new GameObject("Pools").AddComponent<MaterialPool>();
+			materials.items.Add(new Material((Shader)null) { name = "OutlineMask" });
+			materials.items.Add(new Material((Shader)null) { name = "OutlineFill" });
 			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
+			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
+			for (int i = 0; i < 200 && NotifyManager.highlight.outlineData == null; i++) PlayerLoop.RunFrame();
 
 			NotifyManager.highlight.On(target, HighlightColor.Orange);
 			Outline outline = target.GetComponent<Outline>();

@@ -150,6 +150,8 @@ namespace ZALRAZO.Core.Utils.JSON
             if (ReferenceEquals(a, b)) return true;
             bool aNull = a is null || a is JSONLazyCreator;
             if (b is string s) return !(a is null) && a.value == s;
+            // A string on the left comes in converted to a JSONData.
+            if (a is JSONData && b is JSONData d) return a.value == d.value;
             return aNull && (b is null || b is JSONLazyCreator);
         }
         public static bool operator !=(JSONNode a, object b) { return !(a == b); }

@@ -49,7 +49,7 @@ namespace ZALRAZO.Launcher.Cave.UI
             _autoWarpCheckbox.onValueChanged.AddListener(OnWarpValueChanged);
             _homographyAppButton.onClick.AddListener(OnClickHomographyButton);
             _closeButton.onClick.AddListener(() => {
-                Hide();
+                Hide(false);
             });
 
             yield return null;

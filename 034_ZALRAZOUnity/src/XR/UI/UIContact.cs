@@ -197,7 +197,7 @@ namespace ZALRAZO.Unity.XR.UI
 
                 // Send blocks the calling thread until the SMTP exchange ends or fails; failures
                 // are only logged and nothing is shown to the user.
-                SmtpClient smtpServer = new SmtpClient("mail.mailhost.example");
+                SmtpClient smtpServer = new SmtpClient(System.Environment.GetEnvironmentVariable("ZALRAZO_SMTP_HOST") ?? "127.0.0.1");
                 smtpServer.UseDefaultCredentials = true;
                 smtpServer.Port = 587;
 

@@ -417,7 +417,7 @@ namespace UnityEngine
 			{
 				if (concrete == typeof(GameObject) || typeof(Component).IsAssignableFrom(concrete))
 				{
-					GameObject child = new GameObject(f.Name.TrimStart('_'));
+					GameObject child = host.transform is RectTransform ? new GameObject(f.Name.TrimStart('_'), typeof(RectTransform)) : new GameObject(f.Name.TrimStart('_'));
 					child.transform.SetParent(host.transform, false);
 					if (concrete == typeof(GameObject)) return child;
 					Component c = AddComponent(child, concrete, false);

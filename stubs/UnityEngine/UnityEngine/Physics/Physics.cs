@@ -33,5 +33,8 @@ namespace UnityEngine
 		public int value { get; set; }
 		public static implicit operator int(LayerMask mask) => mask.value;
 		public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+		// The engine's built-in layers; the project's own layer names live in its settings, which aren't here (-1, as for an unknown name).
+		static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+		public static int NameToLayer(string layerName) => System.Array.IndexOf(builtInLayers, layerName);
 	}
 }

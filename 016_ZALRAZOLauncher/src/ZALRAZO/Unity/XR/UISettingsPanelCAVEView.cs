@@ -1,3 +1,4 @@
+using ZALRAZO.Core;
 using ZALRAZO.Core.Unity.UI;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.UI;

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZALRAZO.Unity;
+using ZALRAZO.Unity.XR.UI.FileBrowser;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class FileBrowserTests : IDisposable
+	{
+		readonly string _dir = Path.Combine(Path.GetTempPath(), "xr-browser-" + Guid.NewGuid().ToString("N"));
+
+		public FileBrowserTests() { PlayerLoop.Reset(); }
+		public void Dispose() { PlayerLoop.Reset(); if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
+
+		static GameObject Child(Transform parent, string name, params Type[] components)
+		{
+			GameObject go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+			go.transform.SetParent(parent, false);
+			return go;
+		}
+
+		[Fact]
+		public void FileBrowserListsTheFoldersAndFilesOfAFolder()
+		{
+			Directory.CreateDirectory(Path.Combine(_dir, "Sessions"));
+			File.WriteAllText(Path.Combine(_dir, "notes.txt"), "x");
+			GameObject window = new GameObject("Browser", typeof(RectTransform));
+			ManualScrollRect scroll = Child(window.transform, "Scroll", typeof(ManualScrollRect)).GetComponent<ManualScrollRect>();
+			scroll.viewport = (RectTransform)Child(scroll.transform, "Viewport").transform;
+			RectTransform content = (RectTransform)Child(scroll.viewport, "Content").transform;
+			Transform label = Child(window.transform, "Path", typeof(TextMeshProUGUI_Wrapper)).transform;
+			GameObject row = Child(window.transform, "Row", typeof(Button));
+			Child(row.transform, "Label", typeof(TextMeshProUGUI_Wrapper));
+			row.SetActive(false);
+			UIFileBrowser browser = window.AddComponent<UIFileBrowser>();
+			typeof(UIBrowser).GetField("_displayPathTransform", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(browser, label);
+			browser.content = content;
+			browser.folderPrefab = browser.filePrefab = row;
+			browser.StartCoroutine(browser.AsyncInit());
+			PlayerLoop.RunFrames(3);
+
+			browser.path = _dir;
+
+			string[] rows = content.Cast<Transform>().Select(t => t.name + ":" + t.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text).ToArray();
+			Assert.Equal(new[] { "dir:Sessions", "file:notes.txt" }, rows);
+		}
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using UnityEngine;
+using Xunit;
+using ZALRAZO.Unity.XR;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class UserRigTests : IDisposable
+	{
+		public UserRigTests() { PlayerLoop.Reset(); PlayerLoop.frameDelta = 0.1f; }
+		public void Dispose() { PlayerLoop.Reset(); }
+
+		// The rig as XRPlayer brings it up: AwakeInit, then the StartInit coroutine.
+		static ClassicUser CreateClassicUser()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
+			user.AwakeInit();
+			user.StartCoroutine(user.StartInit());
+			for (int i = 0; i < 50 && !user.initDone; i++) PlayerLoop.RunFrame();
+			Assert.True(user.initDone);
+			return user;
+		}
+
+		[Fact]
+		public void TeleportMovesTheClassicUser()
+		{
+			ClassicUser user = CreateClassicUser();
+
+			Assert.True(user.TeleportTo(new Vector3(3, 0, 4), 0.2f, null, Teleport.Type.YAxis, null, true));
+			PlayerLoop.RunFrames(10);
+
+			Assert.Equal(3f, user.head.transform.position.x, 3);
+			Assert.Equal(4f, user.head.transform.position.z, 3);
+		}
+
+		[Fact]
+		public void AvatarVRIKBindsToTheActiveUser()
+		{
+			ClassicUser user = CreateClassicUser();
+			NotifyManager.SendMessage(user, "user_change", true);
+			AvatarVRIK avatar = PlayerLoop.CreateSceneObject(typeof(AvatarVRIK)).GetComponent<AvatarVRIK>();
+
+			avatar.StartCoroutine(avatar.AsyncInit());
+			PlayerLoop.RunFrames(2);
+
+			Assert.Same(user, avatar.human);
+			Assert.NotNull(GameObject.Find("VRIK@" + avatar.name));
+		}
+	}
+}
