@@ -295,17 +295,22 @@ namespace ZALRAZO.Launcher
         }
 
         /// <summary>
-        /// Video resources open in the system player; the caller is told at once that playback was handed over.
+        /// Video resources play in the launcher's video popup (addressable "VideoPlayer"); onHide is called when it closes.
         /// </summary>
         public static IEnumerator TryPlayVideo(ResourceItem item, OnHideDelegate onHide)
         {
-            if (item.latestVersions != null && item.latestVersions.TryGetValue(Target.All, out Release release) && !string.IsNullOrEmpty(release.downloadURL))
+            CollaborativeVideoPlayer player = CollaborativeVideoPlayer.instance;
+            if (!player.IsDestroyed() && item.latestVersions != null && item.latestVersions.TryGetValue(Target.All, out Release release) && !string.IsNullOrEmpty(release.downloadURL))
             {
-                Application.OpenURL(release.downloadURL);
+                bool hidden = false;
+                OnHideDelegate done = (sender, result) => hidden = true;
+                player.OnHide += done;
+                CollaborativeVideoPlayer.Show(release.downloadURL, item.name);
+                yield return new WaitUntil(() => hidden || player.IsDestroyed());
+                player.OnHide -= done;
             }
 
-            yield return null;
-            onHide?.Invoke(null, true);
+            onHide?.Invoke(player, true);
         }
     }
 }

@@ -27,6 +27,14 @@ static class Program
 		UnityEngine.Object.DestroyImmediate(((Component)screen.GetValue(loader)).gameObject);
 		screen.SetValue(loader, UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), loader.transform).GetComponent(screen.FieldType));
 		GameObject launcher = PlayerLoop.CreateSceneObject(Find("ZALRAZO.Launcher.UI.LauncherRoot"), typeof(RectTransform), typeof(Canvas), Find("ZALRAZO.Unity.XR.UI.UIStretchToParent"));
+		// LauncherRoot sits in the scene's screen-sized canvas; its CAVE part instantiates the "CaveScreens" prefab beside it.
+		GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+		((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+		launcher.transform.SetParent(canvas.transform, false);
+		object cave = Find("ZALRAZO.Launcher.UI.LauncherRoot").GetField("_launcherRootCave", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(launcher.GetComponent(Find("ZALRAZO.Launcher.UI.LauncherRoot")));
+		FieldInfo caveScreens = cave.GetType().GetField("_caveScreensPrefab", BindingFlags.Instance | BindingFlags.NonPublic);
+		UnityEngine.Object.DestroyImmediate((GameObject)caveScreens.GetValue(cave));
+		caveScreens.SetValue(cave, UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("CaveScreens").WaitForCompletion());
 		foreach (string[] part in new[] { new[] { "ZALRAZO.Launcher.UI.LauncherHeader" }, new[] { "ZALRAZO.Launcher.UI.LauncherMainUI", "UnityEngine.UI.ManualScrollRect" },
 			new[] { "ZALRAZO.Launcher.LauncherTagsManager" }, new[] { "ZALRAZO.Launcher.UI.LauncherNews" }, new[] { "ZALRAZO.Launcher.UI.LauncherDarkColorMode" }, new[] { "ZALRAZO.Launcher.PartnershipManager" } })
 		{

@@ -133,6 +133,7 @@ namespace ZALRAZO.Launcher.Download
                 }
                 else
                 {
+                    if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(file, File.GetUnixFileMode(file) | UnixFileMode.UserExecute);
                     RunAndWait(file, $"/VERYSILENT /SUPPRESSMSGBOXES /DIR=\"{destination}\"");
                 }
             }

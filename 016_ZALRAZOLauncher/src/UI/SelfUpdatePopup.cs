@@ -212,7 +212,7 @@ namespace ZALRAZO.Launcher.UI
 
             Network.GetFileTask(
                 new Network.URLData(
-                    "https://public-support.vendor.example/launcher-v2/e-space ZALRAZO.exe",
+                    ZALRAZOPaths.zalrazoServer + "/launcher-v2/e-space ZALRAZO.exe",
                     RequestType.GET),
                 cachedFile, DownloadCompleted, DownloadProgress);
         }

@@ -25,8 +25,8 @@ namespace ZALRAZO.Launcher.UI
 {
     public class ZALRAZOSystemTools : PopupBase
     {
-        const string __VIDEO_URL = "https://tools.example/internal_tools/video.exe";
-        const string __VERSIONS_URL = "https://tools.example/internal_tools/versions.json";
+        static string __VIDEO_URL => ZALRAZOPaths.zalrazoServer + "/internal_tools/video.exe";
+        static string __VERSIONS_URL => ZALRAZOPaths.zalrazoServer + "/internal_tools/versions.json";
 
         [SerializeField]
         [Required]
@@ -192,14 +192,14 @@ namespace ZALRAZO.Launcher.UI
                 {
                     var jsonData = JSONNode.Parse(jsonContent);
 
-                    var pythonRemotePath = "https://tools.example/internal_tools/python.exe";
+                    var pythonRemotePath = ZALRAZOPaths.zalrazoServer + "/internal_tools/python.exe";
 
                     string pythonRemoteVersion = jsonData["python"].value;
                     string videoRemoteVersion = jsonData["video"].value;
 
                     if (System.Environment.OSVersion.Version.Major < 10)
                     {
-                        pythonRemotePath = "https://tools.example/internal_tools/python_w7.exe";
+                        pythonRemotePath = ZALRAZOPaths.zalrazoServer + "/internal_tools/python_w7.exe";
                         pythonRemoteVersion = jsonData["python_w7"].value;
                     }
 
@@ -258,16 +258,16 @@ namespace ZALRAZO.Launcher.UI
             {
                 if (_pythonExeSliderButton.value || _pythonZipSliderButton.value)
                 {
-                    string pythonRemotePath = "https://tools.example/internal_tools/python.exe";
+                    string pythonRemotePath = ZALRAZOPaths.zalrazoServer + "/internal_tools/python.exe";
 
                     if (_pythonZipSliderButton.value)
                     {
-                        pythonRemotePath = "https://tools.example/internal_tools/python.zip";
+                        pythonRemotePath = ZALRAZOPaths.zalrazoServer + "/internal_tools/python.zip";
                     }
 
                     if (System.Environment.OSVersion.Version.Major < 10)
                     {
-                        pythonRemotePath = "https://tools.example/internal_tools/python_w7.exe";
+                        pythonRemotePath = ZALRAZOPaths.zalrazoServer + "/internal_tools/python_w7.exe";
                     }
 
                     DownloadManager.RegisterForDownload(pythonRemotePath, "Python", PathEx.CombineAndNormalize(path, "Python"), DownloadProgress, DownloadComplete);

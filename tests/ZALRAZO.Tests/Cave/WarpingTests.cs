@@ -105,11 +105,6 @@ namespace ZALRAZO.Tests.Cave
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(_file));
 			File.WriteAllText(_file, "{\"homography\":[[1,0,8],[0,1,0],[0,0,1]]}");
-			// Stand-in for the last launch process the launcher runs after a warp.
-			string lastLaunch = PathEx.CombineAndNormalize(XREnvironment.appExePath, LauncherStatic.lastLaunchProcessPath);
-			Directory.CreateDirectory(XREnvironment.appExePath);
-			File.WriteAllText(lastLaunch, "#!/bin/sh\n");
-			File.SetUnixFileMode(lastLaunch, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 			long boot = DateTime.Now.AddHours(-1).Ticks;
 			File.WriteAllText("launchData.json", "{\"lastBootTime\":" + boot + ",\"lastWarpDateTime\":" + DateTime.Now.AddDays(-1).Ticks + ",\"lastAppDateTime\":" + DateTime.Now.Ticks + "}");
 			try
@@ -128,7 +123,6 @@ namespace ZALRAZO.Tests.Cave
 			finally
 			{
 				File.Delete("launchData.json");
-				File.Delete(lastLaunch);
 			}
 		}
 	}

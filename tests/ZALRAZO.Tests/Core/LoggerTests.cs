@@ -9,7 +9,7 @@ namespace ZALRAZO.Tests.Core
 	[Collection("Console")]
 	public class LoggerTests
 	{
-		private static string Capture(Action action)
+		internal static string Capture(Action action)
 		{
 			TextWriter old = Console.Out;
 			var sw = new StringWriter();

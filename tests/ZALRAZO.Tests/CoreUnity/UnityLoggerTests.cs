@@ -11,16 +11,6 @@ namespace ZALRAZO.Tests.CoreUnity
 	[Collection("Console")]
 	public class UnityLoggerTests
 	{
-		internal static string Capture(Action action)
-		{
-			TextWriter old = Console.Out;
-			var sw = new StringWriter();
-			Console.SetOut(sw);
-			try { action(); }
-			finally { Console.SetOut(old); }
-			return sw.ToString().Replace("\r\n", "\n");
-		}
-
 		[Fact]
 		public void ChannelsAreSwitchedBeforeTheSceneAndWriteThroughTheUnityLog()
 		{
@@ -33,7 +23,7 @@ namespace ZALRAZO.Tests.CoreUnity
 			Assert.True(xr.enabled);
 			Assert.False(npc.enabled);
 
-			string text = Capture(() =>
+			string text = ZALRAZO.Tests.Core.LoggerTests.Capture(() =>
 			{
 				xr.Info("door {0} opened", 3);
 				npc.Info("npc hidden");
@@ -54,7 +44,7 @@ namespace ZALRAZO.Tests.CoreUnity
 		{
 			PlayMode.InitMainThreadID();
 			ILogger logger = new UnityLogger("THREADED");
-			string text = Capture(() =>
+			string text = ZALRAZO.Tests.Core.LoggerTests.Capture(() =>
 			{
 				var t = new System.Threading.Thread(() => logger.Info("from worker"));
 				t.Start();

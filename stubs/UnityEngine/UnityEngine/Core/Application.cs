@@ -34,8 +34,10 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1920;
-		public static int height { get; private set; } = 1080;
+		// The display setting, e.g. UNITY_SCREEN=7680x1080 (a CAVE's desktop).
+		static readonly string[] s_Size = (Environment.GetEnvironmentVariable("UNITY_SCREEN") ?? "1920x1080").Split('x');
+		public static int width { get; private set; } = int.Parse(s_Size[0]);
+		public static int height { get; private set; } = int.Parse(s_Size[1]);
 		public static bool fullScreen { get; set; }
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[] { currentResolution };

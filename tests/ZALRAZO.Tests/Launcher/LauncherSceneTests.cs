@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Launcher;
+using ZALRAZO.Launcher.UI;
+using ZALRAZO.Unity;
+using ZALRAZO.Unity.UI;
+using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.UI;
+using ExitPopup = ZALRAZO.Launcher.UI.ExitPopup;
+using Target = ZALRAZO.Launcher.Target;
+
+namespace ZALRAZO.Tests.Launcher
+{
+	/// <summary>The launcher scene as the Player builds it, started through all its async-init families.</summary>
+	[Collection("PlayerLoop")]
+	public class LauncherSceneTests : LauncherEnv
+	{
+		static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+		static void BuildLauncher()
+		{
+			foreach (System.Type root in new[] { typeof(AsyncInitializerManager), typeof(NotifyManager), typeof(EventSystem), typeof(UIHighlightInformationPopupManager) })
+				PlayerLoop.CreateSceneObject(root);
+			SimpleSceneLoader loader = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader)).GetComponent<SimpleSceneLoader>();
+			loader.GetType().BaseType.BaseType.GetField("isMaster", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, true);
+			FieldInfo screen = loader.GetType().BaseType.GetField("_loadingScreen", BindingFlags.Instance | BindingFlags.NonPublic);
+			Object.DestroyImmediate(((Component)screen.GetValue(loader)).gameObject);
+			screen.SetValue(loader, Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), loader.transform).GetComponent(screen.FieldType));
+			GameObject launcher = PlayerLoop.CreateSceneObject(typeof(LauncherRoot), typeof(RectTransform), typeof(Canvas), typeof(UIStretchToParent));
+			foreach (string part in new[] { "LauncherHeader", "LauncherMainUI", "LauncherTagsManager", "LauncherNews" })
+				Object.Instantiate(Addressables.LoadAssetAsync<GameObject>(part).WaitForCompletion(), launcher.transform);
+			PlayerLoop.CreateSceneObject(typeof(LauncherDarkColorMode), typeof(RectTransform)).transform.SetParent(launcher.transform, false);
+			PlayerLoop.CreateSceneObject(typeof(PartnershipManager), typeof(RectTransform)).transform.SetParent(launcher.transform, false);
+		}
+
+		LauncherRoot StartLauncher()
+		{
+			SceneManager.scenesInBuild.Clear();
+			SceneManager.scenesInBuild.Add(("Launcher", BuildLauncher));
+			PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, true);
+			SceneManager.LoadNow("Launcher", 0, LoadSceneMode.Single);
+			PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, false);
+			RunUntil(() => LauncherRoot.instance != null && LauncherRoot.instance.asyncInitDone && !AsyncInitializerManager.instance.needInit && LauncherRoot.instance.mainUI.asyncInitDone, 30);
+			SceneManager.scenesInBuild.Clear();
+			Assert.True(LauncherRoot.instance.mainUI.asyncInitDone);
+			return LauncherRoot.instance;
+		}
+
+		[Fact]
+		public void StartShowsTheWelcomeOnceInDarkModeWithTheVideoPopup()
+		{
+			LauncherRoot root = StartLauncher();
+
+			Assert.True(LauncherRoot.GetPopupFromType<LauncherWelcomePopup>().visible);
+			Assert.Equal(1, PlayerPrefs.GetInt("launcherWelcomeShown"));
+			TMPro.TMP_InputField search = root.header.GetComponentInChildren<TMPro.TMP_InputField>();
+			Assert.Equal(new Color(0.08f, 0.08f, 0.08f, 1), search.colors.normalColor);
+			Assert.Equal(Color.white, search.textComponent.color);
+			Assert.True(CollaborativeVideoPlayer.instance.asyncInitDone);
+		}
+
+		[Fact]
+		public void SearchSuggestsTagsAndTheChosenTagFiltersTheLibrary()
+		{
+			LauncherRoot root = StartLauncher();
+			root.header.GetComponentInChildren<TMPro.TMP_InputField>().text = "chim";
+			SearchResult first = Field<List<SearchResult>>(root.header, "_searchResults")[0];
+			Assert.True(first.gameObject.activeSelf);
+			Assert.Equal("chimie", first.text);
+
+			first.button.onClick.Invoke();
+			RunUntil(() => LauncherTagsManager.instance.HasActivatedTag(), 5);
+			Assert.True(LauncherTagsManager.instance.IsEnabled("demoapp"));
+			Assert.False(LauncherTagsManager.instance.IsEnabled("licensedapp"));
+		}
+
+		[Fact]
+		public void ClickingAnApplicationShowsItsDetails()
+		{
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			UIAppButton app = root.mainUI.appButtons.First(b => b.entry.reference == "licensedapp");
+			Field<Button>(app, "_button").onClick.Invoke();
+
+			LauncherApplicationInformation details = LauncherRoot.GetPopupFromType<LauncherApplicationInformation>();
+			Assert.True(details.visible);
+			Assert.Equal("Pas de licence disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
+			Assert.Contains("Licensed App", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
+		}
+
+		[Fact]
+		public void ExitAsksFirstAndMessageBoxAnswersItsCaller()
+		{
+			StartLauncher();
+			ExitPopup.StaticShow(() => NotifyManager.instance.Quit());
+			Assert.True(ExitPopup.isVisible);
+			Assert.False(NotifyManager.instance.isQuitting);
+			ExitPopup.instance.OnClickYes();
+			Assert.True(NotifyManager.instance.isQuitting);
+
+			bool ok = false;
+			Assert.True(LauncherMessageBox.ShowMessageBox("Titre", "Contenu", null, () => ok = true));
+			LauncherMessageBox box = LauncherRoot.GetPopupFromType<LauncherMessageBox>();
+			Assert.True(box.visible);
+			box.OnClickYes();
+			Assert.True(ok);
+			Assert.False(box.visible);
+		}
+
+		[Fact]
+		public void HelpVideoPlaysInTheVideoPopup()
+		{
+			StartLauncher();
+			LauncherRoot.GetPopupFromType<LauncherHelpScreen>().Show("demoapp");
+			UIWelcomeItemData video = Field<List<UIWelcomeItemData>>(LauncherRoot.GetPopupFromType<LauncherHelpScreen>(), "_pool").Single(i => i.resourceType == ResourceType.Video);
+			video.gameObject.GetComponent<Button>().onClick.Invoke();
+
+			Assert.True(CollaborativeVideoPlayer.instance.visible);
+			Assert.EndsWith("/launcher-v2/docs/demo-video.mp4", Field<UnityEngine.Video.VideoPlayer>(CollaborativeVideoPlayer.instance, "_videoPlayer").url);
+		}
+
+		[Fact]
+		public void SelfUpdateOffersTheNewerLauncherAndDownloadsItsInstaller()
+		{
+			StartLauncher();
+			SelfUpdatePopup.Show("1.0.0");
+			Assert.True(SelfUpdatePopup.instance.visible);
+			Assert.Contains("v1.0.0", Field<ITextMeshProUGUI_Wrapper>(SelfUpdatePopup.instance, "_titleText").text);
+			Assert.Contains("v9.9.0", Field<ITextMeshProUGUI_Wrapper>(SelfUpdatePopup.instance, "_titleText").text);
+
+			SelfUpdatePopup.instance.OnClickYes();
+			string installer = Path.Combine(LauncherStatic.cacheFolder, "e-space_ZALRAZO.exe");
+			RunUntil(() => File.Exists(installer) && new FileInfo(installer).Length > 0, 10);
+			Assert.Contains("installer", File.ReadAllText(installer));
+		}
+
+		[Fact]
+		public void MissingInternalToolsAreOfferedAndInstalled()
+		{
+			StartLauncher();
+			ZALRAZOSystemTools tools = LauncherRoot.GetPopupFromType<ZALRAZOSystemTools>();
+			UserOdooLogin.instance.Hide(false);
+			RunUntil(() => tools.visible, 10);
+			Assert.True(tools.visible);
+
+			Field<Button>(tools, "_startDownloadButton").onClick.Invoke();
+			RunUntil(() => !tools.visible, 20);
+			string outils = Path.Combine(root, "Outils");
+			Assert.True(File.Exists(Path.Combine(outils, "Python", "installed.txt")));
+			Assert.True(File.Exists(Path.Combine(outils, "Video", "installed.txt")));
+		}
+	}
+}

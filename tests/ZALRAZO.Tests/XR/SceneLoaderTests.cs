@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Unity.XR;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class SceneLoaderTests : IDisposable
+	{
+		public SceneLoaderTests() { PlayerLoop.Reset(); PlayerLoop.frameDelta = 0.1f; }
+		public void Dispose() { SceneManager.scenesInBuild.Clear(); PlayerLoop.Reset(); }
+
+		static void Set(object o, Type owner, string field, object value) => owner.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
+
+		[Fact]
+		public void MasterLoaderLoadsASceneAdditivelyBehindItsLoadingScreen()
+		{
+			GameObject extraRoot = null;
+			SceneManager.scenesInBuild.Add(("Main", () => {
+				PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager));
+				PlayerLoop.CreateSceneObject(typeof(NotifyManager));
+				SimpleSceneLoader master = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader)).GetComponent<SimpleSceneLoader>();
+				Set(master, typeof(AsyncSceneLoaderBase), "isMaster", true);
+				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { "Extra" });
+				UnityEngine.Object.DestroyImmediate(master.loadingScreen.gameObject);
+				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), master.transform).GetComponent<LoadingScreen>());
+			}));
+			SceneManager.scenesInBuild.Add(("Extra", () => extraRoot = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader))));
+			SceneManager.LoadNow("Main", 0, LoadSceneMode.Single);
+			AsyncSceneLoader loader = (AsyncSceneLoader)AsyncSceneLoaderBase.masterInstance;
+			GameObject screen = loader.loadingScreen.gameObject;
+			PlayerLoop.RunFrame();
+
+			loader.SetupUsersReferences(null, null);
+			loader.FinalizeLoadingScreens(null);
+			for (int i = 0; i < 200 && !loader.loadingDone; i++) PlayerLoop.RunFrame();
+
+			Assert.True(loader.loadingDone);
+			Assert.NotNull(extraRoot);
+			Assert.Equal("Main", SceneManager.GetActiveScene().name);
+			Assert.Equal(SceneManager.GetActiveScene(), extraRoot.scene); // the extra scene's loader moves into the main scene
+			Assert.True(screen == null); // the loading screen is gone once loading is done
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZALRAZO.Unity.EventSystems;
+using ZALRAZO.Unity.XR;
+
+namespace ZALRAZO.Tests.XR
+{
+	[Collection("PlayerLoop")]
+	public class WorldPointerTests : IDisposable
+	{
+		public WorldPointerTests() { PlayerLoop.Reset(); }
+		public void Dispose() { PlayerLoop.Reset(); }
+
+		[Fact]
+		public void ControllerPressOverAWorldButtonClicksIt()
+		{
+			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
+			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
+			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
+			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
+			buttonGo.transform.SetParent(canvasGo.transform, false);
+			buttonGo.AddComponent<Image>();
+			buttonGo.AddComponent<Button>();
+			((RectTransform)buttonGo.transform).sizeDelta = new Vector2(0.5f, 0.5f);
+			RectTransform hotSpot = (RectTransform)new GameObject("HotSpot", typeof(RectTransform)).transform;
+			hotSpot.SetParent(canvasGo.transform, false);
+			int clicks = 0;
+			buttonGo.GetComponent<Button>().onClick.AddListener(() => clicks++);
+			ControllerInput input = new ControllerInput("right", Side.Right);
+			canvasGo.GetComponent<WorldRaycaster>().AttachWorldInput(input.pointerId, new WorldRaycaster.WorldInput { hotSpot = hotSpot, controllerInput = input });
+			module.GetPointerEventData(input.pointerId);
+
+			PlayerLoop.RunFrame();
+			input.UpdateButtonValues(ButtonID.Action_A, true, true, false); // the device's input arrives within the frame the module processes
+			module.Process();
+			PlayerLoop.RunFrame();
+			input.UpdateButtonValues(ButtonID.Action_A, false, false, true);
+			module.Process();
+
+			Assert.Equal(buttonGo, module.GetPointerEventData(input.pointerId).pointerCurrentRaycast.gameObject);
+			Assert.Equal(1, clicks);
+		}
+	}
+}
