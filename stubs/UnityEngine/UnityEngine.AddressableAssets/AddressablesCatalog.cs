@@ -2,6 +2,7 @@
 // {"address": "...", "guid": "...", "labels": [...], "type": "Full.Type.Name", "fields": {...}}  (an asset: ScriptableObject, Texture2D... ; no type = blank of the asked type)
 // {"address": "...", "labels": [...], "name": "...", "components": ["Type", {"type": "Type", "fields": {...}}], "children": [{"name": ..., "components": [...], "children": [...]}]}  (a prefab)
 // A field naming an Object takes an address, or "." / "./Child/Path" for an object or component inside the same prefab (a field typed Object gets that object's last component); null references are then filled by PlayerLoop.
+// A UnityEvent field (e.g. a Button's "m_OnClick") takes {"persistent": [{"target": "./Path", "type": "Component.Type", "method": "Name", "argument": "1"}]}: its prefab-set calls.
 // Folder: env ADDRESSABLES_PATH, else the first `Addressables/` found upward from the current directory or the program's directory.
 using System;
 using System.Collections;

@@ -79,7 +79,7 @@ namespace ZALRAZO.Tests.Odoo
 			foreach ((string field, string text) in new[] { ("_lastName", "Dupont"), ("_firstName", "Jeanne"), ("_emailTransform", "jeanne@zalrazo.example"), ("_messageTitleTransform", "Écran noir"), ("_messageContentTransform", "Rien ne s'affiche"), ("_addressTransform", "1 rue de l'École") })
 				Type(Field<Component>(ticket, field).transform, text);
 			Assert.True(Field<Button>(ticket, "_sendButton").interactable);
-			ticket.Send(); // the Send button's call, set in the prefab (the Events stand-in keeps no inspector-set calls)
+			Press(ticket.transform.Find("Send")); // its onClick calls UIOdooTicket.Send, set in the prefab
 			Transform result = Field<Transform>(ticket, "_resultTransform");
 			RunUntil(() => _server.tickets.Count > 0 && result.gameObject.activeSelf);
 
