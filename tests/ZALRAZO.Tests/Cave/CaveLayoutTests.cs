@@ -11,27 +11,9 @@ using ZALRAZO.Unity.XR.Cave;
 namespace ZALRAZO.Tests.Cave
 {
 	[Collection("PlayerLoop")]
-	public class CaveLayoutTests : IDisposable
+	public class CaveLayoutTests : CaveFileTestBase
 	{
-		readonly string _file = MultiFacer.GetDataFilePath();
-		readonly string _kept;
-
-		public CaveLayoutTests()
-		{
-			PlayerLoop.Reset();
-			Screen.SetResolution(7680, 1080, true);
-			XREnvironment.IsCAVE();
-			_kept = File.Exists(_file) ? File.ReadAllText(_file) : null;
-		}
-
-		public void Dispose()
-		{
-			if (_kept != null) File.WriteAllText(_file, _kept);
-			else File.Delete(_file);
-			PlayerLoop.Reset();
-			Screen.SetResolution(1920, 1080, false);
-			XREnvironment.IsCAVE();
-		}
+		public CaveLayoutTests() : base(MultiFacer.GetDataFilePath()) { }
 
 		[Fact]
 		public void CaveLayoutIsSavedAndLaysOutTheOverlays()

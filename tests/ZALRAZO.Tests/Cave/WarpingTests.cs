@@ -19,27 +19,9 @@ using ZALRAZO.Unity.XR;
 namespace ZALRAZO.Tests.Cave
 {
 	[Collection("PlayerLoop")]
-	public class WarpingTests : IDisposable
+	public class WarpingTests : CaveFileTestBase
 	{
-		readonly string _file = XREnvironment.homographyFile;
-		readonly string _kept;
-
-		public WarpingTests()
-		{
-			PlayerLoop.Reset();
-			Screen.SetResolution(7680, 1080, true);
-			XREnvironment.IsCAVE();
-			_kept = File.Exists(_file) ? File.ReadAllText(_file) : null;
-		}
-
-		public void Dispose()
-		{
-			if (_kept != null) File.WriteAllText(_file, _kept);
-			else File.Delete(_file);
-			PlayerLoop.Reset();
-			Screen.SetResolution(1920, 1080, false);
-			XREnvironment.IsCAVE();
-		}
+		public WarpingTests() : base(XREnvironment.homographyFile) { }
 
 		static IEnumerator Then(IEnumerator routine, Action done)
 		{
