@@ -14,7 +14,11 @@ namespace ZALRAZO.Tests.Core
 			Assert.NotEqual(a, Encrypter.Encrypt("pin 1234", "ProxyLogin"));
 			Assert.Equal("pin 1234", Encrypter.Decrypt(a, "ProxyLogin"));
 			Assert.Equal("pin 1234", await Encrypter.DecryptAsync(a, "ProxyLogin"));
-			Assert.ThrowsAny<CryptographicException>(() => Encrypter.Decrypt(a, "ProxyPsswd"));
+			// Another key fails on the padding, or (rarely) yields other bytes: never the text.
+			string other;
+			try { other = Encrypter.Decrypt(a, "ProxyPsswd"); }
+			catch (CryptographicException) { other = null; }
+			Assert.NotEqual("pin 1234", other);
 		}
 	}
 }
