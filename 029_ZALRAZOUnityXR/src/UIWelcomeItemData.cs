@@ -55,7 +55,7 @@ namespace ZALRAZO.Unity.XR {
             get => _sprite; set {
                 _sprite = value;
                 if (!gameObject.IsComponentDestroyed()) {
-                    var img = gameObject.transform.GetChild(0).GetChild(0).GetComponentInChildren<Image>();
+                    var img = gameObject.transform.GetChild(0).GetChild(0).GetComponentInChildren<Image>(true);
                     img.sprite = sprite;
                     // A null sprite hides the image object instead of showing an empty graphic.
                     img.gameObject.SetActive(sprite != null);

@@ -296,6 +296,7 @@ namespace ZALRAZO.Launcher.UI
             yield return null;
 
             _slowInternetButton.gameObject.SetActive(false);
+            _slowInternetButton.onClick.AddListener(() => LauncherRoot.GetPopupFromType<InternetSlowWindow>().Show());
 
             GetComponent<IUIManualLayout>().Rebuild();
 

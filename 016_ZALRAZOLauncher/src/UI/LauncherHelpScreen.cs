@@ -179,6 +179,12 @@ namespace ZALRAZO.Launcher.UI
 					_pool[index].url = item.latestVersions[Target.All].downloadURL;
 					_pool[index].resourceType = item.resourceType;
 					_pool[index].qrCode = item.qrCode;
+
+					// A click opens the resource at its index in the entry through OnClickElement, in
+					// place of the item's own listener; the pool is re-sorted below.
+					int element = c;
+					_pool[index].gameObject.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
+					_pool[index].gameObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => OnClickElement(element));
 					
 					sprite = null;
 					

@@ -31,7 +31,7 @@ namespace ZALRAZO.Core.Unity.UI
         public virtual string asyncInitFamily => "003_XR_UI";
         public bool asyncInitDone { get; protected set; }
 
-        public virtual void Awake() { AsyncInitializerManager.Register(this); }
+        public virtual void Awake() { GetSelectable(); AsyncInitializerManager.Register(this); }
 
         public virtual void OnDestroy() { AsyncInitializerManager.Unregister(this); }
 

@@ -474,7 +474,20 @@ namespace ZALRAZO.Unity.XR
                 RedirectStandardError = true
             };
 
-            using (var process = Process.Start(start))
+            // The helper ships beside the launcher on Windows. Where it cannot start, the error is
+            // logged and the view still opens.
+            Process process;
+            try
+            {
+                process = Process.Start(start);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return;
+            }
+
+            using (process)
             {
                 string result = process.StandardOutput.ReadToEnd();
                 string error = process.StandardError.ReadToEnd();
