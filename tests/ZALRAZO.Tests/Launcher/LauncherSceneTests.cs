@@ -25,6 +25,7 @@ namespace ZALRAZO.Tests.Launcher
 	public class LauncherSceneTests : LauncherEnv
 	{
 		static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+		static void Click(ZALRAZO.Core.Unity.UI.UIAdvancedButton button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 
 		static void BuildLauncher()
 		{
@@ -117,15 +118,80 @@ namespace ZALRAZO.Tests.Launcher
 		}
 
 		[Fact]
-		public void HelpVideoPlaysInTheVideoPopup()
+		public void HeaderHelpListsTheTutorialsAndPlaysTheVideo()
 		{
-			StartLauncher();
-			LauncherRoot.GetPopupFromType<LauncherHelpScreen>().Show("demoapp");
-			UIWelcomeItemData video = Field<List<UIWelcomeItemData>>(LauncherRoot.GetPopupFromType<LauncherHelpScreen>(), "_pool").Single(i => i.resourceType == ResourceType.Video);
+			LauncherRoot root = StartLauncher();
+			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(root.header, "_espaceZALRAZOHelpButton"));
+			LauncherHelpScreen help = LauncherRoot.GetPopupFromType<LauncherHelpScreen>();
+			Assert.True(help.visible);
+			List<object> sent = new List<object>();
+			NotifyManager.instance.OnMessage += (sender, message, args) => { if (message == "resource_started") sent.AddRange(args); };
+			UIWelcomeItemData video = Field<List<UIWelcomeItemData>>(help, "_pool").Single(i => i.resourceType == ResourceType.Video);
 			video.gameObject.GetComponent<Button>().onClick.Invoke();
+			RunUntil(() => CollaborativeVideoPlayer.instance.visible, 2);
+
+			Assert.Equal(new object[] { "demovideo", ResourceType.Video }, sent);
 
 			Assert.True(CollaborativeVideoPlayer.instance.visible);
 			Assert.EndsWith("/launcher-v2/docs/demo-video.mp4", Field<UnityEngine.Video.VideoPlayer>(CollaborativeVideoPlayer.instance, "_videoPlayer").url);
+		}
+
+		[Fact]
+		public void SettingsMenuEntriesOpenTheirScreensAndExitQuits()
+		{
+			LauncherRoot root = StartLauncher();
+			Click(root.header.settingsButton);
+			SettingsContextMenu menu = Assert.IsType<SettingsContextMenu>(UIContextMenu.focusedMenu);
+			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, "_options"));
+			Assert.True(LauncherRoot.GetPopupFromType<UISettingsPanel>().visible);
+			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, "_contact"));
+			Assert.True(LauncherRoot.GetPopupFromType<ZALRAZO.Odoo.UIOdooTicket>().visible);
+
+			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, "_exit"));
+			Assert.True(ExitPopup.isVisible);
+			ExitPopup.instance.OnClickYes();
+			Assert.True(NotifyManager.instance.isQuitting);
+		}
+
+		[Fact]
+		public void SettingsScreenChangeIsSavedAndReadBackAtTheNextStart()
+		{
+			LauncherRoot root = StartLauncher();
+			UISettingsPanel panel = LauncherRoot.GetPopupFromType<UISettingsPanel>();
+			panel.Show();
+			bool before = LauncherOptionsSettings.autoStartVRTools;
+			panel.GetComponentInChildren<UISettingsPanelLauncherView>().transform.Find("AutoStartVRTools").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(!before, LauncherOptionsSettings.autoStartVRTools);
+
+			Object.DestroyImmediate(root.gameObject);
+			LauncherOptionsSettings.autoStartVRTools = before;
+			LauncherSettingsFile.Load();
+			Assert.Equal(!before, LauncherOptionsSettings.autoStartVRTools);
+		}
+
+		[Fact]
+		public void HeadsetMenuSavesTheChosenHeadset()
+		{
+			LauncherRoot root = StartLauncher();
+			root.header.OnClickChangeSystem(Target.OpenXR);
+			Click(root.header.headsetButton);
+			HeadsetContextMenu menu = Assert.IsType<HeadsetContextMenu>(UIContextMenu.focusedMenu);
+			menu.headsetButtons.Single(b => b.headset == UserBase.ControllerType.Quest3).button.onClick.Invoke();
+
+			Assert.Equal((int)UserBase.ControllerType.Quest3, XREnvironment.loadedSettings.headsetType);
+			Assert.Equal("Meta Quest 3", Field<TMPro.TextMeshProUGUI>(root.header, "_headsetText").text);
+		}
+
+		[Fact]
+		public void SlowInternetShowsTheHeaderButtonThatOpensItsWindow()
+		{
+			LauncherRoot root = StartLauncher();
+			Button slow = Field<Button>(root.header, "_slowInternetButton");
+			InternetSlowWindow.isSlow = true;
+			RunUntil(() => slow.gameObject.activeSelf, 2);
+			slow.onClick.Invoke();
+			InternetSlowWindow.isSlow = false;
+			Assert.True(LauncherRoot.GetPopupFromType<InternetSlowWindow>().visible);
 		}
 
 		[Fact]
