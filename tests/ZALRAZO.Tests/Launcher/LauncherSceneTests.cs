@@ -131,6 +131,10 @@ namespace ZALRAZO.Tests.Launcher
 			RunUntil(() => CollaborativeVideoPlayer.instance.visible, 2);
 
 			Assert.Equal(new object[] { "demovideo", ResourceType.Video }, sent);
+			// An item given no picture (a "false" image in the catalogue) shows the next one again.
+			video.sprite = null;
+			video.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+			Assert.True(video.gameObject.transform.GetChild(0).GetChild(0).gameObject.activeSelf);
 
 			Assert.True(CollaborativeVideoPlayer.instance.visible);
 			Assert.EndsWith("/launcher-v2/docs/demo-video.mp4", Field<UnityEngine.Video.VideoPlayer>(CollaborativeVideoPlayer.instance, "_videoPlayer").url);
