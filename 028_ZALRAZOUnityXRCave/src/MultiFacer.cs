@@ -572,7 +572,7 @@ namespace ZALRAZO.Unity.XR.Cave
                 jsonData["custom"]["capAngle"].AsFloat = caveSettings.capAngle;
                 jsonData["custom"]["capHeight"].AsFloat = caveSettings.capHeight;
             }
-            else if ((type == MultiFacerType.DMNpWBottom || type == MultiFacerType.DMNpWFront) && caveSettings != null)
+            else if ((type == MultiFacerType.DMNpWBottom || type == MultiFacerType.DMNpWFront || type == MultiFacerType.CappedCollaborative || type == MultiFacerType.CappedCollaborativeType0) && caveSettings != null)
             {
                 jsonData["capCollaborative"]["capAngle"].AsFloat = caveSettings.capAngle;
                 jsonData["capCollaborative"]["capHeight"].AsFloat = caveSettings.capHeight;
@@ -642,7 +642,9 @@ namespace ZALRAZO.Unity.XR.Cave
                         if (version >= 4 && modifierType.HasValue)
                         {
                             if (modifierType == MultiFacerType.DMNpWFront ||
-                                modifierType == MultiFacerType.DMNpWBottom)
+                                modifierType == MultiFacerType.DMNpWBottom ||
+                                modifierType == MultiFacerType.CappedCollaborative ||
+                                modifierType == MultiFacerType.CappedCollaborativeType0)
                             {
                                 if (jsonData.HasChild("capCollaborative"))
                                 {
@@ -709,6 +711,14 @@ namespace ZALRAZO.Unity.XR.Cave
                         break;
                     case MultiFacerType.DMNpWBottom:
                         SetCave5();
+                        if (custom != null)
+                        {
+                            capAngle = custom.capAngle;
+                            capHeight = custom.capHeight;
+                        }
+                        break;
+                    case MultiFacerType.CappedCollaborative:
+                    case MultiFacerType.CappedCollaborativeType0:
                         if (custom != null)
                         {
                             capAngle = custom.capAngle;

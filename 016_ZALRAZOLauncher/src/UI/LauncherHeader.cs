@@ -291,6 +291,14 @@ namespace ZALRAZO.Launcher.UI
 
             _espaceZALRAZOHelpButton.OnClick += (s, ped) => LauncherRoot.GetPopupFromType<LauncherHelpScreen>().Show("e-space ZALRAZO", "Découvrez nos tutoriels !");
 
+            // In a CAVE the header takes the CAVE settings popup that LauncherRoot made; its entry
+            // shows while a left modifier key is held as the settings button is pressed.
+            if (XREnvironment.isCave)
+            {
+                _launcherCaveSettingsScreen = LauncherRoot.GetPopupFromType<LauncherCaveSettingsScreen>();
+                _settingsButton.OnClick += (s, ped) => _launcherCaveSettingsScreen.settingsButton.gameObject.SetActive(Keyboard.current.leftShiftKey.isPressed || Keyboard.current.leftAltKey.isPressed || Keyboard.current.leftCtrlKey.isPressed);
+            }
+
             UserOdooLogin.instance.LinkHeaderComponents(_odooLoginButton, _odooLoginText as ITextMeshProUGUI_Wrapper);
 
             yield return null;

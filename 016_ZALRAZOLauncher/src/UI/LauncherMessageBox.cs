@@ -111,10 +111,10 @@ namespace ZALRAZO.Launcher.UI
             }
 
             _okButton.gameObject.SetActive( !string.IsNullOrEmpty(okButtonLabel));
-            _okButton.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text = okButtonLabel;
+            _okButton.GetComponentInChildren<ITextMeshProUGUI_Wrapper>(true).text = okButtonLabel;
 
             _closeButton.gameObject.SetActive(!string.IsNullOrEmpty(closeButtonLabel));
-            _closeButton.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text = closeButtonLabel;
+            _closeButton.GetComponentInChildren<ITextMeshProUGUI_Wrapper>(true).text = closeButtonLabel;
 
             _onClickOK = onClickOK;
             _onClickClose = onClickClose;
