@@ -26,9 +26,12 @@ namespace ZALRAZO.Tests.Cave
 			Assert.Equal(MultiFacerType.Collaborative, type);
 			Assert.False(ProjectorsTests.Field<GameObject>(screen, "_capInclinaison").activeSelf);
 
+			// The cap sliders' values are kept with the capped layout.
+			screen.capAngle.value = 0.35f;
 			ProjectorsTests.Field<Button>(screen, "_createCapCollaborative").onClick.Invoke();
 			Assert.True(MultiFacer.LoadType(out type, out settings));
 			Assert.Equal(MultiFacerType.CappedCollaborative, type);
+			Assert.Equal(0.35f, settings.capAngle);
 			Assert.True(ProjectorsTests.Field<GameObject>(screen, "_capInclinaison").activeSelf);
 
 			// The front overlay takes its place from the saved layout.

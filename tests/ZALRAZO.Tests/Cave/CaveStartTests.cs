@@ -3,15 +3,21 @@ using System.Linq;
 using System.Reflection;
 using CaveDevices;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Launcher;
 using ZALRAZO.Launcher.Cave.UI;
 using ZALRAZO.Launcher.UI;
+using ZALRAZO.Launcher.UI.Settings;
 using ZALRAZO.Tests.Launcher;
+using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using PowerStatus = ZALRAZO.PJLink.Commands.PowerCommand.PowerStatus;
+using Target = ZALRAZO.Launcher.Target;
 
 namespace ZALRAZO.Tests.Cave
 {
@@ -27,6 +33,56 @@ namespace ZALRAZO.Tests.Cave
 			base.Dispose();
 		}
 
+		// The launcher scene as the Player builds it, on a CAVE's desktop.
+		static void StartCaveLauncher()
+		{
+			Screen.SetResolution(7680, 1080, true);
+			var scenes = ((string name, Action build)[])Assembly.Load("Player").GetType("Program").GetField("Scenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			SceneManager.scenesInBuild.AddRange(scenes);
+			PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, true);
+			SceneManager.LoadNow("Launcher", 1, LoadSceneMode.Single);
+			PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, false);
+		}
+
+		[Fact]
+		public void CaveControlsOfTheLauncherOpenTheirScreensAndOfferTheCaveBuilds()
+		{
+			CacheCatalogue();
+			Install("Cave", "demoapp");
+			StartCaveLauncher();
+			RunUntil(() => LauncherRoot.instance.asyncInitDone && !AsyncInitializerManager.instance.needInit && LauncherRoot.instance.mainUI.asyncInitDone, 60);
+
+			// The system menu has a Cave entry, so an installed CAVE build makes Cave the current target.
+			Assert.Equal(Target.Cave, LauncherRoot.instance.mainUI.currentTarget);
+
+			// The settings menu's CAVE entries open their popups.
+			GameObject holder = new GameObject("menu");
+			holder.SetActive(false);
+			SettingsContextMenu menu = holder.AddComponent<SettingsContextMenu>();
+			typeof(SettingsContextMenu).GetMethod("OnClickCAVEProjectors", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null, null });
+			Assert.True(LauncherRoot.GetPopupFromType<ProjectorsPopup>().visible);
+			typeof(SettingsContextMenu).GetMethod("OnClickCAVEHomography", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null, null });
+			HomographyPopup homography = LauncherRoot.GetPopupFromType<HomographyPopup>();
+			Assert.True(homography.visible);
+			Assert.Equal("Télécharger et installer l'homographie", homography.GetComponentsInChildren<Button>(true).First(b => b.name == "HomographyApp").GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text);
+
+			// The settings button pressed with left Shift held offers the CAVE settings entry, which opens its screen.
+			LauncherCaveSettingsScreen caveSettings = LauncherRoot.GetPopupFromType<LauncherCaveSettingsScreen>();
+			Keyboard.current.leftShiftKey.SetPressed(true);
+			try { LauncherRoot.instance.header.settingsButton.OnPointerClick(new PointerEventData(null)); }
+			finally { Keyboard.current.leftShiftKey.SetPressed(false); }
+			Assert.True(caveSettings.settingsButton.gameObject.activeSelf);
+			caveSettings.settingsButton.onClick.Invoke();
+			Assert.True(caveSettings.visible);
+
+			// A message box with one empty label hides that button and shows the other.
+			Assert.True(LauncherMessageBox.ShowMessageBox("Homographie", "Erreur", null, null, null, "OK", ""));
+			LauncherMessageBox box = LauncherRoot.GetPopupFromType<LauncherMessageBox>();
+			Assert.True(box.visible);
+			Assert.False(ProjectorsTests.Field<Button>(box, "_closeButton").gameObject.activeSelf);
+			Assert.Equal("OK", ProjectorsTests.Field<Button>(box, "_okButton").GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text);
+		}
+
 		[Fact]
 		public void LauncherSceneOnACaveScreenBringsUpTheCaveAndPollsTheProjectors()
 		{
@@ -39,14 +95,7 @@ namespace ZALRAZO.Tests.Cave
 				for (int i = 0; i < ids.Length; i++) LauncherOptionsSettings.projectorIPs[ids[i]] = devices[i].address;
 				LauncherSettingsFile.Save();
 				LauncherOptionsSettings.projectorIPs.Clear();
-				Screen.SetResolution(7680, 1080, true);
-
-				// The launcher scene as the Player builds it.
-				var scenes = ((string name, Action build)[])Assembly.Load("Player").GetType("Program").GetField("Scenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-				SceneManager.scenesInBuild.AddRange(scenes);
-				PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, true);
-				SceneManager.LoadNow("Launcher", 1, LoadSceneMode.Single);
-				PlayerLoop.RunInitializers(typeof(LauncherRoot).Assembly, false);
+				StartCaveLauncher();
 
 				Assert.True(XREnvironment.isCave);
 				Assert.Equal(5, OverlayCaveScreen.instances.Count);
