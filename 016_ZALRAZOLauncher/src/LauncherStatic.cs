@@ -47,7 +47,7 @@ namespace ZALRAZO.Launcher
         public static string partnershipFile => PathEx.CombineAndNormalize(cacheFolder, "partnersData.json");
         public static string favoritesFile => PathEx.CombineAndNormalize(cacheFolder, "favorites.json");
         public static string applicationCustomDataFile => PathEx.CombineAndNormalize(cacheFolder, "applicationCustomData.json");
-        public static string odooSessionFile => PathEx.CombineAndNormalize(cacheFolder, "odooSession.json");
+        public static string odooSessionFile => ZALRAZO.Odoo.OdooRequests.odooSessionFile;
         public static string unzippedFolder => PathEx.CombineAndNormalize(cacheFolder, "Unzipped");
         public const string lastLaunchProcessPath = "lastLaunchProcess.exe";
         public const string windowsStartupRegisterPath = "windowsStartupRegister.exe";

@@ -200,7 +200,7 @@ namespace ZALRAZO.Unity.XR
 
         void OnClickPythonInstall()
         {
-            System.Diagnostics.Process.Start(ZALRAZOPaths.pythonInstallLocation);
+            UnityEngine.Application.OpenURL(ZALRAZOPaths.pythonInstallLocation);
 		}
 
 		/// <summary>
@@ -229,12 +229,12 @@ namespace ZALRAZO.Unity.XR
 
         void ShowHardwareSetup()
         {
-            System.Diagnostics.Process.Start(ZALRAZOPaths.hardwareSetupDocumentation);
+            UnityEngine.Application.OpenURL(ZALRAZOPaths.hardwareSetupDocumentation);
         }
 
         void ShowInputs()
         {
-            System.Diagnostics.Process.Start(ZALRAZOPaths.inputsDocumentation);
+            UnityEngine.Application.OpenURL(ZALRAZOPaths.inputsDocumentation);
         }
 
         void ShowVideos()
@@ -250,7 +250,7 @@ namespace ZALRAZO.Unity.XR
 
         void OnClickWebsite()
         {
-            System.Diagnostics.Process.Start(ZALRAZOPaths.zalrazoWebsite);
+            UnityEngine.Application.OpenURL(ZALRAZOPaths.zalrazoWebsite);
         }
 
         void OnClickLogs()

@@ -170,7 +170,7 @@ namespace ZALRAZO.Unity.XR {
                     // logged and ignored.
                     if (Uri.TryCreate(url, UriKind.Absolute, out var uri) &&
                         (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)) {
-                        System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                        UnityEngine.Application.OpenURL(uri.AbsoluteUri);
                     }
                     else {
                         Debug.LogWarning($"Unsupported resource url: {url}");

@@ -1,4 +1,4 @@
-// Stand-in for System.Speech.Synthesis (an audio device): no voice installed; each prompt "plays" 50 ms per character and is reported on stdout.
+// Stand-in for System.Speech.Synthesis (an audio device): two installed voices, selected by name; each prompt "plays" 50 ms per character and is reported on stdout.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,6 +22,7 @@ namespace System.Speech.Synthesis
     public class SpeechSynthesizer : IDisposable
     {
         readonly List<Prompt> prompts = new List<Prompt>();
+        static readonly string[] voices = { "Microsoft Hortense", "Microsoft Paul" };
 
         public VoiceInfo Voice { get; private set; } = new VoiceInfo();
 
@@ -29,9 +30,9 @@ namespace System.Speech.Synthesis
 
         public void SetOutputToDefaultAudioDevice() { }
 
-        public ReadOnlyCollection<InstalledVoice> GetInstalledVoices() { return new List<InstalledVoice>().AsReadOnly(); }
+        public ReadOnlyCollection<InstalledVoice> GetInstalledVoices() { return Array.AsReadOnly(Array.ConvertAll(voices, v => new InstalledVoice { VoiceInfo = new VoiceInfo { Name = v } })); }
 
-        public void SelectVoice(string name) { throw new ArgumentException("Voice not installed: " + name); }
+        public void SelectVoice(string name) { if (Array.IndexOf(voices, name) < 0) throw new ArgumentException("Voice not installed: " + name); Voice = new VoiceInfo { Name = name }; }
 
         public Prompt SpeakAsync(string textToSpeak)
         {

@@ -95,7 +95,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnClickShowZALRAZOSupportOnWeb(Object sender, UnityEngine.EventSystems.PointerEventData ped)
         {
-            Process.Start(ZALRAZOPaths.zalrazoServer);
+            UnityEngine.Application.OpenURL(ZALRAZOPaths.zalrazoServer);
             Hide(false);
         }
     }

@@ -328,7 +328,7 @@ namespace ZALRAZO.Launcher.UI
 
 		private void OnClickWebsite()
 		{
-			Process.Start(_applicationCustomDataEntry.applicationWebsite);
+			UnityEngine.Application.OpenURL(_applicationCustomDataEntry.applicationWebsite);
 		}
 
 		private void OnClickDownload()

@@ -644,7 +644,7 @@ namespace ZALRAZO.Launcher.UI
             if (PartnershipManager.ContainsElements("mainWebsite"))
                 url = PartnershipManager.GetTextData("mainWebsite");
 
-            System.Diagnostics.Process.Start(url);
+            UnityEngine.Application.OpenURL(url);
         }
 
         public void OnClickApplicationStateButton(int id)

@@ -244,7 +244,7 @@ namespace ZALRAZO.Launcher.UI
 					case ResourceType.Documentation:
 						if (item.latestVersions.TryGetValue(Target.All, out Release release))
 						{
-							Process.Start(release.downloadURL);
+							UnityEngine.Application.OpenURL(release.downloadURL);
 						}
 						break;
 					case ResourceType.Video:

@@ -713,7 +713,7 @@ namespace ZALRAZO.Launcher.UI
                 return;
             }
             // Hands the URL to the OS shell, which opens it in the default browser.
-            Process.Start(moreUri.AbsoluteUri);
+            UnityEngine.Application.OpenURL(moreUri.AbsoluteUri);
         }
 
         private void OnClickHidePanel()

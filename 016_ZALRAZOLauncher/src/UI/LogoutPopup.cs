@@ -16,7 +16,7 @@ using UnityEngine.UI;
 namespace ZALRAZO.Launcher.UI
 {
     /// <summary>
-    /// Confirms logout, deactivates all licences remotely, then deletes local licence files and the
+    /// Confirms logout, deactivates all licences remotely and ends the Odoo session, then deletes local licence files and the
     /// session file.
     /// </summary>
     public class LogoutPopup : PopupBase
@@ -84,7 +84,7 @@ namespace ZALRAZO.Launcher.UI
             UpdateStateText("Déconnexion en cours...");
 
             UpdateStateText("Désactivation des licences...");
-            await LicensesActivation.DeactivateAllLicenses(_client, UpdateStateText);
+            await ZALRAZO.Odoo.OdooLogin.Logout(_client, UpdateStateText);
 
             UpdateStateText("Nettoyage des licences...");
             LicensesActivation.ClearLicenseStates();

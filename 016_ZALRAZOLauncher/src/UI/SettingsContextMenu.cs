@@ -124,7 +124,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnClickFAQ(Object sender, UnityEngine.EventSystems.PointerEventData ped)
         {
-            _ = Process.Start(OdooLinks.faq);
+            UnityEngine.Application.OpenURL(OdooLinks.faq);
         }
 
         private void OnClickContact(Object sender, UnityEngine.EventSystems.PointerEventData ped)
@@ -134,7 +134,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnClickLicense(Object sender, UnityEngine.EventSystems.PointerEventData ped)
         {
-            _ = Process.Start(OdooLinks.licensesPortal);
+            UnityEngine.Application.OpenURL(OdooLinks.licensesPortal);
         }
 
         private void OnClickRemoteControl(Object sender, UnityEngine.EventSystems.PointerEventData ped)

@@ -74,7 +74,7 @@ namespace ZALRAZO.Launcher.UI
         {
             // With no configured page, the click does nothing.
             if (!string.IsNullOrEmpty(LauncherPaths.caveWebpage))
-                Process.Start(LauncherPaths.caveWebpage);
+                UnityEngine.Application.OpenURL(LauncherPaths.caveWebpage);
         }
 
         /// <summary>

@@ -112,6 +112,7 @@ namespace ZALRAZO.Launcher.UI
             _loginView.LoginDone += OnLoginDone;
 
             requestShow = _loginView.FinalizeLoadSession(_loadedUser);
+            UpdateOdooUserText();
 
             yield return null;
         }
@@ -167,7 +168,7 @@ namespace ZALRAZO.Launcher.UI
                         UpdateOdooUserText();
                 }
                 else
-                    Debug.LogWarning("The current user is null");
+                    UpdateOdooUserText();
             }
             else
             {
@@ -376,7 +377,7 @@ namespace ZALRAZO.Launcher.UI
         {
             if (currentUser.isLogged)
             {
-                Process.Start(OdooLinks.licensesPortal);
+                UnityEngine.Application.OpenURL(OdooLinks.licensesPortal);
             }
         }
         #endregion // My licenses

@@ -308,7 +308,7 @@ namespace ZALRAZO.Odoo
 
         protected void OnClickForgotPassword()
         {
-            Process.Start(OdooLinks.forgotPasswordURL);
+            UnityEngine.Application.OpenURL(OdooLinks.forgotPasswordURL);
             ForgotPasswordClicked?.Invoke();
         }
 

@@ -427,7 +427,7 @@ namespace ZALRAZO.Odoo
 
         public void OpenFAQ()
         {
-            System.Diagnostics.Process.Start(OdooLinks.faq);
+            UnityEngine.Application.OpenURL(OdooLinks.faq);
             if (_versionWarningPopup != null)
             {
                 _versionWarningPopup.SetActive(false);

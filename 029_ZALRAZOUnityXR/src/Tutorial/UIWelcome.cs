@@ -214,7 +214,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
         {
             if (result == DialogResult.yes)
             {
-                Process.Start(ZALRAZOPaths.pythonInstallLocation);
+                UnityEngine.Application.OpenURL(ZALRAZOPaths.pythonInstallLocation);
             }
         }
 

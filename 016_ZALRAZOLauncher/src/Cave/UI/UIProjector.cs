@@ -123,7 +123,7 @@ namespace ZALRAZO.Launcher.Cave.UI
         }
         public void OpenBrowser()
         {
-            Process.Start($"http://{(_ipInputField as ITextMeshProInputField_Wrapper).text}/");
+            UnityEngine.Application.OpenURL($"http://{(_ipInputField as ITextMeshProInputField_Wrapper).text}/");
         }
 
         private void OnClickApplyIP()

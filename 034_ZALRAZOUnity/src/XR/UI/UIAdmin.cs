@@ -99,7 +99,7 @@ namespace ZALRAZO.Unity.XR.UI
         {
             if (useExternal)
             {
-                System.Diagnostics.Process.Start(url);
+                UnityEngine.Application.OpenURL(url);
             }
             else
             {
