@@ -19,7 +19,7 @@ namespace ZALRAZO.Tools.Tests
             writer = TextWriter.Synchronized(output);
             Console.SetOut(writer);
             MethodInfo main = Assembly.Load("TTS").GetType("TTS.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            new Thread(() => main.Invoke(null, new object[] { new string[0] })) { IsBackground = true }.Start();
+            new Thread(() => main.Invoke(null, new object[] { new[] { "Microsoft Hortense" } })) { IsBackground = true }.Start();
             WaitFor("Ready !");
         }
 
@@ -54,6 +54,13 @@ namespace ZALRAZO.Tools.Tests
         readonly TtsService tts;
 
         public TTSTests(TtsService tts) { this.tts = tts; }
+
+        [Fact]
+        public void VoiceNamedOnTheCommandLineIsSelected()
+        {
+            tts.WaitFor("\t\t-Microsoft Hortense");
+            tts.WaitFor("\tThe voice \"Microsoft Hortense\" has been selected");
+        }
 
         [Fact]
         public void SpeaksTwoMessagesInOrder()

@@ -15,6 +15,7 @@ namespace TMPro
 			public string text { get; set; }
 			public Sprite image { get; set; }
 			public Color color { get; set; } = Color.white;
+			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 			public OptionData(string text, Sprite image, Color color) { this.text = text; this.image = image; this.color = color; }
 		}

@@ -66,6 +66,7 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.Equal(new Color(0.08f, 0.08f, 0.08f, 1), search.colors.normalColor);
 			Assert.Equal(Color.white, search.textComponent.color);
 			Assert.True(CollaborativeVideoPlayer.instance.asyncInitDone);
+			Assert.Equal("Non connecté, mode invité", root.header.transform.Find("OdooUser").GetComponent<TextMeshProUGUI_Wrapper>().text);
 		}
 
 		[Fact]
@@ -148,7 +149,7 @@ namespace ZALRAZO.Tests.Launcher
 		{
 			StartLauncher();
 			ZALRAZOSystemTools tools = LauncherRoot.GetPopupFromType<ZALRAZOSystemTools>();
-			UserOdooLogin.instance.Hide(false);
+			UserOdooLogin.instance.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
 			RunUntil(() => tools.visible, 10);
 			Assert.True(tools.visible);
 

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Core.Utils.Network;
+using ZALRAZO.Launcher;
 using ZALRAZO.Launcher.UI;
 using ZALRAZO.Odoo;
 using ZALRAZO.Tests.Launcher;
@@ -58,6 +59,7 @@ namespace ZALRAZO.Tests.Odoo
 			_login.Show();
 			Type(_login.transform.Find("Login"), LOGIN);
 			Type(_login.transform.Find("Password"), PASSWORD);
+			Assert.True(_login.transform.Find("LoginButton").gameObject.activeInHierarchy); // typing hides only its loading image
 			Press(_login.transform.Find("LoginButton"));
 			RunUntil(() => Text(_login.transform, "State") == "En attente...");
 
@@ -68,6 +70,29 @@ namespace ZALRAZO.Tests.Odoo
 			Assert.Equal("Échec de l'activation des licences", Text(_login.transform, "ErrorMessage"));
 		}
 
+		[Fact]
+		public void ForgotPasswordOpensTheResetPage()
+		{
+			Press(_login.transform.Find("Forgot"));
+			Assert.Contains(_server.url + "/web/reset_password", PlayerLoop.openedUrls);
+		}
+
+		[Fact]
+		public void LogoutPopupEndsTheSession()
+		{
+			Type(_login.transform.Find("Login"), LOGIN);
+			Type(_login.transform.Find("Password"), PASSWORD);
+			Press(_login.transform.Find("LoginButton"));
+			RunUntil(() => _server.sessionCount == 1 && System.IO.File.Exists(LauncherStatic.odooSessionFile));
+			LogoutPopup logout = Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LogoutPopup").WaitForCompletion(), _login.transform.parent).GetComponent<LogoutPopup>();
+			RunUntil(() => logout.asyncInitDone);
+			Press(logout.transform.Find("Validate"));
+			RunUntil(() => Text(logout.transform, "Message") == "Déconnexion... OK !");
+
+			Assert.Equal(0, _server.sessionCount);
+			Assert.False(System.IO.File.Exists(LauncherStatic.odooSessionFile));
+		}
+
 		static T Field<T>(object o, string name) => (T)typeof(UIOdooTicket).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 
 		[Fact]
@@ -76,6 +101,8 @@ namespace ZALRAZO.Tests.Odoo
 			Press(_login.transform.Find("Contact"));
 			UIOdooTicket ticket = UIOdooTicket.instance;
 			Assert.Equal(OdooTicket.OdooTicketData.TicketType.contact, ticket.ticketType);
+			ticket.transform.Find("TicketType").GetComponent<TMPro.TMP_Dropdown>().value = 0; // the list's first entry
+			Assert.Equal(OdooTicket.OdooTicketData.TicketType.bugReport, ticket.ticketType);
 			foreach ((string field, string text) in new[] { ("_lastName", "Dupont"), ("_firstName", "Jeanne"), ("_emailTransform", "jeanne@zalrazo.example"), ("_messageTitleTransform", "Écran noir"), ("_messageContentTransform", "Rien ne s'affiche"), ("_addressTransform", "1 rue de l'École") })
 				Type(Field<Component>(ticket, field).transform, text);
 			Assert.True(Field<Button>(ticket, "_sendButton").interactable);
@@ -84,6 +111,7 @@ namespace ZALRAZO.Tests.Odoo
 			RunUntil(() => _server.tickets.Count > 0 && result.gameObject.activeSelf);
 
 			Assert.Equal("Écran noir", _server.tickets[0].GetProperty("subject").GetString());
+			Assert.Equal("Rapport de Bug", _server.tickets[0].GetProperty("category").GetString());
 			Assert.Contains("HD00001", result.GetComponent<TextMeshProUGUI_Wrapper>().text);
 		}
 	}
