@@ -152,9 +152,15 @@ namespace ZALRAZO.Unity.XR
         {
             _instance = component;
             
+            _instance._replayables.Add(OrderingLevel.Ordered, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Unordered, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Initialise, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Setup, new List<IReplayable>(100));
+            // Inputs are read before the objects and users that use them; AFTER follows them all.
+            _instance._replayables.Add(OrderingLevel.BEFORE_NORMAL, new List<IReplayable>(100));
+            _instance._replayables.Add(OrderingLevel.NORMAL, new List<IReplayable>(100));
+            _instance._replayables.Add(OrderingLevel.Low, new List<IReplayable>(100));
+            _instance._replayables.Add(OrderingLevel.AFTER, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Terminate, new List<IReplayable>(100));
 
             SceneManager.sceneLoaded += _instance.OnSceneLoaded;

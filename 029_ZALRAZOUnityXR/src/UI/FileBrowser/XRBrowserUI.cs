@@ -199,6 +199,19 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 
         public InputField inputField;
 
+        protected override void ClearContent()
+        {
+            base.ClearContent();
+
+            // The rows of the folder shown before are hidden at once and destroyed at the end of
+            // the frame.
+            foreach (Transform row in content)
+            {
+                row.gameObject.SetActive(false);
+                Destroy(row.gameObject);
+            }
+        }
+
         protected override void UpdateContent()
         {
             base.UpdateContent();

@@ -214,7 +214,16 @@ namespace ZALRAZO.Unity.XR.UI
 
         private string FormatMessage()
         {
-            string result = string.Empty;
+            // A dropdown without options gives an empty demand type.
+            var options = this._demandType.options;
+            string demandType = this._demandType.value < options.Count ? options[this._demandType.value].text : string.Empty;
+            string result = $"Type de demande : {demandType}\n"
+                + $"Nom : {this._lastName.text}\n"
+                + $"Prénom : {this._firstName.text}\n"
+                + $"Entreprise/établissement : {this._company.text}\n"
+                + $"Mail : {this._mail.text}\n"
+                + $"Téléphone : {this._phone.text}\n\n"
+                + this._message.text;
 
             return result;
         }
