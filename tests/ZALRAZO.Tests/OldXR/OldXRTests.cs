@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 using ZALRAZO.Core.Unity.AsyncInit;
@@ -39,45 +47,121 @@ namespace ZALRAZO.Tests.OldXR
 		}
 
 		[Fact]
-		public void DialogConversationTakesItsTextFromTheJsonFileAndReportsTheFooterChoice()
+		public void DialogConversationTakesItsTextFromTheJsonFileAndAClickedChoiceMovesItOn()
 		{
 			Directory.CreateDirectory(DialogData.__JSON_FOLDER);
 			string file = Path.Combine(DialogData.__JSON_FOLDER, "test_dialog.json");
-			File.WriteAllText(file, "{\"conversations\":[{\"ID\":\"intro\",\"DialogText\":\"Bonjour\"}]}");
+			File.WriteAllText(file, "{\"conversations\":[{\"ID\":\"intro\",\"DialogText\":\"Bonjour\"},{\"ID\":\"egypt\",\"DialogText\":\"A l'étage\"}]}");
 			try
 			{
 				var data = new GameObject("Dialog data").AddComponent<DialogData>();
 				Set(data, "_dialogId", "test_dialog");
 				var conversation = new Conversation { ID = "intro", dialogText = "placeholder" };
-				conversation.footersButtons.Add(new FooterButtonContent { Type = FooterButton.Type.Validate });
-				data.conversations = new[] { conversation };
+				conversation.gridButtons.Add(new GridButtonContent { ID = "egypt", groupID = "room", buttonText = "Egypte" });
+				conversation.gridButtons.Add(new GridButtonContent { ID = "rome", groupID = "room", buttonText = "Rome" });
+				conversation.footersButtons.Add(new FooterButtonContent { Type = FooterButton.Type.Validate, OnClick = new UnityEvent() });
+				data.conversations = new[] { conversation, new Conversation { ID = "egypt", dialogText = "placeholder" } };
 
+				// The dialog prefab: the panel with its grid and footer under the controller's anchor.
 				var controller = new GameObject("Dialog").AddComponent<DialogController>();
 				controller.data = data;
 				controller.userHeadAsTrackedTarget = false;
 				controller.anchor = new GameObject("Anchor").transform;
+				controller.anchor.SetParent(controller.transform);
 				controller.iconImage = new GameObject("Icon").AddComponent<Image>();
 				GameObject canvas = new GameObject("Canvas");
 				canvas.AddComponent<BoxCollider>();
 				controller.interactiveCanvas = canvas.AddComponent<InteractiveCanvas>();
 				controller.dialogPanel = new GameObject("Panel").AddComponent<Panel>();
+				controller.dialogPanel.transform.SetParent(controller.anchor);
 				controller.dialogPanel.text = new GameObject("Text").AddComponent<UIGhostedText>();
+				controller.dialogPanel.grid = new GameObject("Grid").AddComponent<ButtonGrid>();
+				controller.dialogPanel.grid.transform.SetParent(controller.dialogPanel.transform);
+				controller.dialogPanel.validateButton = new GameObject("Validate").AddComponent<FooterButton>();
+				controller.dialogPanel.validateButton.transform.SetParent(controller.dialogPanel.transform);
+				conversation.footersButtons[0].OnClick.AddListener(() => controller.DisplayConversation("egypt"));
 				var messages = new List<string>();
-				NotifyManager.instance.OnMessage += (sender, message, parameters) => { if (sender == controller) messages.Add(message); };
+				GridButtonContent[] chosen = null;
+				NotifyManager.instance.OnMessage += (sender, message, parameters) => { if (sender == controller) { messages.Add(message); if (message == "validate") chosen = (GridButtonContent[])parameters[1]; } };
 
 				controller.ShowUIDialog();
 				controller.UpdateConversationAndShowUIDialog("intro");
 				RunUntil(() => controller.dialogPanel.text.text == "Bonjour");
-
-				Assert.Equal("Bonjour", controller.activeConversation.dialogText);
-				Assert.Equal("Bonjour", controller.dialogPanel.text.text);
 				Assert.True(controller.isDisplayed);
-				Assert.True(controller.interactiveCanvas.boxCollider.enabled);
+				GridButton[] choices = controller.dialogPanel.grid.GetComponentsInChildren<GridButton>();
+				Assert.Equal(new[] { "Egypte", "Rome" }, choices.Select(b => b.buttonText));
 
-				controller.OnFooterButtonClicked(FooterButton.Type.Validate, -1);
-				Assert.Contains(messages, m => m.Contains("validate"));
+				// The user clicks Rome, changes to Egypt (same group), then validates.
+				var click = new PointerEventData(null) { pointerId = 3 };
+				ExecuteEvents.Execute(choices[1].gameObject, click, ExecuteEvents.pointerClickHandler);
+				ExecuteEvents.Execute(choices[0].gameObject, click, ExecuteEvents.pointerClickHandler);
+				Assert.Equal(new[] { choices[0] }, controller.dialogPanel.grid.GetSelectedButtons());
+				ExecuteEvents.Execute(controller.dialogPanel.validateButton.gameObject, click, ExecuteEvents.pointerClickHandler);
+				RunUntil(() => controller.dialogPanel.text.text == "A l'étage");
+
+				Assert.Equal(new[] { "clicked.rome", "clicked.egypt", "validate" }, messages);
+				Assert.Equal("egypt", Assert.Single(chosen).ID);
+				Assert.Equal("A l'étage", controller.dialogPanel.text.text);
 			}
 			finally { File.Delete(file); }
+		}
+
+		[Fact]
+		public void ContactFormMailsItsFieldsOnceTheyAreValid()
+		{
+			// A one-mail SMTP catcher on a loopback address of its own (UIContact's port 587 is fixed).
+			var listener = new TcpListener(IPAddress.Parse("127.58.7.42"), 587);
+			listener.Start();
+			Task<string> mail = Task.Run(() =>
+			{
+				using TcpClient client = listener.AcceptTcpClient();
+				var reader = new StreamReader(client.GetStream());
+				var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true };
+				writer.WriteLine("220 catcher");
+				for (string line; !(line = reader.ReadLine()).StartsWith("DATA");) writer.WriteLine("250 OK");
+				writer.WriteLine("354 go");
+				// The body follows the headers, in the base64 that SmtpClient gives a UTF-8 text.
+				while (reader.ReadLine().Length > 0) { }
+				var body = new StringBuilder();
+				for (string line; (line = reader.ReadLine()) != ".";) body.Append(line);
+				writer.WriteLine("250 OK");
+				return Encoding.UTF8.GetString(Convert.FromBase64String(body.ToString()));
+			});
+			System.Environment.SetEnvironmentVariable("ZALRAZO_SMTP_HOST", "127.58.7.42");
+			try
+			{
+				GameObject form = new GameObject("UIContact", typeof(RectTransform), typeof(CanvasGroup), typeof(ZALRAZO.Unity.UI.UIWindow));
+				form.SetActive(false);
+				var contact = form.AddComponent<UIContact>();
+				ITextMeshProInputField_Wrapper Field(string name)
+				{
+					var field = new GameObject(name, typeof(RectTransform), typeof(TMP_InputField), typeof(TextMeshProInputField_Wrapper));
+					field.GetComponent<TMP_InputField>().textViewport = new GameObject("viewport", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
+					Set(contact, name + "Transform", field.transform);
+					return field.GetComponent<ITextMeshProInputField_Wrapper>();
+				}
+				var demand = new GameObject("demand", typeof(RectTransform), typeof(TMP_Dropdown), typeof(TextMeshProDropdown_Wrapper));
+				demand.GetComponent<ITextMeshProDropdown_Wrapper>().AddOptions(new List<string> { "Devis", "Démonstration" });
+				demand.GetComponent<ITextMeshProDropdown_Wrapper>().value = 1;
+				Set(contact, "_demandTypeTransform", demand.transform);
+				var info = new GameObject("info", typeof(RectTransform), typeof(TextMeshProUGUI_Wrapper));
+				Set(contact, "_wrongInfoTextTransform", info.transform);
+				var fields = new[] { "_lastName", "_firstName", "_company", "_mail", "_phone", "_message" }.ToDictionary(f => f, Field);
+				form.SetActive(true);
+				contact.Show();
+				fields["_lastName"].text = " Martin "; fields["_firstName"].text = "Anne"; fields["_company"].text = "Lycée Test";
+				fields["_mail"].text = "anne@example"; fields["_phone"].text = "06 12 34 56 78"; fields["_message"].text = "Rappelez-moi pour la démo.";
+
+				contact.OnClickOK();
+				Assert.Equal("l'adresse mail n'est pas valide", info.GetComponent<ITextMeshProUGUI_Wrapper>().text);
+				Assert.False(mail.IsCompleted);
+				fields["_mail"].text = "anne@example.org";
+				contact.OnClickOK();
+
+				Assert.True(mail.Wait(5000));
+				Assert.Equal("Type de demande : Démonstration\nNom : Martin\nPrénom : Anne\nEntreprise/établissement : Lycée Test\nMail : anne@example.org\nTéléphone : 06 12 34 56 78\n\nRappelez-moi pour la démo.", mail.Result);
+			}
+			finally { listener.Stop(); System.Environment.SetEnvironmentVariable("ZALRAZO_SMTP_HOST", null); }
 		}
 
 		[Fact]

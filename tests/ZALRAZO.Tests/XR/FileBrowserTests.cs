@@ -26,10 +26,11 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
-		public void FileBrowserListsTheFoldersAndFilesOfAFolder()
+		public void FileBrowserListsTheFoldersAndFilesOfAFolderAndOpensASubfolder()
 		{
 			Directory.CreateDirectory(Path.Combine(_dir, "Sessions"));
 			File.WriteAllText(Path.Combine(_dir, "notes.txt"), "x");
+			File.WriteAllText(Path.Combine(_dir, "Sessions", "s1.dat"), "s");
 			GameObject window = new GameObject("Browser", typeof(RectTransform));
 			ManualScrollRect scroll = Child(window.transform, "Scroll", typeof(ManualScrollRect)).GetComponent<ManualScrollRect>();
 			scroll.viewport = (RectTransform)Child(scroll.transform, "Viewport").transform;
@@ -47,8 +48,14 @@ namespace ZALRAZO.Tests.XR
 
 			browser.path = _dir;
 
-			string[] rows = content.Cast<Transform>().Select(t => t.name + ":" + t.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text).ToArray();
-			Assert.Equal(new[] { "dir:Sessions", "file:notes.txt" }, rows);
+			string[] Rows() => content.Cast<Transform>().Select(t => t.name + ":" + t.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text).ToArray();
+			Assert.Equal(new[] { "dir:Sessions", "file:notes.txt" }, Rows());
+
+			content.GetChild(0).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrame();
+
+			Assert.Equal(Path.Combine(_dir, "Sessions"), browser.currentFilepath);
+			Assert.Equal(new[] { "file:s1.dat" }, Rows());
 		}
 	}
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.SaveSystem;
 
 namespace ZALRAZO.Tests.XR
 {
@@ -28,6 +30,26 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new Vector3(1, 2, 3), box.transform.position);
 			Assert.Equal(90f, box.transform.eulerAngles.y, 3);
 			Assert.Equal(new Vector3(2, 2, 2), box.transform.localScale);
+		}
+
+		[Fact]
+		public void ReplayTransformsRegisterWithTheReplayManagerAndAreSaved()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			ReplayManager manager = ReplayManager.GetOrCreateInstance();
+			ReplayTransform crate = new GameObject("Crate").AddComponent<ReplayTransform>();
+			ReplayTransform barrel = new GameObject("Barrel").AddComponent<ReplayTransform>();
+			crate.StartCoroutine(crate.AsyncInit());
+			barrel.StartCoroutine(barrel.AsyncInit());
+			PlayerLoop.RunFrames(2);
+			manager.Register(crate); // a second registration is only logged
+
+			object[] saved = NotifyManager.SendMessageWithResult(crate, Message.SAVE_SYSTEM_SAVE);
+
+			Assert.True(manager.IsRegistered(crate) && manager.IsRegistered(barrel));
+			Assert.Same(barrel, manager.GetReplayComponent(barrel.replayId));
+			var file = (ReplayManagerSaveFile)((SaveSystemBaseFile)saved[0]).baseFile;
+			Assert.Equal(new[] { barrel.replayId, crate.replayId }.OrderBy(id => id), file.replayablesToSave.Keys.OrderBy(id => id));
 		}
 
 		[Fact]
