@@ -156,7 +156,7 @@ namespace ZALRAZO.Unity.XR
             _instance._replayables.Add(OrderingLevel.Unordered, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Initialise, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Setup, new List<IReplayable>(100));
-            // Inputs are read before the objects and users that use them; AFTER follows them all.
+            // Inputs run before the objects and users that read them; AFTER runs once these have moved.
             _instance._replayables.Add(OrderingLevel.BEFORE_NORMAL, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.NORMAL, new List<IReplayable>(100));
             _instance._replayables.Add(OrderingLevel.Low, new List<IReplayable>(100));
