@@ -1,14 +1,14 @@
 using ZALRAZO.Unity.UI.WebBrowser;
-using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Unity.Validator;
 using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.Manifest;
 using ZALRAZO.Unity.XR.Tutorial;
-using ZALRAZO.Core.Utils.IO;
-using ZALRAZO.Core.Utils.Network;
+using ZALRAZO.Utils.IO;
+using ZALRAZO.Utils.Network;
 using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -56,7 +56,6 @@ namespace ZALRAZO.Unity.UI
         public string asyncInitFamily => "003_XR_UI";
 
         public bool asyncInitDone { get; private set; }
-        public event AsyncInitDoneEvent OnAsyncInitDone;
 
         #endregion // Properties
 

@@ -1,17 +1,19 @@
 using System.Collections;
 using System;
-using ZALRAZO.Core.Unity.Serialization;
+using ZALRAZO.Unity.Data;
+using ZALRAZO.Unity.Serialization;
 using ZALRAZO.Unity.EventSystems;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Assertions;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Utils.JSON;
+using ZALRAZO.Unity.Interfaces.Utils;
 using static ZALRAZO.Unity.TouchProperties;
 using static ZALRAZO.Unity.ControllerProperties;
 #if UNITY_EDITOR
+using UnityEditor;
 #endif
 
 namespace ZALRAZO.Unity.XR

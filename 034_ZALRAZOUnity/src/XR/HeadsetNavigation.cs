@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -200,7 +200,7 @@ namespace ZALRAZO.Unity.XR
             }
         }
 
-        public override void WriteSettings(ZALRAZO.Core.Utils.JSON.JSONNode settingsNode, ZALRAZO.Core.Utils.JSON.JSONNode appNode)
+        public override void WriteSettings(ZALRAZO.Utils.JSON.JSONNode settingsNode, ZALRAZO.Utils.JSON.JSONNode appNode)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace ZALRAZO.Unity.XR
             }
         }
 
-        public override void ReadSettings(ZALRAZO.Core.Utils.JSON.JSONNode settingsNode, ZALRAZO.Core.Utils.JSON.JSONNode appNode)
+        public override void ReadSettings(ZALRAZO.Utils.JSON.JSONNode settingsNode, ZALRAZO.Utils.JSON.JSONNode appNode)
         {
             try
             {

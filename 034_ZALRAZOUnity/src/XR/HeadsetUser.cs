@@ -4,16 +4,19 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR;
 
-using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Unity.Validator;
+using Unity;
+using ZALRAZO.Utils.JSON;
+using Unity.Validator;
 using DG.Tweening;
+using UI.Util;
 
 #if (UNITY_ANDROID || UNITY_IOS)
+using DG.Tweening.Core.Easing;
 using UnityEngine.Rendering;
 #endif
 
-using ZALRAZO.Core.Utils.IO;
-using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Utils.IO;
+using ZALRAZO.Utils.Log;
 using UnityEngine.UI;
 
 namespace ZALRAZO.Unity.XR

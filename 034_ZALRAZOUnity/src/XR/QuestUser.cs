@@ -1,12 +1,13 @@
 using UnityEngine;
 using UnityEngine.XR;
 
-using ZALRAZO.Core.Utils.JSON;
+using Unity;
+using ZALRAZO.Utils.JSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using ZALRAZO.Core.Utils.IO;
+using ZALRAZO.Utils.IO;
 
 namespace ZALRAZO.Unity.XR
 {

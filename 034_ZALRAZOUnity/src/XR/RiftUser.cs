@@ -4,12 +4,14 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.XR;
 
-using ZALRAZO.Core.Unity.Validator;
-using ZALRAZO.Core.Utils;
-using ZALRAZO.Core.Utils.JSON;
-using ZALRAZO.Core.Utils.IO;
+using Unity;
+using Unity.Validator;
+using ZALRAZO.Utils;
+using ZALRAZO.Utils.JSON;
+using ZALRAZO.Utils.IO;
 
 #if (UNITY_ANDROID || UNITY_IOS)
+using DG.Tweening.Core.Easing;
 using UnityEngine.Rendering;
 #endif
 

@@ -1,4 +1,4 @@
-using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Utils.JSON;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,14 +4,16 @@ using UnityEngine.EventSystems;
 using System.Collections.Generic;
 
 using ZALRAZO.Unity;
-using ZALRAZO.Core.Unity.Interfaces;
+using ZALRAZO.Unity.Interfaces;
+using ZALRAZO.XR.Interfaces;
 using ZALRAZO.Unity.UI;
+using ZALRAZO.Unity.Input;
 using ZALRAZO.Unity.Utils;
 using VRSteam = ZALRAZO.Unity.VRSteam;
 using UnityEngineUI = UnityEngine.UI;
 
-using ZALRAZO.Core.Utils;
-using ZALRAZO.Core.Utils.Log;
+using ZALRAZO.Utils;
+using ZALRAZO.Utils.Log;
 
 
 
@@ -24,9 +26,9 @@ namespace ZALRAZO.Unity.XR
 		/// <summary>
 		/// Input is replayed in order relative to other replayable objects.
 		/// </summary>
-		public override OrderingLevel orderingLevel
+		public override ReplayManager.OrderingLevel orderingLevel
 		{
-			get { return OrderingLevel.Ordered; }
+			get { return ReplayManager.OrderingLevel.Ordered; }
 		}
 
 		public override void GenerateReplayId()
@@ -1406,11 +1408,11 @@ namespace ZALRAZO.Unity.XR
 			return ReplayManager.GetOrCreateInstance().state;
 		}
 
-		private static ZALRAZO.Core.Utils.Log.ILogger _logger;
-		public static ZALRAZO.Core.Utils.Log.ILogger logger{
+		private static ZALRAZO.Utils.Log.ILogger _logger;
+		public static ZALRAZO.Utils.Log.ILogger logger{
 			get{
 				if(_logger == null){
-					ZALRAZO.Core.Utils.Log.ILogging all = ZALRAZO.Core.Utils.Implementator.Get<ZALRAZO.Core.Utils.Log.ILogging>();
+					ZALRAZO.Utils.Log.ILogging all = ZALRAZO.Utils.Implementator.Get<ZALRAZO.Utils.Log.ILogging>();
 					if(all != null){
 						_logger = all.Get("UnityLogger", "USER_INPUT");
 					}

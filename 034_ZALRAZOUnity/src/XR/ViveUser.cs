@@ -1,4 +1,6 @@
-using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Unity.ObjectManagement;
+using ZALRAZO.Utils.JSON;
+using ZALRAZO.XR.Eyetracking;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,9 +1,8 @@
-using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Unity.Validator;
 using ZALRAZO.Unity.XR.UI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.XR.Tutorial
 {

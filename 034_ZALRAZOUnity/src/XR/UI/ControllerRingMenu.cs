@@ -1,7 +1,7 @@
 namespace ZALRAZO.Unity.XR.UI
 {
 	using UnityEngine;
-	using ZALRAZO.Core.Unity.Validator;
+	using ZALRAZO.Unity.Validator;
 	using ZALRAZO.Unity.XR;
 
     /// <summary>

@@ -1,10 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using ZALRAZO.XR;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Stereo;
 using ZALRAZO.License;
-using ZALRAZO.Core.Unity.Interfaces;
 
 namespace ZALRAZO.Unity.XR.UI
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using ZALRAZO.XR;
 using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Unity.XR.UI

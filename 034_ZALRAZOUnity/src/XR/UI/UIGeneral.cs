@@ -1,14 +1,13 @@
 using System.Collections;
 using ZALRAZO.License;
 using ZALRAZO.Unity;
-using ZALRAZO.Core.Unity.Validator;
-using ZALRAZO.Core.Utils.JSON;
+using ZALRAZO.Unity.Validator;
+using ZALRAZO.Utils.JSON;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ZALRAZO.Core;
-using ZALRAZO.Core.Unity.AsyncInit;
+using ZALRAZO.Unity.Events;
 
 namespace ZALRAZO.Unity.XR.UI
 {
@@ -70,7 +69,6 @@ namespace ZALRAZO.Unity.XR.UI
         #region PROPERTIES
         public string asyncInitFamily => "003_XR_UI";
         public bool asyncInitDone { get; private set; }
-        public event AsyncInitDoneEvent OnAsyncInitDone;
         #endregion
 
         #region INIT AND UPDATE FUNCTIONS

@@ -4,7 +4,7 @@ namespace ZALRAZO.Unity.XR.UI
 	using UnityEngine;
 	using UnityEngine.UI;
     using ZALRAZO.Unity;
-	using ZALRAZO.Core.Unity.Validator;
+	using ZALRAZO.Unity.Validator;
 	using ZALRAZO.Unity.XR;
 
 	/// <summary>

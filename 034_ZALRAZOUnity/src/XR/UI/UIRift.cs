@@ -2,7 +2,7 @@ namespace ZALRAZO.Unity.XR.UI
 {
 	using UnityEngine;
 	using UnityEngine.UI;
-	using ZALRAZO.Core.Unity.Validator;
+	using ZALRAZO.Unity.Validator;
 	using ZALRAZO.Unity.XR;
 
 	/// <summary>

@@ -1,6 +1,6 @@
 using System.Collections;
 
-using ZALRAZO.Core.Unity.Validator;
+using ZALRAZO.Unity.Validator;
 
 using UnityEngine;
 
@@ -17,7 +17,7 @@ namespace ZALRAZO.Unity.XR.UI
         [SerializeField, Required] private GameObject _controllerRingMenuPrefab;
         private ControllerRingMenu _controllerRingMenu;
         /*  geometries are required to be instantiated during "Ordered" phase    */
-        public override OrderingLevel orderingLevel => OrderingLevel.Ordered;
+        public override ReplayManager.OrderingLevel orderingLevel => ReplayManager.OrderingLevel.Ordered;
         public override string asyncInitFamily => "003_XR_UI";
         public override IEnumerator AsyncInit()
         {
