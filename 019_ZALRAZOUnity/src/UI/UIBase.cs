@@ -10,7 +10,7 @@ namespace ZALRAZO.Unity.UI
     /// </summary>
     public abstract class UIBase : MonoBehaviour, IAsyncInitable, IGameObject
     {
-        public static int visibleCount { get; private set; }
+        public static int modalCount { get; private set; }
 
         public event AsyncInitDoneEvent OnAsyncInitDone;
         public virtual string asyncInitFamily => string.Empty;
@@ -37,19 +37,19 @@ namespace ZALRAZO.Unity.UI
         public virtual void OnDestroy()
         {
             AsyncInitializerManager.Unregister(this);
-            if (visible) visibleCount--;
+            if (visible) modalCount--;
         }
 
         public virtual void Show(bool rebuildLayout = true)
         {
-            if (!visible) visibleCount++;
+            if (!visible) modalCount++;
             visible = true;
             SetInteractable(true);
         }
 
         public virtual void Hide(bool result = false)
         {
-            if (visible) visibleCount--;
+            if (visible) modalCount--;
             visible = false;
             SetInteractable(false);
         }

@@ -2,6 +2,8 @@ using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity.XR;
 using DG.Tweening;
 using UnityEngine;
+using ZALRAZO.Core.Unity;
+using ZALRAZO.Core.Unity.AsyncInit;
 
 namespace ZALRAZO.Unity.UI
 {

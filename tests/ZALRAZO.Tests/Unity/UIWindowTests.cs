@@ -34,19 +34,19 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(new[] { "hide False" }, events);
 			Assert.False(other.GetComponent<CanvasGroup>().interactable);
 			events.Clear();
-			int visibleBefore = UIBase.visibleCount;
+			int visibleBefore = UIBase.modalCount;
 
 			window.Show();
 			PlayerLoop.RunFrames(60);
 			Assert.True(window.visible);
-			Assert.Equal(visibleBefore + 1, UIBase.visibleCount);
+			Assert.Equal(visibleBefore + 1, UIBase.modalCount);
 			Assert.True(group.alpha > 0.99f && group.interactable);
 
 			window.Hide(true);
 			PlayerLoop.RunFrames(60);
 			Assert.False(window.visible);
 			Assert.True(group.alpha < 0.01f && !group.interactable);
-			Assert.Equal(visibleBefore, UIBase.visibleCount);
+			Assert.Equal(visibleBefore, UIBase.modalCount);
 			Assert.Equal(new[] { "show", "hide True" }, events);
 		}
 	}
