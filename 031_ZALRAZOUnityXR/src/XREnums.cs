@@ -93,6 +93,7 @@ namespace ZALRAZO.Unity.XR
         TriggerBis,
         Joystick,
         PrimaryShared,
+        ui_back,
     }
 
     public enum AnimationSpeed

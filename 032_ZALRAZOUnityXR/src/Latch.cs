@@ -141,7 +141,7 @@ namespace ZALRAZO.Unity.XR
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
                 // Only a trigger press in this frame toggles the state.
-                if (userDevice.input.IsButtonDown(ButtonID.Action))
+                if (userDevice.input.IsButtonDown(ButtonID.Trigger))
                 {
                     if (lockable.locked)
                     {

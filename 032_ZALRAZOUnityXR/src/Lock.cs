@@ -567,7 +567,7 @@ namespace ZALRAZO.Unity.XR
         {
             // Acts only on the frame Select is pressed, and only for a device allowed to act on an
             // ITargetKey.
-            if (Target.ValidateDevice(this, typeof(ITargetKey), userDevice) && userDevice.input.IsButtonDown(ButtonID.Action))
+            if (Target.ValidateDevice(this, typeof(ITargetKey), userDevice) && userDevice.input.IsButtonDown(ButtonID.Select))
             {
                 //If userDevice is not a key, handDevice will be null, and Mountable will not work
                 DeviceKey handDevice = userDevice as DeviceKey;

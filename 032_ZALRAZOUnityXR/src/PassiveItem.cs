@@ -112,7 +112,7 @@ namespace ZALRAZO.Unity.XR
 					Grab(userDevice.side, userDevice.activeUser);
 				}
 				
-				if (userDevice.input.IsButtonDown(ButtonID.Release))
+				if (userDevice.input.IsButtonDown(ButtonID.Grab))
 				{
 					NotifyManager.instance.activeUser.Release(gameObject);
 				}

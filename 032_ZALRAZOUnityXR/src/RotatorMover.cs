@@ -379,7 +379,7 @@ namespace ZALRAZO.Unity.XR {
 
             if (validate) {
                 #region Trigger button down logic
-                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Trigger)) {
                     if (userDevice.targetGrabbed && _useGrabHandMovement) {
                         #region Trigger button down move logic
                         userDevice.targetLocked = true;
@@ -439,7 +439,7 @@ namespace ZALRAZO.Unity.XR {
                 #endregion
 
                 #region Trigger button up logic
-                if (userDevice.input.IsButtonUp(ButtonID.Action)) {
+                if (userDevice.input.IsButtonUp(ButtonID.Trigger)) {
                     if (userDevice.targetLocked && _useGrabHandMovement) {
                         userDevice.targetLocked = false;
                         if (snapAngle > 0)

@@ -133,12 +133,12 @@ namespace ZALRAZO.Unity.XR {
 
         protected override bool DoInteract(IUserDevice userDevice) {
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice)) {
-                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Trigger)) {
 
                 }
             }
             if (Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice)) {
-                if (userDevice.input.IsButtonDown(ButtonID.Action)) {
+                if (userDevice.input.IsButtonDown(ButtonID.Trigger)) {
 
                 }
             }

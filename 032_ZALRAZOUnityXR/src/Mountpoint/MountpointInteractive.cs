@@ -172,7 +172,7 @@ namespace ZALRAZO.Unity.XR.Mountpoint
         {
             // Acts only on the frame the trigger goes down, so holding it does not retry
             // placement.
-            if (userDevice.input.IsButtonDown(ButtonID.Action))
+            if (userDevice.input.IsButtonDown(ButtonID.TRIGGER))
             {
                 var otherUserDevice = userDevice.activeUser.GetDevice(userDevice.side);
                 if (Target.ValidateDevice(this, typeof(ITargetInteractive), userDevice))

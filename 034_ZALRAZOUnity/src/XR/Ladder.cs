@@ -251,7 +251,7 @@ namespace ZALRAZO.Unity.XR
                     attachedUser.transform.position = new Vector3(attachedUser.transform.position.x, attachedUser.transform.position.y - newOffsetUpOrDown, attachedUser.transform.position.z);
                     // Releasing grab only stops hand climbing. Detaching is left to
                     // DetachUserUpdate.
-                    if (_grabingDevice.input.IsButtonUp(ButtonID.Release))
+                    if (_grabingDevice.input.IsButtonUp(ButtonID.Grab))
                     {
                         _grabingDevice = null;
                     }
@@ -267,9 +267,9 @@ namespace ZALRAZO.Unity.XR
             if (useRelease || attachedUser is ClassicUser)
             {
                 // Detach user with input.
-                bool exitLadderRight = attachedUser.input.right.IsButtonDown(ButtonID.B); // Confirm ? B
+                bool exitLadderRight = attachedUser.input.right.IsButtonDown(ButtonID.ui_back); // Confirm ? B
                 // The back button on either hand exits the ladder.
-                bool exitLadderLeft = attachedUser.input.left.IsButtonDown(ButtonID.Y);    // Confirm ? Y
+                bool exitLadderLeft = attachedUser.input.left.IsButtonDown(ButtonID.ui_back);    // Confirm ? Y
                 if (exitLadderRight || exitLadderLeft)
                 {
                     // Set next position a bit in front of the user.
@@ -515,7 +515,7 @@ namespace ZALRAZO.Unity.XR
         {
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
-                if (((IUserDevice)userDevice).input.IsButtonDown(ButtonID.Release))
+                if (((IUserDevice)userDevice).input.IsButtonDown(ButtonID.Grab))
                 {
                     if (((IUserDevice)userDevice).targetGrabbed)
                     {
