@@ -15,7 +15,6 @@ namespace ZALRAZO.Unity.XR.UserInventory
         Destroy,
         KeepPriority,
         Stayinhand,
-        Persistent,
     }
 
     public interface IUserInventoryItemData

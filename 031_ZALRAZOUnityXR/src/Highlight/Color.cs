@@ -24,7 +24,6 @@ namespace ZALRAZO.Unity.XR.Highlight
         SoftPurple,
         White,
         InteractBlue,
-        WHITE = White,
         None = Clear,
     }
 }
