@@ -400,7 +400,7 @@ namespace ZALRAZO.Unity.XR
 
             if (_active)
             {
-                UIUtils.ShowElement(ui.canvas.canvas.gameObject);
+                ui.canvas.canvas.ShowElement();
                 // The refreshes run both before and after UpdateAvatar, so both IK rigs are
                 // refreshed around the activation switch.
                 avatarMale.GetComponent<IAvatarVRIK_Wrapper>().ForceRefresh();
@@ -411,7 +411,7 @@ namespace ZALRAZO.Unity.XR
             }
             else
             {
-                UIUtils.HideElement(ui.canvas.canvas.gameObject);
+                ui.canvas.canvas.HideElement();
                 avatarFemale.SetActive(false);
                 avatarMale.SetActive(false);
             }

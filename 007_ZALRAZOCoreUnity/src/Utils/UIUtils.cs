@@ -44,6 +44,10 @@ namespace ZALRAZO.Core.Unity.Utils
 
         public static void HideElement(GameObject element) => SetVisible(element.GetComponent<CanvasGroup>(), element.GetComponent<Canvas>(), element.GetComponent<BaseRaycaster>(), false);
 
+        public static void ShowElement(this Canvas canvas) => ShowElement(canvas.gameObject);
+
+        public static void HideElement(this Canvas canvas) => HideElement(canvas.gameObject);
+
         public static Sprite CreateSprite(this Texture2D texture)
         {
             return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));

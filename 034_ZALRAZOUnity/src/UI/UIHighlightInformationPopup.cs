@@ -4,6 +4,7 @@ using ZALRAZO.Unity.XR.UI;
 using UnityEngine;
 using ZALRAZO.Core.Unity.Interfaces;
 using ZALRAZO.Core.Unity.Extensions;
+using ZALRAZO.Core.Unity.Utils;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -71,7 +72,7 @@ namespace ZALRAZO.Unity.UI
         {
             // The canvas is shown and the layout rebuilt before waiting a frame, so that the size
             // used for positioning is up to date.
-            _canvas.enabled = true;
+            _canvas.ShowElement();
             _manualLayout.Rebuild();
 
             yield return null;
@@ -128,7 +129,7 @@ namespace ZALRAZO.Unity.UI
             // Before Init has run, _text is null, so Hide does nothing.
             if (_text != null)
             {
-                _canvas.enabled = false;
+                _canvas.HideElement();
             }
         }
         #endregion // Methods
