@@ -198,7 +198,7 @@ namespace ZALRAZO.Unity.UI
                 var user = NotifyManager.instance.collaborativeUser as CollaborativeUser;
                 if (user != null && user.active == false)
                 {
-                    NotifyManager.instance.activeUser.mainCamera.enabled = true;
+                    // NotifyManager.instance.activeUser.collaborativeView = false; the current IUser has no collaborativeView (README)
                     user.active = false;
                 }
             }
@@ -239,7 +239,7 @@ namespace ZALRAZO.Unity.UI
                         var user = NotifyManager.instance.collaborativeUser as CollaborativeUser;
                         if (user != null && user.active == false)
                         {
-                            NotifyManager.instance.activeUser.mainCamera.enabled = false;
+                            // NotifyManager.instance.activeUser.collaborativeView = true; the current IUser has no collaborativeView (README)
                             user.active = true;
 
                             _showFromClassicUserView = true;

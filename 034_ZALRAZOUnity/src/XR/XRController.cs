@@ -157,7 +157,7 @@ namespace ZALRAZO.Unity.XR
             else if (device.characteristics.HasFlag(InputDeviceCharacteristics.HeadMounted))
                 {
                 // Select the controller model according to the connected headset
-                string controllerType = ((UserBase.ControllerType)XREnvironment.loadedSettings.headsetType).ToString();
+                string controllerType = string.Empty; // HeadsetUser.GetHeadsetTypeFromHeadsetName(...): its name table is in the left-out HeadsetUser (README)
 
                 // An unknown headset name falls back to HTCVive; a name that fails to parse leaves
                 // the type at TryParse's default.
