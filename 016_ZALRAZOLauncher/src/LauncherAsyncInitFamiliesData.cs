@@ -16,8 +16,6 @@ namespace ZALRAZO.Launcher
         public   const  string  LAUNCHER_MAIN_UI      = "040_LAUNCHER_MAIN_UI";
         public   const  string  LAUNCHER_STATISTICS   = "070_LAUNCHER_STATISTICS";
         public   const  string  LAUNCHER_DARKMODE     = "100_LAUNCHER_DARKMODE";
-        public   const  string  CHECK_INTERNAL_TOOLS  = "503_CHECK_INTERNAL_TOOLS";
-        public   const  string  LOADING_UI_SETTINGS   = "510_LOADING_UI_SETTINGS";
 
         /// <summary>
         /// Every family here has one step; the last argument is the label shown during loading, and
@@ -34,8 +32,6 @@ namespace ZALRAZO.Launcher
                 new  AsyncInitFamilyData  (LAUNCHER_MAIN_UI,      maxSynchronousInits:1,  "Chargement de l'interface principale"),
                 new  AsyncInitFamilyData  (LAUNCHER_STATISTICS,  maxSynchronousInits:1,  "Chargement du module de statistiques"),
                 new  AsyncInitFamilyData  (LAUNCHER_DARKMODE,    maxSynchronousInits:1,  "Chargement du thème sombre"),
-                new  AsyncInitFamilyData  (CHECK_INTERNAL_TOOLS, maxSynchronousInits:1,  "Vérification des outils internes"),
-                new  AsyncInitFamilyData  (LOADING_UI_SETTINGS,  maxSynchronousInits:1,  "Chargement des paramètres"),
             };
         }
     }
