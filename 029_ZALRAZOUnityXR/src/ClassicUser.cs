@@ -212,8 +212,8 @@ namespace ZALRAZO.Unity.XR
 
 				if (value)
 				{
-					// Time is frozen while the menu is open, and the view is shown instantly
-					// because scaled-time tweens would not progress.
+					// Time is frozen while the menu is open; the view's Show runs no tween, so it
+					// appears at once.
 					Time.timeScale = 0.0f;
 					UIClassicView.instance.Show();
 				}

@@ -515,7 +515,7 @@ namespace ZALRAZO.Unity.XR
             _outlineFillMaterial.SetColor(_shaderKey_OutlineColor, _outlineColor);
 
             // The mask and fill ZTest pair selects which parts of the outline draw through or
-            // behind occluders. In OutlineAndSilhouetteOnly the width is forced to 0.
+            // behind occluders. In SilhouetteOnly the width is forced to 0.
             switch (_outlineMode)
             {
                 case OutlineMode.OutlineAll:
