@@ -19,6 +19,7 @@ namespace ZALRAZO.Tests.Core
 				await saved.WriteToJSONAsync(path);
 
 				string text = File.ReadAllText(path);
+				Assert.StartsWith("{\n    \"proxyURL\": \"http://127.0.0.1:3128\",\n    \"doWPADCheck\": 0,", text); // JSONFormat.prettyPrint
 				Assert.DoesNotContain("s3cret!", text);
 				Assert.DoesNotContain("jdoe", text);
 
