@@ -11,7 +11,7 @@ namespace ZALRAZO.Tests.Unity
 	public class UIWindowTests : IDisposable
 	{
 		public UIWindowTests() { PlayerLoop.Reset(); PlayerLoop.frameDelta = 0.1f; }
-		public void Dispose() { PlayerLoop.frameDelta = 0f; PlayerLoop.Reset(); }
+		public void Dispose() { PlayerLoop.frameDelta = 0f; PlayerLoop.Reset(); Input.mousePosition = Vector3.zero; }
 
 		static UIWindow NewWindow(List<string> events)
 		{
@@ -48,6 +48,35 @@ namespace ZALRAZO.Tests.Unity
 			Assert.True(group.alpha < 0.01f && !group.interactable);
 			Assert.Equal(visibleBefore, UIBase.modalCount);
 			Assert.Equal(new[] { "show", "hide True" }, events);
+		}
+
+		[Fact]
+		public void HelperBarHidesWhenTheMouseLeavesAndComesBackAtTheBottomUnlessAWindowIsOpen()
+		{
+			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			RectTransform bar = (RectTransform)new GameObject("bar", typeof(RectTransform)).transform;
+			bar.sizeDelta = new Vector2(1920, 80);
+			GameObject menu = new GameObject("menu", typeof(RectTransform));
+			menu.SetActive(false);
+			menu.transform.SetParent(bar, false);
+			new GameObject("button", typeof(RectTransform)).transform.SetParent(menu.transform, false);
+			menu.AddComponent<UIHelper>().menuCanvasGroup = menu.AddComponent<CanvasGroup>();
+			menu.SetActive(true);
+
+			Input.mousePosition = new Vector3(500, 500, 0);
+			PlayerLoop.RunFrames(30);
+			Assert.Equal(-80f, bar.anchoredPosition.y, 3);
+
+			UIWindow window = NewWindow(new List<string>());
+			for (int i = 0; i < 50 && !window.asyncInitDone; i++) PlayerLoop.RunFrame();
+			window.Show();
+			Input.mousePosition = new Vector3(500, 5, 0);
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(-80f, bar.anchoredPosition.y, 3);
+
+			window.Hide(true);
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(0f, bar.anchoredPosition.y, 3);
 		}
 	}
 }
