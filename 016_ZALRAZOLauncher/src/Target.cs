@@ -18,7 +18,7 @@ namespace ZALRAZO.Launcher
         Resources = 32,
         Autonomous = 64,
         Quest = 128,
-        None = Unknown, Desktop = Classic, Meta = Rift, CAVE = Cave, Decstudio = Classic, All = 255
+        All = 255
     }
 
     public delegate bool ChangeTargetEvent(Target target);

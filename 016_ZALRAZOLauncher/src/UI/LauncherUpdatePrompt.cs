@@ -148,17 +148,17 @@ namespace ZALRAZO.Launcher.UI
                                 string installedVersion = null;
 
                                 // An OpenXR update with no OpenXR install takes the installed
-                                // version from Meta, or else from Desktop; it throws if neither is
+                                // version from Rift, or else from Classic; it throws if neither is
                                 // installed.
                                 if (item.Key == Target.OpenXR && !downloadEntry.installedVersions.ContainsKey(item.Key))
                                 {
-                                    if (downloadEntry.installedVersions.ContainsKey(Target.Meta))
+                                    if (downloadEntry.installedVersions.ContainsKey(Target.Rift))
                                     {
-                                        installedVersion = downloadEntry.installedVersions[Target.Meta];
+                                        installedVersion = downloadEntry.installedVersions[Target.Rift];
                                     }
                                     else
                                     {
-                                        installedVersion = downloadEntry.installedVersions[Target.Desktop];
+                                        installedVersion = downloadEntry.installedVersions[Target.Classic];
                                     }
                                 }
                                 else

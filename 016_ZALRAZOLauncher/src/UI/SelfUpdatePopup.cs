@@ -122,11 +122,11 @@ namespace ZALRAZO.Launcher.UI
 
             // check data exists
             ApplicationCustomData.Entry customEntry = LauncherStatic.GetApplicationCustomEntry(998);
-            if (customEntry == null || !customEntry.latestVersions.ContainsKey(Target.Decstudio))
+            if (customEntry == null || !customEntry.latestVersions.ContainsKey(Target.Classic))
                 return;
 
             // Filter version
-            string version = customEntry.latestVersions[Target.Decstudio].version;
+            string version = customEntry.latestVersions[Target.Classic].version;
 
             Odoo.UIOdooTicket.instance.currentAppVersion = launcherVersion;
             Odoo.UIOdooTicket.instance.remoteAppVersion = version;

@@ -37,7 +37,7 @@ namespace ZALRAZO.Launcher.UI
 
         public void AddVRToolData()
         {
-            availableTools = availableTools.Append(new LauncherVRToolsData() { name = string.Empty, path = string.Empty, linkedTargets = Target.None }).ToArray();
+            availableTools = availableTools.Append(new LauncherVRToolsData() { name = string.Empty, path = string.Empty, linkedTargets = Target.Unknown }).ToArray();
         }
 
         public bool RemoveVRToolData(LauncherVRToolsData tool)

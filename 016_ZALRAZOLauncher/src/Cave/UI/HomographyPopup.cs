@@ -67,7 +67,7 @@ namespace ZALRAZO.Launcher.Cave.UI
         {
             // With no installed CAVE manifests, the button offers to download, just as when the
             // tool is missing.
-            if (LauncherRoot.instance.mainUI.manifestsManager.installedManifests.TryGetValue(Target.CAVE, out var items))
+            if (LauncherRoot.instance.mainUI.manifestsManager.installedManifests.TryGetValue(Target.Cave, out var items))
             {
                 if (!items.Contains(__HMGRPH_REF))
                 {
@@ -90,7 +90,7 @@ namespace ZALRAZO.Launcher.Cave.UI
         private void OnClickHomographyButton()
         {
             bool downloadHomografx = false;
-            if(LauncherRoot.instance.mainUI.manifestsManager.installedManifests.TryGetValue(Target.CAVE, out var items))
+            if(LauncherRoot.instance.mainUI.manifestsManager.installedManifests.TryGetValue(Target.Cave, out var items))
             {
                 if(!items.Contains(__HMGRPH_REF))
                 {
@@ -130,7 +130,7 @@ namespace ZALRAZO.Launcher.Cave.UI
                 {
                     string folderPath = PathEx.CombineAndNormalize(XREnvironment.loadedSettings.applicationsRootInstallFolder, Target.Resources.ToString(), entry.reference);
                     // Throws if the entry has no CAVE version listed.
-                    string download = entry.latestVersions[Target.CAVE].downloadURL;
+                    string download = entry.latestVersions[Target.Cave].downloadURL;
 
                     UnityEngine.Debug.LogFormat("Installing the homography application in {0}", folderPath);
 

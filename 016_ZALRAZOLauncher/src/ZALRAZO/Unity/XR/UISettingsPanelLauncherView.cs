@@ -263,7 +263,7 @@ namespace ZALRAZO.Unity.XR
                 List<string> targetOptions = new List<string>(10);
                 foreach (Launcher.Target target in Enum.GetValues(typeof(Launcher.Target)))
                 {
-                    if(target != Launcher.Target.None)
+                    if(target != Launcher.Target.Unknown)
                         targetOptions.Add(target.ToString());
                 }
 
@@ -504,10 +504,12 @@ namespace ZALRAZO.Unity.XR
             private ITextMeshProInputField_Wrapper _path;
             private ITextMeshProDropdown_Wrapper _targets;
             private LauncherVRToolsData _linkedTool;
+            private List<string> _options;
 
             public VRToolElement(GameObject newInstance, List<string> options)
             {
                 var widget = newInstance.transform;
+                _options = options;
 
                 gameObject = widget.gameObject;
                 _name = widget.GetChild(0).GetComponentInChildren<ITextMeshProInputField_Wrapper>();
@@ -534,10 +536,8 @@ namespace ZALRAZO.Unity.XR
 
                 _name.SetTextWithoutNotify(tool.name);
                 _path.SetTextWithoutNotify(tool.path);
-                // Writing the enum straight in as the index assumes dropdown position equals the
-                // Target value. Target.None is left out of the options, so this only lines up if
-                // None is not at the start of the enum.
-                _targets.SetValueWithoutNotify((int)tool.linkedTargets);
+                // The dropdown lists the Target names (Unknown left out), so a position maps to a name.
+                _targets.SetValueWithoutNotify(_options.IndexOf(tool.linkedTargets.ToString()));
             }
 
             public void SetActive(bool value)
@@ -588,7 +588,7 @@ namespace ZALRAZO.Unity.XR
             {
                 if (_linkedTool != null)
                 {
-                    _linkedTool.linkedTargets = (Launcher.Target)(byte)value;
+                    _linkedTool.linkedTargets = (Launcher.Target)Enum.Parse(typeof(Launcher.Target), _options[value]);
                     LauncherRoot.GetPopupFromType<VRToolsPopup>().ApplySettings();
                 }
             }
