@@ -271,20 +271,19 @@ namespace ZALRAZO.Launcher.UI
 					}
 					else
 					{
-						mainTitle = "Pas de lien de téléchargement";
-						
-						// In this branch the result is used without a null check, unlike the
-						// activation branch.
+						// An application that needs no licence has no licence data.
 						LicenseData licenseData = LicensesActivation.GetApplicationLicenseData(_applicationCustomDataEntry.applicationID);
+						bool hasLink = _applicationCustomDataEntry.latestVersions.TryGetValue(target, out Release release) && !string.IsNullOrEmpty(release.downloadURL);
 						
-						modalTitle = string.Format("L'application <b>{0}</b> est activée, mais ne possède pas de lien de téléchargement. Vérifiez votre connexion internet.", _applicationCustomDataEntry.name);
+						mainTitle = hasLink ? _applicationCustomDataEntry.name : "Pas de lien de téléchargement";
+						modalTitle = hasLink ? string.Empty : string.Format("L'application <b>{0}</b> est activée, mais ne possède pas de lien de téléchargement. Vérifiez votre connexion internet.", _applicationCustomDataEntry.name);
 						
-						_downloadButton.gameObject.SetActive(false);
-						_downloadButton.interactable = false;
+						_downloadButton.gameObject.SetActive(hasLink && requestDownload);
+						_downloadButton.interactable = hasLink && requestDownload;
 						_launchButton.gameObject.SetActive(isInstalled);
 						_launchButton.interactable = isInstalled;
 						
-						if (licenseData.serials.Count > 0)
+						if (licenseData != null && licenseData.serials.Count > 0)
 						{
 							int buttonIndex = 0;
 
