@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using ZALRAZO.Core.Utils.Network;
 using Xunit;
@@ -39,6 +41,29 @@ namespace ZALRAZO.Tests.Core
 			{
 				File.Delete(path);
 			}
+		}
+
+		[Fact]
+		public void PacScriptChoosesTheProxyWithItsHelperFunctions()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			File.WriteAllText(Path.Combine(root, "proxy.pac"), "function FindProxyForURL(url, host) {\n" +
+				"  if (isPlainHostName(host) || dnsDomainIs(host, '.intranet.example') || isInNet(host, '10.0.0.0', '255.0.0.0')) return 'DIRECT';\n" +
+				"  if (shExpMatch(url, 'http://*.proxy-check.example/*') && weekdayRange('SUN', 'SAT')) return 'PROXY 127.0.0.1:3128; DIRECT';\n" +
+				"  return 'DIRECT';\n}\n");
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			using (HttpListener server = ContentServer.Start(port, root))
+			{
+				string pac = $"http://127.0.0.1:{port}/proxy.pac";
+				Assert.Equal("http://127.0.0.1:3128", Network.GetProxyForUrlUsingPac("http://www.proxy-check.example/", pac));
+				Assert.Equal(string.Empty, Network.GetProxyForUrlUsingPac("http://wiki.intranet.example/", pac));
+				Assert.Equal(string.Empty, Network.GetProxyForUrlUsingPac("http://10.1.2.3/", pac));
+				Assert.Equal(string.Empty, Network.GetProxyForUrlUsingPac("http://www.proxy-check.example/", $"http://127.0.0.1:{port}/missing.pac"));
+			}
+			Directory.Delete(root, true);
 		}
 
 		[Fact]

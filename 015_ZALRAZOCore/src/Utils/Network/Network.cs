@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
+using Jint;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Core.Utils.JSON;
 
@@ -219,13 +220,58 @@ namespace ZALRAZO.Core.Utils.Network
             }
         }
 
+        /// <summary>The standard PAC helper functions; dnsResolve, myIpAddress and alert come from Network.</summary>
+        private const string __PAC_HELPERS = @"
+var __days = ['SUN', 'MON', 'TUE', 'WED', 'THU', 'FRI', 'SAT'], __months = ['JAN', 'FEB', 'MAR', 'APR', 'MAY', 'JUN', 'JUL', 'AUG', 'SEP', 'OCT', 'NOV', 'DEC'];
+function isPlainHostName(host) { return host.indexOf('.') < 0; }
+function dnsDomainIs(host, domain) { return host.length >= domain.length && host.substring(host.length - domain.length) == domain; }
+function localHostOrDomainIs(host, hostdom) { return host == hostdom || hostdom.lastIndexOf(host + '.', 0) == 0; }
+function isResolvable(host) { return dnsResolve(host) != null; }
+function dnsDomainLevels(host) { return host.split('.').length - 1; }
+function convert_addr(ip) { var b = ip.split('.'); return ((b[0] << 24) | (b[1] << 16) | (b[2] << 8) | b[3]) >>> 0; }
+function isInNet(host, pattern, mask) { var ip = /^\d+\.\d+\.\d+\.\d+$/.test(host) ? host : dnsResolve(host); return ip != null && (convert_addr(ip) & convert_addr(mask)) >>> 0 == (convert_addr(pattern) & convert_addr(mask)) >>> 0; }
+function shExpMatch(str, shexp) { return new RegExp('^' + shexp.replace(/[.+^$(){}|\[\]\\]/g, '\\$&').replace(/\*/g, '.*').replace(/\?/g, '.') + '$').test(str); }
+function __now(a) { var t = new Date(), g = a[a.length - 1] == 'GMT'; if (g) a.pop(); return g ? { wd: t.getUTCDay(), d: t.getUTCDate(), m: t.getUTCMonth(), y: t.getUTCFullYear(), t: [t.getUTCHours(), t.getUTCMinutes(), t.getUTCSeconds()] } : { wd: t.getDay(), d: t.getDate(), m: t.getMonth(), y: t.getFullYear(), t: [t.getHours(), t.getMinutes(), t.getSeconds()] }; }
+function __in(v, lo, hi) { return lo <= hi ? v >= lo && v <= hi : v >= lo || v <= hi; }
+function __date(p, n) { var y = 0, m = 0, d = 0, ny = 0, nm = 0, nd = 0; for (var i = 0; i < p.length; i++) { if (typeof p[i] == 'string') { m = __months.indexOf(p[i]) + 1; nm = n.m + 1; } else if (p[i] > 31) { y = p[i]; ny = n.y; } else { d = p[i]; nd = n.d; } } return [y * 10000 + m * 100 + d, ny * 10000 + nm * 100 + nd]; }
+function __secs(p) { var r = 0; for (var i = 0; i < 3; i++) r = r * 60 + (i < p.length ? p[i] : 0); return r; }
+function weekdayRange() { var a = [].slice.call(arguments), n = __now(a); return __in(n.wd, __days.indexOf(a[0]), __days.indexOf(a[a.length - 1])); }
+function dateRange() { var a = [].slice.call(arguments), n = __now(a), h = a.length == 1 ? 1 : a.length / 2, lo = __date(a.slice(0, h), n); return __in(lo[1], lo[0], __date(a.slice(a.length - h), n)[0]); }
+function timeRange() { var a = [].slice.call(arguments), n = __now(a), h = a.length == 1 ? 1 : a.length / 2; return __in(__secs(n.t.slice(0, h)), __secs(a.slice(0, h)), __secs(a.slice(a.length - h))); }
+";
+
+        private static string DnsResolve(string host)
+        {
+            try { return Array.Find(Dns.GetHostAddresses(host), a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)?.ToString(); }
+            catch (Exception) { return null; }
+        }
+
         /// <summary>
-        /// No PAC script engine is available, so no proxy is ever found in a PAC file: the result is empty.
+        /// Downloads the PAC script and evaluates its FindProxyForURL(url, host): the first entry of the answer gives the proxy
+        /// address ("PROXY host:port" gives "http://host:port"); DIRECT, no script or a failing script give an empty string.
         /// </summary>
         public static string GetProxyForUrlUsingPac(string url, string pacUrl)
         {
-            LogMessage($"No PAC engine: no proxy taken from {pacUrl} for {url}", LogType.Proxy);
-            return string.Empty;
+            try
+            {
+                // On a worker thread: the main thread's context would wait for itself.
+                string script = Task.Run(() => DoGetRequestAsync(new URLData(pacUrl, RequestType.GET), LogType.Proxy)).GetAwaiter().GetResult();
+                if (string.IsNullOrEmpty(script)) return string.Empty;
+                var engine = new Engine(options => options.TimeoutInterval(TimeSpan.FromSeconds(5)));
+                engine.SetValue("dnsResolve", new Func<string, string>(DnsResolve));
+                engine.SetValue("myIpAddress", new Func<string>(() => DnsResolve(Dns.GetHostName()) ?? "127.0.0.1"));
+                engine.SetValue("alert", new Action<string>(message => LogMessage("PAC: " + message, LogType.Proxy)));
+                string answer = engine.Execute(__PAC_HELPERS).Execute(script).Invoke("FindProxyForURL", url, new Uri(url).Host).ToString();
+                LogMessage($"PAC {pacUrl} for {url}: {answer}", LogType.Proxy);
+                string[] first = answer.Split(';')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                string scheme = first.Length != 2 ? null : first[0].ToUpperInvariant() switch { "PROXY" or "HTTP" => "http", "HTTPS" => "https", "SOCKS" or "SOCKS5" => "socks5", "SOCKS4" => "socks4", _ => null };
+                return scheme == null ? string.Empty : $"{scheme}://{first[1]}";
+            }
+            catch (Exception e)
+            {
+                LogMessage($"PAC {pacUrl} for {url} failed: {e.Message}", LogType.Proxy);
+                return string.Empty;
+            }
         }
 
         /// <summary>
