@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using ZALRAZO.Core.Unity.Validator;
 using ZALRAZO.Unity;
+using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Launcher.UI
 {
@@ -16,6 +17,7 @@ namespace ZALRAZO.Launcher.UI
         [SerializeField, Required] private Toggle _favoriteToggle;
         [SerializeField, Required] private Image _image;
         [SerializeField] private UIAppButtonDownloadData _downloadData;
+        [SerializeField] private GameObject _uninstallButton;
 
         internal ApplicationCustomData.Entry entry { get; private set; }
         internal Target target { get; private set; }
@@ -41,6 +43,7 @@ namespace ZALRAZO.Launcher.UI
             _downloadData.currentApplicationEntryBase = entry;
             _downloadData.isInstalled = installed;
             _downloadData.SetDownloadButtonState(!installed && !entry.isSoon);
+            _uninstallButton.SetActive(installed);
             _favoriteToggle.SetIsOnWithoutNotify(favorite);
             _button.onClick.AddListener(() => OnClick?.Invoke(this));
             _favoriteToggle.onValueChanged.AddListener(value => OnFavoriteChanged?.Invoke(this, value));
@@ -49,6 +52,18 @@ namespace ZALRAZO.Launcher.UI
         internal void DoUpdate()
         {
             _downloadData.DoUpdate();
+        }
+
+        /// <summary>The tile's Download button (a call set in the prefab): the library downloads this target's release.</summary>
+        public void OnClickDownload()
+        {
+            NotifyManager.SendMessage(this, "REQUEST_DOWNLOAD_APP", entry, target);
+        }
+
+        /// <summary>The tile's Uninstall button (a call set in the prefab): asks, then runs the application's uninstaller.</summary>
+        public void OnClickUninstall()
+        {
+            _downloadData.RequestUninstall();
         }
     }
 }
