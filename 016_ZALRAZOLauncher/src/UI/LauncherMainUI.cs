@@ -253,8 +253,18 @@ namespace ZALRAZO.Launcher.UI
             File.WriteAllText(LauncherStatic.favoritesFile, root.ToString());
         }
 
+        /// <summary>
+        /// The tiles are rebuilt once the download queue is done, so the tiles of the downloads still queued get their
+        /// callbacks.
+        /// </summary>
         private void OnInstallChanged(ApplicationEntryBase entry, Target target)
         {
+            StartCoroutine(RefreshWhenDownloadsDone());
+        }
+
+        private IEnumerator RefreshWhenDownloadsDone()
+        {
+            yield return new WaitWhile(() => Download.DownloadManager.isProcessing);
             manifestsManager.GetInstalledManifests();
             Refresh();
         }

@@ -199,6 +199,8 @@ namespace ZALRAZO.Launcher.UI
         {
             if (LauncherStatic.GetProductFullName(currentApplicationEntryBase.reference) == fullProductName)
             {
+                // A failed download ends like a canceled one: not installed, download button shown again.
+                _downloadCanceled |= !result;
                 _cancelButton.gameObject.SetActive(false);
                 ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(true);
                 (_progressText as ITextMeshProUGUI_Wrapper).text = "Installation en cours";
