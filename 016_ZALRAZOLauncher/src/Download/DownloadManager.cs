@@ -110,7 +110,8 @@ namespace ZALRAZO.Launcher.Download
                     job.complete?.Invoke(job.fullProductName, ok);
                     if (ok)
                     {
-                        Task install = Task.Run(() => Install(file, job.destination ?? PathEx.CombineAndNormalize(LauncherStatic.unzippedFolder, job.fullProductName)));
+                        string destination = job.destination ?? InstalledFolder(job.fullProductName);
+                        Task install = Task.Run(() => Install(file, destination));
                         yield return new WaitUntil(() => install.IsCompleted);
                     }
                 }
@@ -120,6 +121,23 @@ namespace ZALRAZO.Launcher.Download
             }
 
             isProcessing = false;
+        }
+
+        /// <summary>
+        /// An update registered with no destination names its product "ZALRAZO.Unity.&lt;reference&gt;.&lt;TARGET&gt;" (the update
+        /// prompt): it goes into the folder of that installed manifest, else into the unzipped cache.
+        /// </summary>
+        private static string InstalledFolder(string fullProductName)
+        {
+            string name = fullProductName.Substring(LauncherStatic.GetProductFullName(string.Empty).Length);
+            int dot = name.LastIndexOf('.');
+            var entry = dot > 0 ? LauncherStatic.GetApplicationCustomEntry(name.Substring(0, dot)) : null;
+            if (entry != null && Enum.TryParse(name.Substring(dot + 1), true, out Target target) && entry.manifestFiles.TryGetValue(target, out string manifest))
+            {
+                return Path.GetDirectoryName(manifest);
+            }
+
+            return PathEx.CombineAndNormalize(LauncherStatic.unzippedFolder, fullProductName);
         }
 
         private static void Install(string file, string destination)
