@@ -227,6 +227,8 @@ namespace ZALRAZO.Launcher.UI
                     // Unload the TTS service
                     TTS.Dispose();
 
+                    // A downloaded file is not executable outside Windows until it is marked so.
+                    if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(cachedFile, File.GetUnixFileMode(cachedFile) | UnixFileMode.UserExecute);
                     Process exeProcess = new Process();
                     exeProcess.StartInfo.FileName = cachedFile;
                     exeProcess.StartInfo.Arguments = "/SILENT /SUPPRESSMSGBOXES";
