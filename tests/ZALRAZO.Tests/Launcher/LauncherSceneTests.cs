@@ -98,6 +98,64 @@ namespace ZALRAZO.Tests.Launcher
 		}
 
 		[Fact]
+		public void AFreeApplicationShowsItsDetailsWithItsDownload()
+		{
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			Field<Button>(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp"), "_button").onClick.Invoke();
+
+			LauncherApplicationInformation details = LauncherRoot.GetPopupFromType<LauncherApplicationInformation>();
+			Assert.True(details.visible);
+			Assert.Equal("Demo App", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
+			Assert.True(Field<Button>(details, "_downloadButton").gameObject.activeSelf);
+			Assert.True(Field<Button>(details, "_downloadButton").interactable);
+		}
+
+		[Fact]
+		public void TheDownloadButtonsOfTwoTilesInstallBothUnderTheirTarget()
+		{
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			foreach (string reference in new[] { "demoapp", "licensedapp" })
+			{
+				GameObject download = Field<GameObject>(root.mainUI.appButtons.First(b => b.entry.reference == reference).downloadData, "_downloadButton");
+				download.GetComponent<Button>().onClick.Invoke();
+			}
+
+			RunUntil(() => root.mainUI.appButtons.Count(b => b.downloadData.isInstalled) == 2, 30);
+			Assert.Equal(new[] { "demoapp", "licensedapp" }, root.mainUI.appButtons.Where(b => b.downloadData.isInstalled).Select(b => b.entry.reference).OrderBy(r => r));
+			Assert.True(File.Exists(Path.Combine(XREnvironment.appRootPath, "Classic", "demoapp", "manifest.json")));
+			Assert.True(File.Exists(Path.Combine(XREnvironment.appRootPath, "Classic", "licensedapp", "manifest.json")));
+		}
+
+		[Fact]
+		public void TheUninstallButtonOfAnInstalledTileRemovesTheApplication()
+		{
+			string folder = Install("Classic", "demoapp");
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			Field<GameObject>(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp"), "_uninstallButton").GetComponent<Button>().onClick.Invoke();
+			LauncherRoot.GetPopupFromType<LauncherMessageBox>().OnClickYes();
+
+			RunUntil(() => !ZALRAZO.Launcher.Download.DownloadManager.isProcessing && !root.mainUI.appButtons.First(b => b.entry.reference == "demoapp").downloadData.isInstalled, 10);
+			Assert.False(Directory.Exists(folder));
+			Assert.False(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp").downloadData.isInstalled);
+		}
+
+		[Fact]
+		public void TheUpdatePromptUpdatesAnOlderApplicationInItsFolder()
+		{
+			string manifest = Path.Combine(Install("Classic", "demoapp", "1.0.0"), "manifest.json");
+			StartLauncher();
+			RunUntil(() => LauncherUpdatePrompt.instance.visible, 10);
+			Field<ZALRAZO.Unity.UI.UISliderButton>(LauncherUpdatePrompt.instance, "_updateAll").SetValue(true);
+			Field<Button>(LauncherUpdatePrompt.instance, "_doUpdateButton").onClick.Invoke();
+
+			RunUntil(() => !LauncherUpdatePrompt.instance.visible, 20);
+			Assert.Contains("\"1.1.0\"", File.ReadAllText(manifest));
+		}
+
+		[Fact]
 		public void ExitAsksFirstAndMessageBoxAnswersItsCaller()
 		{
 			StartLauncher();
@@ -138,9 +196,9 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.Contains("v9.9.0", Field<ITextMeshProUGUI_Wrapper>(SelfUpdatePopup.instance, "_titleText").text);
 
 			SelfUpdatePopup.instance.OnClickYes();
-			string installer = Path.Combine(LauncherStatic.cacheFolder, "e-space_ZALRAZO.exe");
-			RunUntil(() => File.Exists(installer) && new FileInfo(installer).Length > 0, 10);
-			Assert.Contains("installer", File.ReadAllText(installer));
+			string ran = Path.Combine(LauncherStatic.cacheFolder, "installer-ran.txt");
+			RunUntil(() => File.Exists(ran), 10);
+			Assert.Equal("e-space ZALRAZO installer /SILENT /SUPPRESSMSGBOXES", File.ReadAllText(ran).Trim());
 		}
 
 		[Fact]

@@ -50,6 +50,7 @@ namespace ZALRAZO.Tests.Launcher
 		{
 			LauncherStatic.favorites[Target.Classic] = new List<FavoriteItem> { new FavoriteItem(Target.Classic, "demoapp") };
 			LauncherMainUI.SaveFavorites();
+			Assert.Contains("\"Classic\"", File.ReadAllText(LauncherStatic.favoritesFile));
 			LauncherStatic.favorites.Clear();
 
 			Run(new FavoritesManager(text => { }).Init());
