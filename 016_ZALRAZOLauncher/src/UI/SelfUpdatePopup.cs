@@ -122,11 +122,11 @@ namespace ZALRAZO.Launcher.UI
 
             // check data exists
             ApplicationCustomData.Entry customEntry = LauncherStatic.GetApplicationCustomEntry(998);
-            if (customEntry == null || !customEntry.latestVersions.ContainsKey(Target.Decstudio))
+            if (customEntry == null || !customEntry.latestVersions.ContainsKey(Target.Classic))
                 return;
 
             // Filter version
-            string version = customEntry.latestVersions[Target.Decstudio].version;
+            string version = customEntry.latestVersions[Target.Classic].version;
 
             Odoo.UIOdooTicket.instance.currentAppVersion = launcherVersion;
             Odoo.UIOdooTicket.instance.remoteAppVersion = version;
@@ -227,6 +227,8 @@ namespace ZALRAZO.Launcher.UI
                     // Unload the TTS service
                     TTS.Dispose();
 
+                    // A downloaded file is not executable outside Windows until it is marked so.
+                    if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(cachedFile, File.GetUnixFileMode(cachedFile) | UnixFileMode.UserExecute);
                     Process exeProcess = new Process();
                     exeProcess.StartInfo.FileName = cachedFile;
                     exeProcess.StartInfo.Arguments = "/SILENT /SUPPRESSMSGBOXES";
