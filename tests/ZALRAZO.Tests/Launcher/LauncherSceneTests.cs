@@ -67,6 +67,7 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.Equal(new Color(0.08f, 0.08f, 0.08f, 1), search.colors.normalColor);
 			Assert.Equal(Color.white, search.textComponent.color);
 			Assert.True(CollaborativeVideoPlayer.instance.asyncInitDone);
+			Assert.Equal("Non connecté, mode invité", root.header.transform.Find("OdooUser").GetComponent<TextMeshProUGUI_Wrapper>().text);
 		}
 
 		[Fact]
@@ -96,6 +97,64 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.True(details.visible);
 			Assert.Equal("Pas de licence disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
 			Assert.Contains("Licensed App", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
+		}
+
+		[Fact]
+		public void AFreeApplicationShowsItsDetailsWithItsDownload()
+		{
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			Field<Button>(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp"), "_button").onClick.Invoke();
+
+			LauncherApplicationInformation details = LauncherRoot.GetPopupFromType<LauncherApplicationInformation>();
+			Assert.True(details.visible);
+			Assert.Equal("Demo App", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
+			Assert.True(Field<Button>(details, "_downloadButton").gameObject.activeSelf);
+			Assert.True(Field<Button>(details, "_downloadButton").interactable);
+		}
+
+		[Fact]
+		public void TheDownloadButtonsOfTwoTilesInstallBothUnderTheirTarget()
+		{
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			foreach (string reference in new[] { "demoapp", "licensedapp" })
+			{
+				GameObject download = Field<GameObject>(root.mainUI.appButtons.First(b => b.entry.reference == reference).downloadData, "_downloadButton");
+				download.GetComponent<Button>().onClick.Invoke();
+			}
+
+			RunUntil(() => root.mainUI.appButtons.Count(b => b.downloadData.isInstalled) == 2, 30);
+			Assert.Equal(new[] { "demoapp", "licensedapp" }, root.mainUI.appButtons.Where(b => b.downloadData.isInstalled).Select(b => b.entry.reference).OrderBy(r => r));
+			Assert.True(File.Exists(Path.Combine(XREnvironment.appRootPath, "Classic", "demoapp", "manifest.json")));
+			Assert.True(File.Exists(Path.Combine(XREnvironment.appRootPath, "Classic", "licensedapp", "manifest.json")));
+		}
+
+		[Fact]
+		public void TheUninstallButtonOfAnInstalledTileRemovesTheApplication()
+		{
+			string folder = Install("Classic", "demoapp");
+			LauncherRoot root = StartLauncher();
+			root.mainUI.ChangeTarget(Target.Classic);
+			Field<GameObject>(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp"), "_uninstallButton").GetComponent<Button>().onClick.Invoke();
+			LauncherRoot.GetPopupFromType<LauncherMessageBox>().OnClickYes();
+
+			RunUntil(() => !ZALRAZO.Launcher.Download.DownloadManager.isProcessing && !root.mainUI.appButtons.First(b => b.entry.reference == "demoapp").downloadData.isInstalled, 10);
+			Assert.False(Directory.Exists(folder));
+			Assert.False(root.mainUI.appButtons.First(b => b.entry.reference == "demoapp").downloadData.isInstalled);
+		}
+
+		[Fact]
+		public void TheUpdatePromptUpdatesAnOlderApplicationInItsFolder()
+		{
+			string manifest = Path.Combine(Install("Classic", "demoapp", "1.0.0"), "manifest.json");
+			StartLauncher();
+			RunUntil(() => LauncherUpdatePrompt.instance.visible, 10);
+			Field<ZALRAZO.Unity.UI.UISliderButton>(LauncherUpdatePrompt.instance, "_updateAll").SetValue(true);
+			Field<Button>(LauncherUpdatePrompt.instance, "_doUpdateButton").onClick.Invoke();
+
+			RunUntil(() => !LauncherUpdatePrompt.instance.visible, 20);
+			Assert.Contains("\"1.1.0\"", File.ReadAllText(manifest));
 		}
 
 		[Fact]
@@ -208,9 +267,9 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.Contains("v9.9.0", Field<ITextMeshProUGUI_Wrapper>(SelfUpdatePopup.instance, "_titleText").text);
 
 			SelfUpdatePopup.instance.OnClickYes();
-			string installer = Path.Combine(LauncherStatic.cacheFolder, "e-space_ZALRAZO.exe");
-			RunUntil(() => File.Exists(installer) && new FileInfo(installer).Length > 0, 10);
-			Assert.Contains("installer", File.ReadAllText(installer));
+			string ran = Path.Combine(LauncherStatic.cacheFolder, "installer-ran.txt");
+			RunUntil(() => File.Exists(ran), 10);
+			Assert.Equal("e-space ZALRAZO installer /SILENT /SUPPRESSMSGBOXES", File.ReadAllText(ran).Trim());
 		}
 
 		[Fact]
@@ -218,7 +277,7 @@ namespace ZALRAZO.Tests.Launcher
 		{
 			StartLauncher();
 			ZALRAZOSystemTools tools = LauncherRoot.GetPopupFromType<ZALRAZOSystemTools>();
-			UserOdooLogin.instance.Hide(false);
+			UserOdooLogin.instance.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
 			RunUntil(() => tools.visible, 10);
 			Assert.True(tools.visible);
 
