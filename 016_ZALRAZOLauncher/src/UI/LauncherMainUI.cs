@@ -155,7 +155,8 @@ namespace ZALRAZO.Launcher.UI
                 return state.Value;
             }
 
-            if (!entry.needLicense || LicensesActivation.CheckLicenseActivated(entry.applicationID, target.ToString().ToUpper()))
+            // An application still to come is never activated: its details say it is not available yet.
+            if (!entry.isSoon && (!entry.needLicense || LicensesActivation.CheckLicenseActivated(entry.applicationID, target.ToString().ToUpper())))
             {
                 return ApplicationLicenseState.activated;
             }

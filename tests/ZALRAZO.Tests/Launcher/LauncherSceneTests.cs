@@ -97,6 +97,11 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.True(details.visible);
 			Assert.Equal("Pas de licence disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
 			Assert.Contains("Licensed App", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
+
+			details.Hide(true);
+			Field<Button>(root.mainUI.appButtons.First(b => b.entry.reference == "futureapp"), "_button").onClick.Invoke();
+			Assert.Contains("n'est pas encore disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
+			Assert.Equal("Coming soon.", Field<ITextMeshProUGUI_Wrapper>(details, "_description").text);
 		}
 
 		[Fact]
