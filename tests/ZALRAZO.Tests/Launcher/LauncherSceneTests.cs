@@ -204,12 +204,26 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.EndsWith("/launcher-v2/docs/demo-video.mp4", Field<UnityEngine.Video.VideoPlayer>(CollaborativeVideoPlayer.instance, "_videoPlayer").url);
 		}
 
+		/// <summary>Nothing above the control keeps a user from seeing and clicking it.</summary>
+		static void AssertShown(Component control)
+		{
+			Assert.True(control.gameObject.activeInHierarchy);
+			for (Transform t = control.transform; t != null; t = t.parent)
+			{
+				Assert.False(t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled, t.name);
+				Assert.False(t.GetComponent<GraphicRaycaster>() is GraphicRaycaster raycaster && !raycaster.enabled, t.name);
+				Assert.False(t.GetComponent<CanvasGroup>() is CanvasGroup group && (group.alpha < 0.01f || !group.interactable || !group.blocksRaycasts), t.name);
+			}
+		}
+
 		[Fact]
 		public void SettingsMenuEntriesOpenTheirScreensAndExitQuits()
 		{
 			LauncherRoot root = StartLauncher();
 			Click(root.header.settingsButton);
 			SettingsContextMenu menu = Assert.IsType<SettingsContextMenu>(UIContextMenu.focusedMenu);
+			foreach (string entry in new[] { "_options", "_contact", "_exit" })
+				AssertShown(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, entry));
 			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, "_options"));
 			Assert.True(LauncherRoot.GetPopupFromType<UISettingsPanel>().visible);
 			Click(Field<ZALRAZO.Core.Unity.UI.UIAdvancedButton>(menu, "_contact"));
@@ -241,10 +255,16 @@ namespace ZALRAZO.Tests.Launcher
 		public void HeadsetMenuSavesTheChosenHeadset()
 		{
 			LauncherRoot root = StartLauncher();
-			root.header.OnClickChangeSystem(Target.OpenXR);
+			Click(root.header.systemButton);
+			Button openXR = root.header.systemContextMenu.systemButtons.Single(b => b.target == Target.OpenXR).button;
+			AssertShown(openXR);
+			openXR.onClick.Invoke();
+			Assert.Equal("Open XR", Field<TMPro.TextMeshProUGUI>(root.header, "_systemText").text);
 			Click(root.header.headsetButton);
 			HeadsetContextMenu menu = Assert.IsType<HeadsetContextMenu>(UIContextMenu.focusedMenu);
-			menu.headsetButtons.Single(b => b.headset == UserBase.ControllerType.Quest3).button.onClick.Invoke();
+			Button quest3 = menu.headsetButtons.Single(b => b.headset == UserBase.ControllerType.Quest3).button;
+			AssertShown(quest3);
+			quest3.onClick.Invoke();
 
 			Assert.Equal((int)UserBase.ControllerType.Quest3, XREnvironment.loadedSettings.headsetType);
 			Assert.Equal("Meta Quest 3", Field<TMPro.TextMeshProUGUI>(root.header, "_headsetText").text);
