@@ -80,6 +80,9 @@ namespace ZALRAZO.Launcher.UI
         UIAdvancedButton _settingsButton;
         [SerializeField]
         [Required]
+        SettingsContextMenu _settingsContextMenu;
+        [SerializeField]
+        [Required]
         Image _systemImage;
         [SerializeField]
         [Required]
@@ -291,12 +294,15 @@ namespace ZALRAZO.Launcher.UI
 
             _espaceZALRAZOHelpButton.OnClick += (s, ped) => LauncherRoot.GetPopupFromType<LauncherHelpScreen>().Show("e-space ZALRAZO", "Découvrez nos tutoriels !");
 
-            // In a CAVE the header takes the CAVE settings popup that LauncherRoot made; its entry
-            // shows while a left modifier key is held as the settings button is pressed.
+            // In a CAVE the header takes the CAVE settings popup that LauncherRoot made and moves its
+            // entry into the settings menu; the entry shows while a left modifier key is held as the
+            // menu opens, and hides with the menu.
             if (XREnvironment.isCave)
             {
                 _launcherCaveSettingsScreen = LauncherRoot.GetPopupFromType<LauncherCaveSettingsScreen>();
-                _settingsButton.OnClick += (s, ped) => _launcherCaveSettingsScreen.settingsButton.gameObject.SetActive(Keyboard.current.leftShiftKey.isPressed || Keyboard.current.leftAltKey.isPressed || Keyboard.current.leftCtrlKey.isPressed);
+                _launcherCaveSettingsScreen.settingsButton.transform.SetParent(_settingsContextMenu.transform, false);
+                _settingsContextMenu.OnShow += () => { _launcherCaveSettingsScreen.settingsButton.gameObject.SetActive(Keyboard.current.leftShiftKey.isPressed || Keyboard.current.leftAltKey.isPressed || Keyboard.current.leftCtrlKey.isPressed); _settingsContextMenu.RebuildLayoutDelayed(); };
+                _settingsContextMenu.OnHide += () => _launcherCaveSettingsScreen.settingsButton.gameObject.SetActive(false);
             }
 
             UserOdooLogin.instance.LinkHeaderComponents(_odooLoginButton, _odooLoginText as ITextMeshProUGUI_Wrapper);

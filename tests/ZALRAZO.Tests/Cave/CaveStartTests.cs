@@ -66,12 +66,13 @@ namespace ZALRAZO.Tests.Cave
 			Assert.True(homography.visible);
 			Assert.Equal("Télécharger et installer l'homographie", homography.GetComponentsInChildren<Button>(true).First(b => b.name == "HomographyApp").GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text);
 
-			// The settings button pressed with left Shift held offers the CAVE settings entry, which opens its screen.
+			// The settings button pressed with left Shift held shows the CAVE settings entry in the settings menu it opened, which opens its screen.
 			LauncherCaveSettingsScreen caveSettings = LauncherRoot.GetPopupFromType<LauncherCaveSettingsScreen>();
 			Keyboard.current.leftShiftKey.SetPressed(true);
 			try { LauncherRoot.instance.header.settingsButton.OnPointerClick(new PointerEventData(null)); }
 			finally { Keyboard.current.leftShiftKey.SetPressed(false); }
-			Assert.True(caveSettings.settingsButton.gameObject.activeSelf);
+			SettingsContextMenu settingsMenu = caveSettings.settingsButton.GetComponentInParent<SettingsContextMenu>();
+			Assert.True(caveSettings.settingsButton.gameObject.activeInHierarchy && settingsMenu.GetComponent<Canvas>().enabled && settingsMenu.GetComponent<GraphicRaycaster>().enabled && settingsMenu.GetComponent<CanvasGroup>().alpha > 0);
 			caveSettings.settingsButton.onClick.Invoke();
 			Assert.True(caveSettings.visible);
 
