@@ -61,8 +61,13 @@ namespace ZALRAZO.Tests.Launcher
 		{
 			LauncherRoot root = StartLauncher();
 
-			Assert.True(LauncherRoot.GetPopupFromType<LauncherWelcomePopup>().visible);
+			LauncherWelcomePopup welcome = LauncherRoot.GetPopupFromType<LauncherWelcomePopup>();
+			Assert.True(welcome.visible && welcome.gameObject.activeInHierarchy);
 			Assert.Equal(1, PlayerPrefs.GetInt("launcherWelcomeShown"));
+			EventTrigger backdrop = welcome.GetComponentInChildren<EventTrigger>();
+			Assert.True(backdrop.gameObject.activeInHierarchy);
+			backdrop.OnPointerClick(new PointerEventData(EventSystem.current));
+			Assert.False(welcome.visible);
 			TMPro.TMP_InputField search = root.header.GetComponentInChildren<TMPro.TMP_InputField>();
 			Assert.Equal(new Color(0.08f, 0.08f, 0.08f, 1), search.colors.normalColor);
 			Assert.Equal(Color.white, search.textComponent.color);
@@ -94,11 +99,12 @@ namespace ZALRAZO.Tests.Launcher
 			Field<Button>(app, "_button").onClick.Invoke();
 
 			LauncherApplicationInformation details = LauncherRoot.GetPopupFromType<LauncherApplicationInformation>();
-			Assert.True(details.visible);
+			Assert.True(details.visible && details.gameObject.activeInHierarchy);
 			Assert.Equal("Pas de licence disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
 			Assert.Contains("Licensed App", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
 
-			details.Hide(true);
+			details.GetComponentInChildren<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+			Assert.False(details.visible);
 			Field<Button>(root.mainUI.appButtons.First(b => b.entry.reference == "futureapp"), "_button").onClick.Invoke();
 			Assert.Contains("n'est pas encore disponible", Field<ITextMeshProUGUI_Wrapper>(details, "_headerTitleText").text);
 			Assert.Equal("Coming soon.", Field<ITextMeshProUGUI_Wrapper>(details, "_description").text);
@@ -114,8 +120,14 @@ namespace ZALRAZO.Tests.Launcher
 			LauncherApplicationInformation details = LauncherRoot.GetPopupFromType<LauncherApplicationInformation>();
 			Assert.True(details.visible);
 			Assert.Equal("Demo App", Field<ITextMeshProUGUI_Wrapper>(details, "_mainTitleText").text);
-			Assert.True(Field<Button>(details, "_downloadButton").gameObject.activeSelf);
+			Assert.True(Field<Button>(details, "_downloadButton").gameObject.activeInHierarchy);
 			Assert.True(Field<Button>(details, "_downloadButton").interactable);
+
+			Field<Button[]>(details, "_closeButtons")[0].onClick.Invoke();
+			Assert.False(details.visible);
+			Field<Button>(root.mainUI.appButtons.First(b => b.entry.reference == "licensedapp"), "_button").onClick.Invoke();
+			Assert.True(details.visible);
+			Assert.False(Field<Button>(details, "_downloadButton").gameObject.activeInHierarchy || Field<Button>(details, "_launchButton").gameObject.activeInHierarchy);
 		}
 
 		[Fact]
