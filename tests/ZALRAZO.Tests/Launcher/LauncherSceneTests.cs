@@ -228,13 +228,37 @@ namespace ZALRAZO.Tests.Launcher
 			UISettingsPanel panel = LauncherRoot.GetPopupFromType<UISettingsPanel>();
 			panel.Show();
 			bool before = LauncherOptionsSettings.autoStartVRTools;
-			panel.GetComponentInChildren<UISettingsPanelLauncherView>().transform.Find("AutoStartVRTools").GetComponent<Button>().onClick.Invoke();
+			UISettingsPanelLauncherView view = panel.GetComponentInChildren<UISettingsPanelLauncherView>();
+			view.transform.Find("AutoStartVRTools").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(!before, LauncherOptionsSettings.autoStartVRTools);
+			// The server's partners are offered, and "Lancer au démarrage de Windows" hands 041 the value chosen.
+			TMPro.TMP_Dropdown partners = view.transform.Find("Partner").GetComponent<TMPro.TMP_Dropdown>();
+			partners.value = partners.options.FindIndex(o => o.text == "Acme");
+			Assert.Equal("Acme", LauncherOptionsSettings.partner);
+			string dataRoot = PlayerLoop.dataRoot, register = Path.Combine(this.root, "windowsStartupRegister.exe");
+			PlayerLoop.dataRoot = this.root; // the register runs from beside the launcher (XREnvironment.appExePath)
+			File.WriteAllText(register, "#!/bin/sh\necho \"$1\" > \"$0.args\"\n");
+			File.SetUnixFileMode(register, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+			view.transform.Find("LaunchOnStart").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.dataRoot = dataRoot;
+			Assert.Equal(LauncherOptionsSettings.launchOnStart.ToString(), File.ReadAllText(register + ".args").Trim());
 
 			Object.DestroyImmediate(root.gameObject);
 			LauncherOptionsSettings.autoStartVRTools = before;
 			LauncherSettingsFile.Load();
 			Assert.Equal(!before, LauncherOptionsSettings.autoStartVRTools);
+			LauncherOptionsSettings.partner = string.Empty;
+		}
+
+		[Fact]
+		public void TheWpadSwitchShowsItsAddressField()
+		{
+			StartLauncher();
+			UISettingsPanel panel = LauncherRoot.GetPopupFromType<UISettingsPanel>();
+			panel.ShowPanelOfType<UISettingsPanelNetworkView>();
+			Transform view = panel.GetComponentInChildren<UISettingsPanelNetworkView>().transform;
+			view.Find("Wpad").GetComponent<Button>().onClick.Invoke();
+			Assert.True(view.Find("WpadUrl").Find("Input").gameObject.activeInHierarchy);
 		}
 
 		[Fact]

@@ -208,35 +208,14 @@ namespace ZALRAZO.Unity.XR
                 }
             });
 
-            var partnerDropdown = _partnerSelection as ITextMeshProDropdown_Wrapper;
-            partnerDropdown.ClearOptions();
-            var partners = PartnershipManager.GetAllPartners();
-            // Index 0 is always the default entry. Partners start at index 1, which
-            // OnPartnerDropdownChanged relies on when it subtracts 1.
-            var options = new List<string>() { "ZALRAZO" };
-            options.AddRange(partners);
-            partnerDropdown.AddOptions(options);
-
-            // When the stored partner is empty or no longer listed, no option matches and the
-            // dropdown keeps its default value. Setting value here can notify listeners, which is
-            // why the change listener is only added afterwards.
-            for (int i = 0; i < options.Count; i++)
-            {
-                if (options[i] == LauncherOptionsSettings.partner)
-                {
-                    partnerDropdown.value = i;
-                    break;
-                }
-            }
-
             if (XREnvironment.isCave)
             {
                 OverlayCaveScreen.UpdateZALRAZOLogo();
             }
 
-            // Added after the initial selection so that restoring the saved partner does not write
-            // it back or update the logo a second time.
-            partnerDropdown.onValueChanged.AddListener(OnPartnerDropdownChanged);
+            // The options are built in Refresh, once the partners are loaded; it restores the saved
+            // partner without notifying, so this listener only hears a user's choice.
+            (_partnerSelection as ITextMeshProDropdown_Wrapper).onValueChanged.AddListener(OnPartnerDropdownChanged);
 
             _xrRootPath.Init(XREnvironment.loadedSettings.zalrazoRootFolder, OnClickValidateZALRAZORootPath);
             _xrApplicationRootFolderPath.Init(XREnvironment.loadedSettings.applicationsRootInstallFolder, OnClickValidateApplicationRootFolderPath);
@@ -322,6 +301,15 @@ namespace ZALRAZO.Unity.XR
             _useLastLicenseCheckSliderButton.SetValue(LauncherOptionsSettings.useLastLicenseCheck, false, false, false);
 
             var partnerDropdown = _partnerSelection as ITextMeshProDropdown_Wrapper;
+            partnerDropdown.ClearOptions();
+            // Index 0 is always the default entry. Partners start at index 1, which
+            // OnPartnerDropdownChanged relies on when it subtracts 1.
+            var options = new List<string>() { "ZALRAZO" };
+            options.AddRange(PartnershipManager.GetAllPartners());
+            partnerDropdown.AddOptions(options);
+
+            // When the stored partner is empty or no longer listed, no option matches and the
+            // dropdown stays on the default entry.
             for (int i = 0; i < partnerDropdown.options.Count; i++)
             {
                 if (partnerDropdown.options[i].text == LauncherOptionsSettings.partner)
@@ -347,9 +335,7 @@ namespace ZALRAZO.Unity.XR
         {
             LauncherOptionsSettings.launchOnStart = newValue;
 
-            // Uses the inverse of the slider's current value, not newValue. This only matches the
-            // new setting if the slider has not yet taken newValue when this callback runs.
-            StartProcess(!_launchOnStart.value);
+            StartProcess(newValue);
 
             return true;
         }
@@ -393,7 +379,7 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// Index 0, or any index beyond the current partner list, clears the partner so the default
         /// branding is used. The list is read again here and may differ from the options built in
-        /// Init.
+        /// Refresh.
         /// </summary>
         private void OnPartnerDropdownChanged(int newVal)
         {
