@@ -71,8 +71,8 @@ namespace ZALRAZO.Tests.Cave
 			Keyboard.current.leftShiftKey.SetPressed(true);
 			try { LauncherRoot.instance.header.settingsButton.OnPointerClick(new PointerEventData(null)); }
 			finally { Keyboard.current.leftShiftKey.SetPressed(false); }
-			SettingsContextMenu settingsMenu = caveSettings.settingsButton.GetComponentInParent<SettingsContextMenu>();
-			Assert.True(caveSettings.settingsButton.gameObject.activeInHierarchy && settingsMenu.GetComponent<Canvas>().enabled && settingsMenu.GetComponent<GraphicRaycaster>().enabled && settingsMenu.GetComponent<CanvasGroup>().alpha > 0);
+			Assert.NotNull(caveSettings.settingsButton.GetComponentInParent<SettingsContextMenu>());
+			AssertShown(caveSettings.settingsButton);
 			caveSettings.settingsButton.onClick.Invoke();
 			Assert.True(caveSettings.visible);
 

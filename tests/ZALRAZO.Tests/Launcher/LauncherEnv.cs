@@ -5,6 +5,8 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
 using ZALRAZO.Core.Utils.IO;
 using ZALRAZO.Launcher;
 using ZALRAZO.Odoo;
@@ -66,6 +68,18 @@ namespace ZALRAZO.Tests.Launcher
 			{
 				PlayerLoop.RunFrame();
 				Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>Nothing above the control keeps a user from seeing and clicking it.</summary>
+		public static void AssertShown(Component control)
+		{
+			Assert.True(control.gameObject.activeInHierarchy);
+			for (Transform t = control.transform; t != null; t = t.parent)
+			{
+				Assert.False(t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled, t.name);
+				Assert.False(t.GetComponent<GraphicRaycaster>() is GraphicRaycaster raycaster && !raycaster.enabled, t.name);
+				Assert.False(t.GetComponent<CanvasGroup>() is CanvasGroup group && (group.alpha < 0.01f || !group.interactable || !group.blocksRaycasts), t.name);
 			}
 		}
 

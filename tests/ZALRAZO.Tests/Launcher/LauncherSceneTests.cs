@@ -216,18 +216,6 @@ namespace ZALRAZO.Tests.Launcher
 			Assert.EndsWith("/launcher-v2/docs/demo-video.mp4", Field<UnityEngine.Video.VideoPlayer>(CollaborativeVideoPlayer.instance, "_videoPlayer").url);
 		}
 
-		/// <summary>Nothing above the control keeps a user from seeing and clicking it.</summary>
-		static void AssertShown(Component control)
-		{
-			Assert.True(control.gameObject.activeInHierarchy);
-			for (Transform t = control.transform; t != null; t = t.parent)
-			{
-				Assert.False(t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled, t.name);
-				Assert.False(t.GetComponent<GraphicRaycaster>() is GraphicRaycaster raycaster && !raycaster.enabled, t.name);
-				Assert.False(t.GetComponent<CanvasGroup>() is CanvasGroup group && (group.alpha < 0.01f || !group.interactable || !group.blocksRaycasts), t.name);
-			}
-		}
-
 		[Fact]
 		public void SettingsMenuEntriesOpenTheirScreensAndExitQuits()
 		{
@@ -265,8 +253,8 @@ namespace ZALRAZO.Tests.Launcher
 			PlayerLoop.dataRoot = this.root; // the register runs from beside the launcher (XREnvironment.appExePath)
 			File.WriteAllText(register, "#!/bin/sh\necho \"$1\" > \"$0.args\"\n");
 			File.SetUnixFileMode(register, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-			view.transform.Find("LaunchOnStart").GetComponent<Button>().onClick.Invoke();
-			PlayerLoop.dataRoot = dataRoot;
+			try { view.transform.Find("LaunchOnStart").GetComponent<Button>().onClick.Invoke(); }
+			finally { PlayerLoop.dataRoot = dataRoot; }
 			Assert.Equal(LauncherOptionsSettings.launchOnStart.ToString(), File.ReadAllText(register + ".args").Trim());
 
 			Object.DestroyImmediate(root.gameObject);
