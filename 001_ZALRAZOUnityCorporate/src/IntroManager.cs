@@ -89,9 +89,9 @@ namespace ZALRAZO.Unity.Corporate
             // 5120 is two. The test flags can force a layout in any resolution.
             if (Screen.width == __CAVE_6_SCREENS_720P || testCave6Screen)
             {
-                // Viewport starts one sixth in and covers half the width, so it stays centred on
-                // the wall (1/6 + 1/2 + 1/3 = 1).
-                rect.xMin = 0.16667f;
+                // Viewport starts one quarter in and covers half the width, so it stays centred on
+                // the wall (1/4 + 1/2 + 1/4 = 1).
+                rect.xMin = 0.25f;
                 rect.width = 0.5f;
             }
             else if (Screen.width == __CAVE_5_SCREENS_720P || testCave5Screen)
