@@ -129,6 +129,11 @@ namespace ZALRAZO.Launcher
 				{
 					foundTag = true;
 
+					if (!tags[i].isSecondary)
+					{
+						tags[i].gameObject.SetActive(true);
+					}
+
 					if (tags[i].productReferences.Contains(productName))
 					{
 						// this reference is already associated to this int, just break
