@@ -43,6 +43,7 @@ namespace ZALRAZO.Launcher
                 // two methods must change together.
                 rootNode["logoURL"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(Network.ConvertToRemoteURL(imageURL)));
                 rootNode["pictoURL"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(Network.ConvertToRemoteURL(pictoURL)));
+                rootNode["ID"].AsInt = ID;
                 rootNode["title"] = title;
                 rootNode["details"] = details;
                 rootNode["displayMoreInformationButton"].AsBool = displayMoreInformationButton;

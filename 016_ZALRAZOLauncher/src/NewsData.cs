@@ -26,6 +26,7 @@ namespace ZALRAZO.Launcher {
 			try {
 				rootNode["logoURL"] = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Network.ConvertToRemoteURL(imageURL)));
 				rootNode["pictoURL"] = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Network.ConvertToRemoteURL(pictoURL)));
+				rootNode["ID"].AsInt = ID;
 				rootNode["title"] = title;
 				rootNode["details"] = details;
 				rootNode["displayMoreInformationButton"].AsBool = displayMoreInformationButton;
