@@ -87,7 +87,7 @@ namespace ZALRAZO.Launcher.UI
             if (success)
             {
                 JSONArray faqArray = JSONNode.Parse(buffer)["faq"].AsArray;
-                _displayedFAQ = new FAQData[faqArray.count];
+                var faqList = new List<FAQData>(faqArray.count);
                 var options = new List<string>(faqArray.count);
                 for (int i = 0; i < faqArray.count; i++)
                 {
@@ -95,14 +95,16 @@ namespace ZALRAZO.Launcher.UI
 
                     try
                     {
-                        _displayedFAQ[i] = FAQData.ReadFromJSON(faqObject);
-                        options.Add(_displayedFAQ[i].title);
+                        var faqData = FAQData.ReadFromJSON(faqObject);
+                        options.Add(faqData.title);
+                        faqList.Add(faqData);
                     }
                     catch (Exception e)
                     {
                         Debug.LogException(e);
                     }
                 }
+                _displayedFAQ = faqList.ToArray();
                 this._elementSelector.AddOptions(options);
                 this._elementSelector.value = 0;
             }
