@@ -1363,8 +1363,9 @@ namespace ZALRAZO.Launcher.UI
             for (int k = 0; k < sortedButtons.Count; k++)
             {
                 var button = sortedButtons[k];
-                // Pool entries from another system, or never assigned, are reset and hidden.
-                if (button.currentTarget == currentTarget && button.currentApplicationEntryBase != null)
+                // Pool entries from another system, or not assigned this pass, are reset and hidden.
+                if (button.currentTarget == currentTarget && button.currentApplicationEntryBase != null &&
+                    _cachedButtons.IndexOf(button) < cacheIndex)
                 {
                     bool visible = true;
 
