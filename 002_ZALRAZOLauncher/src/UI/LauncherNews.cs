@@ -73,6 +73,8 @@ namespace ZALRAZO.Launcher.UI
 		private int _currentNews = -1;
 		private bool _downloadDone = false;
 		private int _currentLoadIndex = 0;
+		private bool _loadRunning = false;
+		private bool _reloadRequested = false;
 		private bool _panelHidden = false;
 		private float _nextEvent = -1.0f;
 		private bool _entered = false;
@@ -148,12 +150,13 @@ namespace ZALRAZO.Launcher.UI
 		{
 			if (message == "REQUEST_RELOAD_NEWS")
 			{
-				StartCoroutine(LoadNews());
+				RequestLoadNews();
 			}//if
 		}//OnMessage
 
 		private IEnumerator LoadNews()
 		{
+			_loadRunning = true;
 			yield return null;
 
 			if(XREnvironment.isCave == true)
@@ -181,6 +184,7 @@ namespace ZALRAZO.Launcher.UI
             }
 
 			string manifestContent = string.Empty;
+			JSONArray newsNode = null;
 			if (jsonMtdLoaded == true)
 			{
 				try
@@ -190,6 +194,11 @@ namespace ZALRAZO.Launcher.UI
                     {
 						jsonMtdLoaded = false;
                     }
+					else
+					{
+						newsNode = JSONNode.Parse(manifestContent)["news"].AsArray;
+						jsonMtdLoaded = newsNode != null;
+					}//else
 				}//try
 				catch(Exception e)
 				{
@@ -202,8 +211,6 @@ namespace ZALRAZO.Launcher.UI
 			{
 				_next.interactable = true;
 				_previous.interactable = true;
-				JSONNode nodejson = JSONNode.Parse(manifestContent);
-				var newsNode = nodejson["news"].AsArray;
 				// The array is sized to the full manifest count, but at most five slots are ever
 				// filled; slots beyond five, or whose entry failed to parse, stay null, which is
 				// why next and previous check for null.
@@ -246,6 +253,13 @@ namespace ZALRAZO.Launcher.UI
 
 						if (newsData != null)
 						{
+							while (newsNodeIndex > _newsDots.Count)
+							{
+								GameObject fillerDot = Instantiate(_dotPrefab, _dotsParent);
+								fillerDot.transform.SetSiblingIndex(_dotsParent.childCount - 2);
+								fillerDot.SetActive(false);
+								_newsDots.Add(fillerDot.GetComponent<Button>());
+							}//while
 							if (newsNodeIndex >= _newsDots.Count)
 							{
 								GameObject dotObject = Instantiate(_dotPrefab, _dotsParent);
@@ -448,13 +462,21 @@ namespace ZALRAZO.Launcher.UI
 
 			// With an empty list the error text set above stays on screen and no story is
 			// selected.
-			if (_displayedNews.Length != 0)
+			int firstNews = Array.FindIndex(_displayedNews, news => news != null);
+			if (firstNews >= 0)
 			{
-				// If _currentNews is already 0 from an earlier load, UpdateDisplayedNews skips the
-				// refresh, so reloaded content for story 0 does not replace what is shown until
-				// another story is picked.
-				UpdateDisplayedNews(0);
+				// If _currentNews is already the first filled story from an earlier load,
+				// UpdateDisplayedNews skips the refresh, so reloaded content for it does not replace
+				// what is shown until another story is picked.
+				UpdateDisplayedNews(firstNews);
 			}
+
+			_loadRunning = false;
+			if (_reloadRequested == true)
+			{
+				_reloadRequested = false;
+				StartCoroutine(LoadNews());
+			}//if
 		}//LoadNews
 
 		private void UpdateDisplayedNews(int newsID)
@@ -709,7 +731,19 @@ namespace ZALRAZO.Launcher.UI
 
 		private void InternetStateChanged()
 		{
-			StartCoroutine(LoadNews());
+			RequestLoadNews();
+		}
+
+		private void RequestLoadNews()
+		{
+			if (_loadRunning == true)
+			{
+				_reloadRequested = true;
+			}//if
+			else
+			{
+				StartCoroutine(LoadNews());
+			}//else
 		}
 		public void OnPointerEnter(PointerEventData eventData)
         {
