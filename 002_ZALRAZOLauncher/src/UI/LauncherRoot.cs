@@ -549,10 +549,13 @@ namespace ZALRAZO.Launcher.UI
                     if (_projectors.projectors[i].powerStatus != PowerCommand.PowerStatus.On)
                     {
                         result = false;
-                        // The loop stops at the first projector that is not On. allHasWarmingOut
-                        // is therefore only still true when every projector was checked and each
-                        // one was WarmingOut.
-                        break;
+                        // The loop stops at the first projector that is not On, unless every
+                        // projector so far was WarmingOut. allHasWarmingOut is therefore only still
+                        // true when every projector was checked and each one was WarmingOut.
+                        if (!allHasWarmingOut)
+                        {
+                            break;
+                        }
                     }
                 }
 
@@ -578,8 +581,9 @@ namespace ZALRAZO.Launcher.UI
             // thread.
             using (Process p = Process.Start(new ProcessStartInfo { FileName = fname, CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Normal, UseShellExecute = false, ErrorDialog = false, RedirectStandardOutput = true, RedirectStandardError = true }))
             {
+                var stderrorTask = p.StandardError.ReadToEndAsync();
                 string stdout = p.StandardOutput.ReadToEnd();
-                string stderror = p.StandardError.ReadToEnd();
+                string stderror = stderrorTask.Result;
                 p.WaitForExit();
                 if (!string.IsNullOrEmpty(stdout))
                 {
