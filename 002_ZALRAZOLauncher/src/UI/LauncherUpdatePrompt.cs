@@ -63,8 +63,8 @@ namespace ZALRAZO.Launcher.UI
         private IUIManualLayout _progressBarLayout;
         private IUIManualLayoutElement _progressBarLayoutElement;
         /// <summary>
-        /// Keyed by full product name; entries are never removed, so a product shown once is
-        /// skipped on every later call to ShowUpdatePrompt.
+        /// Keyed by full product name; cleared with the candidates, so a product is skipped only
+        /// when listed earlier in the same call to ShowUpdatePrompt.
         /// </summary>
         private Dictionary<string, string> _productReferencesDisplay;
 
@@ -107,7 +107,12 @@ namespace ZALRAZO.Launcher.UI
         private void ShowUpdatePrompt_Internal(Dictionary<Target, List<string>> manifestsToUpdate, SystemButton[] systemButtons)
         {
             _loadingObject.SetActive(false);
+            foreach (Transform child in _content)
+            {
+                Destroy(child.gameObject);
+            }
             _candidatesForUpdates.Clear();
+            _productReferencesDisplay.Clear();
             int count = 0;
             foreach (var kvp in manifestsToUpdate)
             {
