@@ -184,6 +184,7 @@ namespace ZALRAZO.Launcher.UI
 
         public void Show()
         {
+            NotifyManager.instance.OnMessage -= OnMessage;
             NotifyManager.instance.OnMessage += OnMessage;
             if (currentUser.isLogged)
             {
@@ -730,7 +731,7 @@ namespace ZALRAZO.Launcher.UI
                 }
             }
 
-            if (asyncInitDone && visible && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
+            if (asyncInitDone && visible && _loginButton.interactable && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
             {
                 OnClickLogin();
             }
