@@ -82,9 +82,8 @@ namespace ZALRAZO.Unity.XR
         //our hands, there could be a scenario where a hand is taken in consideration twice.
         void LateUpdate()
         {
-            // LateUpdate reads _human without a null check, so a missing active user fails here
-            // unless active is false.
-            if (!active) return;
+            // LateUpdate does nothing when there is no active user or when active is false.
+            if (!active || _human == null) return;
 
             // Animation Processing
             if (_human.transform.position.Equals(previousPosition))
