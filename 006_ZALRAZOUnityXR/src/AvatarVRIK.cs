@@ -183,6 +183,25 @@ namespace ZALRAZO.Unity.XR
                     localHead.SetPositionAndRotation(headIK.position, headIK.rotation);
                 }
 
+                // The hand markers follow the same rule as the head marker.
+                if (rightHandIK == null)
+                {
+                    localRightHand.SetPositionAndRotation(human.rightHand.transform.position, human.rightHand.transform.rotation);
+                }
+                else
+                {
+                    localRightHand.SetPositionAndRotation(rightHandIK.position, rightHandIK.rotation);
+                }
+
+                if (leftHandIK == null)
+                {
+                    localLeftHand.SetPositionAndRotation(human.leftHand.transform.position, human.leftHand.transform.rotation);
+                }
+                else
+                {
+                    localLeftHand.SetPositionAndRotation(leftHandIK.position, leftHandIK.rotation);
+                }
+
                 // Runs every frame as well as on teleport, so the body follows walking.
                 SetPosition(human);
             }
