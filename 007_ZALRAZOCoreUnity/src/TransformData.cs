@@ -86,15 +86,17 @@ namespace ZALRAZO.Core.Unity
 
                     #region Rotation
                     Sequence seq = DOTween.Sequence();
+                    // Without the saved parent the object is unparented, so world values are the targets.
+                    bool hasParent = !parent.IsComponentDestroyed();
 
-                    seq.Append(source.DOLocalRotate(localRotation.eulerAngles, movementDuration).SetEase(Ease.InBack));
+                    seq.Append((hasParent ? source.DOLocalRotate(localRotation.eulerAngles, movementDuration) : source.DORotate(rotation.eulerAngles, movementDuration)).SetEase(Ease.InBack));
                     #endregion
 
                     #region Position & scale
-                    seq.Join(source.DOLocalMove(localPosition, movementDuration).SetEase(Ease.InBack));
-                    // DOScale drives localScale, but the target is the saved lossy scale; the two
-                    // match only when the parent chain is unscaled.
-                    seq.Join(source.DOScale(scale, movementDuration).SetEase(Ease.InBack));
+                    seq.Join((hasParent ? source.DOLocalMove(localPosition, movementDuration) : source.DOMove(position, movementDuration)).SetEase(Ease.InBack));
+                    // DOScale drives localScale, so the saved local scale is the target under the
+                    // parent and the saved lossy scale when unparented.
+                    seq.Join(source.DOScale(hasParent ? localScale : scale, movementDuration).SetEase(Ease.InBack));
                     #endregion
 
                     // The parent may have been destroyed while the tween ran, so it is checked
@@ -124,7 +126,7 @@ namespace ZALRAZO.Core.Unity
                     {
                         source.SetParent(parent);
                         source.SetLocalPositionAndRotation(localPosition, localRotation);
-                        source.localScale = scale;
+                        source.localScale = localScale;
                     }
                     else
                     {

@@ -426,7 +426,7 @@ namespace ZALRAZO.Unity.XR
 					var seq = DOTween.Sequence();
 					seq.Append(transform.DORotate(transformData.rotation.eulerAngles, duration).SetEase(Ease.InBack));
 					seq.Join(transform.DOMove(transformData.position, duration).SetEase(Ease.InBack));
-					seq.Join(transform.DOScale(transformData.scale, duration).SetEase(Ease.InBack));
+					seq.Join(transform.DOScale(transformData.localScale, duration).SetEase(Ease.InBack));
 					// The state only becomes Settled once the animation ends, so until then a
 					// Dropped or Stored tool keeps that state for OnInteract.
 					seq.OnComplete(() =>
@@ -442,7 +442,7 @@ namespace ZALRAZO.Unity.XR
 				else
 				{
 					transform.SetPositionAndRotation(transformData.position, transformData.rotation);
-					transform.localScale = transformData.scale;
+					transform.localScale = transformData.localScale;
 					state = State.Settled;
 					if (gameObject.GetComponent<Collider>() != null)
 					{
