@@ -407,7 +407,7 @@ namespace ZALRAZO.Unity
 
                 // Only the master falls back to searching the loaders of additive scenes. Nested
                 // loaders search just their own list.
-                if (result == null && isMaster)
+                if (result == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> item in cachedScenes)
                     {
@@ -437,7 +437,7 @@ namespace ZALRAZO.Unity
                     if (fieldObject != null && fieldObject.GetType() == type)
                         result = fieldObject;
                 }
-                if (result == null && isMaster)
+                if (result == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> item in cachedScenes)
                     {
@@ -468,7 +468,7 @@ namespace ZALRAZO.Unity
 					}
 				}
 
-                if (result == null && isMaster)
+                if (result == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> item in cachedScenes)
                     {
@@ -499,7 +499,7 @@ namespace ZALRAZO.Unity
                         result = fieldObject;
                 }
 
-                if (result == null && isMaster)
+                if (result == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> item in cachedScenes)
                     {

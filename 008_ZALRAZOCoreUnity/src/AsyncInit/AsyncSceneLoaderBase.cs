@@ -333,7 +333,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                         {
                             // sceneIndex counts only non-empty names so it lines up with
                             // asyncLoads, which skipped the empty ones.
-                            if (asyncLoads[sceneIndex] != null)
+                            if (sceneIndex < asyncLoads.Count && asyncLoads[sceneIndex] != null)
                             {
                                 // Without sequential loading activation stays on, so progress
                                 // passes 0.9 on its way to 1.
@@ -506,7 +506,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
             foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
             {
                 // Exact type match only; subclasses of T are not returned.
-                if (requestedType == cachedScene.Value.GetType())
+                if (cachedScene.Value != null && requestedType == cachedScene.Value.GetType())
                 {
                     sceneHandler = cachedScene.Value;
                     break;
@@ -534,11 +534,11 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 }
                 // Only the master searches the scene loaders. These are non-master after demotion,
                 // so the search goes one level deep.
-                if (returnedComponent == null && isMaster)
+                if (returnedComponent == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedComponent = cachedScene.Value.GetLinkedComponentOfType<T>();
+                        returnedComponent = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedComponentOfType<T>();
                         if (returnedComponent != null)
                         {
                             break;
@@ -573,11 +573,11 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                     }
                 }
 
-                if (returnedComponent == null && isMaster)
+                if (returnedComponent == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedComponent = cachedScene.Value.GetLinkedComponentOfType<T>(fieldName);
+                        returnedComponent = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedComponentOfType<T>(fieldName);
                         if (returnedComponent != null)
                         {
                             break;
@@ -604,11 +604,11 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                     }
                 }
                 // Same one-level fallback to scene loaders as for components.
-                if (returnedCollection == null && isMaster)
+                if (returnedCollection == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedCollection = cachedScene.Value.GetLinkedCollectionOfType<T>();
+                        returnedCollection = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedCollectionOfType<T>();
                         if (returnedCollection != null)
                         {
                             break;
@@ -642,11 +642,11 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                     }
                 }
 
-                if (returnedCollection == null && isMaster)
+                if (returnedCollection == null && isMaster && cachedScenes != null)
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedCollection = cachedScene.Value.GetLinkedCollectionOfType<T>(fieldName);
+                        returnedCollection = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedCollectionOfType<T>(fieldName);
                         if (returnedCollection != null)
                         {
                             break;
