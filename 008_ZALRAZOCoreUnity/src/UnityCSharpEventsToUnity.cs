@@ -102,8 +102,7 @@ namespace ZALRAZO.Core.Unity
             if(this._events != null && this._events.Count > 0)
             {
                 // Keys are full type names, so two siblings of the same type, or two fields of the
-                // same type, make Dictionary.Add throw and stop this coroutine before
-                // asyncInitDone is set.
+                // same type, share one entry and only the first one found is linked.
                 CoreMonoBehaviour[] monos = this.GetComponents<CoreMonoBehaviour>();
                 Dictionary<string, EventInfo[]> dic = new Dictionary<string, EventInfo[]>();
                 Dictionary<string, object> objects = new Dictionary<string, object>();
@@ -115,7 +114,7 @@ namespace ZALRAZO.Core.Unity
                     {
                         Type t = monos[i].GetType();
                         EventInfo[] infos = t.GetEvents();
-                        if(infos != null && infos.Length > 0)
+                        if(infos != null && infos.Length > 0 && !dic.ContainsKey(t.FullName))
                         {
                             // Only public events are listed, matching ContainsValidEvent.
                             dic.Add(t.FullName, infos);
@@ -127,7 +126,7 @@ namespace ZALRAZO.Core.Unity
                             if (!monoBehType.IsAssignableFrom(fields[j].FieldType) && !monoType.IsAssignableFrom(fields[j].FieldType))
                             {
                                 infos = fields[j].FieldType.GetEvents();
-                                if(infos != null && infos.Length > 0)
+                                if(infos != null && infos.Length > 0 && !dic.ContainsKey(fields[j].FieldType.FullName))
                                 {
                                     dic.Add(fields[j].FieldType.FullName, infos);
                                     // Stores the field's current value; if the field is still null
@@ -142,9 +141,15 @@ namespace ZALRAZO.Core.Unity
                 {
                     EventInfo[] infos;
                     // Entries whose behaviour type is not on this GameObject are ignored silently.
-                    if (dic.TryGetValue(this._events[i].behaviourFullNameType, out infos))
+                    if (dic.TryGetValue(this._events[i].behaviourFullNameType, out infos)
+                        || (!String.IsNullOrEmpty(this._events[i].eventContainerFullNameType) && monos.Any((m) => m != this && m.GetType().FullName == this._events[i].behaviourFullNameType)))
                     {
                         Type type = TypeCache.GetType(this._events[i].behaviourFullNameType);
+                        if (!String.IsNullOrEmpty(this._events[i].eventContainerFullNameType))
+                        {
+                            FieldInfo container = type != null ? type.GetField(this._events[i].eventContainerFullNameType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) : null;
+                            infos = container != null ? container.FieldType.GetEvents() : new EventInfo[0];
+                        }
                         for (int j = 0; j < infos.Length; j++)
                         {
                             if (infos[j].Name == this._events[i].eventName)
