@@ -182,9 +182,9 @@ namespace ZALRAZO.Core.Unity.Audio
                 }
                 else
                 {
-                    // PlayOneShot scales by the clip volume on top of source.volume, which
-                    // SetAudioSourceAttributes also set to that volume.
-                    source.PlayOneShot(audioClip.clip, audioClip.volume);
+                    // PlayOneShot takes its level from source.volume, which
+                    // SetAudioSourceAttributes set to the clip volume.
+                    source.PlayOneShot(audioClip.clip);
                     StartCoroutine(WaitForOneShot(audioClip));
                 }
             }
