@@ -125,6 +125,7 @@ namespace ZALRAZO.Core.Utils.Log
                 {
                     Console.WriteLine(_header + "[EXCEPTION]" + _indentPrefix + format, paramList);
                 }
+                Console.WriteLine(_header + "[EXCEPTION]" + _indentPrefix + exception);
             }
         }
 

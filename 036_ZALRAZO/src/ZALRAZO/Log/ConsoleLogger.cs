@@ -107,7 +107,7 @@ namespace ZALRAZO.Log
     void ZALRAZO.Utils.Log.ILogger.Exception(System.Exception exception, string format, params object[] paramList) { Exception(exception, format, paramList); }
 
     /// <summary>
-    /// Only the message is written; the exception object itself is not printed.
+    /// The message is written, then the exception itself.
     /// </summary>
     public void Exception(System.Exception exception, string format, params object[] paramList)
     {
@@ -121,6 +121,7 @@ namespace ZALRAZO.Log
         {
           Console.WriteLine(header + "[EXCEPTION]" + indentPrefix + format, paramList);
         }
+        Console.WriteLine(header + "[EXCEPTION]" + indentPrefix + exception);
       }
     }
 
