@@ -47,16 +47,19 @@ namespace ZALRAZO.Core.Utils.Log
 
         public void Info(string format, params object[] paramList)
         {
+            if (!enabled) return;
             _logInfoDelegate(_indentPrefix + format, paramList);
         }
 
         public void Warn(string format, params object[] paramList)
         {
+            if (!enabled) return;
             _logWarnDelegate(_indentPrefix + format, paramList);
         }
 
         public void Error(string format, params object[] paramList)
         {
+            if (!enabled) return;
             _logErrorDelegate(_indentPrefix + format, paramList);
         }
 
@@ -66,6 +69,7 @@ namespace ZALRAZO.Core.Utils.Log
         /// </summary>
         public void Exception(Exception exception, string format, params object[] paramList)
         {
+            if (!enabled) return;
             _logErrorDelegate(_indentPrefix + format, paramList);
             _logExceptionDelegate(exception);
         }
