@@ -28,7 +28,7 @@ namespace ZALRAZO.Core.Utils.Log
 
         private static bool _isConsole;
 
-        private static ConsoleLogger _consoleLogger = null;
+        private ConsoleLogger _consoleLogger = null;
 
         #endregion
 
@@ -196,6 +196,7 @@ namespace ZALRAZO.Core.Utils.Log
                 {
                     _tw.WriteLine(_header + "[EXCEPTION]" + _indentPrefix + format, paramList);
                 }
+                _tw.WriteLine(exception);
             }
 
             _consoleLogger?.Exception(exception, format, paramList);

@@ -213,6 +213,7 @@ namespace ZALRAZO.Log
 				{
 					tw.WriteLine(header + "[EXCEPTION]" + indentPrefix + format, paramList);
 				}
+				tw.WriteLine(exception);
 			}
 			consoleLogger?.Exception(exception, format, paramList);
 		}
@@ -239,8 +240,8 @@ namespace ZALRAZO.Log
 
 
 		/// <summary>
-		/// Static, so every instance echoes through the one most recently created.
+		/// One per instance, so each logger echoes with its own name and indent.
 		/// </summary>
-		private static ConsoleLogger consoleLogger = null;
+		private ConsoleLogger consoleLogger = null;
 	}
 }
