@@ -84,12 +84,15 @@ namespace ZALRAZO.Launcher.Cave
                         allProjectorspowerStatus = false;
                     }
 
-                    // Stops at the first projector that is not on, so the all-disabled check only
-                    // covers the projectors looked at up to then.
+                    // Stops at the first projector that is not on once the all-disabled check has
+                    // also failed, as the result can no longer change.
                     if (projectors[i].powerStatus != ZALRAZO.PJLink.Commands.PowerCommand.PowerStatus.On)
                     {
                         ret = false;
-                        break;
+                        if (!allProjectorspowerStatus)
+                        {
+                            break;
+                        }
                     }
                 }
 
