@@ -164,6 +164,11 @@ namespace ZALRAZO.Launcher
                         tags[i].AddProductReference(productName);
                     }
 
+                    if (!tags[i].isSecondary)
+                    {
+                        tags[i].gameObject.SetActive(true);
+                    }
+
                     break;
                 }
             }
