@@ -467,7 +467,7 @@ namespace ZALRAZO.Launcher
                 for (int i = 0; i < kvp.Value.Count; i++)
                 {
                     ApplicationCustomData.Entry app = LauncherStatic.GetApplicationCustomEntry(kvp.Value[i]);
-                    if(app != null)
+                    if(app != null && app.latestVersions != null)
                     {
                         foreach (var item in app.installedVersions)
                         {
