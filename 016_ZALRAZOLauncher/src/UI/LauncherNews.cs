@@ -76,6 +76,8 @@ namespace ZALRAZO.Launcher.UI
         /// is set, because the callbacks read it.
         /// </summary>
         private int                             _currentLoadIndex       = default;
+        private bool                            _loadingNews            = default;
+        private bool                            _reloadNewsPending      = default;
         /// <summary>
         /// A negative value means no rotation is scheduled yet. FixedUpdate then arms the timer
         /// without switching.
@@ -173,11 +175,22 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnReload()
         {
+            RequestLoadNews();
+        }
+
+        private void RequestLoadNews()
+        {
+            if (_loadingNews)
+            {
+                _reloadNewsPending = true;
+                return;
+            }
             StartCoroutine(LoadNews());
         }
 
         private IEnumerator LoadNews()
         {
+            _loadingNews = true;
             yield return null;
 
             if (XREnvironment.isCave)
@@ -210,6 +223,7 @@ namespace ZALRAZO.Launcher.UI
             }
 
             string                  manifestContent                 = string.Empty;
+            JSONNode                newsNode                        = null;
             if (needMenage) {
                 try
                 {
@@ -217,6 +231,11 @@ namespace ZALRAZO.Launcher.UI
                     if (manifestContent.Length <= 0)
                     {
                         needMenage      = false;
+                    }
+                    else
+                    {
+                        newsNode        = JSONNode.Parse(manifestContent)["news"].AsArray;
+                        needMenage      = newsNode != null;
                     }
                 } catch (Exception ex)
                 {
@@ -229,9 +248,7 @@ namespace ZALRAZO.Launcher.UI
             {
                 _next.interactable          = true;
                 _previous.interactable      = true;                
-                // Parse errors are not caught here, so a malformed manifest stops this coroutine.
-                JSONNode                    newsJSON            = JSONNode.Parse(manifestContent);
-                JSONNode                    newsNode            = newsJSON["news"].AsArray;
+                // The manifest was parsed above, where a malformed one leads to the no-news branch.
                 _displayedNews              = new NewsData[newsNode.count];
                 if (_newsDots == null)
                 {
@@ -270,17 +287,16 @@ namespace ZALRAZO.Launcher.UI
                         
                         if (newsData != null)
                         {
-                            if (j >= _newsDots.Count)
+                            while (j >= _newsDots.Count)
                             {
                                 GameObject      dot     = Instantiate(_dotPrefab, _dotsParent);
                                 // Puts the new dot just before the last child of _dotsParent,
                                 // keeping that final child at the end.
                                 dot.transform.SetSiblingIndex(_dotsParent.childCount - 2);
                                 _newsDots.Add(dot.GetComponent<Button>());
-                            } else
-                            {
-                                _newsDots[j].gameObject.SetActive(true);
+                                dot.SetActive(false);
                             }
+                            _newsDots[j].gameObject.SetActive(true);
 
                             int index = j;
                             // Listeners are added on every load and never removed, so a reused dot
@@ -468,10 +484,18 @@ namespace ZALRAZO.Launcher.UI
             yield return null;
 
             // UpdateDisplayedNews skips the refresh when the index equals _currentNews. So after a
-            // reload, slot 0 is only redrawn if a different item was showing.
-            if (_displayedNews.Length > 0)
+            // reload, the first filled slot is only redrawn if a different item was showing.
+            int firstNews = Array.FindIndex(_displayedNews, news => news != null);
+            if (firstNews >= 0)
             {
-                UpdateDisplayedNews(0);
+                UpdateDisplayedNews(firstNews);
+            }
+
+            _loadingNews = false;
+            if (_reloadNewsPending)
+            {
+                _reloadNewsPending = false;
+                StartCoroutine(LoadNews());
             }
         }
 
@@ -748,7 +772,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void InternetStateChanged()
         {
-            StartCoroutine(LoadNews());
+            RequestLoadNews();
         }
 
         public void OnPointerEnter(PointerEventData eventData)
