@@ -328,8 +328,9 @@ namespace ZALRAZO.Launcher.UI
                 {
                     // Both streams are read to the end before WaitForExit. This avoids blocking on
                     // a full pipe buffer.
+                    System.Threading.Tasks.Task<string> errorOutputTask = process.StandardError.ReadToEndAsync();
                     string output = process.StandardOutput.ReadToEnd();
-                    string errorOutput = process.StandardError.ReadToEnd();
+                    string errorOutput = errorOutputTask.Result;
 
                     process.WaitForExit();
 
