@@ -94,7 +94,17 @@ namespace ZALRAZO.Launcher.UI
         private void ShowUpdatePrompt_Internal(Dictionary<Target, List<string>> manifestsToUpdate, SystemButton[] systemButtons)
         {
             _loadingObject.SetActive(false);
+            for (int i = 0; i < _candidatesForUpdates.Count; i++)
+            {
+                Transform row = _candidatesForUpdates[i].uiSliderButton.transform;
+                while (row.parent != _content)
+                {
+                    row = row.parent;
+                }
+                Destroy(row.gameObject);
+            }
             _candidatesForUpdates.Clear();
+            _productReferencesDisplay.Clear();
             int count = 0;
 
             foreach (var item in manifestsToUpdate)
@@ -109,8 +119,8 @@ namespace ZALRAZO.Launcher.UI
                         // reference "Foo" on target OpenXR gives "ZALRAZO.Unity.Foo.OPENXR"; it
                         // also keys the progress callbacks.
                         string fullProductName = $"ZALRAZO.Unity.{downloadEntry.reference}.{item.Key.ToString().ToUpper()}";
-                        // The dictionary is never cleared, so a product already listed by an
-                        // earlier call is skipped and gets no new slider.
+                        // The dictionary is cleared with the candidates, so a product already
+                        // listed earlier in this call is skipped and gets no new slider.
                         if (_productReferencesDisplay.ContainsKey(fullProductName))
                         {
                             continue;
