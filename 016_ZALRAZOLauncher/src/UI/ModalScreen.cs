@@ -51,10 +51,11 @@ namespace ZALRAZO.Launcher.UI
         {
             modal.SetActive(true);
 
-            // The modal is moved next to the window and placed one sibling index before it, so it
-            // renders just behind the window. If the window is at index 0, the index becomes -1.
+            // The modal is moved next to the window and placed directly before it, so it
+            // renders just behind the window.
             modal.transform.SetParentResetLocals(parent.transform.parent);
-            modal.transform.SetSiblingIndex(parent.transform.GetSiblingIndex() - 1);
+            modal.transform.SetAsLastSibling();
+            modal.transform.SetSiblingIndex(parent.transform.GetSiblingIndex());
 
             // Old click handlers are cleared so that each Show keeps only the latest one. A null
             // handler leaves the backdrop with no click action.
