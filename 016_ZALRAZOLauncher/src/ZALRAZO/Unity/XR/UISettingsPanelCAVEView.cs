@@ -39,15 +39,15 @@ namespace ZALRAZO.Unity.XR
 
         public override void Init(UIWindow linkedWindow, ZALRAZO.Core.Unity.UI.UIAdvancedButton linkedButton)
         {
-            // Subscribes so that changes made elsewhere redraw the sliders; nothing shown here
-            // removes this handler.
+            // Subscribes so that changes made elsewhere redraw the sliders; OnDestroy removes the
+            // handler.
+            GlobalXRSettings.OnSettingsChanged -= OnGameSettingsChanged;
             GlobalXRSettings.OnSettingsChanged += OnGameSettingsChanged;
             // Hides the grab radius row for plain users, but only when a user is already assigned
             // at Init.
             if(NotifyManager.isActiveUserAssigned)
             {
-                // Refresh later sets this row's visibility from activateGrab alone, which can undo
-                // the user-level hiding.
+                // Refresh later sets this row's visibility from activateGrab and the user level.
                 _grabRadius.transform.parent.gameObject.SetActive(NotifyManager.instance.activeUser.userType != UserData.UserLevel.User);
             }
             _grabRadius.onValueChanged.AddListener(GrabRadiusChanged);
@@ -61,6 +61,11 @@ namespace ZALRAZO.Unity.XR
             base.Init(linkedWindow, linkedButton);
         }
 
+        private void OnDestroy()
+        {
+            GlobalXRSettings.OnSettingsChanged -= OnGameSettingsChanged;
+        }
+
         private void OnGameSettingsChanged(string key, object value)
         {
             Refresh();
@@ -72,7 +77,8 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public override void Refresh()
         {
-            _grabRadius.transform.parent.gameObject.SetActive(GlobalXRSettings.activateGrab);
+            bool grabRadiusAllowed = !NotifyManager.isActiveUserAssigned || NotifyManager.instance.activeUser.userType != UserData.UserLevel.User;
+            _grabRadius.transform.parent.gameObject.SetActive(GlobalXRSettings.activateGrab && grabRadiusAllowed);
             RefreshSliderValue(_grabRadius, GlobalXRSettings.grabRadius);
             RefreshSliderValue(_rayLength, GlobalXRSettings.defaultRayLength);
             RefreshSliderValue(_sensitivityDrag, GlobalXRSettings.sensitivityDrag);
