@@ -298,6 +298,7 @@ namespace ZALRAZO.Odoo
             (_loginInput as ITextMeshProInputField_Wrapper).interactable = state;
             (_passwordInput as ITextMeshProInputField_Wrapper).interactable = state;
             OnInputValueChanged(string.Empty);
+            _loginBtn.interactable = _loginBtn.interactable && state;
             if (_loginBtnLoadingImage.IsComponentDestroyed() == false)
             {
                 _loginBtnLoadingImage.SetActive(!state);
