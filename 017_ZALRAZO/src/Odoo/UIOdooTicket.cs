@@ -346,6 +346,11 @@ namespace ZALRAZO.Odoo
                             ResetView(true, false);
                         }
                     }
+                    else
+                    {
+                        SetLockState(false);
+                        _sendButton.interactable = true;
+                    }
                 }
                 catch (System.Exception e)
                 {
