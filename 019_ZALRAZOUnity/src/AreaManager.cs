@@ -302,9 +302,14 @@ namespace ZALRAZO.Unity
             areas[this.areas.Length] = area;
             this.areas = areas;
             
-            // The added area is not placed in the hash cache, and its points are not recomputed
-            // against this manager's transform.
+            // The added area's points are recomputed against this manager's transform, and it is
+            // placed in both caches.
+            area.UpdatePoints(transform);
             _cachedAreas.Add(area.name, area);
+            if (!_cachedAreasHashes.ContainsKey(area.hash))
+            {
+                _cachedAreasHashes.Add(area.hash, area);
+            }
         }
     }
 }
