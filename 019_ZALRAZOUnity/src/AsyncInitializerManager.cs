@@ -73,7 +73,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 			public	const	        string      __DIALOG_CONTROLLERS                       	= "051_DIALOG_CONTROLLERS";
 			
 			public	const	        string      __ELECTRICAL_CORE                        	= "060_ELECTRICAL_CORE";
-			public	const	        string      __ELECTRICAL_COMPONENTS                     = "060_ELECTRICAL_COMPONENTS";
+			public	const	        string      __ELECTRICAL_COMPONENTS                     = "061_ELECTRICAL_COMPONENTS";
 			
 			public	const	        string      __GENERAL_MANAGERS                        	= "100_GENERAL_MANAGERS";
 			public	const	        string      __GENERAL_DEVICES                        	= "101_GENERAL_DEVICES";
@@ -379,8 +379,21 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 				FamilyData	tmpKey = new FamilyData(initableElement.asyncInitFamily);
 				if (_initables.ContainsKey(tmpKey))
 				{
-					if(_initsInProgress.Contains(initableElement))
-						StopCoroutine(initableElement.AsyncInit());
+					if (_initCoroutines.TryGetValue(initableElement, out Coroutine initCoroutine))
+					{
+						StopCoroutine(initCoroutine);
+						_initCoroutines.Remove(initableElement);
+						foreach (FamilyData family in _initables.Keys)
+						{
+							if (family == tmpKey)
+							{
+								family.EndProcess();
+								break;
+							}
+						}
+						_initsInProgress.Remove(initableElement);
+						_wait = false;
+					}
 					
 					_initables[tmpKey].Remove(initableElement);
 				}
@@ -439,7 +452,9 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 									Debug.LogException(e);
 								}
 							}
-							StartCoroutine(DoInit(cachedKeyVal));
+							Coroutine initCoroutine = StartCoroutine(DoInit(cachedKeyVal));
+							if (_initsInProgress.Contains(cachedKeyVal))
+								_initCoroutines[cachedKeyVal] = initCoroutine;
 						}
 
 						// Stop the pass as soon as this family is full; later families wait for a
@@ -482,7 +497,39 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 			// One flag shared by all running inits. The first to finish clears it, which lets
 			// Update scan again while others still run.
 			_wait = true;
-			yield return initableElement.AsyncInit();
+			// The init and the enumerators it yields are stepped here, so a throw at any depth is
+			// logged and still frees the slot below.
+			Stack<IEnumerator> asyncInits = new Stack<IEnumerator>();
+			try
+			{
+				asyncInits.Push(initableElement.AsyncInit());
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+			while (asyncInits.Count > 0)
+			{
+				object current;
+				try
+				{
+					if (!asyncInits.Peek().MoveNext())
+					{
+						asyncInits.Pop();
+						continue;
+					}
+					current = asyncInits.Peek().Current;
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					break;
+				}
+				if (current is IEnumerator nested)
+					asyncInits.Push(nested);
+				else
+					yield return current;
+			}
 			
 			foreach (KeyValuePair<FamilyData, List<IAsyncInitable>> keyValuePair in _initables)
 			{
@@ -496,6 +543,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 				}
 			}
 			
+			_initCoroutines.Remove(initableElement);
 			_wait = false;
 		}
 
@@ -508,8 +556,17 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 		{
 			if (_initables.TryGetValue(new FamilyData(familyID), out List<IAsyncInitable> initables))
 			{
+				FamilyData family = null;
+				foreach (FamilyData key in _initables.Keys)
+					if (key.ID == familyID)
+						family = key;
 				foreach (IAsyncInitable IAsyncInitable in initables)
-					StartCoroutine(DoInit(IAsyncInitable));
+				{
+					family.StartNewProcess();
+					Coroutine initCoroutine = StartCoroutine(DoInit(IAsyncInitable));
+					if (_initsInProgress.Contains(IAsyncInitable))
+						_initCoroutines[IAsyncInitable] = initCoroutine;
+				}
 			}
 		}
 
@@ -564,5 +621,6 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 		/// Created with the object, so it exists before Awake and before any DoInit.
 		/// </summary>
 		private List<IAsyncInitable>	_initsInProgress = new List<IAsyncInitable>(50);
+		private Dictionary<IAsyncInitable, Coroutine>	_initCoroutines = new Dictionary<IAsyncInitable, Coroutine>();
 	}
 }
