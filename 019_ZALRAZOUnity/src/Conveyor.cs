@@ -123,7 +123,7 @@ namespace ZALRAZO.Unity
         {
             // Defaults are taken from the object's own axes when the component is added in the
             // editor.
-            direction = transform.forward.normalized;
+            direction = Vector3.forward;
             normal = transform.up.normalized;
             materialObject = gameObject;
         }
@@ -171,7 +171,7 @@ namespace ZALRAZO.Unity
             foreach (Rigidbody item in items)
             {
                 // Sleeping bodies would ignore the movement until woken.
-                item?.WakeUp();
+                if (item != null) item.WakeUp();
             }
             // Jouer le son de démarrage
             multiStateAudioSource?.PlayStart();
