@@ -9,6 +9,7 @@ namespace ZALRAZO.Unity
     /// Copie un gameObject
     /// </summary>
     [AddComponentMenu("ZALRAZO/Copycat")]
+    [ExecuteAlways]
     public class Copycat : CoreMonoBehaviour
     {
         #region Variables
