@@ -329,9 +329,8 @@ namespace ZALRAZO.Unity
             {
                 _insideCollidersCache[i] = null;
             }
-            // The box query is axis-aligned: no rotation is passed, so rotated areas are not
-            // matched exactly.
-            Physics.OverlapBoxNonAlloc(GetCenter(linkedTransform), size / 2.0f, _insideCollidersCache);
+            // The box query is oriented with the area's rotation.
+            Physics.OverlapBoxNonAlloc(GetCenter(linkedTransform), size / 2.0f, _insideCollidersCache, GetRotation(linkedTransform));
             return _insideCollidersCache;
         }
         

@@ -17,6 +17,7 @@ namespace UnityEngine
 		public static int CapsuleCastNonAlloc(Vector3 point1, Vector3 point2, float radius, Vector3 direction, RaycastHit[] results, float maxDistance) => 0;
 		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results) => 0;
 		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results) => 0;
+		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation) => 0;
 	}
 
 	public struct RaycastHit
