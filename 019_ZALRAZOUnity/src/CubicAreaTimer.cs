@@ -162,9 +162,12 @@ namespace ZALRAZO.Unity
                     if (areasToCheck[i] == cubicArea)
                     {
                         exitTimer = true;
-                        // Every call that finds the area restarts the entry time. With
+                        // The entry time is set only when the area is entered. With
                         // resetAfterExit off, the stay is banked only on exit.
-                        _lastEnterTime = Time.time;
+                        if (!alreadyInside)
+                        {
+                            _lastEnterTime = Time.time;
+                        }
                         _isInside = true;
                         break;
                     }
