@@ -25,14 +25,14 @@ namespace ZALRAZO.Unity
 
         /// <summary>
         /// Touching this before Init only calls ProcessCursor, which does nothing without an
-        /// instance, so the instance must exist first.
+        /// instance, so notLoaded is reported until then.
         /// </summary>
         public static LoadingState loading
         {
             get
             {
                 if (_instance == null) { ProcessCursor(); }
-                return _instance._loading;
+                return _instance == null ? LoadingState.notLoaded : _instance._loading;
             }
         }
 
