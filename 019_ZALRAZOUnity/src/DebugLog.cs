@@ -10,20 +10,20 @@ namespace ZALRAZO.Unity
     public class DebugLog : MonoBehaviour
     {
         [Conditional("DEBUG_LEVEL_LOG")]
-        [Conditional("DEBUG_LEVEL_WARN")]
-        [Conditional("DEBUG_LEVEL_ERROR")]
         public void Log(string text)
         {
             UnityEngine.Debug.Log(text, this);
         }
 
         [Conditional("DEBUG_LEVEL_WARN")]
-        [Conditional("DEBUG_LEVEL_ERROR")]
+        [Conditional("DEBUG_LEVEL_LOG")]
         public void Warn(string text)
         {
             UnityEngine.Debug.LogWarning(text, this);
         }
 
+        [Conditional("DEBUG_LEVEL_LOG")]
+        [Conditional("DEBUG_LEVEL_WARN")]
         [Conditional("DEBUG_LEVEL_ERROR")]
         public void Error(string text)
         {
