@@ -82,9 +82,9 @@ namespace ZALRAZO.Unity
             }
             if (!string.IsNullOrEmpty(categoryID))
             {
-                // Cached transforms are not checked; if the root is rebuilt, cached categories
-                // point to destroyed objects.
-                if (!_categories.TryGetValue(categoryID, out Transform? parentRoot))
+                // Cached transforms are checked; if the root is rebuilt, destroyed cached categories
+                // are rebuilt under the new root.
+                if (!_categories.TryGetValue(categoryID, out Transform? parentRoot) || parentRoot.IsComponentDestroyed())
                 {
                     // "A/B" nests __DYNAMIC_A then __DYNAMIC_B, reusing existing children found by
                     // name.
@@ -101,7 +101,7 @@ namespace ZALRAZO.Unity
                         }
                         parentRoot = child;
                     }
-                    _categories.Add(categoryID, parentRoot);
+                    _categories[categoryID] = parentRoot;
                 }
                 transformToParent.SetParent(parentRoot);
             }
