@@ -36,8 +36,8 @@ namespace ZALRAZO.Unity
             {
                 if(_prefabStageSaving == null)
                 {
-                    // If TypeCache finds no such type, GetEvent is called on null.
-                    _prefabStageSaving = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage").GetEvent("prefabSaving");
+                    // If TypeCache finds no such type, the event stays null.
+                    _prefabStageSaving = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage")?.GetEvent("prefabSaving");
                 }
                 return _prefabStageSaving;
             }
@@ -49,7 +49,7 @@ namespace ZALRAZO.Unity
             {
                 if (_prefabStageClosing == null)
                 {
-                    _prefabStageClosing = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage").GetEvent("prefabStageClosing");
+                    _prefabStageClosing = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage")?.GetEvent("prefabStageClosing");
                 }
                 return _prefabStageClosing;
             }
@@ -103,14 +103,14 @@ namespace ZALRAZO.Unity
 
                 if(prefabStageRootObject == null)
                 {
-                    prefabStageRootObject = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage").GetProperty("prefabContentsRoot", BindingFlags.Instance | BindingFlags.Public);
+                    prefabStageRootObject = TypeCache.GetType("UnityEditor.Experimental.SceneManagement.PrefabStage")?.GetProperty("prefabContentsRoot", BindingFlags.Instance | BindingFlags.Public);
                 }
 
                 if(prefabStageRootObject != null)
                 {
-                    // The stage can be null here. Whether that causes an error depends on the
-                    // reflection call.
-                    object value = prefabStageRootObject.GetValue(getPrefabStage);
+                    // The stage can be null here, in which case no value is read.
+                    object stage = getPrefabStage;
+                    object value = stage != null ? prefabStageRootObject.GetValue(stage) : null;
 
                     if(value != null)
                     {
