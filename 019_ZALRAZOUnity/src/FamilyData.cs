@@ -124,6 +124,10 @@ namespace ZALRAZO.Unity
             if( version >= 3)
             {
                 var iconKeyStr = reader.ReadString();
+                if (!String.IsNullOrEmpty(iconKeyStr))
+                {
+                    iconRef = new AssetReferenceSprite(iconKeyStr);
+                }
             }
             
 
