@@ -56,6 +56,7 @@ namespace ZALRAZO.Unity
                 {
                     _rotationAngleValue = value;
                     _isRotating = true;
+                    _rotationPending = true;
                 }
             }
         }
@@ -71,6 +72,7 @@ namespace ZALRAZO.Unity
 
         private float _shakeRotationAngle;
         private bool _isRotating = false;
+        private bool _rotationPending = false;
 
         public Tween rotationTween { get; private set; }
 
@@ -109,15 +111,18 @@ namespace ZALRAZO.Unity
                     if (!_staticNeedle)
                         NeedleShake();
                 }
-                else
+                else if (_rotationPending)
+                {
+                    _rotationPending = false;
                     RotateToNewValue();
+                }
             }
         }
 
         private void RotateToNewValue()
         {
-            // Update calls this every frame until OnComplete, so a new tween is started each frame
-            // during the move.
+            // Update calls this once per value change; any earlier tween on the needle is stopped first.
+            rotationTween?.Kill();
             rotationTween = transform
                 .DOLocalRotate(_axis * _rotationAngleValue, _duration, RotateMode.FastBeyond360)
                 .OnComplete(() =>
