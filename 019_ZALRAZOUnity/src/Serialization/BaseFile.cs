@@ -99,7 +99,7 @@ namespace ZALRAZO.Core.Unity.Serialization
 				Debug.LogException(e);
 			}
 
-			return (T) Convert.ChangeType(obj, typeof(T));
+			return (T) (object) obj;
 		}
 
 		public static BaseFile DeserializeBase(string file)
@@ -134,8 +134,12 @@ namespace ZALRAZO.Core.Unity.Serialization
 
 				if (rootNode != null)
 				{
-					obj = Activator.CreateInstance(TypeCache.GetType(rootNode["base"].AsObject["typeName"])) as BaseFile;
-					obj.ReadJSON(file, rootNode);
+					var type = TypeCache.GetType(rootNode["base"].AsObject["typeName"]);
+					if (type != null && !type.IsAbstract && typeof(BaseFile).IsAssignableFrom(type))
+					{
+						obj = Activator.CreateInstance(type) as BaseFile;
+						obj.ReadJSON(file, rootNode);
+					}
 				}
 			}
 
@@ -177,8 +181,11 @@ namespace ZALRAZO.Core.Unity.Serialization
 				if (rootNode != null)
 				{
 					var type = TypeCache.GetType(rootNode["base"].AsObject["typeName"]);
-					obj = Activator.CreateInstance(type) as BaseFile;
-					obj.ReadJSON(file, rootNode);
+					if (type != null && !type.IsAbstract && typeof(BaseFile).IsAssignableFrom(type))
+					{
+						obj = Activator.CreateInstance(type) as BaseFile;
+						obj.ReadJSON(file, rootNode);
+					}
 				}
 			}
 
