@@ -129,9 +129,12 @@ namespace ZALRAZO.Core.Unity.Serialization
             res.height  = sr.ReadInt32();
 
             // Version 1 streams hold only the bytes after the size, with no flag or path.
-            // saveBuffer stays false here.
+            // Those bytes are the embedded image, so saveBuffer is set here.
             if (version == 1)
+            {
+                res.saveBuffer = true;
                 res.buffer = sr.ReadByteArray();
+            }
             else
             {
                 res.saveBuffer  = sr.ReadBoolean();
