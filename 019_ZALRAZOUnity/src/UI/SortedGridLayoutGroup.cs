@@ -62,7 +62,7 @@ namespace ZALRAZO.Unity.UI
 
 		protected SortedGridLayoutGroup() {}
 
-		protected virtual void OnValidate() { SetDirty(); }
+		protected virtual void OnValidate() { OnValidateInternal(); SetDirty(); }
 
 		[System.Diagnostics.Conditional("UNITY_EDITOR")]
 		private void OnValidateInternal()
@@ -227,12 +227,12 @@ namespace ZALRAZO.Unity.UI
 			);
 
 			// Drops entries that have been moved under another parent.
-			for (int i = 0; i < rectChildrenOrder.Count; i++)
+			for (int i = rectChildrenOrder.Count - 1; i >= 0; i--)
 			{
 				if (rectChildren.IndexOf(rectChildrenOrder[i]) < 0 && rectChildrenOrder[i] != null)
 				{
 					if (rectChildrenOrder[i] && (rectChildrenOrder[i].transform as RectTransform).parent != rectTransform)
-						rectChildrenOrder.Remove(rectChildrenOrder[i]);
+						rectChildrenOrder.RemoveAt(i);
 				}
 			}
 			// Appends new children at the end, so existing order is kept.
