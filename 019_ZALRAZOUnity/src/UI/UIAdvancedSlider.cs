@@ -105,7 +105,7 @@ namespace ZALRAZO.Unity.UI
                 // slider's line.
                 _previewObject.localPosition = new Vector3(_previewObject.localPosition.x, 0, 0);
 
-                val = selectable.value / (selectable.minValue + selectable.maxValue);
+                val = (selectable.value - selectable.minValue) / (selectable.maxValue - selectable.minValue);
                 
             }
             else
