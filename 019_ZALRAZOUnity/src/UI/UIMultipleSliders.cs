@@ -91,9 +91,9 @@ namespace ZALRAZO.Unity.UI
                     // Copy of the loop variable. The lambda would otherwise capture the single
                     // shared i.
                     var lambdaIndex = i;
-                    Debug.LogFormat("val = {0}", (float) (i + 1) / colors.Length);
-                    // Evenly spaced boundaries. For example, 4 colours give 0.25, 0.5 and 0.75.
-                    _instancedSliders[i].value = (float) (i + 1) / colors.Length;
+                    Debug.LogFormat("val = {0}", 100f * (i + 1) / colors.Length);
+                    // Evenly spaced boundaries. For example, 4 colours give 25, 50 and 75.
+                    _instancedSliders[i].value = 100f * (i + 1) / colors.Length;
                     _instancedSliders[i].onValueChanged.AddListener(f => OnSliderValueChanged(f, lambdaIndex));
 
                     _instancedHighlightPopups[i] = _instancedSliders[i].GetComponent<IUIAdvancedHighlightInformation>();
@@ -119,8 +119,8 @@ namespace ZALRAZO.Unity.UI
                     }
                     else
                     {
-                        Debug.LogFormat("lastSliderVal = {0} | val2 = {1}", labels[i], (int) (1f - lastSliderVal));
-                        _legendLabels[i].text = string.Format("{0} : {1}%", labels[i], (int) (1f - lastSliderVal));
+                        Debug.LogFormat("lastSliderVal = {0} | val2 = {1}", labels[i], (int) (100f - lastSliderVal));
+                        _legendLabels[i].text = string.Format("{0} : {1}%", labels[i], (int) (100f - lastSliderVal));
                     }
                     _instancedHighlightPopups[i].text = _legendLabels[i].text;
                 }
