@@ -254,6 +254,8 @@ namespace ZALRAZO.Unity.UI
             {
                 _rectTransform.anchoredPosition = Vector2.zero;
                 _rectTransform.sizeDelta = Vector2.zero;
+                _lastScreenWidth = -1;
+                _lastScreenHeight = -1;
             }
         }
 
