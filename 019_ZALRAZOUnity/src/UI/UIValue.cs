@@ -148,8 +148,8 @@ namespace ZALRAZO.Unity.UI
 
         private IEnumerator ShowUIMessage(Slider slider)
         {
-            float min = slider.minValue;
-            float max = slider.maxValue;
+            float min = slider.minValue * this.factor;
+            float max = slider.maxValue * this.factor;
             string message = $"Saisir une nouvelle valeur: [min = {min}, max = {max}]";
             string caption = FindText(slider.GetComponent<RectTransform>());
 
@@ -185,7 +185,7 @@ namespace ZALRAZO.Unity.UI
                 // editing, the slider keeps its value.
                 if (input && float.TryParse(input.field.text, out float result))
                 {
-                    slider.value = result;
+                    slider.value = result / this.factor;
                 }
 
                 UIMessage.HideUIMessage();
