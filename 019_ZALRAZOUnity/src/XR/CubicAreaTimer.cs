@@ -68,7 +68,7 @@ namespace ZALRAZO.Unity.XR
             {
                 try { OnTimerTriggered?.Invoke(this);} catch (Exception e) { Debug.LogException(e); }
                 // Clearing the enter time stops a repeat trigger on every later frame until the
-                // next enter event.
+                // area is entered again.
                 _lastEnterTime = -1;
                 timedOut = true;
             }
@@ -88,7 +88,8 @@ namespace ZALRAZO.Unity.XR
                     if (areasToCheck[i] == cubicArea)
                     {
                         isInside = true;
-                        _lastEnterTime = Time.time;
+                        if (!wasInside)
+                            _lastEnterTime = Time.time;
                         _isInside = true;
                         break;
                     }
