@@ -36,6 +36,9 @@ namespace ZALRAZO.Unity.XR
 
         ~DynamicParent()
         {
+            if (!ReferenceEquals(instance, this))
+                return;
+
             if( _root != null )
                 Object.Destroy(_root.gameObject);
 
