@@ -97,8 +97,8 @@ namespace ZALRAZO.Unity.XR.UI
                     if( _childEntities[i].transform == transform)
                     {
                         var entities = _childEntities;
-                        // The new size is Length - 1, which holds only while a single sub entity
-                        // sits on this object's transform.
+                        // The array starts at Length - 1 and is trimmed to the kept count once
+                        // every sub entity on this object's transform has been skipped.
                         _childEntities = new IUISubAdvancedEntityBase[entities.Length - 1];
                         int idx = 0;
                         for (int j = 0; j < entities.Length; j++)
@@ -109,6 +109,7 @@ namespace ZALRAZO.Unity.XR.UI
                                 idx++;
                             }
                         }
+                        System.Array.Resize(ref _childEntities, idx);
                         break;
                     }
                 }
