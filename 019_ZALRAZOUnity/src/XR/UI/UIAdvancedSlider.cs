@@ -100,7 +100,7 @@ namespace ZALRAZO.Unity.XR.UI
                 // Local y and z are zeroed so the preview stays on the track line.
                 _previewObject.localPosition = new Vector3(_previewObject.localPosition.x, 0, 0);
 
-                value = _slider.value / (_slider.minValue + _slider.maxValue);
+                value = (_slider.value - _slider.minValue) / (_slider.maxValue - _slider.minValue);
             }
             else
             {
