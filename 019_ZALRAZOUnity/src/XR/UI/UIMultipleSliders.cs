@@ -129,8 +129,8 @@ namespace ZALRAZO.Unity.XR.UI
                     Debug.LogFormat("val = {0}",
                         (float)(i + 1) / colors.Length);
 
-                    // Starting totals are even fractions, e.g. 4 colors give 0.25, 0.5, 0.75.
-                    _instancedSliders[i].value = (float)(i + 1) / colors.Length;
+                    // Starting totals are even steps of 100, e.g. 4 colors give 25, 50, 75.
+                    _instancedSliders[i].value = 100f * (i + 1) / colors.Length;
                     _instancedSliders[i].onValueChanged.AddListener(f => { OnSliderValueChanged(f, index); });
 
                     _instancedHighlightPopups[i] = _instancedSliders[i].GetComponent<ZALRAZO.Unity.UI.IUIAdvancedHighlightInformation>();
@@ -169,7 +169,7 @@ namespace ZALRAZO.Unity.XR.UI
                             labels[i],
                             (int)(1 - lastSliderVal)
                         );
-                        _legendLabels[i].text = $"{labels[i]} : {(int)(1 - lastSliderVal)}%";
+                        _legendLabels[i].text = $"{labels[i]} : {(int)(100 - lastSliderVal)}%";
                     }
 
                     _instancedHighlightPopups[i].text = _legendLabels[i].text;
