@@ -166,7 +166,10 @@ namespace ZALRAZO.Unity.UI
                 {
                     button.onClick.AddListener(() =>
                     {
-                        SetValue(!value);
+                        if (interactable)
+                        {
+                            SetValue(!value);
+                        }
                     });
                 }
             }

@@ -150,7 +150,7 @@ namespace ZALRAZO.Unity.XR.UI
                 var button = transform.parent.GetComponent<Button>();
                 if (button != null)
                 {
-                    button.onClick.AddListener(() => { SetValue(!value); });
+                    button.onClick.AddListener(() => { if (interactable) { SetValue(!value); } });
                 }
             }
         }
