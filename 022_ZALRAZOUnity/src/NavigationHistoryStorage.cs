@@ -4,7 +4,7 @@ using Object = UnityEngine.Object;
 
 namespace ZALRAZO.Unity
 {
-    public class NavigationHistoryStorage : MonoBehaviour
+    public partial class NavigationHistoryStorage : MonoBehaviour
     {
         static NavigationHistoryStorage _instance;
 
