@@ -209,7 +209,7 @@ namespace ZALRAZO.Core.Unity
                             var types = assembly.GetTypes();
                             foreach (var type in types)
                             {
-                                if (type.FullName.Contains("EditorApplication"))
+                                if (type.FullName.Contains("EditorApplication") && type.GetProperty("isPlaying", BindingFlags.Static | BindingFlags.Public) != null)
                                 {
                                     editorApp = type;
                                     break;

@@ -241,11 +241,11 @@ namespace ZALRAZO.Unity
                         {
                             // Any type whose name contains EditorApplication matches, and
                             // GetProperty returns null when it lacks a public static isPlaying, so
-                            // the chained GetSetMethod would throw for such a type.
+                            // the chained GetSetMethod is skipped for such a type.
                             if(subItem.FullName.Contains("EditorApplication"))
                             {
                                 unityEditorApplicationSetIsPlaying = subItem.GetProperty("isPlaying", BindingFlags.Static | BindingFlags.Public)
-                                                               .GetSetMethod();
+                                                               ?.GetSetMethod();
 
                                 // This break leaves only the inner loop; the outer loop keeps
                                 // scanning further UnityEditor assemblies and may overwrite the
