@@ -56,7 +56,7 @@ namespace ZALRAZO.Unity.SystemProcess
 
                 // The queue is removed before the kill, so output lines that arrive afterwards
                 // find no queue and are dropped.
-                messageQueues.Remove(process.Id);
+                lock (messageQueues) messageQueues.Remove(process.Id);
                 process.Kill();
 
                 killed = true;
@@ -138,16 +138,16 @@ namespace ZALRAZO.Unity.SystemProcess
                 process.Start();
 
                 pendingMessages = new MessageQueue();
-                messageQueues.Add(process.Id, pendingMessages);
+                lock (messageQueues) messageQueues.Add(process.Id, pendingMessages);
 
-                if (!useShellExecute)
+                if (!useShellExecute && !debugWindow)
                 {
                     process.BeginOutputReadLine();
                     process.BeginErrorReadLine();
                 }
 
                 // The priority can only be set once the process is running.
-                process.PriorityClass = priority;
+                try { process.PriorityClass = priority; } catch (InvalidOperationException) { }
                 try
                 {
                     Start();
@@ -158,7 +158,7 @@ namespace ZALRAZO.Unity.SystemProcess
                 // are swallowed.
                 Exit();
 
-                messageQueues.Remove(process.Id);
+                lock (messageQueues) messageQueues.Remove(process.Id);
             });
             thread.Start();
 
@@ -254,7 +254,9 @@ namespace ZALRAZO.Unity.SystemProcess
                 }
 
                 MessageQueue queue; 
-                if (message != null && messageQueues.TryGetValue(id, out queue))
+                bool found;
+                lock (messageQueues) found = messageQueues.TryGetValue(id, out queue);
+                if (message != null && found)
                 {
                     // Locked per queue; whoever dequeues must lock the same queue.
                     lock (queue) queue.Enqueue(message);
