@@ -161,7 +161,7 @@ namespace ZALRAZO.Unity.Utils {
 				return false;
 
 			// Return true if the fields match:
-			return a.planeNormal == b.planeNormal;
+			return a.planeNormal == b.planeNormal && a.planePoint == b.planePoint;
 		}
 
 		public static bool operator !=(Plane a, Plane b) {
