@@ -197,7 +197,7 @@ namespace ZALRAZO.Unity.XR
 
             // Set arm weight
             ik.SetSolverRightArmWeights(UpdateArm(_localRightHand, _rightHandIK, human.rightHand.transform, -human.rightHand.transform.right, human.rightHand.transform.forward, nrRightHand));
-            ik.SetSolverRightArmWeights(UpdateArm(_localLeftHand, _leftHandIK, human.leftHand.transform, human.leftHand.transform.right, human.leftHand.transform.forward, nrLeftHand));
+            ik.SetSolverLeftArmWeights(UpdateArm(_localLeftHand, _leftHandIK, human.leftHand.transform, human.leftHand.transform.right, human.leftHand.transform.forward, nrLeftHand));
         }
 
         /// <summary>
