@@ -180,9 +180,9 @@ namespace ZALRAZO.Unity.XR.Cave {
 
             var res = base.Grab(side, gameObject, applyLayer, animated, grabClip);
 
-            // This checks the cached data rather than this grab's object. A value left over from
-            // an earlier grab that was never released would also apply here.
-            if(_userItemTransformData) {
+            // The cached scale is applied only when this grab's object is a user item, whose
+            // data was captured just above.
+            if(_userItemTransformData && gameObject && gameObject.GetComponent<IUserItem>() != null) {
                 gameObject.transform.localScale = _userItemTransformData.localScale;
             }
 
