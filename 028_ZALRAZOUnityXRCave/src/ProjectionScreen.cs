@@ -160,7 +160,10 @@ namespace ZALRAZO.Unity.XR.Cave
             if (owner == null)
             {
                 owner = GetComponentInParent<MultiFacer>();
+                var placedPosition = transform.position;
+                var placedRotation = transform.rotation;
                 Initialize(owner);
+                transform.SetPositionAndRotation(placedPosition, placedRotation);
             }
         }
 

@@ -145,7 +145,10 @@ namespace ZALRAZO.Unity.XR.Stereo
             if(_owner == null)
             {
                 _owner = GetComponentInParent<MultiFacer>();
+                var placedPosition = transform.position;
+                var placedRotation = transform.rotation;
                 Initialize(_owner);
+                transform.SetPositionAndRotation(placedPosition, placedRotation);
             }
         }
 
