@@ -79,10 +79,13 @@ namespace ZALRAZO.Unity.XR
                 cNav.rotationFilter.active = false;
             }
 
-            // This runs even when the users are destroyed, and it needs a loading screen to be
+            // This runs even when the users are destroyed, but only when a loading screen is
             // assigned.
-            _parentToXRLoadingScreen = loadingScreen.ParentToXR(activeUser, GetCanvasParentMethod());
-            _parentToXRLoadingScreenStretch = _parentToXRLoadingScreen.GetComponent<IUIStretch>();
+            if (!loadingScreen.IsDestroyed())
+            {
+                _parentToXRLoadingScreen = loadingScreen.ParentToXR(activeUser, GetCanvasParentMethod());
+                _parentToXRLoadingScreenStretch = _parentToXRLoadingScreen.GetComponent<IUIStretch>();
+            }
         }
 
         /// <summary>
@@ -171,6 +174,11 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public override void UpdateLoadingTexts(string newText)
         {
+            if (loadingScreen.IsDestroyed())
+            {
+                return;
+            }
+
             if (!loadingScreen.XR_loadingText.IsDestroyed())
             {
                 UpdateLoadingScreenSize();
