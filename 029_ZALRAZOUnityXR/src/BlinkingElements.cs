@@ -41,6 +41,7 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		private float _startTime;
 		private float _nextBlinkEvent = float.PositiveInfinity;
+		private bool _timeLimitReached;
 
 		public BlinkingElements(float blinkRate = 0.5f, float maxBlinkTime = -1)
 		{
@@ -74,9 +75,9 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		public void Blink()
 		{
-			// Adding elements after a stop restarts the cycle here, which also resets the timeout
-			// clock.
-			if (!active && _elements.Count > 0)
+			// Adding elements after a StopBlink or a Clear restarts the cycle here, which also
+			// resets the timeout clock. It stays stopped once the time limit has elapsed.
+			if (!active && !_timeLimitReached && _elements.Count > 0)
 			{
 				Start();
 			}
@@ -86,6 +87,7 @@ namespace ZALRAZO.Unity.XR
 			if (maxBlinkTime > -1 && Time.time >= _startTime + maxBlinkTime)
 			{
 				StopBlink();
+				_timeLimitReached = true;
 				return;
 			}
 
@@ -241,6 +243,7 @@ namespace ZALRAZO.Unity.XR
 			// Deactivating here lets the next Blink call with elements present restart through
 			// Start.
 			active = false;
+			_timeLimitReached = false;
 			_nextBlinkEvent = Mathf.Infinity;
 			_startTime = Mathf.Infinity;
 
@@ -394,9 +397,8 @@ namespace ZALRAZO.Unity.XR
 				bool exists = false;
 				for (int e = 0; e < _elements.Count; e++)
 				{
-					// This overload does not check destroyed inputs before adding, unlike the
-					// GameObject list version.
-					if (_elements[e].go == objects[i].gameObject)
+					// Destroyed inputs are skipped, as in the GameObject list version.
+					if (!objects[i].IsDestroyed() && _elements[e].go == objects[i].gameObject)
 					{
 						//This is to avoid repetitions
 						exists = true;
@@ -405,7 +407,7 @@ namespace ZALRAZO.Unity.XR
 					}
 				}
 
-				if (!exists)
+				if (!exists && !objects[i].IsDestroyed())
 				{
 					_elements.Add(new ColorTuple(objects[i].gameObject, color, includeChilds, outlineMode));
 				}
@@ -457,7 +459,7 @@ namespace ZALRAZO.Unity.XR
 					}
 				}
 
-				if (!exists)
+				if (!exists && !objects[i].gameObject.IsComponentDestroyed())
 				{
 					_elements.Add(new ColorTuple(objects[i].gameObject, objects[i].color, objects[i].includeChilds, objects[i].outlineMode));
 				}
@@ -544,6 +546,7 @@ namespace ZALRAZO.Unity.XR
 			}
 
 			_elements.Clear();
+			_timeLimitReached = false;
 		}
 
 		#region Load/Save
