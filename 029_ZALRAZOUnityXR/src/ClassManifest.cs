@@ -116,16 +116,18 @@ namespace ZALRAZO.Unity.XR
 
                         node["version"].AsInt = __JSON_VERSION;
                         node["isDefault"].AsBool = isDefault;
-                        // The node is freshly created, so these checks always pass and date and
-                        // time are always set to now; the date and time fields are never written.
-                        if (node["date"] == "")
+                        // The date and time fields keep their loaded values; they are set to now
+                        // only when empty.
+                        if (String.IsNullOrEmpty(date))
                         {
-                            node["date"] = now.ToString("yyyy/MM/dd");
+                            date = now.ToString("yyyy/MM/dd");
                         }
-                        if (node["time"] == "")
+                        if (String.IsNullOrEmpty(time))
                         {
-                            node["time"] = now.ToString("HH:mm");
+                            time = now.ToString("HH:mm");
                         }
+                        node["date"] = date;
+                        node["time"] = time;
 
                         node["author"]["name"] = authorName;
                         node["author"]["company"] = authorCompany;
