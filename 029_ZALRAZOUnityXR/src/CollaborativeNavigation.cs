@@ -348,7 +348,7 @@ namespace ZALRAZO.Unity.XR
 
         public void Update(float time)
         {
-            Vector2 newMousePosition = new Vector2(_controllerInput.padHorizontal, _controllerInput.padVertical);
+            Vector2 newMousePosition = useFullMouse ? new Vector2(_controllerInput.padHorizontal, _controllerInput.padVertical) : (Vector2)InputUtils.mousePosition;
 
             // The first update after creation or Reset seeds last position equal to current, so
             // the first delta is zero rather than a jump.
