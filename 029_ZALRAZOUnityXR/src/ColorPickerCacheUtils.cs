@@ -67,8 +67,8 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		/// <summary>
-		/// Points each cache entry back at a shared material with the same name. If several
-		/// renderers match, the last one found wins.
+		/// Points each cache entry back at a shared material with the same name, or with the same
+		/// hash for an entry loaded from JSON. If several renderers match, the last one found wins.
 		/// </summary>
 		public static void RefreshCachedMaterialReferences(IColorable colorable)
 		{
@@ -80,7 +80,7 @@ namespace ZALRAZO.Unity.XR
 				{
 					for (int k = 0; k < meshRenderers[j].sharedMaterials.Length; k++)
 					{
-						if (meshRenderers[j].sharedMaterials[k].name == colorable.cachedColorData[i].material.name)
+						if (colorable.cachedColorData[i].material == null ? 13 * 7 + meshRenderers[j].sharedMaterials[k].name.GetHashCode() == colorable.cachedColorData[i].hash : meshRenderers[j].sharedMaterials[k].name == colorable.cachedColorData[i].material.name)
 							colorable.cachedColorData[i].material = meshRenderers[j].sharedMaterials[k];
 					}
 				}
@@ -113,8 +113,9 @@ namespace ZALRAZO.Unity.XR
 								// later edits to one object leave the other unchanged.
 								destination.cachedColorData[i].material = new Material(source.cachedColorData[i].material);
 
-								rends[j].sharedMaterials[k] = destination.cachedColorData[i].material;
-								rends[j].materials[k] = destination.cachedColorData[i].material;
+								Material[] sharedMats = rends[j].sharedMaterials;
+								sharedMats[k] = destination.cachedColorData[i].material;
+								rends[j].sharedMaterials = sharedMats;
 							}
 						}
 					}

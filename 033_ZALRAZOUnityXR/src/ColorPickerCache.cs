@@ -161,7 +161,7 @@ namespace ZALRAZO.Unity.XR
         /// <summary>
         /// Rebinds each cache to the renderer material with the same name, for example after the
         /// object's materials were replaced. Where several materials share a name, the last match
-        /// wins. Every cache must have a non-null material here.
+        /// wins. A cache without a material, as loaded from JSON, is matched by its hash.
         /// </summary>
         public static void RefreshCachedMaterialReferences(IColorable colorable)
         {
@@ -172,7 +172,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     for (int meshMaterial = 0; meshMaterial < meshRenderers[meshRenderer].sharedMaterials.Length; meshMaterial++)
                     {
-                        if (meshRenderers[meshRenderer].sharedMaterials[meshMaterial].name == colorable.cachedColorData[color].material.name)
+                        if (colorable.cachedColorData[color].material == null ? (13 * 7) + meshRenderers[meshRenderer].sharedMaterials[meshMaterial].name.GetHashCode() == colorable.cachedColorData[color].hash : meshRenderers[meshRenderer].sharedMaterials[meshMaterial].name == colorable.cachedColorData[color].material.name)
                         {
                             colorable.cachedColorData[color].material = meshRenderers[meshRenderer].sharedMaterials[meshMaterial];
                         }
