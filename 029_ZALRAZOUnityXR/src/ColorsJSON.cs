@@ -146,10 +146,10 @@ namespace ZALRAZO.Unity.XR
 			if (_colorsEN == null)
 				CreateENColors();
 
-			if (!exists && _colorsEN.ContainsKey(name))
+			if (!exists && _colorsEN.ContainsKey(name) && _colorsEN[name] != name)
 			{
-				// The second call gets the French name, which is not an English key, so the
-				// recursion stops after one level.
+				// The second call is made only when the French name differs from the English one,
+				// so the recursion stops after one level.
 				exists = TryGetColor(_colorsEN[name], out colorStruct);
 			}
 			
