@@ -285,14 +285,14 @@ namespace ZALRAZO.Unity.XR
             if (_allowTranslation)
             {
                 // The target is chosen from the state before the sequence starts. A button that is
-                // not Opened moves back to its start, and an Opened one moves to its end.
+                // not Opened moves to its end, and an Opened one moves back to its start.
                 if (state != MoverState.Opened)
                 {
-                    seq.Append(this.transform.DOLocalMove(_startPosition, _animationDuration).SetEase(_translationEase));
+                    seq.Append(this.transform.DOLocalMove(_endPosition, _animationDuration).SetEase(_translationEase));
                 }
                 else
                 {
-                    seq.Append(this.transform.DOLocalMove(_endPosition, _animationDuration).SetEase(_translationEase));
+                    seq.Append(this.transform.DOLocalMove(_startPosition, _animationDuration).SetEase(_translationEase));
                 }
             }
             if (_allowRotation)
@@ -437,6 +437,8 @@ namespace ZALRAZO.Unity.XR
             {
                 this.SetColliderActive(false, false);
                 this.Animate();
+                if (_currentSequence == null)
+                    this.SetColliderActive(true, false);
                 result = true;
             }
 
