@@ -115,9 +115,9 @@ namespace ZALRAZO.Unity.XR
                     { // always exclude trigger for now !
                         if (hit.collider.transform != this.activeUser.transform)
                         {
-                            // smallestDistance updates even for a zero-distance hit that is
-                            // refused, so a refused hit still masks any farther hit.
-                            if (hit.distance < smallestDistance)
+                            // smallestDistance updates only for a hit that is accepted, so a
+                            // refused zero-distance hit does not mask any farther hit.
+                            if (hit.distance < smallestDistance && (hit.distance > 0 || settings.insideHitAllowed))
                             {
                                 smallestDistance = hit.distance;
 
