@@ -74,16 +74,16 @@ namespace ZALRAZO.Unity.XR
         /// <param name="transformToTrack">Transform Target to track</param>
         public bool SetupIndicator(Transform transformToTrack, Color color, Sprite picto = null)
         {
-            // Stops at the first inactive indicator before checking later ones, so a target
-            // already tracked further down can get a second indicator.
+            // Remembers the first inactive indicator but keeps checking later ones, so a target
+            // already tracked further down reuses its own indicator.
             bool _alreadyFollowingObject = false;
             Indicator _cachedIndicator = null;
             for (int i = 0; i < _cachedIndicators.Count; i++)
             {
                 if (!_cachedIndicators[i].active)
                 {
-                    _cachedIndicator = _cachedIndicators[i];
-                    break;
+                    if (_cachedIndicator == null) _cachedIndicator = _cachedIndicators[i];
+                    continue;
                 }
                 if (_cachedIndicators[i].transformToTrack != null && _cachedIndicators[i].transformToTrack == transformToTrack)
                 {
