@@ -58,7 +58,7 @@ namespace ZALRAZO.Unity.XR
 					result = _trigger.transform;
 					break;
 				case ButtonID.Grab:
-					result = _primaryBtn.transform;
+					result = _grab.transform;
 					break;
 				case ButtonID.Thumbstick:
 					result = _joystick.transform;
@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR
 
 		private void MoveButtons()
 		{
-			_primaryBtn.transform.localPosition = _input.IsButtonPressed(ButtonID.Grab)
+			_primaryBtn.transform.localPosition = _input.IsButtonPressed(ButtonID.PrimaryButton)
 				? _primaryBtn.max.localPosition
 				: _primaryBtn.min.localPosition;
             
