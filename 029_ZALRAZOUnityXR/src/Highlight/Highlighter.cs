@@ -258,7 +258,7 @@ namespace ZALRAZO.Unity.XR.Highlight
         void InternalOn_Outline(HighlightState state, float outlineWidth = 10f)
         {
             // Layer 5 is Unity's built-in UI layer; UI objects and canvases are never outlined.
-            if (state == null || state.go.layer == 5 || state.go.TryGetComponent(out Canvas _))
+            if (state == null || state.go == null || state.go.layer == 5 || state.go.TryGetComponent(out Canvas _))
                 return;
 
             SwitchOn_Outline(state.go, state.color, state.outlineMode, outlineWidth, state.includeChildren);
@@ -357,7 +357,7 @@ namespace ZALRAZO.Unity.XR.Highlight
 
         /// <summary>
         /// Only removes the record; the coroutine notices on its next wake, so stopping can lag by
-        /// up to waitTime and may leave the outline on.
+        /// up to waitTime.
         /// </summary>
         public bool BlinkStop(int id)
         {
@@ -402,6 +402,12 @@ namespace ZALRAZO.Unity.XR.Highlight
                 }
 
                 yield return new WaitForSeconds(blink.waitTime);
+            }
+
+            if (blink != null && blink.value)
+            {
+                InternalOff_Outline(state);
+                blink.value = false;
             }
 
             // Null only if the record was gone before the first pass; then OnComplete never fires.
