@@ -42,6 +42,8 @@ namespace ZALRAZO.Unity.XR
         private float                           _nextHideEvent      = -1f;
         private UIStretchToParent               _stretch            = null;
         private bool                            _isVR               = false;
+        private float                           _baseWidth          = 0f;
+        private Vector2                         _baseLayoutSize     = Vector2.zero;
 
         #endregion Private data
 
@@ -62,6 +64,8 @@ namespace ZALRAZO.Unity.XR
         public override IEnumerator Init()
         {
             _stretch = transform.GetChild(0).GetComponent<UIStretchToParent>();
+            _baseWidth = _stretch.fixedWidth;
+            _baseLayoutSize = _stretch.transform.GetChild(0).GetComponent<IUIManualLayoutElement>().fixedSize;
 
             if (NotifyManager.instance.activeUser.userType == InformationProfileType.Classic)
             {
@@ -117,14 +121,14 @@ namespace ZALRAZO.Unity.XR
             var _txtStretch = _txt.transform.GetComponent<IUIStretch>();
             if (!string.IsNullOrEmpty(text))
             {
-                if (_txt.text != text)
+                if (_txt.text != text || (_isVR && _nextHideEvent < 0f))
                 {
                     if (_isVR)
                         StartSequence();
 
                     var _txtRt = _txt.rectTransform;
                     _txtRt.sizeDelta = new Vector2(
-                        _stretch.fixedWidth  - _txtStretch.leftMargin - _txtStretch.rightMargin, 
+                        _baseWidth  - _txtStretch.leftMargin - _txtStretch.rightMargin, 
                         _stretch.fixedHeight - _txtStretch.topMargin  - _txtStretch.bottomMargin);
                     _txt.text        = text;
 
@@ -132,6 +136,8 @@ namespace ZALRAZO.Unity.XR
                     var _parentLayout = _stretch.transform.GetChild(0).GetComponent<IUIManualLayoutElement>();
                     if(_prefValues.x < _txtRt.sizeDelta.x)
                         _parentLayout.fixedSize = new Vector2(Mathf.CeilToInt(_prefValues.x + _txtStretch.leftMargin + _txtStretch.rightMargin), 0f);
+                    else
+                        _parentLayout.fixedSize = _baseLayoutSize;
                     _stretch.fixedWidth = _parentLayout.fixedSize.x;
 
                     UIStretchToParent.PropagateToChildren(transform);
@@ -143,6 +149,7 @@ namespace ZALRAZO.Unity.XR
             else if (_isVR)
             {
                 HideSequence();
+                _nextHideEvent = -1f;
             }
         }
 
