@@ -140,6 +140,9 @@ namespace ZALRAZO.Unity.XR {
             if (!typeof(IList).IsAssignableFrom(type)) {
                 objectValues = Array.CreateInstance(valueType, nodeValues.count);
             }
+            else if (!type.IsArray) {
+                ((IList)objectValues).Clear();
+            }
 
             for (int i = 0; i < nodeValues.count; i++) {
                 try {
@@ -147,8 +150,8 @@ namespace ZALRAZO.Unity.XR {
                     object value = ParseStringToObject(v, valueType.Name);
 
                     if (value != null) {
-                        if (type.IsArray) {
-                            ((object[])objectValues)[i] = value;
+                        if (objectValues is Array) {
+                            ((Array)objectValues).SetValue(value, i);
                         }
                         else {
                             ((IList)objectValues).Add(value);
@@ -158,6 +161,10 @@ namespace ZALRAZO.Unity.XR {
                 catch (Exception e) {
                     Debug.LogException(e);
                 }
+            }
+
+            if (!typeof(IList).IsAssignableFrom(type)) {
+                propertyInfo.SetValue(null, objectValues);
             }
         }
 
