@@ -135,10 +135,10 @@ namespace ZALRAZO.Unity.XR
                       fields["manifest"]["image"] = imagePath;
                       fields["manifest"]["wait"].AsBool = wait;
 
-                      // This throws when downloadURLs is null, which happens on a fresh Data until
-                      // Load or the inspector fills the array.
+                      // A null downloadURLs, as on a fresh Data until Load or the inspector fills
+                      // the array, is written as an empty array.
                       var cachedNode = fields["manifest"]["downloadURLs"].AsArray;
-                      for (int i = 0; i < downloadURLs.Length; i++)
+                      for (int i = 0; downloadURLs != null && i < downloadURLs.Length; i++)
                       {
                           cachedNode[i] = downloadURLs[i].asJSON;
                       }
@@ -460,10 +460,10 @@ namespace ZALRAZO.Unity.XR
               var retValue =new URLData
               {
                   userType = (XRUser) urlNode["userType"].AsInt,
+                  downloadURL = string.Empty,
               };
               
-              // With no url, downloadURL stays null, which asJSON will then fail on when this
-              // entry is saved.
+              // With no url, downloadURL stays empty.
               if (!string.IsNullOrEmpty(urlNode["url"]))
               {
                   retValue.downloadURL = Encoding.UTF8.GetString(System.Convert.FromBase64String(urlNode["url"]));
