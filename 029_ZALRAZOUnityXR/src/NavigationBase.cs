@@ -91,9 +91,15 @@ namespace ZALRAZO.Unity.XR
 		protected virtual void InitTeleporters()
 		{
 			rightTeleporter = CreateTeleporter(Side.right);
-			rightTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+			if (!((IGameObject)rightTeleporter).IsDestroyed())
+			{
+				rightTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+			}
 			leftTeleporter = CreateTeleporter(Side.left);
-			leftTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+			if (!((IGameObject)leftTeleporter).IsDestroyed())
+			{
+				leftTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+			}
 		}
 
 		private Teleporter CreateTeleporter(Side side)

@@ -93,14 +93,16 @@ namespace ZALRAZO.Unity.XR
             yield return null;
             _user = GetComponent<IUser>();
             _rightTeleporter = CreateTeleporter(Side.Right);
-            _rightTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+            if (!IGameObjectHelper.IsDestroyed(rightTeleporter))
+                _rightTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
             _leftTeleporter = CreateTeleporter(Side.Left);
-            _leftTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
+            if (!IGameObjectHelper.IsDestroyed(leftTeleporter))
+                _leftTeleporter.OnActiveStateChange += TeleporterActiveStateChange;
         }
 
         /// <summary>
-        /// Returns null when there is no pool or no "Teleporter" prefab. Init then throws on the
-        /// event subscription that follows.
+        /// Returns null when there is no pool or no "Teleporter" prefab. Init then skips that
+        /// side's event subscription.
         /// </summary>
         Teleporter CreateTeleporter(Side side)
         {
