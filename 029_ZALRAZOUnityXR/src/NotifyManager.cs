@@ -360,9 +360,9 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                // Reads activeUser with no assignment check, so with an instance present but no
-                // active user this throws instead of falling back to the local path.
-                if (_instance != null)
+                // Falls back to the local path when there is no instance or no active user
+                // assigned.
+                if (_instance != null && isActiveUserAssigned)
                 {
                     return instance.activeUser.GetSessionPath(true);
                 }
@@ -489,11 +489,10 @@ namespace ZALRAZO.Unity.XR
         {
             bool success = false;
             user = default;
-            // If the collaborative user is not of type T, the cast throws instead of returning
-            // false.
-            if (!collaborativeUser.IsDestroyed())
+            // If the collaborative user is not of type T, this returns false.
+            if (!collaborativeUser.IsDestroyed() && collaborativeUser is T typedUser)
             {
-                user = (T)collaborativeUser;
+                user = typedUser;
                 success = true;
             }
             return success;
