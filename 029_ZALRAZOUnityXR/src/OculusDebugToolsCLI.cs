@@ -69,9 +69,11 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         private static void Exited(object sender, EventArgs e)
         {
-            XRLogger.Log("[OVR DebugTools]: Process exited with code {0}", _currentProcess.ExitCode.ToString());
-            _currentProcess.Close();
-            _currentProcess = null;
+            var process = (Process)sender;
+            XRLogger.Log("[OVR DebugTools]: Process exited with code {0}", process.ExitCode.ToString());
+            process.Close();
+            if (_currentProcess == process)
+                _currentProcess = null;
         }
     }
 }
