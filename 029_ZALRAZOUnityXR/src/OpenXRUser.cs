@@ -333,7 +333,7 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		internal void StepBack()
 		{
-			Vector3 tempForward = new Vector3(head.transform.forward.x, 0, head.transform.forward.z);
+			Vector3 tempForward = new Vector3(head.transform.forward.x, 0, head.transform.forward.z).normalized;
 			Vector3 pos = transform.position - tempForward;
 			Vector3 movingDir = pos - head.transform.position;
 			int resultLength = Physics.SphereCastNonAlloc(new Ray(head.transform.position, movingDir.normalized), playerSettings.radius, _stepBackResults, movingDir.magnitude * 1.1f);
