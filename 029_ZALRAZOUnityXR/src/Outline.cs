@@ -371,16 +371,19 @@ namespace ZALRAZO.Unity.XR
                                 newMtlCount++;
 
                             // If only one of the two materials is already present, the count grows
-                            // by one. The last slot is then written with the fill material, and
-                            // the existing mask entry stays where it was.
+                            // by one. Only the missing material is appended, and the existing
+                            // entry stays where it was.
                             if (!needFillShader || !needMaskShader)
                             {
                                 Material[] newMtls = new Material[newMtlCount];
                                 _renderers[i].sharedMaterials.CopyTo(newMtls, 0);
-                                // The mask must come before the fill: the last two slots hold mask
-                                // then fill.
-                                newMtls[newMtlCount - 2] = _outlineMaskMaterial;
-                                newMtls[newMtlCount - 1] = _outlineFillMaterial;
+                                // The mask must come before the fill: when both are missing, the
+                                // last two slots hold mask then fill.
+                                int slot = sharedMtls.Length;
+                                if (!needMaskShader)
+                                    newMtls[slot++] = _outlineMaskMaterial;
+                                if (!needFillShader)
+                                    newMtls[slot] = _outlineFillMaterial;
                                 _renderers[i].materials = newMtls;
                             }
                         }

@@ -353,15 +353,17 @@ namespace ZALRAZO.Unity.XR
                         outputSize++;
                     }
 
-                    // Adds both materials whenever either one is missing, so a renderer that
-                    // already has one of them ends up with a duplicate.
+                    // Adds only the missing materials; one already present stays where it was.
                     if ((booleanFill == false || booleanMask == false))
                     {
                         Material[] newMaterials = new Material[outputSize];
                         renderers[i].sharedMaterials.CopyTo(newMaterials, 0);
-                        // Mask goes second-last and fill last, at the end of the existing list.
-                        newMaterials[outputSize - 2] = outlineMaskMaterial;
-                        newMaterials[outputSize - 1] = outlineFillMaterial;
+                        // Mask goes before fill, at the end of the existing list.
+                        int slot = materials.Length;
+                        if (!booleanMask)
+                            newMaterials[slot++] = outlineMaskMaterial;
+                        if (!booleanFill)
+                            newMaterials[slot] = outlineFillMaterial;
                         renderers[i].materials = newMaterials;
                     }
                 }
