@@ -63,9 +63,9 @@ namespace ZALRAZO.Unity.XR
 
                     if (disablePhysics)
                     {
-                        // With physics disabled, all child colliders are turned off and the
-                        // Rigidbody is removed while held.
-                        _enabledColliders = GetComponentsInChildren<Collider>().ToList();
+                        // With physics disabled, the enabled child colliders are turned off and
+                        // the Rigidbody is removed while held.
+                        _enabledColliders = GetComponentsInChildren<Collider>().Where(c => c.enabled).ToList();
                         foreach (var _clider in _enabledColliders)
                         {
                             _clider.enabled = false;
@@ -81,6 +81,7 @@ namespace ZALRAZO.Unity.XR
                 }
 
                 // Release happens when the active user switches to the default device.
+                NotifyManager.instance.activeUser.OnDeviceChanged -= OnUserDeviceChanged;
                 NotifyManager.instance.activeUser.OnDeviceChanged += OnUserDeviceChanged;
             }
         }
@@ -102,6 +103,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         private void Release()
         {
+            NotifyManager.instance.activeUser.OnDeviceChanged -= OnUserDeviceChanged;
             // Does nothing if no Rigidbody was found at grab time.
             if (_rigidbodyAttributes != null)
             {
