@@ -110,7 +110,7 @@ namespace ZALRAZO.Unity.XR {
             if (pinned == null) {
                 pinned = srDebuggerRoot.Find(PINNED_PARENT_NAME);
                 if (pinned) {
-                    pinnedChildCount = pinned.childCount;
+                    pinnedChildCount = -1;
                 }
             }
             // Pinned children appear as pins are added, so canvases are re-routed and the dock

@@ -125,7 +125,7 @@ namespace ZALRAZO.Unity.XR
             {
                 pinned = srDebuggerRoot.Find(PINNED_PARENT_NAME);
                 if (pinned)
-                    pinnedChildCount = pinned.childCount;
+                    pinnedChildCount = -1;
             }
 
             // Pinned items come and go, so canvases are remapped whenever the child count changes.
