@@ -145,7 +145,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                         if (item.IsDestroyed())
                             continue;
 
-                        var jsonNode = item.SaveToJSON();
+                        var jsonNode = TrySave(() => item.SaveToJSON());
 
                         if (jsonNode is not null)
                         {
@@ -171,7 +171,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     if (item.IsDestroyed())
                         continue;
 
-                    var jsonNode = item.SaveToJSON();
+                    var jsonNode = TrySave(() => item.SaveToJSON());
 
                     if (jsonNode is not null)
                     {
@@ -192,6 +192,20 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             }
 
             return ret;
+        }
+
+        // One object failing to save is logged and the others are still saved.
+        private static T TrySave<T>(Func<T> save)
+        {
+            try
+            {
+                return save();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+                return default;
+            }
         }
     }
 }

@@ -200,7 +200,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                         // serialized.
                         if(IGameObjectHelper.IsDestroyed(replayable) == false)
                         {
-                            JSONNode node = replayable.SaveToJSON();
+                            JSONNode node = TrySave(() => replayable.SaveToJSON());
                             if (node != null)
                             {
                                 // First object wins on a duplicate replay ID; later ones are
@@ -222,7 +222,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     IReplayable replayable = item.Value;
                     if (IGameObjectHelper.IsDestroyed(replayable) == false)
                     {
-                        JSONNode node = replayable.SaveToJSON();
+                        JSONNode node = TrySave(() => replayable.SaveToJSON());
                         if (node != null)
                         {
                             if (!rms.unreplayablesToSave.ContainsKey(replayable.replayId))
@@ -243,6 +243,20 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                 UnityEngine.Debug.LogException(e);
             }
             return ssbf;
+        }
+
+        // One object failing to save is logged and the others are still saved.
+        private static T TrySave<T>(Func<T> save)
+        {
+            try
+            {
+                return save();
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogException(e);
+                return default;
+            }
         }
     }
 }
