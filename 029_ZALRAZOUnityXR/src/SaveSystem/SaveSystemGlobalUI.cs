@@ -359,7 +359,8 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         {
             // This warns only about save.dat. StartSave never overwrites it and writes save1.dat,
             // save2.dat and so on instead.
-            if (File.Exists(Path.Combine(_currentSaveFolder, "save.dat")))
+            var saveFolder = string.IsNullOrEmpty(_currentSaveFolder) ? NotifyManager.sessionPath : _currentSaveFolder;
+            if (File.Exists(Path.Combine(saveFolder, "save.dat")))
             {
                 MessageBox.instance.ShowMessageBox("Un fichier de sauvegarde est déjà présent, voulez-vous le remplacer ?", "Sauvegarde", null, MessageBoxButtons.yesNo, StartSave);
             }

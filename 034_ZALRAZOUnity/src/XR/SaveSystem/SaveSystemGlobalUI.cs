@@ -404,7 +404,8 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         {
             // Only asks the user; StartSave never overwrites and picks a free numbered name
             // instead.
-            if (File.Exists(Path.Combine(_currentSaveFolder, "save.dat")))
+            string saveFolder = string.IsNullOrEmpty(_currentSaveFolder) ? NotifyManager.sessionPath : _currentSaveFolder;
+            if (File.Exists(Path.Combine(saveFolder, "save.dat")))
             {
                 MessageBox.instance.ShowMessageBox("Un fichier de sauvegarde est déjà présent, voulez-vous le remplacer ?", "Sauvegarde", null, MessageBoxButtons.YesOrNo, StartSave);
             }
