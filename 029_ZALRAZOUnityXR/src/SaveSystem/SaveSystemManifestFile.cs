@@ -67,7 +67,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                 byte[] imageData = Convert.FromBase64String(imageDataBase64);
                 // The 256x256 size and format are only initial values; the loaded image data
                 // decides the final texture.
-                var texture = new Texture2D(256, 256, TextureFormat.DXT5, false);
+                var texture = new Texture2D(256, 256, TextureFormat.RGBA32, false);
                 ImageConversionUtils.LoadImage(texture, imageData);
                 imageSprite = UIUtils.CreateSprite(texture);
             }

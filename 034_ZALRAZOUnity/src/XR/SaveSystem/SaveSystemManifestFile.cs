@@ -59,7 +59,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             if (!string.IsNullOrEmpty(encodedImage))
             {
                 byte[] imageData = Convert.FromBase64String(encodedImage);
-                UnityEngine.Texture2D tex2d = new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.DXT5, false);
+                UnityEngine.Texture2D tex2d = new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.RGBA32, false);
                 // LoadImage replaces the initial size and format with the decoded image's.
                 tex2d.LoadImage(imageData);
                 imageSprite = tex2d.CreateSprite();
