@@ -139,9 +139,10 @@ namespace ZALRAZO.Unity.XR {
                     Thread.Sleep(500);
                 }
 
+                bool owned = false;
                 try {
 
-                    _mainMutex.WaitOne();
+                    owned = _mainMutex.WaitOne();
 
                     using (System.IO.MemoryMappedFiles.MemoryMappedFile mmFile = System.IO.MemoryMappedFiles.MemoryMappedFile.OpenExisting("TTSmap")) {
                         using (System.IO.MemoryMappedFiles.MemoryMappedViewStream stream = mmFile.CreateViewStream()) {
@@ -154,12 +155,15 @@ namespace ZALRAZO.Unity.XR {
                 } catch (ObjectDisposedException e) {
                     LogException(e);
                 } catch (AbandonedMutexException e) {
+                    owned = true;
                     LogException(e);
                 } catch (InvalidOperationException e) {
                     LogException(e);
                 } finally {
-                    // Runs even when WaitOne did not succeed.
-                    _mainMutex.ReleaseMutex();
+                    // Releases only when WaitOne acquired the mutex.
+                    if (owned) {
+                        _mainMutex.ReleaseMutex();
+                    }
                 }
             }
         }

@@ -175,8 +175,9 @@ namespace ZALRAZO.Unity.XR {
                     Thread.Sleep(500);
                 }
                
+                bool owned = false;
                 try {
-                    _mainMutex.WaitOne();
+                    owned = _mainMutex.WaitOne();
 
                     using(MemoryMappedFile mmf = MemoryMappedFile.OpenExisting("TTSmap")) {
                         using(MemoryMappedViewStream viewstream = mmf.CreateViewStream()) {
@@ -189,11 +190,14 @@ namespace ZALRAZO.Unity.XR {
                 } catch(ObjectDisposedException odEx) {
                     LogException(odEx);
                 } catch(AbandonedMutexException amEx) {
+                    owned = true;
                     LogException(amEx);
                 } catch(InvalidOperationException ioEx) {
                     LogException(ioEx);
                 } finally {
-                    _mainMutex.ReleaseMutex();
+                    if(owned) {
+                        _mainMutex.ReleaseMutex();
+                    }
                 }
             }
         }
