@@ -151,11 +151,13 @@ namespace ZALRAZO.Unity.XR
                 System.Reflection.MethodInfo _method = target.GetType().GetMethod("DoInteract", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 if (_method != null)
                 {
-                    var _result = (bool)_method.Invoke(target, new object[] { userDevice });
+                    result = (bool)_method.Invoke(target, new object[] { userDevice });
                 }
-                // Reports success whenever a target exists, whatever the target's DoInteract
-                // returned or whether it had one.
-                result = true;
+                else
+                {
+                    // Reports success when the target has no DoInteract of its own.
+                    result = true;
+                }
             }
             return result;
         }
