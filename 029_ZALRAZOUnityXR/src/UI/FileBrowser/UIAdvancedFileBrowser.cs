@@ -506,6 +506,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 							folder.SetActive(true);
 
 						folder.GetComponent<RectTransform>().localScale		= Vector3.one;
+						folder.GetComponent<Button>().onClick.RemoveAllListeners();
 						folder.GetComponent<Button>().onClick.AddListener(() => OnFileClick(folder));
 						folder.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text = new FileInfo(file).Name;
 					}
@@ -537,7 +538,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 
 		/// <summary>
 		/// Each '|' separated part of the pattern is matched as a case-insensitive suffix, not as a
-		/// wildcard. For example, ".json|.xml" lists files ending in either. The folder is
+		/// wildcard, except "*.*" which matches every file. For example, ".json|.xml" lists files ending in either. The folder is
 		/// enumerated once per part.
 		/// </summary>
 		private List<string> GetFiles(string path, string searchPattern, SearchOption searchOption)
@@ -546,7 +547,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 			var					result					= new List<string>();
 			for(int i = 0; i < splits.Length; ++i)
 			{
-				result.AddRange(Directory.EnumerateFiles(path, "*.*", searchOption).Where(s => s.EndsWith(splits[i], StringComparison.OrdinalIgnoreCase)));
+				result.AddRange(Directory.EnumerateFiles(path, "*.*", searchOption).Where(s => splits[i] == "*.*" || s.EndsWith(splits[i], StringComparison.OrdinalIgnoreCase)));
 			}
 
 			return result;

@@ -611,14 +611,14 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
         private System.Collections.Generic.List<string> GetFiles(string path, string searchPattern, SearchOption searchOption)
         {
             // The mask is split on '|' and every entry is matched as a case-insensitive name
-            // ending, not as a wildcard; "*.*" only matches names ending with those three
-            // characters. A file matching several entries is listed more than once.
+            // ending, not as a wildcard, except "*.*" which matches every file. A file matching
+            // several entries is listed more than once.
             var splits = searchPattern.Split('|');
             var _files = new System.Collections.Generic.List<string>();
 
             for (var i = 0; i < splits.Length; i++)
                 _files.AddRange(Directory.EnumerateFiles(path, "*.*", searchOption)
-                    .Where(s => s.EndsWith(splits[i], StringComparison.OrdinalIgnoreCase))
+                    .Where(s => splits[i] == "*.*" || s.EndsWith(splits[i], StringComparison.OrdinalIgnoreCase))
                     .ToList());
 
             return _files;
