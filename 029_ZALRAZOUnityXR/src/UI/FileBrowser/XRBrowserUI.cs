@@ -90,7 +90,8 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
         }
 
         /// <summary>
-        /// Only scrolls back to the top; derived classes add their own rows after calling this.
+        /// Only scrolls back to the top; derived classes clear their own rows here and add them
+        /// after calling this.
         /// </summary>
         protected virtual void ClearContent()
         {
@@ -319,6 +320,14 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
         public void Reset()
         {
             insideUserDir = false;
+        }
+
+        protected override void ClearContent()
+        {
+            base.ClearContent();
+
+            foreach (Transform row in content)
+                Destroy(row.gameObject);
         }
 
         protected override void UpdateContent()

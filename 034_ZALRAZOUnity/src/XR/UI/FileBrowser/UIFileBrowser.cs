@@ -23,6 +23,13 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
         public string fileMask = "*.*";
         public InputField inputField = null;
 
+        protected override void ClearContent()
+        {
+            base.ClearContent();
+            foreach (Transform row in this.content)
+                Destroy(row.gameObject);
+        }
+
         protected override void UpdateContent()
         {
             base.UpdateContent();

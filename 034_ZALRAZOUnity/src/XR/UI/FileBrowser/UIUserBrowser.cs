@@ -35,6 +35,13 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
             this.insideUserDir = false;
         }
 
+        protected override void ClearContent()
+        {
+            base.ClearContent();
+            foreach (Transform row in this.content)
+                Destroy(row.gameObject);
+        }
+
         protected override void UpdateContent()
         {
             base.UpdateContent();
