@@ -121,12 +121,12 @@ namespace ZALRAZO.Unity.XR.UI
                     _tmpro = GetComponent<ITextMeshProUGUI_Wrapper>();
                     _text = GetComponent<Text>();
 
-                    if (transform.parent.TryGetComponent<InputField>(out _inputField))
+                    if (transform.parent != null && transform.parent.TryGetComponent<InputField>(out _inputField))
                     {
                         _inputField.onValueChanged.AddListener(OnValueChanged);
                     }
 
-                    if (transform.parent.TryGetComponent<ITextMeshProInputField_Wrapper>(out _tmproInputField))
+                    if (transform.parent != null && transform.parent.TryGetComponent<ITextMeshProInputField_Wrapper>(out _tmproInputField))
                     {
                         _tmproInputField.onValueChanged.AddListener(OnValueChanged);
                     }
@@ -260,12 +260,12 @@ namespace ZALRAZO.Unity.XR.UI
 
                     if (Mathf.Approximately(rectTransform.pivot.x, 1.0f))
                     {
-                        x = _rightMargin;
+                        x = -_rightMargin;
                     }
 
                     if (Mathf.Approximately(rectTransform.pivot.y, 0.0f))
                     {
-                        y = -_bottomMargin;
+                        y = _bottomMargin;
                     }
 
                     rectTransform.anchoredPosition = new Vector2(x, y);

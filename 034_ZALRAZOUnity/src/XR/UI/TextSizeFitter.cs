@@ -267,11 +267,11 @@ namespace ZALRAZO.Unity.XR.UI
                 float yOffset = -_topMargin;
                 if (Mathf.Approximately(m_Rect.pivot.x, 1f))
                 {
-                    xOffset = _rightMargin;
+                    xOffset = -_rightMargin;
                 }
                 if (Mathf.Approximately(m_Rect.pivot.y, 0f))
                 {
-                    yOffset = -_bottomMargin;
+                    yOffset = _bottomMargin;
                 }
                 m_Rect.anchoredPosition = new Vector2(xOffset, yOffset);
             }
