@@ -270,14 +270,14 @@ namespace ZALRAZO.Unity.XR.UI
         {
           PointerEventData pointerEventData1 = currentInputModule.GetPointerEventData(-1);
           PointerEventData pointerEventData2 = currentInputModule.GetPointerEventData(-2);
-          if ((pointerEventData1 != null || pointerEventData2 != null) && (pointerEventData1.eligibleForClick || pointerEventData2.eligibleForClick))
+          if ((pointerEventData1 != null && pointerEventData1.eligibleForClick) || (pointerEventData2 != null && pointerEventData2.eligibleForClick))
           {
             bool flag2 = false;
             bool flag3 = false;
-            if ((UnityEngine.Object) pointerEventData1.pointerPressRaycast.module != (UnityEngine.Object) null)
-              flag2 = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject != (UnityEngine.Object) this.gameObject && (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
-            if ((UnityEngine.Object) pointerEventData2.pointerPressRaycast.module != (UnityEngine.Object) null)
-              flag3 = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject != (UnityEngine.Object) this.gameObject && (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+            if (pointerEventData1 != null && (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module != (UnityEngine.Object) null)
+              flag2 = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
+            if (pointerEventData2 != null && (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module != (UnityEngine.Object) null)
+              flag3 = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
             if (!flag2 && !flag3)
               flag1 = true;
           }
