@@ -103,12 +103,14 @@ namespace ZALRAZO.Unity.XR.UI
       if ((UnityEngine.Object) this._battery1 == (UnityEngine.Object) null)
       {
         this._battery1 = this.FindBattery(this._battery1Name);
-        this.AssignBatteryCallbacks(this._battery1);
+        if ((UnityEngine.Object) this._battery1 != (UnityEngine.Object) null)
+          this.AssignBatteryCallbacks(this._battery1);
       }
       if ((UnityEngine.Object) this._battery2 == (UnityEngine.Object) null)
       {
         this._battery2 = this.FindBattery(this._battery2Name);
-        this.AssignBatteryCallbacks(this._battery2);
+        if ((UnityEngine.Object) this._battery2 != (UnityEngine.Object) null)
+          this.AssignBatteryCallbacks(this._battery2);
       }
     }
 

@@ -133,16 +133,18 @@ namespace ZALRAZO.Unity.XR.UI
 		{
 			// The battery elements are looked up lazily and their callbacks are added only once,
 			// when the field is still null. FindBattery returns null when no child has that name,
-			// and AssignBatteryCallbacks would then fail.
+			// and the lookup is then tried again next frame.
 			if(battery1 == null)
 			{
 				battery1 = FindBattery(battery1Name);
-				AssignBatteryCallbacks(battery1);
+				if(battery1)
+					AssignBatteryCallbacks(battery1);
 			}
 			if(battery2 == null)
 			{
 				battery2 = FindBattery(battery2Name);
-				AssignBatteryCallbacks(battery2);
+				if(battery2)
+					AssignBatteryCallbacks(battery2);
 			}
 
 			if(NotifyManager.isActiveUserAssigned &&
