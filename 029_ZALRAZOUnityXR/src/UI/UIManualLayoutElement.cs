@@ -259,7 +259,7 @@ namespace ZALRAZO.Unity.XR.UI
 			{
 				// Columns that fit inside the parent's width less margins, before spacing is
 				// counted. Example: (400 - 20) / 100 gives 3.
-				int horizontalCells = (int)((this.parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / this.parentLayout.cellSize.x);
+				int horizontalCells = Mathf.Max(1, (int)((this.parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / this.parentLayout.cellSize.x));
 
 				// Check if grid cell exceed theire own parent. If yes, subtract the column amount by 1.
 				if (horizontalCells > 1 )
@@ -273,8 +273,8 @@ namespace ZALRAZO.Unity.XR.UI
 					}
 				}
 
-				// Row-major placement: with 3 columns, index 7 falls in row 2, column 1. A zero
-				// column count divides by zero here.
+				// Row-major placement: with 3 columns, index 7 falls in row 2, column 1. At least
+				// one column is always used.
 				int row = (int)((float)layoutIndex / (float)horizontalCells);
 				int column = layoutIndex - (row * horizontalCells);
 

@@ -221,7 +221,7 @@ namespace ZALRAZO.Unity.XR.UI {
                 // Columns are the cells that fit in the width after margins. If spacing makes them
                 // overflow, one column is dropped. Example: width 300, no margins, cell 100,
                 // spacing 10: 3 × 100 + 2 × 10 = 320 > 300, so 2 columns.
-                int amount = (int)((parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / parentLayout.cellSize.x);
+                int amount = Mathf.Max(1, (int)((parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / parentLayout.cellSize.x));
                 if(amount > 1) {
                     float min = margins.x + margins.y + ((amount - 1) * parentLayout.gridSpacing.x) + (parentLayout.cellSize.x * amount);
                     if(parentLayout.rectTransform.sizeDelta.x < min) {
