@@ -154,7 +154,7 @@ namespace ZALRAZO.Unity.XR.UI
 				_stopButton.interactable = isRecording;
 			}
 
-			animation.gameObject.SetActive( true );
+			if ( animation ) animation.gameObject.SetActive( true );
 		}
 
 		public void ForceStartRecording( )
@@ -187,14 +187,14 @@ namespace ZALRAZO.Unity.XR.UI
 				_stopButton.interactable = isRecording;
 			}
 
-			animation.gameObject.SetActive( true );
+			if ( animation ) animation.gameObject.SetActive( true );
 		}
 
 		public void StopVideoRecording( )
 		{
 			videoRecorder?.StopRecording( );
 
-			animation.gameObject.SetActive( false );
+			if ( animation ) animation.gameObject.SetActive( false );
 			_startButton.interactable = true;
 			_stopButton.interactable = false;
 		}

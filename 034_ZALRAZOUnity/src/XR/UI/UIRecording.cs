@@ -172,7 +172,8 @@ namespace ZALRAZO.Unity.XR.UI
 				_startButton.interactable = !started;
 				_stopButton.interactable = started;
 			}
-			animation.gameObject.SetActive(true);
+			if (animation)
+				animation.gameObject.SetActive(true);
 		}
 		public void ForceStartRecording()
 		{
@@ -197,13 +198,15 @@ namespace ZALRAZO.Unity.XR.UI
 				_startButton.interactable = !started;
 				_stopButton.interactable = started;
 			}
-			animation.gameObject.SetActive(true);
+			if (animation)
+				animation.gameObject.SetActive(true);
 		}
 		public void StopVideoRecording()
 		{
 			if (videoRecorder != null)
 				videoRecorder.StopRecording();
-			animation.gameObject.SetActive(false);
+			if (animation)
+				animation.gameObject.SetActive(false);
 			_startButton.interactable = true;
 			_stopButton.interactable = false;
 		}
