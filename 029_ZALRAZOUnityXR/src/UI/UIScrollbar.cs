@@ -80,11 +80,17 @@ namespace ZALRAZO.Unity.XR.UI
                 return;
             }
 
-            // Mirrors the scrollbar's active state onto this object, so hiding the scrollbar also
+            // Mirrors the scrollbar's active state onto the buttons, so hiding the scrollbar also
             // hides the buttons.
-            if (gameObject.activeInHierarchy != scrollbar.gameObject.activeInHierarchy)
+            bool scrollbarActive = scrollbar.gameObject.activeInHierarchy;
+            if (!IGameObjectHelper.IsDestroyed(upButton) && upButton.gameObject.activeSelf != scrollbarActive)
             {
-                gameObject.SetActive(scrollbar.gameObject.activeInHierarchy);
+                upButton.gameObject.SetActive(scrollbarActive);
+            }
+
+            if (!IGameObjectHelper.IsDestroyed(downButton) && downButton.gameObject.activeSelf != scrollbarActive)
+            {
+                downButton.gameObject.SetActive(scrollbarActive);
             }
 
             // Scrolling repeats every frame while highlighted and pressed; with both buttons
