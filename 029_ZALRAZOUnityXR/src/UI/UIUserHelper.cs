@@ -485,7 +485,7 @@ namespace ZALRAZO.Unity.XR.UI
                 ((ITextMeshProInputField_Wrapper)_userFirstName).text = string.Empty;
                 ((ITextMeshProInputField_Wrapper)_userLastName).text = string.Empty;
 
-                var parentsClasses = ClassManifest.GetParentClasses(NotifyManager.instance.activeUser.classManifestFile);
+                var parentsClasses = ClassManifest.GetAllChildClasses(XREnvironment.userRootPath);
                 classDropdownWrapper.AddOptions(ClassManifest.GetClassesForDropdown(parentsClasses));
             }
             else
@@ -1160,9 +1160,9 @@ namespace ZALRAZO.Unity.XR.UI
                 // Finally, delete the whole folder;
                 Directory.Delete(Path.GetDirectoryName(classData.manifestFile), true);
                 
-                // The default user manifest path is passed as userPath here, while other callers
-                // pass a directory.
-                ChangeUserManifestPath(XREnvironment.defaultUserManifest, NotifyManager.instance.activeUser.manifestData, "Suppression d'une classe", "La classe sélectionnée a été supprimée");
+                // The folder of the default user manifest is passed as userPath here, like other
+                // callers pass a directory.
+                ChangeUserManifestPath(Path.GetDirectoryName(XREnvironment.defaultUserManifest), NotifyManager.instance.activeUser.manifestData, "Suppression d'une classe", "La classe sélectionnée a été supprimée");
             }
             catch (System.Exception e)
             {

@@ -621,7 +621,7 @@ namespace ZALRAZO.Unity.XR.UI
                 _userFirstName.text = string.Empty;
                 _userLastName.text = string.Empty;
 
-                List<ClassManifest.Data> availableClasses = ClassManifest.GetParentClasses((NotifyManager.instance.activeUser as UserBase).classManifestFile);
+                List<ClassManifest.Data> availableClasses = ClassManifest.GetAllChildClasses(XREnvironment.userRootPath);
                 _classDropdown.AddOptions(ClassManifest.GetClassesForDropdown(availableClasses));
             }
             else
