@@ -100,7 +100,7 @@ namespace ZALRAZO.Unity.XR
         {
             // OnSettingsChanged can still fire after this component is destroyed, so Refresh is
             // skipped then rather than run on a dead object.
-            if (!gameObject.IsComponentDestroyed())
+            if (this != null && !gameObject.IsComponentDestroyed())
                 Refresh();
         }
 
