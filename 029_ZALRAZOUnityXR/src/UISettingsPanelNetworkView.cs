@@ -61,7 +61,7 @@ namespace ZALRAZO.Unity.XR
 
         public override void Init(UIWindow linkedWindow, UIAdvancedButton linkedButton)
         {
-            (_wpadUrl as ITextMeshProInputField_Wrapper).transform.parent.gameObject.SetActive(_wpadCheck.value);
+            (_wpadUrl as ITextMeshProInputField_Wrapper).transform.gameObject.SetActive(_wpadCheck.value);
             _wpadCheck.OnValueChanged += WpadCheckValueChanged;
 
             _applyButton.onClick.AddListener(OnClickApply);
