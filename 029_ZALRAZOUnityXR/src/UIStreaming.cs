@@ -326,6 +326,7 @@ namespace ZALRAZO.Unity.XR
             {
                 _pingResultLabel.color = Color.red;
                 _pingResultLabel.text = "Le format de l'adresse IP n'est pas valide";
+                _attemptToStartStreaming = false;
                 _hidePingResultNextEvent = Time.time + 5f;
             }
             // Showing or hiding the label changes the menu's size, so the layout is rebuilt.
@@ -351,6 +352,7 @@ namespace ZALRAZO.Unity.XR
             _pingResultLabel.gameObject.SetActive(true);
             _pingResultLabel.color = Color.red;
             _pingResultLabel.text = "L'adresse spécifiée n'est pas accessible";
+            _attemptToStartStreaming = false;
             _hidePingResultNextEvent = Time.time + 5f;
             _uiContextMenu.RebuildLayout();
         }
