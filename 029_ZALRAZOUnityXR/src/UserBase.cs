@@ -1886,7 +1886,7 @@ namespace ZALRAZO.Unity.XR {
             IUserDevice currentDevice = GetDevice(side);
             // A null device means whatever this hand holds. Any other device is only released if
             // this hand actually holds it.
-            if (device == null || device == currentDevice) {
+            if (currentDevice != null && (device == null || device == currentDevice)) {
                 device = currentDevice;
 
                 device.ClearTargets();

@@ -2398,7 +2398,7 @@ namespace ZALRAZO.Unity.XR
             IUserDevice activeDevice = GetDevice(side);
             // A null device means the one in that hand; releasing returns the hand to its default
             // device.
-            if (device == null || device == activeDevice)
+            if (activeDevice != null && (device == null || device == activeDevice))
             {
                 device = activeDevice;
 
