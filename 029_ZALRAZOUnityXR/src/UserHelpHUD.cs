@@ -51,10 +51,12 @@ namespace ZALRAZO.Unity.XR {
         public event EmptyEvent OnUIUpdated;
         internal float lastEntryShowTime { get; private set; } = -1;
         public event StringsEvent HighlightButtons;
+        private StringsEvent _forwardHighlightButtons;
 
         public override IEnumerator Init() {
             _screen.Init(transform);
-            _screen.HighlightButtons += HighlightButtons;
+            _forwardHighlightButtons = buttons => HighlightButtons?.Invoke(buttons);
+            _screen.HighlightButtons += _forwardHighlightButtons;
             
             _audioSource = gameObject.GetComponentOrAdd<AudioSource>();
             _audioSource.outputAudioMixerGroup =
@@ -88,7 +90,7 @@ namespace ZALRAZO.Unity.XR {
         }
 
         private void OnDestroy() {
-            _screen.HighlightButtons -= HighlightButtons;
+            _screen.HighlightButtons -= _forwardHighlightButtons;
         }
 
         private void AudioDataLoader_AudioDataInitialized() {
