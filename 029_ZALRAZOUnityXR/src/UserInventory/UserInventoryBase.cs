@@ -113,8 +113,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
             this._audioSource = this.GetComponent<AudioSource>();
 
             NotifyManager.instance.OnMessage += this.OnMessage;
-            // Only OnMessage is removed in OnDestroy; this device-change handler stays subscribed
-            // on the user.
+            // Both OnMessage and this device-change handler are removed in OnDestroy.
             NotifyManager.instance.activeUser.OnDeviceChanged += this.OnUserDeviceChanged;
             UIStretchToParent.PropagateToChildren(this.transform, null);
 
@@ -134,6 +133,11 @@ namespace ZALRAZO.Unity.XR.UserInventory
             if (NotifyManager.isInstantiated)
             {
                 NotifyManager.instance.OnMessage -= this.OnMessage;
+            }
+
+            if (this._activeUser != null)
+            {
+                this._activeUser.OnDeviceChanged -= this.OnUserDeviceChanged;
             }
         }
 
