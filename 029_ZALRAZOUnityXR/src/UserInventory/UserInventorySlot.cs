@@ -192,6 +192,7 @@ namespace ZALRAZO.Unity.XR.UserInventory {
                         });
                     }
                     else {
+                        _currentSequence?.Kill();
                         backgroundLeft.color = backgroundLeft.color.Alpha(1);
                         backgroundRight.color = backgroundRight.color.Alpha(1);
                         _leftHand.color = _leftHand.color.Alpha(1);

@@ -206,6 +206,9 @@ namespace ZALRAZO.Unity.XR.UserInventory {
                             });
                             _currentSequence = sequence;
                         } else {
+                            if(_currentSequence != null) {
+                                _currentSequence.Kill();
+                            }
                             this.backgroundLeft.color = this.backgroundLeft.color.Alpha(1f);
                             this.backgroundRight.color = this.backgroundRight.color.Alpha(1f);
                             this._leftHand.color = this._leftHand.color.Alpha(1f);
