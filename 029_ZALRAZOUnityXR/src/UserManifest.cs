@@ -150,7 +150,7 @@ namespace ZALRAZO.Unity.XR
                                     // An unknown or missing gender throws and is handled in the
                                     // catch; Undefined or a failed parse gets Female or Male at
                                     // random, so the loaded value can differ between loads.
-                                    gender = (Gender)Enum.Parse(typeof(Gender), nodeUser["gender"].value.ToLower());
+                                    gender = (Gender)Enum.Parse(typeof(Gender), nodeUser["gender"].value.ToLower(), true);
 
                                     if (gender == Gender.Undefined)
                                     {

@@ -151,7 +151,7 @@ namespace ZALRAZO.Unity.XR
                             {
                                 // A gender that is NONE, missing or not an enum name is replaced
                                 // by a random BOY or GIRL, so a loaded profile never keeps NONE.
-                                gender = (Gender)Enum.Parse(typeof(Gender), userNode["gender"].value.ToLower());
+                                gender = (Gender)Enum.Parse(typeof(Gender), userNode["gender"].value.ToLower(), true);
                                 if (gender == Gender.NONE)
                                     gender = (UnityEngine.Random.Range(0, 2) == 0) ? Gender.BOY : Gender.GIRL;
                             }
