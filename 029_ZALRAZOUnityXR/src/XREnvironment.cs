@@ -163,9 +163,9 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                // Unlike settingsPath, this still points into the "XR" folder, which settingsPath
-                // moves away on first access.
-                return PathEx.CombineAndNormalize(loadedSettings.applicationDataFolder, "XR", HOMOGRAPHY_FILE);
+                // Lives in the folder returned by settingsPath, so it follows the move from the
+                // old "XR" folder.
+                return PathEx.CombineAndNormalize(settingsPath, HOMOGRAPHY_FILE);
             }
         }
 
