@@ -103,7 +103,7 @@ namespace ZALRAZO.Unity.XR
                 }
                 else
                 {
-                    Debug.LogWarningFormat("XRPlayerEditor.GetOrCreatePlayerSettings not found in ANY assembly !", user);
+                    Debug.LogWarningFormat("XRPlayerEditor.GetOrCreatePlayerSettings not found in ANY assembly !");
                 }
             }
             return settings_;
