@@ -77,8 +77,8 @@ namespace ZALRAZO.Unity
                         return;
                     }
 
-                    // The script path is relative to the data folder and uses Windows separators.
-                    string finalArgs = PathEx.Shellify(Path.Combine(Application.dataPath, "Plugins\\ZALRAZO\\Assets\\Python\\Report\\report.py"));
+                    // The script path is relative to the data folder and uses / separators.
+                    string finalArgs = PathEx.Shellify(Path.Combine(Application.dataPath, "Plugins/ZALRAZO/Assets/Python/Report/report.py"));
 
                     string args = string.Format("-json {0}", PathEx.Shellify(jsonFile));
                     args += string.Format(" -tpl {0}", PathEx.Shellify(templateFile));

@@ -42,14 +42,14 @@ namespace ZALRAZO.Unity
                     Report.finished = true;
                 else
                 {
-                    // With no JSON file nothing starts and finished stays false.
+                    // With no JSON file nothing starts and the report counts as finished at once.
                     if (string.IsNullOrEmpty(jsonFile) == false)
                     {
                         if (!Path.IsPathRooted(jsonFile))
                             throw new Exception(string.Format("{0} path must be absolute", jsonFile));
 
-                        // Backslash path separators are used for the script location.
-                        string script = PathEx.Shellify(Path.Combine(Application.dataPath, @"Plugins\ZALRAZO\Assets\Python\Report\report.py"));
+                        // Forward slash path separators are used for the script location.
+                        string script = PathEx.Shellify(Path.Combine(Application.dataPath, "Plugins/ZALRAZO/Assets/Python/Report/report.py"));
 
                         string arguments = string.Format("-json {0}", PathEx.Shellify(jsonFile));
                         arguments += string.Format(" -tpl {0}", PathEx.Shellify(templateFile));
@@ -99,6 +99,8 @@ namespace ZALRAZO.Unity
                         _currentPocess.BeginOutputReadLine();
                         _currentPocess.BeginErrorReadLine();
                     }
+                    else
+                        Report.finished = true;
                 }
             }
             catch (Exception e)
