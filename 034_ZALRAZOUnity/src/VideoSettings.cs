@@ -131,7 +131,7 @@ namespace ZALRAZO.Unity
             VideoSettings videoSettings = new VideoSettings();
             // With a missing node, defaults from the field initializers are kept.
             JSONNode newNode = parentNode["videoSettings"].AsObject;
-            if (newNode != null)
+            if (newNode != null && newNode.count > 0)
             {
                 videoSettings.useVideo = newNode["useVideo"].AsBool;
                 videoSettings.codec = newNode["codec"];

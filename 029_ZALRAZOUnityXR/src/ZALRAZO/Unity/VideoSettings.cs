@@ -187,7 +187,7 @@ namespace ZALRAZO.Unity
             JSONNode node = parentNode["videoSettings"].AsObject;
             // With no videoSettings object the field defaults remain: video off, MPEG4, Natif, 25
             // fps.
-            if (node != null)
+            if (node != null && node.count > 0)
             {
                 res.useVideo = node["useVideo"].AsBool;
                 res.codec = node["codec"];
