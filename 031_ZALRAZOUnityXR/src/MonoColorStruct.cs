@@ -56,7 +56,7 @@ namespace ZALRAZO.Unity.XR
 
         public override int GetHashCode()
         {
-            return (((17 * 23) + color.GetHashCode()) * 23 + name.GetHashCode()) * 23 + materialName.GetHashCode();
+            return ((17 * 23) + (name?.GetHashCode() ?? 0)) * 23 + (materialName?.GetHashCode() ?? 0);
         }
 
         public override bool Equals(object obj)
