@@ -111,8 +111,8 @@ namespace ZALRAZO.Unity.XR
                 Sequence scaleHandleSequence = DOTween.Sequence();
                 Vector3 endValue = new Vector3(0, 0, 0);
                 scaleHandleSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
-                // inProgress is cleared only here, so killing the sequence without completing it
-                // leaves the latch ignoring all later requests.
+                // inProgress is cleared here, or by Kill when the sequence is killed without
+                // completing.
                 scaleHandleSequence.OnComplete(delegate() {
                     if (!update)
                     {
@@ -166,6 +166,7 @@ namespace ZALRAZO.Unity.XR
             if (_currentSequence != null)
             {
                 _currentSequence.Kill(complete);
+                inProgress = false;
             }
         }
 
