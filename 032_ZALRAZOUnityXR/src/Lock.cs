@@ -122,11 +122,11 @@ namespace ZALRAZO.Unity.XR
             Sequence newSequence = DOTween.Sequence();
             newSequence.Join(DOInternalRotate(Quaternion.Euler(unlockedRotation), unlockingSpeed).SetEase(unlockingEase));
             // Completing this sequence sets Unlocked, which already calls Unlock on the lockable
-            // through the state setter; the call below makes the lockable receive Unlock twice.
+            // through the state setter when NotifyManager exists; the call below covers the rest.
             newSequence.OnComplete( () => {
                 state = State.Unlocked;
 
-                if (lockableTarget)
+                if (lockableTarget && !NotifyManager.isInstantiated)
                 {
                     _lockableTarget.Unlock();
                 }
@@ -143,11 +143,11 @@ namespace ZALRAZO.Unity.XR
             Sequence newSequence = DOTween.Sequence();
             newSequence.Join(DOInternalRotate(Quaternion.Euler(lockedRotation), lockingSpeed).SetEase(lockingEase));
             // Completing this sequence sets Locked, which already calls Lock on the lockable
-            // through the state setter; the call below makes the lockable receive Lock twice.
+            // through the state setter when NotifyManager exists; the call below covers the rest.
             newSequence.OnComplete( () => {
                 state = State.Locked;
 
-                if (lockableTarget)
+                if (lockableTarget && !NotifyManager.isInstantiated)
                 {
                     _lockableTarget.Lock();
                 }
@@ -171,11 +171,14 @@ namespace ZALRAZO.Unity.XR
                 // Outside play mode tweens do not run, so the pivot is set directly; Start has not
                 // run there either, which is why the ILockable is looked up again.
                 SetPivotRotation(Quaternion.Euler(unlockedRotation));
-                state = State.Unlocked;
-
                 if (lockableTarget)
                 {
                     _lockableTarget = lockableTarget.GetComponent<ILockable>();
+                }
+                state = State.Unlocked;
+
+                if (lockableTarget && !NotifyManager.isInstantiated)
+                {
                     _lockableTarget.Unlock();
                 }
             }
@@ -191,11 +194,14 @@ namespace ZALRAZO.Unity.XR
             else
             {
                 SetPivotRotation(Quaternion.Euler(lockedRotation));
-                state = State.Locked;
-
                 if (lockableTarget)
                 {
                     _lockableTarget = lockableTarget.GetComponent<ILockable>();
+                }
+                state = State.Locked;
+
+                if (lockableTarget && !NotifyManager.isInstantiated)
+                {
                     _lockableTarget.Lock();
                 }
             }
@@ -339,6 +345,7 @@ namespace ZALRAZO.Unity.XR
                         if (lockType == Type.PlaceSwitchRemove && _user != null)
                         {
                             _mountable.transform.GetComponent<IHandheld>().Grab(_side, _user);
+                            _user = null;
                         }
                     }
                 }
@@ -571,11 +578,6 @@ namespace ZALRAZO.Unity.XR
             {
                 //If userDevice is not a key, handDevice will be null, and Mountable will not work
                 DeviceKey handDevice = userDevice as DeviceKey;
-                // User and side are stored even when the key does not match, so a later "locked"
-                // or "unlocked" may use them.
-                _user = userDevice.activeUser; 
-                _side = userDevice.side; 
-
                 // A device that is not a DeviceKey casts to null and matches only if the list
                 // holds a null entry.
                 if (associatedKeys.Contains(handDevice))
@@ -583,9 +585,12 @@ namespace ZALRAZO.Unity.XR
                     _mountable = userDevice.transform.GetComponent<IMountable>();
 
                     // Placing the key raises "placed_on_mountpoint", which OnMessage turns into
-                    // the lock or unlock turn.
+                    // the lock or unlock turn. User and side are stored only when a key is
+                    // placed, so the next "locked" or "unlocked" may use them.
                     if (_keyMountpoint && _mountable != null)
                     {
+                        _user = userDevice.activeUser; 
+                        _side = userDevice.side; 
                         _mountable.PlaceOnMountpoint(keyMountpoint);
                     }
                 }
