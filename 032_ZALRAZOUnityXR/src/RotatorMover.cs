@@ -148,12 +148,13 @@ namespace ZALRAZO.Unity.XR {
         private void Snap() {
             // Sums the per-axis differences, so it is only a fair distance when one axis changes;
             // wraparound is not handled, so 359 and 1 read as 358 apart.
-            float aToOpen = openedRotation.x - this.transform.localEulerAngles.x +
-                (openedRotation.y - this.transform.localEulerAngles.y) +
-                (openedRotation.z - this.transform.localEulerAngles.z);
-            float aToClosed = closedRotation.x - this.transform.localEulerAngles.x +
-                (closedRotation.y - this.transform.localEulerAngles.y) +
-                (closedRotation.z - this.transform.localEulerAngles.z);
+            Vector3 currentAngles = GetPivotRotation().eulerAngles;
+            float aToOpen = openedRotation.x - currentAngles.x +
+                (openedRotation.y - currentAngles.y) +
+                (openedRotation.z - currentAngles.z);
+            float aToClosed = closedRotation.x - currentAngles.x +
+                (closedRotation.y - currentAngles.y) +
+                (closedRotation.z - currentAngles.z);
 
             aToOpen = Mathf.Abs(aToOpen);
             aToClosed = Mathf.Abs(aToClosed);
