@@ -71,9 +71,9 @@ namespace ZALRAZO.Unity.XR {
 
             Sequence sequence = DOTween.Sequence();
             sequence.Append(item.transform.DOLocalRotate(Vector3.zero, duration).SetEase(Ease.OutBounce));
-            // Targets the slot's lossyScale, while the item's localScale now sits under the slot's
-            // scale.
-            sequence.Join(item.transform.DOScale(slot.transform.lossyScale, duration).SetEase(Ease.OutBounce));
+            // Targets a unit localScale, so the item's world scale matches the slot's, as it now sits
+            // under the slot's scale.
+            sequence.Join(item.transform.DOScale(Vector3.one, duration).SetEase(Ease.OutBounce));
             sequence.Join(item.transform.DOLocalPath(waypoints, duration, PathType.CatmullRom, PathMode.TopDown2D, 10).SetEase(Ease.Linear));
 
             currentSequence = sequence;
