@@ -284,6 +284,7 @@ namespace ZALRAZO.Unity.XR
 				result = user.inventory.Add(this);
 				if (result)
 				{
+					state = State.Equipped;
 					// An exception thrown by a listener is logged, so highlight removal and the
 					// user animation still run.
 					try
