@@ -124,10 +124,10 @@ namespace ZALRAZO.Unity.XR
 		//! Unity Update().
 		void Update()
 		{
-			if (asyncInitDone)
+			if (asyncInitDone && !autoFindCenter)
 			{
-				// The anchor is pinned at the offset every frame, which undoes the auto-found
-				// centre set during init.
+				// The anchor is pinned at the offset every frame, unless the centre was
+				// auto-found during init.
 				mainAnchor.transform.localPosition = offset;
 			}
 		}
