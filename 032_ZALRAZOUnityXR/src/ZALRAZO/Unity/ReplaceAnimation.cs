@@ -26,13 +26,18 @@ namespace ZALRAZO.Unity
 
         Sequence Pull(IUser user, float duration = 3.0f)
         {
+            if (_instances.Count == 0)
+            {
+                return DOTween.Sequence();
+            }
+
             Vector3 handLocalPosition = new Vector3(0, 0.1f, 0);
             Vector3 handLocalRotation = Vector3.zero;
             // Aim point halfway between the user's feet and the user's origin, converted into the
-            // right hand's local space, so the copies sink toward the body after reaching the
-            // hand.
+            // local space of the hand holding the copies, so the copies sink toward the body after
+            // reaching the hand.
             Vector3 target = Vector3.Lerp(user.footPosition, user.transform.position, 0.5f);
-            Vector3 destination = user.rightHand.transform.InverseTransformPoint(target);
+            Vector3 destination = _instances[0].transform.parent.InverseTransformPoint(target);
             Sequence sequence = DOTween.Sequence();
             // Local targets work because Play parents the copies to the hand, so the hand position
             // is 0.1 above the hand origin and rotation zero matches the hand.
@@ -161,8 +166,8 @@ namespace ZALRAZO.Unity
             gameObject.SetActive(true);
 
             // Null when Play has never run or a previous Revert already finished and cleared the
-            // copies.
-            if (_instances != null)
+            // copies; empty when Play found no mesh to copy.
+            if (_instances != null && _instances.Count > 0)
             {
                 for (int i = 0; i < _instances.Count; i++)
                 {
