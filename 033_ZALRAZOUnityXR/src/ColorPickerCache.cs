@@ -211,8 +211,9 @@ namespace ZALRAZO.Unity.XR
 
                                 // sharedMaterials and materials return array copies in Unity, so
                                 // writing into an element does not reach the renderer.
-                                meshRenderers[meshRenderer].sharedMaterials[meshMaterial] = destination.cachedColorData[savedCacheData].material;
-                                meshRenderers[meshRenderer].materials[meshMaterial] = destination.cachedColorData[savedCacheData].material;
+                                Material[] rendererMaterials = meshRenderers[meshRenderer].sharedMaterials;
+                                rendererMaterials[meshMaterial] = destination.cachedColorData[savedCacheData].material;
+                                meshRenderers[meshRenderer].sharedMaterials = rendererMaterials;
 
                             }
                         }
