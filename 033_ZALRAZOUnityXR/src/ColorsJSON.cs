@@ -88,8 +88,12 @@ namespace ZALRAZO.Unity.XR
 
         public static string GetFrenchNameFromEnglish(string color)
         {
-            // Relies on _colorsEN already existing, through defaultFile or IsEnglishColor;
-            // otherwise it throws. An unknown name returns null.
+            // Builds _colorsEN on first use. An unknown name returns null.
+            if (_colorsEN == null)
+            {
+                CreateENColors();
+            }
+
             _colorsEN.TryGetValue(color, out string frenchColor);
             return frenchColor;
         }
@@ -127,7 +131,11 @@ namespace ZALRAZO.Unity.XR
                     found = true;
                 }
             }
-            // _colorsEN must already exist here, which reading defaultFile ensures.
+            // Builds _colorsEN here if it does not exist yet.
+            if (!found && _colorsEN == null)
+            {
+                CreateENColors();
+            }
             if (!found && _colorsEN.ContainsKey(name) && _colorsEN[name] != name)
             {
                 found = TryGetColor(_colorsEN[name], out colorStruct);
