@@ -76,12 +76,11 @@ namespace ZALRAZO.Unity.XR
         {
 			const int hashSeed = 23;
 			int hash = 17;
-			hash = (hash * hashSeed) + color.GetHashCode();
-			// Throws when name or materialName is null, which happens with the parameterless
-			// constructor and after ReadJSONNode. Color also goes into the hash even though Equals
+			// A null name or materialName, which happens with the parameterless constructor and
+			// after ReadJSONNode, hashes as zero. Color is left out of the hash because Equals
 			// ignores it.
-			hash = (hash * hashSeed) + name.GetHashCode();
-			hash = (hash * hashSeed) + materialName.GetHashCode();
+			hash = (hash * hashSeed) + (name != null ? name.GetHashCode() : 0);
+			hash = (hash * hashSeed) + (materialName != null ? materialName.GetHashCode() : 0);
 			return hash;
         }
 
