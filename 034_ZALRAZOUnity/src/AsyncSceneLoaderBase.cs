@@ -213,11 +213,9 @@ namespace ZALRAZO.Unity
 
                 if (_sequentialLoading)
                 {
-                    // In sequential mode activation is held back and the loop waits for 0.9, the
-                    // progress at which Unity stops while activation is disallowed. The next scene
-                    // is only requested after that point.
-                    asyncOperation.allowSceneActivation = false;
-                    yield return new WaitUntil(() => asyncOperation.progress >= 0.9f);
+                    // In sequential mode the loop waits for the operation to finish before the next
+                    // scene is requested, since a held activation would stall the following loads.
+                    yield return asyncOperation;
                 }
             }
 
@@ -343,8 +341,9 @@ namespace ZALRAZO.Unity
                 }
             }
 
-            // Add throws if the same Scene key arrives twice. A null handler is still cached.
-            cachedScenes.Add(scene, handler);
+            // Add throws if the same Scene key arrives twice. Only scenes with a handler are cached.
+            if (handler != null)
+                cachedScenes.Add(scene, handler);
 
             if (handler != null)
             {
@@ -377,8 +376,8 @@ namespace ZALRAZO.Unity
             System.Type typeSearch = typeof(T);
             foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> item in cachedScenes)
             {
-                // Exact type match, so derived types do not match. Null handlers in cachedScenes
-                // would throw here.
+                // Exact type match, so derived types do not match. cachedScenes holds no null
+                // handler.
                 if (typeSearch == item.Value.GetType())
                 {
                     asyncLoader = item.Value;

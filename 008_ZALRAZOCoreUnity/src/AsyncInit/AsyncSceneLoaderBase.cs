@@ -309,12 +309,9 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                     
                         if (_sequentialLoading)
                             {
-                                // Wait until 90% of data has been loaded, then freeze the scene by setting "allowSceneActivation" to false, this prevents content to initiate
-                                asyncOperation.allowSceneActivation = false;
-                                // Unity halts at 0.9 progress while activation is off. Waiting
-                                // here makes the next load start only after this one is fully
-                                // read.
-                                yield return new WaitUntil(() => { return asyncOperation.progress >= 0.9f; });
+                                // Waits for the load to finish before the next one is requested;
+                                // a held activation would stall the following loads.
+                                yield return asyncOperation;
                             }
                         }
                     }
