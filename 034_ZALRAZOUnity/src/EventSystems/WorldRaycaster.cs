@@ -217,7 +217,7 @@ namespace ZALRAZO.Unity.EventSystems
 				// Align the world ray caster camera with the hot spot
 				eventCamera.transform.position = parentCanvas.transform.position;
 				eventCamera.transform.forward = parentCanvas.transform.forward;
-				eventCamera.transform.Translate(-eventCamera.transform.forward);
+				eventCamera.transform.Translate(-eventCamera.transform.forward, Space.World);
 			}
 			else
 			{
