@@ -137,9 +137,9 @@ namespace ZALRAZO.Unity.EventSystems
                     if (NotifyManager.isActiveUserAssigned)
                     {
                         user = NotifyManager.instance.activeUser;
-                        // Dictionary.Add throws if this user is already a key, for example one
+                        // The indexer replaces the entry if this user is already a key, for example one
                         // recorded by the instance getter.
-                        worldInputIds.Add(user, new int[] { user.input.left.pointerId, user.input.right.pointerId});
+                        worldInputIds[user] = new int[] { user.input.left.pointerId, user.input.right.pointerId};
                     }
                 }
                 else
@@ -147,7 +147,7 @@ namespace ZALRAZO.Unity.EventSystems
                     if (NotifyManager.isCollaborativeUserAssigned)
                     {
                         user = NotifyManager.instance.collaborativeUser;
-                        worldInputIds.Add(user, new int[] { user.input.left.pointerId, user.input.right.pointerId });
+                        worldInputIds[user] = new int[] { user.input.left.pointerId, user.input.right.pointerId };
                     }
                 }
 
