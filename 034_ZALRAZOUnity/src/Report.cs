@@ -72,8 +72,8 @@ namespace ZALRAZO.Unity
 
                     if (!File.Exists(XREnvironment.pythonExePath))
                     {
-                        // Without a Python executable it returns without setting finished, so a
-                        // caller polling it waits on the false it was reset to above.
+                        // Without a Python executable it marks the run finished and returns.
+                        finished = true;
                         return;
                     }
 
@@ -126,8 +126,8 @@ namespace ZALRAZO.Unity
                     _tempJsonFile = tempJsonFile;
                     _jsonFile = jsonFile;
 
-                    // The wait handles are disposed as soon as Start returns, and output reading
-                    // is never begun, so the handlers only mark end of stream.
+                    // The wait handles are disposed as soon as Start returns and reading begins;
+                    // the handlers drain the output and only mark end of stream.
                     using (AutoResetEvent outputWaitHandle = new AutoResetEvent(false))
                     {
                         using (AutoResetEvent errorWaitHandle = new AutoResetEvent(false))
@@ -160,6 +160,8 @@ namespace ZALRAZO.Unity
                             };
 
                             _currentPocess.Start();
+                            _currentPocess.BeginOutputReadLine();
+                            _currentPocess.BeginErrorReadLine();
                         }
                     }
                 }
