@@ -120,7 +120,7 @@ namespace ZALRAZO.Unity.UI
                 // _pingDone must be reset before subscribing, otherwise the WaitUntil below would
                 // pass at once with the previous result.
                 _pingDone = false;
-                // The handler unsubscribes itself after the first state change, so it has to be
+                // The handler unsubscribes itself once the load ends or fails, so it has to be
                 // subscribed again before each probe.
                 _uiWebBrowser.OnBrowserStateChanged += OnBrowserStateChanged;
                 _uiWebBrowser.OpenHidden(_generalWebURL);
@@ -193,7 +193,7 @@ namespace ZALRAZO.Unity.UI
         }
 
         /// <summary>
-        /// Any state change ends the current probe: the first event received decides the result and
+        /// A load end or load error ends the current probe: that event decides the result and
         /// the handler detaches itself.
         /// </summary>
         private void OnBrowserStateChanged(ChangeType result, params object[] arguments)
@@ -227,12 +227,14 @@ namespace ZALRAZO.Unity.UI
 
                 case ChangeType.WebBrowser_OnLoadEnd_Error:
                 case ChangeType.WebBrowser_OnLoadError:
-                case ChangeType.WebBrowser_OnConsoleMessage:
-                case ChangeType.WebBrowser_OnLoadingProgressChange:
-                    // Errors, console messages and progress updates all count as failure, so a
-                    // progress event that arrives before the load ends marks the page as offline.
+                    // Errors count as failure.
                     _pingResult = false;
                     break;
+
+                case ChangeType.WebBrowser_OnConsoleMessage:
+                case ChangeType.WebBrowser_OnLoadingProgressChange:
+                    // Console messages and progress updates do not end the probe.
+                    return;
             }
 
             _pingDone = true;
