@@ -52,6 +52,15 @@ namespace ZALRAZO.Unity.UI
         public void OnDestroy()
         {
             AsyncInitializerManager.Unregister(this);
+            if (_uiScreen != null)
+            {
+                _uiScreen.OnScaleUpdate -= OnScreenScaleUpdate;
+            }
+        }
+
+        private void OnScreenScaleUpdate()
+        {
+            UpdateHeight();
         }
 
         public System.Collections.IEnumerator AsyncInit()
@@ -103,10 +112,8 @@ namespace ZALRAZO.Unity.UI
                 {
                     _uiScreen = GetComponentInParent<UIScreen>();
                     // The scale callback is subscribed only once, when the screen is first looked
-                    // up, and it is never removed.
-                    _uiScreen.OnScaleUpdate += () => {
-                        UpdateHeight();
-                    };
+                    // up, and it is removed when this component is destroyed.
+                    _uiScreen.OnScaleUpdate += OnScreenScaleUpdate;
                     UpdateHeight();
                 }
                 
@@ -135,7 +142,7 @@ namespace ZALRAZO.Unity.UI
                 {
                     // A child that is shorter than the target but not zero sets the height
                     // instead, so the element shrinks to fit its content.
-                    if (childTransform.sizeDelta.y < newHeight && childTransform.sizeDelta.y > 0)
+                    if (childTransform != null && childTransform.sizeDelta.y < newHeight && childTransform.sizeDelta.y > 0)
                     {
                         if (_layoutElement != null && !_layoutElement.ignoreLayout)
                         {
