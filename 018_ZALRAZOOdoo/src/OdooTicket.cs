@@ -14,6 +14,7 @@ namespace ZALRAZO.Odoo
             public string firstName { get; private set; }
             public string lastName { get; private set; }
             public string address { get; private set; }
+            public string school { get; private set; }
             public string messageTitle { get; private set; }
             public string messageContent { get; private set; }
             public TicketType ticketType { get; private set; }
@@ -22,12 +23,13 @@ namespace ZALRAZO.Odoo
             public OdooTicketData(string email,
                                 string lastName, string firstName,
                                 string messageTitle, string messageContent, string address,
-                                TicketType ticketType)
+                                TicketType ticketType, string school = "")
             {
                 this.email = email;
                 this.lastName = lastName;
                 this.firstName = firstName;
                 this.address = address;
+                this.school = school;
                 this.messageTitle = messageTitle;
                 this.messageContent = messageContent;
                 this.ticketType = ticketType;
@@ -74,7 +76,7 @@ namespace ZALRAZO.Odoo
                 table = AppendHTMLTableRow(table, "Prénom", firstName);
                 table = AppendHTMLTableRow(table, "Email", email);
                 table = AppendHTMLTableRow(table, "Adresse", address);
-                table = AppendHTMLTableRow(table, "Email", email);
+                table = AppendHTMLTableRow(table, "Établissement", school);
                 table = EndHTMLTable(table);
 
                 string msgContent = messageContent.Replace("\n", "<br>");

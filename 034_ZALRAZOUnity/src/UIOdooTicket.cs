@@ -270,7 +270,7 @@ namespace ZALRAZO.Unity
             html = AppendHTMLTableRow(html, "Nom Prénom", _name.text);
             html = AppendHTMLTableRow(html, "Email", _email.text);
             html = AppendHTMLTableRow(html, "Adresse", _address.text);
-            html = AppendHTMLTableRow(html, "Email", _email.text);
+            html = AppendHTMLTableRow(html, "Établissement", _school.text);
             html = EndHTMLTable(html);
 
             // Encoding happens before newlines become <br>, so the tags survive while user markup

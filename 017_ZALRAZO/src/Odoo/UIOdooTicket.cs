@@ -307,7 +307,7 @@ namespace ZALRAZO.Odoo
 
         public async void Send()
         {
-            OdooTicket.OdooTicketData d = new OdooTicket.OdooTicketData(_email.text, (_lastName as ITextMeshProInputField_Wrapper).text, (_firstName as ITextMeshProInputField_Wrapper).text, _messageTitle.text, _messageContent.text, _address.text, _ticketType);
+            OdooTicket.OdooTicketData d = new OdooTicket.OdooTicketData(_email.text, (_lastName as ITextMeshProInputField_Wrapper).text, (_firstName as ITextMeshProInputField_Wrapper).text, _messageTitle.text, _messageContent.text, _address.text, _ticketType, _school.text);
 
             if(d.IsDataValid())
             {
