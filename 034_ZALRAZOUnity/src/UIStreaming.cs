@@ -230,6 +230,7 @@ namespace ZALRAZO.Unity {
             } else {
                 _pingResultLabel.color              = Color.red;
                 _pingResultLabel.text               = "Le format de l'adresse IP n'est pas valide";
+                _attemptToStartStreaming            = false;
 
                 _hidePingResultNextEvent            = Time.time + 5;
             }
@@ -257,6 +258,7 @@ namespace ZALRAZO.Unity {
             _pingResultLabel.gameObject.SetActive(true);
             _pingResultLabel.color                  = Color.red;
             _pingResultLabel.text                   = "L'adresse spécifiée n'est pas accessible";
+            _attemptToStartStreaming                = false;
 
             _hidePingResultNextEvent                = Time.time + 5;
 
