@@ -81,6 +81,9 @@ namespace ZALRAZO.Unity.XR
              * then we need to move the XRLoadingScreen as well
              */
 
+            if (loadingScreen == null)
+                return;
+
             InteractiveCanvas interactiveCanvas = loadingScreen.GetComponentInChildren<InteractiveCanvas>(true);
 
             // XRLoadingScreen is the child of the 1st child of interactiveCanvas
@@ -202,6 +205,9 @@ namespace ZALRAZO.Unity.XR
 
         public override void UpdateLoadingTexts(string newText)
         {
+            if (loadingScreen == null)
+                return;
+
             if(!loadingScreen.XR_loadingText.IsDestroyed())
             { 
                 if (!_parentToXRLoadingScreen.IsComponentDestroyed())
