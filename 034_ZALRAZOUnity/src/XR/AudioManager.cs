@@ -258,8 +258,9 @@ namespace ZALRAZO.Unity.XR
             {
                 playingAudioSource = GetFreeAudioSource();
 
-                // A reused source may still have a parent from an earlier call; only a source
-                // whose parent chain is inactive was unparented in GetFreeAudioSource.
+                // A reused source may still have a parent from an earlier call, so it is moved
+                // back under the manager before being placed.
+                playingAudioSource.transform.SetParent(transform);
                 playingAudioSource.transform.position = position;
 
                 SetAudioSourceAttributes(ref playingAudioSource, audioGroup, volume, pitch, minDistance, maxDistance, spatialBlend);
@@ -314,9 +315,9 @@ namespace ZALRAZO.Unity.XR
 
                 SetAudioSourceAttributes(ref playingAudioSource, audioGroup, volume, pitch, minDistance, maxDistance, spatialBlend);
 
-                // Volume is applied twice here, through audioSource.volume and as the PlayOneShot
-                // scale: a volume of 0.5 ends up as 0.25.
-                playingAudioSource.PlayOneShot(audioClip, volume);
+                // Volume is applied through audioSource.volume only; this overload passes no
+                // volume scale to PlayOneShot.
+                playingAudioSource.PlayOneShot(audioClip);
 
                 StartCoroutine(OnAudioClipPlayed(playingAudioSource, sendMessage));
             }
@@ -529,6 +530,7 @@ namespace ZALRAZO.Unity.XR
             {
                 playingAudioSource = GetFreeAudioSource();
 
+                playingAudioSource.transform.SetParent(transform);
                 playingAudioSource.transform.position = position;
 
                 // The final true argument turns on AudioSource.loop; the one-shot paths pass
