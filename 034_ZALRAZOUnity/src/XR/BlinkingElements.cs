@@ -126,6 +126,7 @@ namespace ZALRAZO.Unity.XR
         public float blinkMinimalDistance = 2f;
 
         private float _nextBlinkEvent = float.PositiveInfinity;
+        private bool _timeLimitReached;
 
         /// <summary>
         /// The constructor starts blinking right away, so the first Blink turns outlines on at
@@ -156,9 +157,10 @@ namespace ZALRAZO.Unity.XR
 
         public void Blink()
         {
-            // Blinking restarts by itself once elements exist after StopBlink, which also resets
-            // the time limit.
-            if (!active && _elements.Count > 0)
+            // Blinking restarts by itself once elements exist after an explicit StopBlink or a
+            // Clear, which also resets the time limit. It stays stopped once the time limit has
+            // elapsed.
+            if (!active && !_timeLimitReached && _elements.Count > 0)
             {
                 Start();
             }
@@ -168,6 +170,7 @@ namespace ZALRAZO.Unity.XR
             if (maxBlinkTime > -1 && Time.time >= _startTime + maxBlinkTime)
             {
                 StopBlink();
+                _timeLimitReached = true;
                 return;
             }
 
@@ -205,12 +208,11 @@ namespace ZALRAZO.Unity.XR
                             IUser anotherUser = NotifyManager.instance.collaborativeUser;
                             if (!anotherUser.IsDestroyed()) //if it IS NOT destroyed
                             {
-                                // These overwrite the active user's devices for the rest of the
-                                // loop, so later elements are checked against the collaborative
-                                // user's devices.
-                                activeUserDeviceLeft = anotherUser.GetDevice(Side.Left);
-                                activeUserDeviceRight = anotherUser.GetDevice(Side.Right);
-                                device = InteractiveTargetContainingDevice(_elements[i].interactiveTarget, activeUserDeviceLeft, activeUserDeviceRight);
+                                // The collaborative user's devices are kept apart, so later
+                                // elements are still checked against the active user's devices.
+                                IUserDevice otherUserDeviceLeft = anotherUser.GetDevice(Side.Left);
+                                IUserDevice otherUserDeviceRight = anotherUser.GetDevice(Side.Right);
+                                device = InteractiveTargetContainingDevice(_elements[i].interactiveTarget, otherUserDeviceLeft, otherUserDeviceRight);
                             }
                             if (device.IsDestroyed()) //if we havent found anything
                             {
@@ -251,9 +253,9 @@ namespace ZALRAZO.Unity.XR
                                     IUser anotherUser = NotifyManager.instance.collaborativeUser;
                                     if (!anotherUser.IsDestroyed()) //if it IS NOT destroyed
                                     {
-                                        activeUserDeviceLeft = anotherUser.GetDevice(Side.Left);
-                                        activeUserDeviceRight = anotherUser.GetDevice(Side.Right);
-                                        device = InteractiveTargetContainingDevice(_elements[i].interactiveTarget, activeUserDeviceLeft, activeUserDeviceRight);
+                                        IUserDevice otherUserDeviceLeft = anotherUser.GetDevice(Side.Left);
+                                        IUserDevice otherUserDeviceRight = anotherUser.GetDevice(Side.Right);
+                                        device = InteractiveTargetContainingDevice(_elements[i].interactiveTarget, otherUserDeviceLeft, otherUserDeviceRight);
                                     }
                                     if (device.IsDestroyed()) //if we havent found anything
                                     {
@@ -297,6 +299,7 @@ namespace ZALRAZO.Unity.XR
         public void StopBlink()
         {
             active = false;
+            _timeLimitReached = false;
             _nextBlinkEvent = float.PositiveInfinity;
             // An infinite start time keeps the time-limit check false until Start runs again.
             _startTime = float.PositiveInfinity;
@@ -391,14 +394,14 @@ namespace ZALRAZO.Unity.XR
                 bool found = false;
                 for (int j = 0; j < _elements.Count; j++)
                 {
-                    if (_elements[j].go == objects[i].gameObject)
+                    if (!objects[i].IsDestroyed() && _elements[j].go == objects[i].gameObject)
                     {
                         found = true;
                         break; //stop loop
                     }
                 }
-                // Unlike the other overloads, the add step here does not skip destroyed entries.
-                if (!found)
+                // Like the other overloads, the add step here skips destroyed entries.
+                if (!found && !objects[i].IsDestroyed())
                 {
                     _elements.Add(new ColorTuple(objects[i].gameObject, color, includeChilds, outlineMode));
                 }
@@ -448,7 +451,7 @@ namespace ZALRAZO.Unity.XR
                         break; //stop loop
                     }
                 }
-                if (!found)
+                if (!found && !objects[i].gameObject.IsComponentDestroyed())
                 {
                     _elements.Add(new ColorTuple(objects[i].gameObject, objects[i].color, objects[i].includeChilds, objects[i].outlineMode));
                 }
@@ -508,6 +511,7 @@ namespace ZALRAZO.Unity.XR
                 _elements[i].StopBlink();
             }
             _elements.Clear();
+            _timeLimitReached = false;
         }
 
         public void LoadFromJSON(ZALRAZO.Utils.JSON.JSONNode node)
