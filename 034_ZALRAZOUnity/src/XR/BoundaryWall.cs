@@ -180,9 +180,9 @@ namespace ZALRAZO.Unity.XR
         private void Update()
         {
             // Show the boundary if any user is inside the "detectionArea" and the boundary is not already shown.
-            if (active && IGameObjectHelper.IsDestroyed(_activeUser) == false && _collaborativeUser != null && _currentState == State.hidden)
+            if (active && _currentState == State.hidden)
             {
-                if (_detectionArea.isInside(_activeUser.footPosition) || _detectionArea.isInside(_collaborativeUser.footPosition))
+                if ((IGameObjectHelper.IsDestroyed(_activeUser) == false && _detectionArea.isInside(_activeUser.footPosition)) || (_collaborativeUser != null && _detectionArea.isInside(_collaborativeUser.footPosition)))
                 {
                     Show();
                 }
