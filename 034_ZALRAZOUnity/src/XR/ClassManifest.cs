@@ -95,12 +95,9 @@ namespace ZALRAZO.Unity.XR
 
                         node["version"].AsInt = JSON_VERSION;
                         node["isDefault"].AsBool = isDefault;
-                        // The node was just created, so these fields are always empty and date and
-                        // time are always set to now; the loaded date and time are not kept.
-                        if (node["date"] == string.Empty)
-                            node["date"] = now.ToString("yyyy/MM/dd");
-                        if (node["time"] == string.Empty)
-                            node["time"] = now.ToString("HH:mm");
+                        // The loaded date and time are kept; when absent they are set to now.
+                        node["date"] = string.IsNullOrEmpty(date) ? now.ToString("yyyy/MM/dd") : date;
+                        node["time"] = string.IsNullOrEmpty(time) ? now.ToString("HH:mm") : time;
 
 
                         node["author"]["name"] = authorName;
