@@ -337,12 +337,14 @@ namespace ZALRAZO.Unity.XR
                                 if (cUser == null || !cUser.active) 
                                 {
                                     Cursor.lockState = CursorLockMode.None;
+                                    Cursor.visible = true;
                                 }
                                 break;
                             case Mapping.Keyboard:
                                 if (cUser == null || !cUser.active)
                                 {
                                     Cursor.lockState = CursorLockMode.None;
+                                    Cursor.visible = true;
                                 }
                                 break;
                             case Mapping.Custom:
