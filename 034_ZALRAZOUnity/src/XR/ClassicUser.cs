@@ -343,10 +343,10 @@ namespace ZALRAZO.Unity.XR
             {
                 // GUI space has y pointing down, so the mouse y is flipped against Screen.height
                 // and the sprite pivot is applied from its top edge.
-                float x = mousePosition.x - cursor.pivot.x * cursor.pixelsPerUnit;
-                float y = Screen.height - mousePosition.y - (cursor.texture.height - cursor.pivot.y) * cursor.pixelsPerUnit;
+                float x = mousePosition.x - cursor.pivot.x;
+                float y = Screen.height - mousePosition.y - (cursor.texture.height - cursor.pivot.y);
 
-                GUI.DrawTexture(new Rect(x, y, cursor.texture.width * cursor.pixelsPerUnit, cursor.texture.height * cursor.pixelsPerUnit), cursor.texture);
+                GUI.DrawTexture(new Rect(x, y, cursor.texture.width, cursor.texture.height), cursor.texture);
             }
         }
 
