@@ -283,9 +283,8 @@ namespace ZALRAZO.Unity.XR
                 case Type.TOP:
                     if (topMouseZoom.Begin(Time.smoothDeltaTime, FPS.smooth))
                     {
-                        // Zoom by vertical drag, weighted by the horizontal drag size, so a purely
-                        // vertical drag (x = 0) never zooms.
-                        user.mainCamera.orthographicSize += -topMouseZoom.smoothDelta.y * Mathf.Abs(topMouseZoom.smoothDelta.x) * scrollSensitivity * 0.001f;
+                        // Zoom by vertical drag.
+                        user.mainCamera.orthographicSize += -topMouseZoom.smoothDelta.y * scrollSensitivity * 0.001f;
                         topMouseZoom.End(FPS.smoothEpsilon);
                     }
                     user.mainCamera.orthographicSize -= scrollWheel * scrollSensitivity;
