@@ -405,7 +405,7 @@ namespace ZALRAZO.Unity.XR
 
 				if (isPressed)
 				{
-					if (_buttonCount[buttonID] == 1) _buttonPressed.Add(buttonID);
+					if (_buttonCount[buttonID] > 0) _buttonPressed.Add(buttonID);
 					if (_buttonGarbage.Contains(buttonID)) _buttonGarbage.Remove(buttonID);
 				}
 
