@@ -80,10 +80,10 @@ namespace ZALRAZO.Unity.XR
         {
             base.LoadFromJSON(node);
 
-            // The loaded mark is not stored in _previousMark, so the next placement does not
-            // shrink it.
+            // The loaded mark is stored in _previousMark, so the next placement shrinks it.
             var nm = Instantiate(navigationMarkPrefab);
-            nm.GetComponent<NavigationMark>().LoadFromJSON(node["navigationMark"].AsObject);
+            _previousMark = nm.GetComponent<NavigationMark>();
+            _previousMark.LoadFromJSON(node["navigationMark"].AsObject);
         }
     }
 }

@@ -130,14 +130,16 @@ namespace ZALRAZO.Unity.XR
 		{
 			base.LoadFromJSON( node );
 
-			// A new mark is always created, so node must hold a "navigationMark" entry; loading
-			// does not set previousMark.
+			// A new mark is always created, so node must hold a "navigationMark" entry; the
+			// loaded mark becomes previousMark.
 			GameObject o = UnityEngine.Object.Instantiate(
 				navigationMarkPrefab
 			);
 
 			NavigationMark newMark = o.GetComponent<NavigationMark>();
 			newMark.LoadFromJSON( node["navigationMark"].AsObject );
+
+			previousMark = newMark;
 		}
 	}
 }
