@@ -49,9 +49,9 @@ namespace ZALRAZO.Unity.XR
         public static float sensitivityDrag
         {
             get { return _sensitivityDrag; }
-            // Also pushes the value to the current EventSystem, truncated to whole pixels; this
-            // needs an EventSystem to exist when set, including during the static constructor.
-            set { _sensitivityDrag = value; EventSystem.current.pixelDragThreshold = (int)value; }
+            // Also pushes the value to the current EventSystem, truncated to whole pixels, when
+            // one exists at the time it is set.
+            set { _sensitivityDrag = value; if (EventSystem.current != null) EventSystem.current.pixelDragThreshold = (int)value; }
         }
 
         public static float snappingRotationSpeed
