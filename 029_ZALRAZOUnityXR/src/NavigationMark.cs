@@ -762,7 +762,7 @@ namespace ZALRAZO.Unity.XR
 			get
 			{
 				var result = false;
-				if (_minDistanceShow > 0)
+				if (_minDistanceShow > 0 && !activeUser.IsDestroyed())
 					result = Vector3.Distance(((IHuman)activeUser).footPosition, transform.position) > _minDistanceShow;
 				return result;
 			}

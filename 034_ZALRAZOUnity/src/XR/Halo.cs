@@ -177,7 +177,7 @@ namespace ZALRAZO.Unity.XR
 			get
 			{
 				bool returnValue = false;
-				if (_minDistanceShow > 0)
+				if (_minDistanceShow > 0 && !activeUser.IsDestroyed())
 				{
 					// For example, with _minDistanceShow 10 the halo hides beyond 10 m from the
 					// user's feet.
