@@ -135,7 +135,7 @@ namespace ZALRAZO.Unity.XR
 			float vertical = controllerInput.axisVertical;
 			// A double trigger with the stick held gives a snap turn: sideways past 0.5 with
 			// little vertical gives plus or minus 90 degrees; near-centre horizontal with vertical
-			// below 0.5 gives 180.
+			// below -0.5 gives 180.
 			if (rotationAllowed && controllerInput.buttonDouble.Contains(ButtonID.Trigger))
 			{
 				Vector3 deltaRotation = Vector3.zero;
@@ -150,7 +150,7 @@ namespace ZALRAZO.Unity.XR
 						deltaRotation = new Vector3 (0, -90, 0);
 					}
 				}
-				else if (Mathf.Abs(horizontal) < 0.25f && vertical < 0.5f)
+				else if (Mathf.Abs(horizontal) < 0.25f && vertical < -0.5f)
 				{
 					deltaRotation = new Vector3 (0, 180, 0);
 				}
