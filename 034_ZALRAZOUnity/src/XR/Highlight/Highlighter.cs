@@ -361,12 +361,12 @@ namespace ZALRAZO.Unity.XR.Highlight
         }
 
         /// <summary>
-        /// Objects on layer 5 (the UI layer) are never outlined. A null object here throws when the
-        /// layer is read.
+        /// Objects on layer 5 (the UI layer) are never outlined. A null or destroyed object is
+        /// skipped.
         /// </summary>
         private void InternalOn_Outline(HighlightState state, float outlineWidth = 10)
         {
-            if (state == null || state.go.layer == 5) //Layer = 5 => UI
+            if (state == null || state.go == null || state.go.layer == 5) //Layer = 5 => UI
                 return;
 
             SwitchOn_Outline(state.go, state.color, state.outlineMode, outlineWidth, state.includeChildren);
@@ -471,8 +471,8 @@ namespace ZALRAZO.Unity.XR.Highlight
         }
 
         /// <summary>
-        /// Only removes the record; the coroutine notices on its next pass, so the outline may be
-        /// left in its current on or off state.
+        /// Only removes the record; the coroutine notices on its next pass and switches the outline
+        /// off.
         /// </summary>
         public bool BlinkStop(int id)
         {
@@ -546,6 +546,12 @@ namespace ZALRAZO.Unity.XR.Highlight
                 }
 
                 yield return new WaitForSeconds(blink.waitTime);
+            }
+
+            if (blink != null && blink.value)
+            {
+                InternalOff_Outline(state);
+                blink.value = false;
             }
 
             // Null only when the id was already gone on the first pass; then OnComplete is not
