@@ -235,7 +235,7 @@ namespace ZALRAZO.Unity.XR
                     Vector3 translation = offsetDelta * _translationDir;
 
                     // Apply translation.
-                    attachedUser.transform.Translate(translation * Time.deltaTime);
+                    attachedUser.transform.Translate(translation * Time.deltaTime, Space.World);
                 }
             }
             else // Virtual hand user.
@@ -298,6 +298,10 @@ namespace ZALRAZO.Unity.XR
             }
 
             // Detach users by distance, whatever the orientation of the ladder.
+            if (_boxCollider == null)
+            {
+                return;
+            }
             _ptOnBounds = _boxCollider.ClosestPointOnBounds(attachedUser.footPosition);
             // When the feet are above the collider by more than the radius, the top branch is
             // taken. The distance check is then skipped, even if no top marker is set.
