@@ -236,9 +236,10 @@ namespace ZALRAZO.Unity.XR
                 _loadingButton.transform.GetChild(0).gameObject.SetActive(false);
             }
 
+            // Each call replaces the previous listeners; HideLoadingButton removes them.
+            _loadingButton.onClick.RemoveAllListeners();
             if (clickEvent != null)
             {
-                // Listeners are added on every call and are removed only by HideLoadingButton.
                 _loadingButton.onClick.AddListener(() =>
                 {
                     clickEvent?.Invoke();

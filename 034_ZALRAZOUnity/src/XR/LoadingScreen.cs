@@ -214,8 +214,9 @@ namespace ZALRAZO.Unity.XR {
                             _loadingButton.transform.GetChild(0).gameObject.SetActive(false);
                         }
                         EmptyEvent clickEvent = parameters[1] as EmptyEvent;
-                        // Listeners accumulate on every show until a hide message removes them
+                        // Each show replaces the previous listeners; a hide message removes them
                         // all.
+                        _loadingButton.onClick.RemoveAllListeners();
                         _loadingButton.onClick.AddListener(() => {
                             clickEvent();
                         });
