@@ -257,7 +257,7 @@ namespace ZALRAZO.Unity.XR
         private void ShowNotificationInternal(NotificationType notificationType, string title, string message, Sprite sprite = null)
         {
             NotificationElement elementToShow = null;
-            for (int i = 0; i < _pool.Length; i++)
+            for (int i = 0; _pool != null && i < _pool.Length; i++)
             {
                 // A free element must be neither displayed nor still hiding.
                 if (!_pool[i].isDisplayed && !_pool[i].isHiding)
@@ -267,7 +267,8 @@ namespace ZALRAZO.Unity.XR
                 }
             }
 
-            // The notification is queued while a slide-in runs or when every element is busy.
+            // The notification is queued while a slide-in runs, when every element is busy or
+            // before AsyncInit has built the pool.
             if (_currentSequence != null || elementToShow == null)
             {
                 PendingNotification pendingNotification = new PendingNotification()

@@ -194,7 +194,7 @@ namespace ZALRAZO.Unity.XR
 
             // At most one queued notification is taken per frame, and only after the previous show
             // sequence has cleared _currentSequence.
-            if (_pendingNotifications.Count > 0 && _currentSequence == null)
+            if (_pendingNotifications.Count > 0 && _currentSequence == null && _pool != null)
             {
                 ShowNotificationInternal(_pendingNotifications[0]);
                 _pendingNotifications.RemoveAt(0);
@@ -218,7 +218,7 @@ namespace ZALRAZO.Unity.XR
         {
             NotificationElement elementToUse = null;
 
-            for (int i = 0; i < _pool.Length; i++)
+            for (int i = 0; _pool != null && i < _pool.Length; i++)
             {
                 if (!_pool[i].isDisplayed && !_pool[i].isHiding)
                 {
