@@ -253,10 +253,9 @@ namespace ZALRAZO.Unity.XR
 		{
 			get 
 			{
-				if (_instance != null)
+				if (_instance != null && isActiveUserAssigned)
 				{
-					// Assumes an active user whenever an instance exists; otherwise activeUser is
-					// null here.
+					// Without an active user the local path below is used.
 					return instance.activeUser.GetSessionPath(true);
 				}
 
@@ -492,7 +491,7 @@ namespace ZALRAZO.Unity.XR
 
 				if (loadingScreenVR != null)
 				{
-					UIScreen uiScreen = activeUser.transform.parent.parent.gameObject.GetComponentInChildren<UIScreen>(true);
+					UIScreen uiScreen = isActiveUserAssigned ? activeUser.transform.parent.parent.gameObject.GetComponentInChildren<UIScreen>(true) : null;
 					if(uiScreen)
 					{
 						loadingScreenVR.transform.SetParentResetLocals(uiScreen.transform);
@@ -504,10 +503,13 @@ namespace ZALRAZO.Unity.XR
 
 				// Moves the rig parent to the loading-screen spot and zeroes the user's local pose
 				// so the user faces the screen.
-				activeUser.transform.parent.SetPositionAndRotation(AsyncSceneLoaderBase.defaultLoadingScreenPosition, Quaternion.identity);
+				if (isActiveUserAssigned)
+				{
+					activeUser.transform.parent.SetPositionAndRotation(AsyncSceneLoaderBase.defaultLoadingScreenPosition, Quaternion.identity);
 
-				activeUser.transform.localPosition = Vector3.zero;
-				activeUser.transform.localRotation = Quaternion.identity;
+					activeUser.transform.localPosition = Vector3.zero;
+					activeUser.transform.localRotation = Quaternion.identity;
+				}
 
 				if (!collaborativeUser.IsDestroyed())
 				{
