@@ -88,11 +88,13 @@ namespace ZALRAZO.Unity.XR
 
 		static void Exited(object sender, System.EventArgs e)
 		{
-			// Exited reads the static handle, so it reports the most recently started process.
-			Log("[OVR DebugTools]: Process exited with code {0}", _currentProcess.ExitCode.ToString());
+			// Exited reports the process that raised the event.
+			var process = (Process)sender;
+			Log("[OVR DebugTools]: Process exited with code {0}", process.ExitCode.ToString());
 
-			_currentProcess.Close();
-			_currentProcess = null;
+			process.Close();
+			if (_currentProcess == process)
+				_currentProcess = null;
 		}
 
 		//----------------------------------------------------
@@ -122,7 +124,7 @@ namespace ZALRAZO.Unity.XR
 		public static void Log(string format, params object[] paramList)
 		{
 			// The logger is null when no ILogging implementation is registered.
-			logger.Info(format, paramList);
+			logger?.Info(format, paramList);
 		}
 
 		[System.Diagnostics.Conditional("DEBUG_XR")]
