@@ -59,9 +59,9 @@ namespace ZALRAZO.Unity.XR
                     rigidbodyAttributes = new RigidbodyAttributes(rb);
                     if (disablePhysics)
                     {
-                        // Collects every child collider, including ones already disabled. Release
+                        // Collects only child colliders that are currently enabled. Release
                         // re-enables all of them.
-                        enabledColliders = GetComponentsInChildren<Collider>().ToList();
+                        enabledColliders = GetComponentsInChildren<Collider>().Where(c => c.enabled).ToList();
                         foreach (var collider in enabledColliders)
                         {
                             collider.enabled = false;
