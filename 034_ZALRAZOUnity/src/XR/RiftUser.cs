@@ -111,7 +111,7 @@ namespace ZALRAZO.Unity.XR
 
 				if (settingsVersion > 0 && settingsVersion <= JSON_VERSION)
 				{
-					float height = settingsNode["height"].AsFloat;
+					playerSettings.height = settingsNode["height"].AsFloat;
 				}
 
 				int appVersion = appNode["version"].GetInt(0);
