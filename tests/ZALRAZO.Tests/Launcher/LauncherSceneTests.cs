@@ -91,6 +91,25 @@ namespace ZALRAZO.Tests.Launcher
 		}
 
 		[Fact]
+		public void TagsShownAgainAfterAReload()
+		{
+			LauncherRoot root = StartLauncher();
+			Run(root.mainUI.Reload());
+			Assert.Contains(LauncherTagsManager.instance.tags, t => t.tag == "chimie");
+			Assert.All(LauncherTagsManager.instance.tags.Where(t => !t.isSecondary), t => Assert.True(t.gameObject.activeSelf, t.tag));
+		}
+
+		[Fact]
+		public void AnUnreadableNewsFileStillLetsTheNewsPanelStart()
+		{
+			CacheCatalogue();
+			File.WriteAllText(LauncherStatic.newsFile, "{\"news\": [");
+			LauncherStatic.skipInternetCheckWhenLoading = true;
+			StartLauncher();
+			Assert.True(Object.FindObjectOfType<LauncherNews>().asyncInitDone);
+		}
+
+		[Fact]
 		public void ClickingAnApplicationShowsItsDetails()
 		{
 			LauncherRoot root = StartLauncher();
