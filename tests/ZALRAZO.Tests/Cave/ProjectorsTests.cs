@@ -98,6 +98,15 @@ namespace ZALRAZO.Tests.Cave
 		}
 
 		[Fact]
+		public void ADisabledFirstProjectorDoesNotHideAnOffOne()
+		{
+			Projectors projectors = new GameObject("Projectors").AddComponent<Projectors>();
+			projectors.projectors.Add(new Projector { id = "left", powerStatus = PowerStatus.Disable });
+			projectors.projectors.Add(new Projector { id = "front", powerStatus = PowerStatus.Off });
+			Assert.False(projectors.IsAllProjectorsOn());
+		}
+
+		[Fact]
 		public void RefusedOrUnreachableProjectorStaysInError()
 		{
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
