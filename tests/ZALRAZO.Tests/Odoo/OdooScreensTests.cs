@@ -103,7 +103,7 @@ namespace ZALRAZO.Tests.Odoo
 			Assert.Equal(OdooTicket.OdooTicketData.TicketType.contact, ticket.ticketType);
 			ticket.transform.Find("TicketType").GetComponent<TMPro.TMP_Dropdown>().value = 0; // the list's first entry
 			Assert.Equal(OdooTicket.OdooTicketData.TicketType.bugReport, ticket.ticketType);
-			foreach ((string field, string text) in new[] { ("_lastName", "Dupont"), ("_firstName", "Jeanne"), ("_emailTransform", "jeanne@zalrazo.example"), ("_messageTitleTransform", "Écran noir"), ("_messageContentTransform", "Rien ne s'affiche"), ("_addressTransform", "1 rue de l'École") })
+			foreach ((string field, string text) in new[] { ("_lastName", "Dupont"), ("_firstName", "Jeanne"), ("_emailTransform", "jeanne@zalrazo.example"), ("_messageTitleTransform", "Écran noir"), ("_messageContentTransform", "Rien ne s'affiche"), ("_addressTransform", "1 rue de l'École"), ("_schoolTransform", "Lycée Curie") })
 				Type(Field<Component>(ticket, field).transform, text);
 			Assert.True(Field<Button>(ticket, "_sendButton").interactable);
 			Press(ticket.transform.Find("Send")); // its onClick calls UIOdooTicket.Send, set in the prefab
@@ -112,7 +112,24 @@ namespace ZALRAZO.Tests.Odoo
 
 			Assert.Equal("Écran noir", _server.tickets[0].GetProperty("subject").GetString());
 			Assert.Equal("Rapport de Bug", _server.tickets[0].GetProperty("category").GetString());
+			Assert.Contains("<td>Établissement</td><td>Lycée Curie</td>", _server.tickets[0].GetProperty("description").GetString());
 			Assert.Contains("HD00001", result.GetComponent<TextMeshProUGUI_Wrapper>().text);
+		}
+
+		[Fact]
+		public void EnterDuringASignInStartsNoSecondOne()
+		{
+			_login.Show();
+			Type(_login.transform.Find("Login"), LOGIN);
+			Type(_login.transform.Find("Password"), PASSWORD);
+			Press(_login.transform.Find("LoginButton"));
+			UIOdooLoginView view = (UIOdooLoginView)typeof(UserOdooLogin).GetField("_loginView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_login);
+			UnityEngine.InputSystem.Keyboard.current.enterKey.SetPressed(true);
+			try { view.Update(); } // what the login screen runs each frame
+			finally { UnityEngine.InputSystem.Keyboard.current.enterKey.SetPressed(false); }
+			RunUntil(() => _server.sessionCount > 1, 3);
+
+			Assert.Equal(1, _server.sessionCount);
 		}
 	}
 }
