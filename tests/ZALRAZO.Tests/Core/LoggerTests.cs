@@ -38,6 +38,29 @@ namespace ZALRAZO.Tests.Core
 		}
 
 		[Fact]
+		public void ConsoleLoggerPrintsTheExceptionAfterItsMessage()
+		{
+			ILogger logger = new ConsoleLogger("NET");
+			string text = Capture(() => logger.Exception(new InvalidOperationException("disk gone"), "saving"));
+			Assert.StartsWith("[NET] [EXCEPTION]saving\n", text);
+			Assert.Contains("System.InvalidOperationException: disk gone", text);
+		}
+
+		[Fact]
+		public void CustomLoggerForwardsNothingWhenDisabled()
+		{
+			var lines = new System.Collections.Generic.List<string>();
+			ILogger logger = new CustomLogger("CUSTOM", (f, p) => lines.Add(f), (f, p) => lines.Add(f), (f, p) => lines.Add(f), e => lines.Add(e.Message));
+			logger.Info("shown");
+			logger.enabled = false;
+			logger.Info("hidden");
+			logger.Warn("hidden");
+			logger.Error("hidden");
+			logger.Exception(new Exception("hidden"), "hidden");
+			Assert.Equal(new[] { "shown" }, lines);
+		}
+
+		[Fact]
 		public void FileLoggerWritesOnlyWhenEnabled()
 		{
 			ILogger logger = new FileLogger("FILECH");
@@ -55,6 +78,20 @@ namespace ZALRAZO.Tests.Core
 				content = reader.ReadToEnd();
 			Assert.Contains("[FILECH] on " + marker, content);
 			Assert.DoesNotContain("off " + marker, content);
+		}
+
+		[Fact]
+		public void FileLoggerWritesTheExceptionIntoTheFile()
+		{
+			ILogger logger = new FileLogger("FILEEX");
+			string file = Path.ChangeExtension(AppDomain.CurrentDomain.FriendlyName, ".log");
+			string marker = Guid.NewGuid().ToString("N");
+			Capture(() => logger.Exception(new InvalidOperationException(marker), "saving"));
+			string content;
+			using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (var reader = new StreamReader(fs))
+				content = reader.ReadToEnd();
+			Assert.Contains("System.InvalidOperationException: " + marker, content);
 		}
 
 		[Fact]

@@ -112,5 +112,29 @@ namespace ZALRAZO.Tests.CoreUnity
 			Assert.Equal(1, opened);
 			Assert.Equal(2, locked);
 		}
+
+		[Fact]
+		public void TwoSiblingsOfOneTypeStillLinkTheFirst()
+		{
+			CreateManager();
+			var go = new GameObject("Doors");
+			go.SetActive(false);
+			Door first = go.AddComponent<Door>();
+			go.AddComponent<Door>();
+			var linker = go.AddComponent<UnityCSharpEventsToUnity>();
+			int opened = 0;
+			var onOpened = new UnityEvent();
+			onOpened.AddListener(() => opened++);
+			Type listType = typeof(List<>).MakeGenericType(typeof(UnityCSharpEventsToUnity).GetNestedType("EventData", BindingFlags.NonPublic));
+			var events = (System.Collections.IList)Activator.CreateInstance(listType);
+			events.Add(EventData(typeof(Door), "Opened", onOpened));
+			typeof(UnityCSharpEventsToUnity).GetField("_events", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, events);
+			go.SetActive(true);
+
+			RunUntil(() => linker.asyncInitDone);
+			Assert.True(linker.asyncInitDone);
+			first.Open();
+			Assert.Equal(1, opened);
+		}
 	}
 }

@@ -57,5 +57,20 @@ namespace ZALRAZO.Tests.CoreUnity
 			Assert.Contains(cd, ab.neighbors);
 			Assert.DoesNotContain(bc, ab.neighbors);
 		}
+
+		[Fact]
+		public void TransformDataRestoresTheLocalScaleUnderAScaledParent()
+		{
+			var parent = new GameObject("Shelf").transform;
+			parent.localScale = new Vector3(2, 2, 2);
+			var item = new GameObject("Box").transform;
+			item.SetParent(parent, false);
+			var data = new ZALRAZO.Core.Unity.TransformData(item) { animated = false };
+			item.localScale = new Vector3(5, 5, 5);
+
+			data.Restore();
+
+			Assert.Equal(Vector3.one, item.localScale);
+		}
 	}
 }

@@ -47,5 +47,33 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(SceneManager.GetActiveScene(), extraRoot.scene); // the extra scene's loader moves into the main scene
 			Assert.True(screen == null); // the loading screen is gone once loading is done
 		}
+
+		[Fact]
+		public void MasterLookupsFindNothingBeforeLoadingAndAfterASceneWithoutLoader()
+		{
+			SceneManager.scenesInBuild.Add(("Main", () => {
+				PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager));
+				PlayerLoop.CreateSceneObject(typeof(NotifyManager));
+				SimpleSceneLoader master = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader)).GetComponent<SimpleSceneLoader>();
+				Set(master, typeof(AsyncSceneLoaderBase), "isMaster", true);
+				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { "Props" });
+				UnityEngine.Object.DestroyImmediate(master.loadingScreen.gameObject);
+				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), master.transform).GetComponent<LoadingScreen>());
+			}));
+			SceneManager.scenesInBuild.Add(("Props", () => PlayerLoop.CreateSceneObject(typeof(Light))));
+			SceneManager.LoadNow("Main", 0, LoadSceneMode.Single);
+			AsyncSceneLoader loader = (AsyncSceneLoader)AsyncSceneLoaderBase.masterInstance;
+			PlayerLoop.RunFrame();
+
+			Assert.Null(loader.GetLinkedComponentOfType<Camera>()); // before loading starts
+			loader.SetupUsersReferences(null, null);
+			loader.FinalizeLoadingScreens(null);
+			for (int i = 0; i < 200 && !loader.loadingDone; i++) PlayerLoop.RunFrame();
+
+			Assert.True(loader.loadingDone);
+			Assert.Null(loader.GetAsyncHandlerOfType<SimpleSceneLoader>());
+			Assert.Null(loader.GetLinkedComponentOfType<Camera>());
+			Assert.Null(loader.GetLinkedCollectionOfType<List<int>>());
+		}
 	}
 }
