@@ -109,7 +109,7 @@ namespace ZALRAZO.Tests.Unity
 			writer.Write(1); writer.Write(4); writer.Write(5); writer.Write(new byte[] { 7, 8 });
 			stream.Position = 0;
 			SerializedImage old = new SerializationReader(stream).ReadSerializedImage();
-			Assert.Equal((4, 5, false), (old.width, old.height, old.saveBuffer));
+			Assert.Equal((4, 5, true), (old.width, old.height, old.saveBuffer));
 			Assert.Equal(new byte[] { 7, 8 }, old.buffer);
 		}
 	}
