@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -57,6 +58,27 @@ namespace ZALRAZO.Tests.CoreUnity
 			Assert.False(manager.needInit);
 			Assert.Equal(new[] { CoreAsyncInitFamiliesData.EVENT_LINK, AudioAsyncInitFamiliesData.AUDIO_DATA, CoreAsyncInitFamiliesData.FINISH_FIRST_PASS }, order);
 			GC.KeepAlive(items);
+		}
+
+		class FailingInit : IAsyncInitable
+		{
+			public event AsyncInitDoneEvent OnAsyncInitDone { add { } remove { } }
+			public string asyncInitFamily => CoreAsyncInitFamiliesData.FINISH_FIRST_PASS;
+			public bool asyncInitDone => false;
+			public IEnumerator AsyncInit() { yield return null; yield return Step(); }
+			static IEnumerator Step() { yield return null; throw new InvalidOperationException("init failed"); }
+			public void Awake() => AsyncInitializerManager.Register(this);
+			public void OnDestroy() { }
+		}
+
+		[Fact]
+		public void AFailingInitDoesNotStallTheNextOnes()
+		{
+			CreateManager();
+			new FailingInit().Awake();
+			var item = new StandaloneAsyncInitable();
+			RunUntil(() => item.asyncInitDone);
+			Assert.True(item.asyncInitDone);
 		}
 
 		[Fact]
