@@ -60,5 +60,45 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(1, triggered);
 			Assert.False(timer.UpdateTimer());
 		}
+
+		static AreaManager NewManager()
+		{
+			GameObject go = new GameObject("areas");
+			go.transform.position = new Vector3(10, 0, 0);
+			AreaManager manager = go.AddComponent<AreaManager>();
+			manager.areas = new[] { new CubicArea { name = "room", size = new Vector3(4, 4, 4), isLocal = true, hash = 1 } };
+			for (int i = 0; i < 10 && !manager.asyncInitDone; i++) PlayerLoop.RunFrame();
+			return manager;
+		}
+
+		[Fact]
+		public void AreaAddedAtRuntimeIsFoundByHashAndPosition()
+		{
+			AreaManager manager = NewManager();
+			var desk = new CubicArea { name = "desk", center = new Vector3(1, 0, 0), size = new Vector3(1, 1, 1), isLocal = true, hash = 2 };
+			manager.AddArea(desk);
+
+			Assert.Same(desk, manager.GetArea(2));
+			Assert.Equal(new[] { "room", "desk" }, manager.GetAllInside(new Vector3(11.2f, 0, 0)).Select(a => a.name));
+			Assert.Equal(new[] { "room" }, manager.GetAllInside(new Vector3(9, 0, 0)).Select(a => a.name));
+		}
+
+		[Fact]
+		public void TimerCheckedEveryFrameFiresOnceDuringAStay()
+		{
+			AreaManager manager = NewManager();
+			var timer = new CubicAreaTimer(manager.areas[0], 3);
+			int triggered = 0;
+			timer.OnTimerTriggered += o => triggered++;
+			timer.Start(new Vector3(0, 0, 0), 3);
+
+			for (int i = 0; i < 6; i++)
+			{
+				timer.ProcessEnterEvent(manager.GetAllInside(new Vector3(10, 0, 0)).ToList());
+				timer.UpdateTimer();
+				PlayerLoop.RunFrame();
+			}
+			Assert.Equal(1, triggered);
+		}
 	}
 }
