@@ -55,6 +55,7 @@ namespace ZALRAZO.Tests.Unity
 			Assert.True(sliders.asyncInitDone);
 
 			sliders.SetupSliders(new[] { Color.red, Color.green, Color.blue }, new[] { "A", "B", "C" });
+			Assert.Equal(new Dictionary<string, int> { { "A", 33 }, { "B", 33 }, { "C", 33 } }, sliders.GetValues());
 			sliders.UpdateValues(new Dictionary<string, int> { { "A", 20 }, { "B", 30 }, { "C", 50 } });
 			Assert.Equal(new Dictionary<string, int> { { "A", 20 }, { "B", 30 }, { "C", 50 } }, sliders.GetValues());
 			Assert.NotNull(Array.Find(container.GetComponentsInChildren<HighlightText>(), h => h.text == "B : 30%"));
