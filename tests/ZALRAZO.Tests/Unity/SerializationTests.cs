@@ -85,6 +85,14 @@ namespace ZALRAZO.Tests.Unity
 		}
 
 		[Fact]
+		public void BinaryFileLoadsAsItsBaseType()
+		{
+			string path = Path.Combine(_dir, "note.bin");
+			NewNote().Serialize(path);
+			Assert.IsType<NoteFile>(BaseFile.Deserialize<BaseFile>(path));
+		}
+
+		[Fact]
 		public void NewerFileVersionIsNotRead()
 		{
 			string path = Path.Combine(_dir, "future.json");
