@@ -68,5 +68,22 @@ namespace ZALRAZO.Tests.XR
 			}
 			finally { GlobalAudioSettings.musicVolume = kept; }
 		}
+
+		static class ListSettings
+		{
+			public static System.Collections.Generic.List<string> names { get; set; } = new System.Collections.Generic.List<string> { "Atelier" };
+			public static int[] sizes { get; set; } = new int[2];
+		}
+
+		[Fact]
+		public void SettingsListsAreReplacedAndNumberArraysFilledOnLoad()
+		{
+			JSONNode saved = JSONNode.Parse("{\"names\": {\"values\": [{\"value\": \"Soudure\"}, {\"value\": \"Peinture\"}]}, \"sizes\": {\"values\": [{\"value\": \"3\"}, {\"value\": \"5\"}]}}");
+
+			JSONSettings.LoadFromJSON(saved, typeof(ListSettings));
+
+			Assert.Equal(new[] { "Soudure", "Peinture" }, ListSettings.names);
+			Assert.Equal(new[] { 3, 5 }, ListSettings.sizes);
+		}
 	}
 }

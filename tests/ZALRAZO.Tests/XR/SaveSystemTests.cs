@@ -40,5 +40,33 @@ namespace ZALRAZO.Tests.XR
 			Assert.True(VersionsSaveFile.TryGetVersion(typeof(ReplayTransform), out int version));
 			Assert.Equal(3, version);
 		}
+
+		[Fact]
+		public void AClassManifestKeepsItsCreationDateWhenSavedAgain()
+		{
+			string file = Path.Combine(_dir, "gr_bts a", "classManifest.json");
+			new ClassManifest.Data { normalizedClassroom = ClassManifest.Data.NormalizedClassroom.BTS, classLabel = "A", date = "2025/09/01", time = "08:30" }.Save(file);
+			ClassManifest.Data loaded = new ClassManifest.Data();
+			Assert.True(loaded.Load(file));
+
+			loaded.Save();
+			ClassManifest.Data reread = new ClassManifest.Data();
+			reread.Load(file);
+
+			Assert.Equal("2025/09/01", reread.date);
+			Assert.Equal("08:30", reread.time);
+		}
+
+		[Fact]
+		public void AnApplicationManifestMadeInCodeIsSavedWithoutDownloadLinks()
+		{
+			string file = Path.Combine(_dir, "manifest.json");
+			Manifest.Data data = new Manifest.Data { applicationName = "Demo", applicationVersion = "1.0" };
+
+			Assert.True(data.Save(file));
+			Manifest.Data loaded = new Manifest.Data();
+			Assert.True(loaded.Load(file));
+			Assert.Equal("Demo", loaded.applicationName);
+		}
 	}
 }
