@@ -49,7 +49,7 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
-		public void MasterLookupsFindNothingBeforeLoadingAndAfterASceneWithoutLoader()
+		public void MasterLoaderWithoutALoadingScreenLoadsAndItsLookupsFindNothingBeforeOrAfterASceneWithoutLoader()
 		{
 			SceneManager.scenesInBuild.Add(("Main", () => {
 				PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager));
@@ -58,7 +58,7 @@ namespace ZALRAZO.Tests.XR
 				Set(master, typeof(AsyncSceneLoaderBase), "isMaster", true);
 				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { "Props" });
 				UnityEngine.Object.DestroyImmediate(master.loadingScreen.gameObject);
-				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), master.transform).GetComponent<LoadingScreen>());
+				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", null); // the loading screen is optional
 			}));
 			SceneManager.scenesInBuild.Add(("Props", () => PlayerLoop.CreateSceneObject(typeof(Light))));
 			SceneManager.LoadNow("Main", 0, LoadSceneMode.Single);
