@@ -52,6 +52,28 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new[] { barrel.replayId, crate.replayId }.OrderBy(id => id), file.replayablesToSave.Keys.OrderBy(id => id));
 		}
 
+		class UnsavableReplay : ReplayTransform
+		{
+			public override JSONNode SaveToJSON() => throw new InvalidOperationException("no state to save");
+		}
+
+		[Fact]
+		public void AReplayableThatFailsToSaveDoesNotStopTheOthers()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			ReplayManager.GetOrCreateInstance();
+			UnsavableReplay broken = new GameObject("Broken").AddComponent<UnsavableReplay>();
+			ReplayTransform crate = new GameObject("Crate").AddComponent<ReplayTransform>();
+			broken.StartCoroutine(broken.AsyncInit());
+			crate.StartCoroutine(crate.AsyncInit());
+			PlayerLoop.RunFrames(2);
+
+			object[] saved = NotifyManager.SendMessageWithResult(crate, Message.SAVE_SYSTEM_SAVE);
+
+			var file = (ReplayManagerSaveFile)((SaveSystemBaseFile)saved[0]).baseFile;
+			Assert.Equal(new[] { crate.replayId }, file.replayablesToSave.Keys);
+		}
+
 		[Fact]
 		public void GlobalAudioSettingsAreSavedAndReadBack()
 		{
