@@ -51,5 +51,23 @@ namespace ZALRAZO.Tests.XR
 			NotifyManager.highlight.Off(target);
 			Assert.False(outline.active);
 		}
+
+		[Fact]
+		public void OutliningARendererThatHoldsOneOutlineMaterialKeepsItsOwnMaterials()
+		{
+			NotifyManager.GetOrCreateInstance(true);
+			MaterialPool materials = new GameObject("Pools").AddComponent<MaterialPool>();
+			materials.items.Add(new Material((Shader)null) { name = "OutlineMask" });
+			materials.items.Add(new Material((Shader)null) { name = "OutlineFill" });
+			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
+			Material wood = new Material((Shader)null) { name = "Wood" };
+			target.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null) { name = "OutlineMask (Instance)" }, wood };
+			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
+			for (int i = 0; i < 200 && NotifyManager.highlight.outlineData == null; i++) PlayerLoop.RunFrame();
+
+			NotifyManager.highlight.On(target, HighlightColor.Orange);
+
+			Assert.Contains(wood, target.GetComponent<MeshRenderer>().sharedMaterials);
+		}
 	}
 }
