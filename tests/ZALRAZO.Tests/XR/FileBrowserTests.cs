@@ -57,5 +57,38 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(Path.Combine(_dir, "Sessions"), browser.currentFilepath);
 			Assert.Equal(new[] { "file:s1.dat" }, Rows());
 		}
+
+		[Fact]
+		public void AdvancedBrowserListsEveryFileWithTheDefaultMaskAgainAfterASubfolderAndAClickIsOneClick()
+		{
+			Directory.CreateDirectory(Path.Combine(_dir, "Sessions"));
+			File.WriteAllText(Path.Combine(_dir, "notes.txt"), "x");
+			GameObject window = new GameObject("Browser", typeof(RectTransform));
+			ManualScrollRect scroll = Child(window.transform, "Scroll", typeof(ManualScrollRect)).GetComponent<ManualScrollRect>();
+			RectTransform content = (RectTransform)Child(scroll.transform, "Content").transform;
+			GameObject row = Child(window.transform, "Row", typeof(Button));
+			Child(row.transform, "Label", typeof(TextMeshProUGUI_Wrapper));
+			UIAdvancedFileBrowser browser = window.AddComponent<UIAdvancedFileBrowser>();
+			void Set(Type type, string field, object value) => type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(browser, value);
+			Set(typeof(UIBrowser), "_displayPathTransform", Child(window.transform, "Path", typeof(TextMeshProUGUI_Wrapper)).transform);
+			Set(typeof(UIBrowser), "scrollRect", scroll);
+			Set(typeof(UIAdvancedFileBrowser), "_folderPrefab", row);
+			Set(typeof(UIAdvancedFileBrowser), "_filePrefab", row);
+			Set(typeof(UIAdvancedFileBrowser), "_okButton", Child(window.transform, "Ok", typeof(Button)).GetComponent<Button>());
+			Set(typeof(UIAdvancedFileBrowser), "_fileName", Child(window.transform, "FileName", typeof(TextMeshProUGUI_Wrapper)).GetComponent<TextMeshProUGUI_Wrapper>());
+			browser.content = content;
+			int clicks = 0;
+			browser.OnFileClickEvent += file => clicks++;
+
+			browser.path = _dir;
+			browser.path = Path.Combine(_dir, "Sessions");
+			browser.path = _dir;
+			PlayerLoop.RunFrame();
+
+			Transform[] rows = content.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
+			Assert.Equal(new[] { "dir:Sessions", "file:notes.txt" }, rows.Select(t => t.name + ":" + t.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text));
+			rows[1].GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(1, clicks);
+		}
 	}
 }
