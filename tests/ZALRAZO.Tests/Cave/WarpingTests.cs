@@ -65,6 +65,26 @@ namespace ZALRAZO.Tests.Cave
 			Assert.Contains(Warper.ErrorCode.WARP_CONFIG_FILE_NOT_FOUND.ToString(), output.text);
 		}
 
+		[Fact]
+		public void TheHomographyFileOfTheOldXRFolderIsFoundOnceTheFolderMovesToSettings()
+		{
+			string kept = XREnvironment.loadedSettings.applicationDataFolder;
+			string data = Path.Combine(Path.GetTempPath(), "xr-data-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(data, "XR"));
+			File.WriteAllText(Path.Combine(data, "XR", XREnvironment.HOMOGRAPHY_FILE), "{\"homography\":[[1,0,8],[0,1,0],[0,0,1]]}");
+			XREnvironment.loadedSettings.applicationDataFolder = data;
+			try
+			{
+				Assert.Equal(PathEx.CombineAndNormalize(data, "Settings"), XREnvironment.settingsPath);
+				Assert.True(File.Exists(XREnvironment.homographyFile));
+			}
+			finally
+			{
+				XREnvironment.loadedSettings.applicationDataFolder = kept;
+				Directory.Delete(data, true);
+			}
+		}
+
 		// The launcher's CAVE part as LauncherRoot starts it, with its popups made.
 		static LauncherRootCave StartCave()
 		{
