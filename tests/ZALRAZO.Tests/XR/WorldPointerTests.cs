@@ -1,9 +1,11 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using ZALRAZO.Unity.EventSystems;
 using ZALRAZO.Unity.XR;
+using ZALRAZO.Unity.XR.UI;
 
 namespace ZALRAZO.Tests.XR
 {
@@ -42,6 +44,27 @@ namespace ZALRAZO.Tests.XR
 
 			Assert.Equal(buttonGo, module.GetPointerEventData(input.pointerId).pointerCurrentRaycast.gameObject);
 			Assert.Equal(1, clicks);
+		}
+
+		[Fact]
+		public void AControllerPressOutsideAShownMenuClosesItAndAPressOnItKeepsItOpen()
+		{
+			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
+			UIContextMenu menu = new GameObject("Menu", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster), typeof(CanvasGroup), typeof(UIContextMenu)).GetComponent<UIContextMenu>();
+			GraphicRaycaster other = new GameObject("Other", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).GetComponent<GraphicRaycaster>();
+			menu.StartCoroutine(menu.AsyncInit());
+			PlayerLoop.RunFrames(2);
+			PointerEventData press = module.GetPointerEventData(-1);
+			press.eligibleForClick = true;
+
+			UIContextMenu.focusedMenu = menu;
+			press.pointerPressRaycast = new RaycastResult { module = menu.GetComponent<GraphicRaycaster>(), gameObject = menu.gameObject };
+			PlayerLoop.RunFrame();
+			Assert.Same(menu, UIContextMenu.focusedMenu);
+
+			press.pointerPressRaycast = new RaycastResult { module = other, gameObject = other.gameObject };
+			PlayerLoop.RunFrame();
+			Assert.Null(UIContextMenu.focusedMenu);
 		}
 	}
 }
