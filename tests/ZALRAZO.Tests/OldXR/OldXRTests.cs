@@ -193,6 +193,122 @@ namespace ZALRAZO.Tests.OldXR
 			Assert.Equal(0f, latch.transform.localEulerAngles.z, 1);
 		}
 
+		class CountingLockable : MonoBehaviour, ZALRAZO.Core.Unity.Interfaces.ILockable
+		{
+			public int locks, unlocks;
+			public bool locked { get; private set; }
+			public void Lock() { locked = true; locks++; }
+			public void Unlock() { locked = false; unlocks++; }
+		}
+
+		[Fact]
+		public void LockTurnsCallTheLockableOnceEach()
+		{
+			var lockable = new GameObject("Chest").AddComponent<CountingLockable>();
+			var lck = new GameObject("Lock").AddComponent<Lock>();
+			lck.keyMountpoint = new GameObject("Keyhole").AddComponent<MountpointDefault>();
+			lck.lockableTarget = lockable.transform;
+
+			lck.ManualLock();
+			Assert.Equal(Lock.State.Locked, lck.state);
+			lck.UnlockSequence();
+			RunUntil(() => lck.state == Lock.State.Unlocked);
+			Assert.Equal(1, lockable.locks);
+			Assert.Equal(1, lockable.unlocks);
+		}
+
+		[Fact]
+		public void LatchKilledMidTurnStillFollowsTheNextLockChange()
+		{
+			var door = new GameObject("Door").AddComponent<RotatingDoor>();
+			var latch = new GameObject("Latch").AddComponent<Latch>();
+			latch.target = door.gameObject;
+			PlayerLoop.RunFrame();
+			door.Lock();
+			PlayerLoop.RunFrames(2);
+			latch.Kill();
+
+			door.Unlock();
+			PlayerLoop.RunFrames(20);
+			Assert.Equal(0f, latch.transform.localEulerAngles.z, 1);
+		}
+
+		[Fact]
+		public void ToolboxWithAutoFindCenterKeepsItsAnchorAtTheRenderersCentre()
+		{
+			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			var toolbox = new GameObject("Toolbox").AddComponent<Toolbox>();
+			toolbox.autoFindCenter = true;
+			GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
+			box.transform.SetParent(toolbox.transform);
+			box.transform.localPosition = new Vector3(0, 0.5f, 0);
+			RunUntil(() => toolbox.asyncInitDone);
+			PlayerLoop.RunFrames(2);
+
+			Assert.Equal(new Vector3(0, 0.5f, 0), toolbox.transform.Find("MainAnchor").localPosition);
+		}
+
+		[Fact]
+		public void SafetyBoxItemTakesTheScaleOfItsSlot()
+		{
+			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			var safetyBox = new GameObject("Safety box").AddComponent<SafetyBox>();
+			var slot = new GameObject("Slot").AddComponent<SafetyBoxSlot>();
+			slot.transform.SetParent(safetyBox.transform);
+			slot.transform.localScale = new Vector3(2, 2, 2);
+			var mask = new GameObject("Mask").AddComponent<Tool>();
+			slot.reference = mask.gameObject;
+			RunUntil(() => safetyBox.asyncInitDone && mask.asyncInitDone);
+
+			Assert.True(safetyBox.Add(mask));
+			PlayerLoop.RunFrames(100);
+			Assert.Equal(slot.transform.lossyScale, mask.transform.lossyScale);
+		}
+
+		static ClassicUser ActiveUser()
+		{
+			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
+			user.AwakeInit();
+			user.StartCoroutine(user.StartInit());
+			RunUntil(() => user.initDone);
+			return user;
+		}
+
+		[Fact]
+		public void EquippedToolIsMarkedEquippedAndNotEquippedTwice()
+		{
+			ClassicUser user = ActiveUser();
+			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
+			RunUntil(() => NotifyManager.highlight.outlineData != null);
+			var tool = new GameObject("Mask").AddComponent<Tool>();
+			tool.type = Tool.Type.Equipement;
+			tool.state = Tool.State.Stored;
+			tool.OnEquipped = new Tool.OnEquippedEvent();
+			var data = new ZALRAZO.Unity.XR.UserInventory.InventoryItemData();
+			Set(data, "_isEquipment", true);
+			Set(tool, "_inventoryData", data);
+
+			Assert.True(tool.Equip(Side.Right, user));
+			Assert.False(tool.Equip(Side.Right, user));
+			Assert.Equal(Tool.State.Equipped, tool.state);
+		}
+
+		[Fact]
+		public void ReplaceAnimationOfAnObjectWithoutMeshStillSwapsInTheReplacer()
+		{
+			ClassicUser user = ActiveUser();
+			var animation = new GameObject("Suit").AddComponent<ReplaceAnimation>();
+			animation.replacer = new GameObject("Worn suit");
+			PlayerLoop.RunFrame();
+
+			animation.Play(Side.Left, user);
+			PlayerLoop.RunFrames(2);
+			Assert.True(animation.replacer.activeSelf);
+			Assert.False(animation.gameObject.activeSelf);
+			animation.Revert(Side.Left, user);
+			Assert.True(animation.gameObject.activeSelf);
+		}
+
 		[Fact]
 		public void ScrewPlacedOnAMountpointOccupiesItUntilRemoved()
 		{
