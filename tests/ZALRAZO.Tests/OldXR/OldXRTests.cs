@@ -210,7 +210,7 @@ namespace ZALRAZO.Tests.OldXR
 			lck.lockableTarget = lockable.transform;
 
 			lck.ManualLock();
-			Assert.Equal(Lock.State.Locked, lck.state);
+			RunUntil(() => lck.state == Lock.State.Locked);
 			lck.UnlockSequence();
 			RunUntil(() => lck.state == Lock.State.Unlocked);
 			Assert.Equal(1, lockable.locks);
