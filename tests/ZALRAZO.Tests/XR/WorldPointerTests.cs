@@ -18,10 +18,22 @@ namespace ZALRAZO.Tests.XR
 		[Fact]
 		public void ControllerPressOverAWorldButtonClicksIt()
 		{
+			PressOverAWorldButton(Quaternion.identity);
+		}
+
+		[Fact]
+		public void ControllerPressOverAButtonOnARotatedCanvasClicksIt()
+		{
+			PressOverAWorldButton(Quaternion.Euler(0, 90, 0));
+		}
+
+		static void PressOverAWorldButton(Quaternion canvasRotation)
+		{
 			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
 			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
 			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
+			canvasGo.transform.rotation = canvasRotation;
 			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
 			buttonGo.transform.SetParent(canvasGo.transform, false);
 			buttonGo.AddComponent<Image>();
