@@ -27,6 +27,26 @@ namespace ZALRAZO.Tests.XR
 			PressOverAWorldButton(Quaternion.Euler(0, 90, 0));
 		}
 
+		[Fact]
+		public void UserChangeOfAnAlreadyRecordedUserReachesTheLaterListeners()
+		{
+			new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule));
+			NotifyManager.GetOrCreateInstance(true);
+			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
+			user.AwakeInit();
+			user.StartCoroutine(user.StartInit());
+			for (int i = 0; i < 50 && !user.initDone; i++) PlayerLoop.RunFrame();
+			NotifyManager.SendMessage(user, "user_change", true);
+			WorldRaycasterDataHandler handler = WorldRaycasterDataHandler.instance; // records the active user
+			int received = 0;
+			NotifyManager.instance.OnMessage += (sender, message, parameters) => { if (message == "user_change") received++; };
+
+			NotifyManager.SendMessage(user, "user_change", true);
+
+			Assert.Equal(1, received);
+			Assert.Equal(new[] { user.input.left.pointerId, user.input.right.pointerId }, handler.worldInputIds[user]);
+		}
+
 		static void PressOverAWorldButton(Quaternion canvasRotation)
 		{
 			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
