@@ -56,5 +56,29 @@ namespace ZALRAZO.Tests.CoreUnity
 				PlayerLoop.Reset();
 			}
 		}
+
+		[Fact]
+		public void ASourceThatPlayedOnATargetPlaysAtAPositionUnderTheManager()
+		{
+			PlayerLoop.Reset();
+			PlayerLoop.frameDelta = 0.1f;
+			try
+			{
+				ZALRAZO.Unity.XR.NotifyManager.GetOrCreateInstance(true);
+				var manager = new GameObject("Audio").AddComponent<ZALRAZO.Unity.XR.AudioManager>();
+				AudioClip clip = AudioClip.Create("beep", 4410, 1, 44100, false);
+				AudioSource source = manager.PlayOneShot(clip, new GameObject("Target").transform);
+				PlayerLoop.RunFrames(3);
+
+				Assert.Same(source, manager.PlayOneShot(clip, new Vector3(5, 0, 0)));
+				Assert.Same(manager.transform, source.transform.parent);
+				Assert.Equal(new Vector3(5, 0, 0), source.transform.position);
+			}
+			finally
+			{
+				PlayerLoop.frameDelta = 0f;
+				PlayerLoop.Reset();
+			}
+		}
 	}
 }
