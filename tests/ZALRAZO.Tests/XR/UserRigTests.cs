@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Tests.XR
@@ -47,6 +49,27 @@ namespace ZALRAZO.Tests.XR
 
 			Assert.Same(user, avatar.human);
 			Assert.NotNull(GameObject.Find("VRIK@" + avatar.name));
+		}
+
+		[Fact]
+		public void BoundaryWallFlashesWhenTheActiveUserAloneIsInsideItsArea()
+		{
+			ClassicUser user = CreateClassicUser();
+			NotifyManager.SendMessage(user, "user_change", true);
+			MeshRenderer boundary = new GameObject("Boundary").AddComponent<MeshRenderer>();
+			boundary.sharedMaterial = new Material();
+			BoundaryWall wall = new GameObject("Wall").AddComponent<BoundaryWall>();
+			CubicArea area = new CubicArea { center = user.footPosition, size = new Vector3(4, 4, 4) };
+			area.UpdatePoints(null);
+			typeof(BoundaryWall).GetField("_boundary", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(wall, boundary.transform);
+			typeof(BoundaryWall).GetField("_detectionArea", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(wall, area);
+			wall.StartCoroutine(wall.AsyncInit());
+			PlayerLoop.RunFrames(2);
+			wall.active = true;
+
+			PlayerLoop.RunFrames(3);
+
+			Assert.True(boundary.material.color.a > 0f);
 		}
 	}
 }
