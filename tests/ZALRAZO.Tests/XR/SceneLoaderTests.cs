@@ -75,5 +75,19 @@ namespace ZALRAZO.Tests.XR
 			Assert.Null(loader.GetLinkedComponentOfType<Camera>());
 			Assert.Null(loader.GetLinkedCollectionOfType<List<int>>());
 		}
+
+		[Fact]
+		public void LoadingButtonShownAgainRunsOnlyItsNewCallback()
+		{
+			LoadingScreen screen = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion()).GetComponent<LoadingScreen>();
+			int first = 0, second = 0;
+			screen.ShowLoadingButton("Mode hors-ligne", () => first++);
+			screen.ShowLoadingButton("Mode hors-ligne", () => second++);
+
+			((UnityEngine.UI.Button)typeof(LoadingScreen).GetField("_loadingButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen)).onClick.Invoke();
+
+			Assert.Equal(0, first);
+			Assert.Equal(1, second);
+		}
 	}
 }
