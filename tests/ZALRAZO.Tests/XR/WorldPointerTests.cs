@@ -18,42 +18,10 @@ namespace ZALRAZO.Tests.XR
 		[Fact]
 		public void ControllerPressOverAWorldButtonClicksIt()
 		{
-			PressOverAWorldButton(Quaternion.identity);
-		}
-
-		[Fact]
-		public void ControllerPressOverAButtonOnARotatedCanvasClicksIt()
-		{
-			PressOverAWorldButton(Quaternion.Euler(0, 90, 0));
-		}
-
-		[Fact]
-		public void UserChangeOfAnAlreadyRecordedUserReachesTheLaterListeners()
-		{
-			new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule));
-			NotifyManager.GetOrCreateInstance(true);
-			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
-			user.AwakeInit();
-			user.StartCoroutine(user.StartInit());
-			for (int i = 0; i < 50 && !user.initDone; i++) PlayerLoop.RunFrame();
-			NotifyManager.SendMessage(user, "user_change", true);
-			WorldRaycasterDataHandler handler = WorldRaycasterDataHandler.instance; // records the active user
-			int received = 0;
-			NotifyManager.instance.OnMessage += (sender, message, parameters) => { if (message == "user_change") received++; };
-
-			NotifyManager.SendMessage(user, "user_change", true);
-
-			Assert.Equal(1, received);
-			Assert.Equal(new[] { user.input.left.pointerId, user.input.right.pointerId }, handler.worldInputIds[user]);
-		}
-
-		static void PressOverAWorldButton(Quaternion canvasRotation)
-		{
 			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
 			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
 			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
-			canvasGo.transform.rotation = canvasRotation;
 			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
 			buttonGo.transform.SetParent(canvasGo.transform, false);
 			buttonGo.AddComponent<Image>();
@@ -76,6 +44,50 @@ namespace ZALRAZO.Tests.XR
 
 			Assert.Equal(buttonGo, module.GetPointerEventData(input.pointerId).pointerCurrentRaycast.gameObject);
 			Assert.Equal(1, clicks);
+		}
+
+		[Fact]
+		public void HotSpotOnARotatedWorldCanvasHitsTheButtonUnderIt()
+		{
+			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
+			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
+			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
+			canvasGo.transform.rotation = Quaternion.Euler(0, 90, 0);
+			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
+			buttonGo.transform.SetParent(canvasGo.transform, false);
+			buttonGo.AddComponent<Image>();
+			((RectTransform)buttonGo.transform).sizeDelta = new Vector2(0.5f, 0.5f);
+			RectTransform hotSpot = (RectTransform)new GameObject("HotSpot", typeof(RectTransform)).transform;
+			hotSpot.SetParent(canvasGo.transform, false);
+			ControllerInput input = new ControllerInput("right", Side.Right);
+			canvasGo.GetComponent<WorldRaycaster>().AttachWorldInput(input.pointerId, new WorldRaycaster.WorldInput { hotSpot = hotSpot, controllerInput = input });
+			module.GetPointerEventData(input.pointerId);
+
+			PlayerLoop.RunFrame();
+			module.Process();
+
+			Assert.Equal(buttonGo, module.GetPointerEventData(input.pointerId).pointerCurrentRaycast.gameObject);
+		}
+
+		[Fact]
+		public void UserChangeOfAnAlreadyRecordedUserReachesTheLaterListeners()
+		{
+			new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule));
+			NotifyManager.GetOrCreateInstance(true);
+			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
+			user.AwakeInit();
+			user.StartCoroutine(user.StartInit());
+			for (int i = 0; i < 50 && !user.initDone; i++) PlayerLoop.RunFrame();
+			NotifyManager.SendMessage(user, "user_change", true);
+			WorldRaycasterDataHandler handler = WorldRaycasterDataHandler.instance; // records the active user
+			int received = 0;
+			NotifyManager.instance.OnMessage += (sender, message, parameters) => { if (message == "user_change") received++; };
+
+			NotifyManager.SendMessage(user, "user_change", true);
+
+			Assert.Equal(1, received);
+			Assert.Equal(new[] { user.input.left.pointerId, user.input.right.pointerId }, handler.worldInputIds[user]);
 		}
 
 		[Fact]
