@@ -383,14 +383,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 					{
 						StopCoroutine(initCoroutine);
 						_initCoroutines.Remove(initableElement);
-						foreach (FamilyData family in _initables.Keys)
-						{
-							if (family == tmpKey)
-							{
-								family.EndProcess();
-								break;
-							}
-						}
+						GetFamily(tmpKey.ID).EndProcess();
 						_initsInProgress.Remove(initableElement);
 						_wait = false;
 					}
@@ -452,9 +445,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 									Debug.LogException(e);
 								}
 							}
-							Coroutine initCoroutine = StartCoroutine(DoInit(cachedKeyVal));
-							if (_initsInProgress.Contains(cachedKeyVal))
-								_initCoroutines[cachedKeyVal] = initCoroutine;
+							StartInit(cachedKeyVal);
 						}
 
 						// Stop the pass as soon as this family is full; later families wait for a
@@ -556,18 +547,34 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 		{
 			if (_initables.TryGetValue(new FamilyData(familyID), out List<IAsyncInitable> initables))
 			{
-				FamilyData family = null;
-				foreach (FamilyData key in _initables.Keys)
-					if (key.ID == familyID)
-						family = key;
+				FamilyData family = GetFamily(familyID);
 				foreach (IAsyncInitable IAsyncInitable in initables)
 				{
 					family.StartNewProcess();
-					Coroutine initCoroutine = StartCoroutine(DoInit(IAsyncInitable));
-					if (_initsInProgress.Contains(IAsyncInitable))
-						_initCoroutines[IAsyncInitable] = initCoroutine;
+					StartInit(IAsyncInitable);
 				}
 			}
+		}
+
+		/// <summary>
+		/// The table's own key for this ID, whose counter the running inits use.
+		/// </summary>
+		private FamilyData GetFamily(string familyID)
+		{
+			foreach (FamilyData family in _initables.Keys)
+				if (family.ID == familyID)
+					return family;
+			return null;
+		}
+
+		/// <summary>
+		/// Starts DoInit and keeps its coroutine while it runs, so Unregister can stop it.
+		/// </summary>
+		private void StartInit(IAsyncInitable initableElement)
+		{
+			Coroutine initCoroutine = StartCoroutine(DoInit(initableElement));
+			if (_initsInProgress.Contains(initableElement))
+				_initCoroutines[initableElement] = initCoroutine;
 		}
 
 		#region Logger
