@@ -438,10 +438,10 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                     // Nothing
                 }
             }
-            // A scene without a loader is still cached, with a null value.
-            cachedScenes?.Add(scene, sceneHandler);
+            // Only a scene with a loader is cached, so the lookups below meet no null value.
             if (sceneHandler != null)
             {
+                cachedScenes?.Add(scene, sceneHandler);
                 if (sceneHandler.isMaster)
                 {
                     Debug.LogWarning("A master scene have been loaded, disabling master flag to avoid conflicts...");
@@ -503,7 +503,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
             foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
             {
                 // Exact type match only; subclasses of T are not returned.
-                if (cachedScene.Value != null && requestedType == cachedScene.Value.GetType())
+                if (requestedType == cachedScene.Value.GetType())
                 {
                     sceneHandler = cachedScene.Value;
                     break;
@@ -535,7 +535,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedComponent = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedComponentOfType<T>();
+                        returnedComponent = cachedScene.Value.GetLinkedComponentOfType<T>();
                         if (returnedComponent != null)
                         {
                             break;
@@ -574,7 +574,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedComponent = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedComponentOfType<T>(fieldName);
+                        returnedComponent = cachedScene.Value.GetLinkedComponentOfType<T>(fieldName);
                         if (returnedComponent != null)
                         {
                             break;
@@ -605,7 +605,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedCollection = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedCollectionOfType<T>();
+                        returnedCollection = cachedScene.Value.GetLinkedCollectionOfType<T>();
                         if (returnedCollection != null)
                         {
                             break;
@@ -643,7 +643,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 {
                     foreach (KeyValuePair<Scene, AsyncSceneLoaderBase> cachedScene in cachedScenes)
                     {
-                        returnedCollection = cachedScene.Value == null ? null : (object)cachedScene.Value.GetLinkedCollectionOfType<T>(fieldName);
+                        returnedCollection = cachedScene.Value.GetLinkedCollectionOfType<T>(fieldName);
                         if (returnedCollection != null)
                         {
                             break;
