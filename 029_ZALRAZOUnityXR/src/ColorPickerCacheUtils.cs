@@ -41,10 +41,9 @@ namespace ZALRAZO.Unity.XR
 							// material name.
 							meshRenderers[i].materials[j].name = meshRenderers[i].materials[j].name.Replace(" (Instance)", string.Empty);
 							
-							int hash = 13;
 							// The key depends only on the material name, so two materials with the
 							// same name share one cache entry.
-							hash = hash * 7 + meshRenderers[i].materials[j].name.GetHashCode();
+							int hash = MaterialHash(meshRenderers[i].materials[j].name);
 
 							bool found = false;
 							for (int k = 0; k < colorable2.cachedColorData.Count; k++)
@@ -80,11 +79,23 @@ namespace ZALRAZO.Unity.XR
 				{
 					for (int k = 0; k < meshRenderers[j].sharedMaterials.Length; k++)
 					{
-						if (colorable.cachedColorData[i].material == null ? 13 * 7 + meshRenderers[j].sharedMaterials[k].name.GetHashCode() == colorable.cachedColorData[i].hash : meshRenderers[j].sharedMaterials[k].name == colorable.cachedColorData[i].material.name)
-							colorable.cachedColorData[i].material = meshRenderers[j].sharedMaterials[k];
+						Material shared = meshRenderers[j].sharedMaterials[k];
+						bool sameMaterial = colorable.cachedColorData[i].material == null
+							? MaterialHash(shared.name) == colorable.cachedColorData[i].hash
+							: shared.name == colorable.cachedColorData[i].material.name;
+						if (sameMaterial)
+							colorable.cachedColorData[i].material = shared;
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// A cache entry's key, from the material name alone.
+		/// </summary>
+		private static int MaterialHash(string materialName)
+		{
+			return 13 * 7 + materialName.GetHashCode();
 		}
 
 		/// <summary>
