@@ -92,9 +92,9 @@ public class ReplayData<T> : IReplayData where T : new()
         int valueIndex = keyFraming[tick];
         fd1 = frameData[valueIndex];
 
-        // Compares the tick against the key count, which assumes ticks run 0 to Count-1 with no
-        // gaps.
-        if (tick >= (keyFraming.Count - 1))
+        // Compares the tick against the last recorded key, so ticks need not start at 0 or be
+        // contiguous.
+        if (tick >= keyFraming.Keys[keyFraming.Count - 1])
         {
             fd2 = fd1;
         }
