@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     this.serializable = true;
                     this.replayData = replayable.replayData;
-                    this.validGameObjectFilename = ((IGameObject)replayable).gameObject.name.Trim(System.IO.Path.GetInvalidFileNameChars());
+                    this.validGameObjectFilename = string.Concat(((IGameObject)replayable).gameObject.name.Split(System.IO.Path.GetInvalidFileNameChars()));
                     this.validReplayIdFilename = replayable.replayId.Trim(System.IO.Path.GetInvalidFileNameChars());
                     this.validTypeFilename = ((MemberInfo)replayable.GetType()).Name.Trim(System.IO.Path.GetInvalidFileNameChars());
                     id = counter++;
@@ -502,7 +502,7 @@ namespace ZALRAZO.Unity.XR
                     break;
 
                 case State.Replaying:
-                    Preload();
+                    foreach (var item in Preload()) { }
                     UpdateLoad();
                     InternalUpdate();
                     break;
