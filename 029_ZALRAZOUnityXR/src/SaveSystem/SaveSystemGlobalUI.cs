@@ -574,7 +574,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         }
         /// <summary>
         /// Runs loaders one at a time in ascending ID order. The next one starts only after the
-        /// current one reports Finished. It expects at least one loader, and every object must be a
+        /// current one reports Finished. With no loader the load ends at once; every object must be a
         /// SaveSystemLoader.
         /// </summary>
         IEnumerator LoadingCoroutine(object[] objects)
@@ -595,6 +595,13 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             {
                 Debug.LogFormat("Enqueuing the loader {0}", loaders[i].ID);
                 stack.Enqueue(loaders[i]);
+            }
+
+            if (stack.Count == 0)
+            {
+                NotifyManager.SendMessage(this, "save_system_load_over");
+                Hide(true);
+                yield break;
             }
 
             var loader = stack.Dequeue() as SaveSystemLoader;

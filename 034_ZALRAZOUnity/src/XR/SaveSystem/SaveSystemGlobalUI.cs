@@ -631,7 +631,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         IEnumerator LoadingCoroutine(object[] objects)
         {
             // Every result must be a SaveSystemLoader: a null from a failed cast throws in
-            // OrderBy, and an empty array makes Dequeue throw.
+            // OrderBy, and an empty array ends the load at once.
             SaveSystemLoader[] loaders = new SaveSystemLoader[objects.Length];
             for (int i = 0; i < objects.Length; i++)
             {
@@ -645,6 +645,13 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             {
                 Debug.LogFormat("Enqueuing the loader {0}", loaders[i].ID);
                 loaderQueue.Enqueue(loaders[i]);
+            }
+
+            if (loaderQueue.Count == 0)
+            {
+                NotifyManager.SendMessage(this, "save_system_load_over");
+                GetComponent<UIWindow>().Hide(true);
+                yield break;
             }
 
             SaveSystemLoader activeLoaders = loaderQueue.Dequeue() as SaveSystemLoader;
