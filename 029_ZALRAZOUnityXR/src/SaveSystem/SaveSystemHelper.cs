@@ -150,9 +150,9 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             else if (enumerable.IsAssignableFrom(typeToProcess) && typeToProcess != typeof(string))
             {
                 IEnumerable enumerableValue = (IEnumerable)value;
-                // Only the first generic argument decides element handling, so arrays, which have
-                // none, and non-generic collections are silently skipped.
-                Type[] args = enumerableValue.GetType().GetGenericArguments();
+                // An array's element type or the first generic argument decides element handling,
+                // so non-generic collections are silently skipped.
+                Type[] args = enumerableValue.GetType().IsArray ? new[] { enumerableValue.GetType().GetElementType() } : enumerableValue.GetType().GetGenericArguments();
 
                 if (args != null && args.Length > 0)
                 {

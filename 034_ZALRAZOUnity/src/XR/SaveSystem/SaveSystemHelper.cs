@@ -136,10 +136,10 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             else if (enumerable.IsAssignableFrom(typeToProcess) && typeToProcess != typeof(string))
             {
                 var castValue = (IEnumerable)value;
-                // Only generic collections are written; a plain array or non-generic collection
-                // has no generic arguments and is silently skipped. The first argument is taken as
-                // the element type, so for a Dictionary<K,V> the keys' type decides the branch.
-                var types = castValue.GetType().GetGenericArguments();
+                // Only arrays and generic collections are written; a non-generic collection has no
+                // generic arguments and is silently skipped. The first argument is taken as the
+                // element type, so for a Dictionary<K,V> the keys' type decides the branch.
+                var types = castValue.GetType().IsArray ? new[] { castValue.GetType().GetElementType() } : castValue.GetType().GetGenericArguments();
                 if (types != null && types.Length > 0)
                 {
                     var cType = types[0];
