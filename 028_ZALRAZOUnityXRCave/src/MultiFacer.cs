@@ -161,9 +161,9 @@ namespace ZALRAZO.Unity.XR.Cave
 
             front = CreateView("Front", StereoRendering.Type.Front, activeSettings.width, activeSettings.height);
 
-            // Walls are added by count: 1 means front only, 2 adds the floor, 3 or more adds the
+            // Walls are added by count: 1 means front only, 2 adds the floor, 4 or more adds the
             // sides, and 5 adds the top cap. A count of 4 gives front, floor, left and right.
-            if (count >= 3)
+            if (count >= 4)
             {
                 left = CreateView("Left", StereoRendering.Type.Left, activeSettings.depth, activeSettings.height);
                 right = CreateView("Right", StereoRendering.Type.Right, activeSettings.depth, activeSettings.height);
@@ -236,7 +236,7 @@ namespace ZALRAZO.Unity.XR.Cave
             int capPosition = activeSettings.displayCount;
 
             // Positions are 1-based output slots. For count 3, only front and floor get their own
-            // slots, and both side views are left on the last slot.
+            // slots.
             if (count == 1)
             {
                 frontPosition = 1;

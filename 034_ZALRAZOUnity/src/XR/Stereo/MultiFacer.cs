@@ -301,7 +301,7 @@ namespace ZALRAZO.Unity.XR.Stereo
             // Each threshold decides which walls exist. With 1 section there is only Front; with 2
             // there is Front and Bottom; with 4 there are the side walls as well; with 5 the cap
             // is added.
-            if (sections >= 3) {
+            if (sections >= 4) {
                 viewLeft = CreateView("Left", StereoRendering.Type.Left, settings.depth, settings.height);
                 viewRight = CreateView("Right", StereoRendering.Type.Right, settings.depth, settings.height);
             }
