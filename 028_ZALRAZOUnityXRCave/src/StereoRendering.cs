@@ -83,6 +83,10 @@ namespace ZALRAZO.Unity.XR.Cave
             screen.pivot = TransformPivot.Create(screen.transform);
 
             camera = CreateCamera("Camera");
+            if (!_rect.Equals(new Rect()))
+            {
+                UpdateRect();
+            }
             // The eye references start at the camera origin; UpdateEyeSeparation then moves them
             // each frame.
             rightReference = new GameObject().transform;

@@ -67,6 +67,10 @@ namespace ZALRAZO.Unity.XR.Stereo
             _screen.pivot = TransformPivot.Create(_screen.transform);
 
             _camera = CreateCamera("Camera");
+            if (_rect != new Rect())
+            {
+                UpdateRect();
+            }
 
             _rightReference = new GameObject().transform;
             _rightReference.parent = _camera.transform;
