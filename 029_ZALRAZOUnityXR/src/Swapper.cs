@@ -100,6 +100,7 @@ namespace ZALRAZO.Unity.XR
                         selectedAxis = Axis.HORIZONTAL;
                         _startValue = horizontal;
                         _started = true;
+                        _lastCrank = 0;
                         _startSequenceInit = false;
                         _lastValue = horizontal;
                         _startTime = Time.time;
@@ -112,6 +113,7 @@ namespace ZALRAZO.Unity.XR
                         selectedAxis = Axis.VERTICAL;
                         _startValue = vertical;
                         _started = true;
+                        _lastCrank = 0;
                         _startSequenceInit = false;
                         _lastValue = vertical;
                         _startTime = Time.time;

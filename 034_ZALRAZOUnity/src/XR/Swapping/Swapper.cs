@@ -100,6 +100,7 @@ namespace ZALRAZO.Unity.XR.Swapping
                         selectedAxis = Axis.Horizontal;
                         _startValue = horizontal;
                         _started = true;
+                        _lastCrank = 0;
                         _startSequenceInit = false;
 
                         _lastValue = horizontal;
@@ -113,6 +114,7 @@ namespace ZALRAZO.Unity.XR.Swapping
                         selectedAxis = Axis.Vertical;
                         _startValue = vertical;
                         _started = true;
+                        _lastCrank = 0;
                         _startSequenceInit = false;
 
                         _lastValue = vertical;
