@@ -92,7 +92,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
         {
             // Waits one frame before looking up children, so sibling objects have finished Awake.
             yield return null;
-            if(_displayPath != null)
+            if(_displayPath == null)
             {
                 _displayPath = _displayPathTransform.GetComponentInChildren<ITextMeshProUGUI_Wrapper>(true);
             }
