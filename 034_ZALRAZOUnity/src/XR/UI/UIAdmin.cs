@@ -110,7 +110,7 @@ namespace ZALRAZO.Unity.XR.UI
         public void ExportOutputLog()
         {
             // Builds the LocalLow folder path from the local application data path.
-            string folder = string.Format("{0}\\LocalLow", System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData).Replace("\\Roaming", ""));
+            string folder = string.Format("{0}\\LocalLow", System.IO.Directory.GetParent(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData)).FullName);
             string file = string.Format("{0}\\{1}\\{2}\\Player.log", folder, Application.companyName, XREnvironment.productName);
             if (System.IO.File.Exists(file))
             {
