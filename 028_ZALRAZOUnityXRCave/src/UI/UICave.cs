@@ -390,7 +390,8 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
       _translationContent.SetActive (
           classicNavigationToggle.isOn || flyingNavigationToggle.isOn);
 
-      _user.trackingSettings.groundOrigin = GroundOrigin.SYSTEM_CENTER;
+      if (_user != null)
+        _user.trackingSettings.groundOrigin = GroundOrigin.SYSTEM_CENTER;
       systemCenterToggle.isOn = true;
       trackedHeadToggle.isOn = false;
 

@@ -516,12 +516,18 @@ namespace ZALRAZO.Unity.XR.UI
         {
             stereoCheckbox.isOn = true;
             eyeSeparationSlider.value = 0.064f;
-            navigation.navigationType = Navigation.Type.Teleport;
+            if (navigation != null)
+            {
+                navigation.navigationType = Navigation.Type.Teleport;
+            }
             teleportationNavigationToggle.isOn = true;
             classicNavigationToggle.isOn = false;
             flyingNavigationToggle.isOn = false;
             _translationContent.SetActive(classicNavigationToggle.isOn || flyingNavigationToggle.isOn);
-            user.trackingSettings.groundOrigin = GroundOrigin.SystemCenter;
+            if (user != null)
+            {
+                user.trackingSettings.groundOrigin = GroundOrigin.SystemCenter;
+            }
             systemCenterToggle.isOn = true;
             trackedHeadToggle.isOn = false;
             _forwardType.value = 0;
