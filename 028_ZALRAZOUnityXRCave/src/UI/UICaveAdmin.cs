@@ -126,11 +126,16 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
 
     /// <summary>
     /// A collaborativePosition of 0 maps to the plain cap layout. Any other value maps to the
-    /// even-first cap variant.
+    /// even-first cap variant. A custom layout keeps its type and saves its loaded settings with
+    /// the slider values.
     /// </summary>
     void SaveCapChanges () {
       if ((NotifyManager.instance.activeUser as CaveUser) is {} user) {
-        if (user.multiFacer.activeSettings.collaborativePosition == 0) {
+        if (MultiFacer.LoadType (out var type, out var settings) && type == MultiFacerType.Custom) {
+          settings.capAngle = capAngle.value;
+          settings.capHeight = capHeight.value;
+          MultiFacer.SaveType (MultiFacerType.Custom, settings);
+        } else if (user.multiFacer.activeSettings.collaborativePosition == 0) {
           CreateCapCollaborative ();
         } else {
           CreateCapCollaborativeType0 ();

@@ -108,13 +108,21 @@ namespace ZALRAZO.Unity.XR.UI
         /// <summary>
         /// Saving the slider values means rewriting the whole cap layout, with the variant picked
         /// by collaborativePosition: 0 selects CaveCapCollaborative, and any other value selects
-        /// CaveCapCollaborativeType0.
+        /// CaveCapCollaborativeType0. A custom layout keeps its type and saves its loaded settings
+        /// with the slider values.
         /// </summary>
         void SaveCapChanges()
         {
             if (MultiFacer.instance != null)
             {
-                if (MultiFacer.instance.activeSettings.collaborativePosition == 0)
+                if (MultiFacer.LoadType(out MultiFacer.Type caveType, out MultiFacer.CaveSettings caveSettings)
+                    && caveType == MultiFacer.Type.CaveCustom && caveSettings != null)
+                {
+                    caveSettings.capAngle = capAngle.value;
+                    caveSettings.capHeight = capHeight.value;
+                    MultiFacer.SaveType(MultiFacer.Type.CaveCustom, caveSettings);
+                }
+                else if (MultiFacer.instance.activeSettings.collaborativePosition == 0)
                     CreateCapCollaborative();
                 else CreateCapCollaborativeType0();
             }
