@@ -239,6 +239,9 @@ namespace ZALRAZO.Unity.XR.UI
         /// </summary>
         public override void OnClickReset()
         {
+            if (user == null || navigation == null)
+                return;
+
             _navigationType.value = 0;
             user.input.mapping = Mapping.OculusTouch;
 
