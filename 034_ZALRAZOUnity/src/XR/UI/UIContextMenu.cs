@@ -450,7 +450,7 @@ namespace ZALRAZO.Unity.XR.UI
                                             GameObject go = raycaster.inputModule.pointerEventData[touchId].pointerCurrentRaycast.gameObject;
                                             if (go.GetComponentInParent<UIContextMenu>() == this)
                                             {
-                                                tapedOutside = true; //Don't hide if we tap this menu
+                                                tapedOutside = false; //Don't hide if we tap this menu
                                                 focused = true;
                                                 focusedMenu = this;
                                                 // Later touches in the same frame cannot clear the
