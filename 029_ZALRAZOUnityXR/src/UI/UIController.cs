@@ -72,20 +72,19 @@ namespace ZALRAZO.Unity.XR.UI
       }));
       uiBattery.assignLeft.onValueChanged.AddListener((UnityAction<bool>) (value =>
       {
-        if (value && !this.loading)
+        if (value && !this.loading && (UnityEngine.Object) this.navigation != (UnityEngine.Object) null)
         {
           // Choosing left for the pad held by the right hand swaps the two addresses so no pad
           // sits on both hands.
           if (this.navigation.controllerRightAddress == uiBattery.controllerAddress.text)
             this.navigation.controllerRightAddress = this.navigation.controllerLeftAddress;
-          // Unlike the none toggle, left and right do not check navigation or the address label
-          // for null.
+          // Unlike the none toggle, left and right do not check the address label for null.
           this.navigation.controllerLeftAddress = uiBattery.controllerAddress.text;
         }
       }));
       uiBattery.assignRight.onValueChanged.AddListener((UnityAction<bool>) (value =>
       {
-        if (value && !this.loading)
+        if (value && !this.loading && (UnityEngine.Object) this.navigation != (UnityEngine.Object) null)
         {
           if (this.navigation.controllerLeftAddress == uiBattery.controllerAddress.text)
             this.navigation.controllerLeftAddress = this.navigation.controllerRightAddress;

@@ -95,7 +95,7 @@ namespace ZALRAZO.Unity.XR.UI
 			});
 			uiBattery.assignLeft.onValueChanged.AddListener(delegate (bool value) 
 			{
-				if(value && !loading)
+				if(value && !loading && navigation != null)
 				{
 					// When the chosen address is already the right hand, the right hand takes the
 					// old left address. This keeps one address from being held by both hands.
@@ -108,7 +108,7 @@ namespace ZALRAZO.Unity.XR.UI
 			});
 			uiBattery.assignRight.onValueChanged.AddListener(delegate (bool value) 
 			{
-				if(value && !loading)
+				if(value && !loading && navigation != null)
 				{
 					// Mirror of the left case: a controller moved to the right gives its old left
 					// slot the previous right address, so the hands trade places.
@@ -341,7 +341,7 @@ namespace ZALRAZO.Unity.XR.UI
 
 					// A controller that is not connected keeps all toggles off and not
 					// interactable, so no hand can be assigned to it.
-					if(canConnect && user)
+					if(canConnect && user && navigation != null)
 					{
 						if (dsDetail.local == navigation.controllerRightAddress) 
 						{
