@@ -296,7 +296,12 @@ namespace ZALRAZO.Unity.XR.UI
                         }
                         else
                         {
-                            _activateGrab.isOn = kvs["activateGrab"].GetBool();
+                            bool grab = kvs["activateGrab"].GetBool();
+                            // Click is applied first when grab is off, so the grab listener sees
+                            // the stored click state.
+                            if (grab == false)
+                                _activateClick.isOn = kvs["activateClick"].GetBool();
+                            _activateGrab.isOn = grab;
                             _activateClick.isOn = kvs["activateClick"].GetBool();
                             _defaultRayLength.value = kvs["defaultRayLength"].GetFloat(GlobalXRSettings.defaultRayLength);
                             _grabRadius.value = kvs["grabRadius"].GetFloat(GlobalXRSettings.grabRadius);
