@@ -74,7 +74,7 @@ namespace ZALRAZO.Unity.XR.UI
 				_forwardType = this._forwardTypeTransform.GetComponentInChildren<ITextMeshProDropdown_Wrapper>();
 
 				_forwardType.ClearOptions();
-				_forwardType.AddOptions(NavigationBase.navigationTypeLabels.Values.ToList());
+				_forwardType.AddOptions(NavigationBase.navigationTypeLabels.OrderBy(x => x.Key).Select(x => x.Value).ToList());
 			}
 			if (navigation != null)
 			{
@@ -261,7 +261,7 @@ namespace ZALRAZO.Unity.XR.UI
 					_forwardType = this._forwardTypeTransform.GetComponentInChildren<ITextMeshProDropdown_Wrapper>();
 
 					_forwardType.ClearOptions();
-					_forwardType.AddOptions(NavigationBase.navigationTypeLabels.Values.ToList());
+					_forwardType.AddOptions(NavigationBase.navigationTypeLabels.OrderBy(x => x.Key).Select(x => x.Value).ToList());
 				}
 				_forwardType.value = (int)navigation.forwardDirection;
 			}
@@ -273,6 +273,10 @@ namespace ZALRAZO.Unity.XR.UI
 		/// </summary>
 		public override void OnClickReset()
 		{
+			if (navigation == null)
+			{
+				return;
+			}
 			navigation.navigationType = ZALRAZO.Unity.XR.Navigation.Type.Teleportation;
 			navigation.rotationAllowed = false;
 			navigation.forwardDirection = XR.Navigation.ForwardDirection.Head;
