@@ -261,16 +261,17 @@ namespace ZALRAZO.Unity.XR.UI
 				// counted. Example: (400 - 20) / 100 gives 3.
 				int horizontalCells = Mathf.Max(1, (int)((this.parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / this.parentLayout.cellSize.x));
 
-				// Check if grid cell exceed theire own parent. If yes, subtract the column amount by 1.
-				if (horizontalCells > 1 )
+				// Check if grid cell exceed theire own parent. If yes, subtract the column amount by 1 until they fit.
+				while (horizontalCells > 1 )
 				{
-					// Adds spacing between columns; if the total overflows the parent one column
+					// Adds spacing between columns; while the total overflows the parent one column
 					// is dropped. Example: 20 + 2*10 + 300 = 340 fits in 400, so 3 columns stay.
 					float testContentSize = margins.x + margins.y + ((horizontalCells - 1) * this.parentLayout.gridSpacing.x) + (this.parentLayout.cellSize.x * horizontalCells);
-					if (this.parentLayout.rectTransform.sizeDelta.x < testContentSize)
+					if (this.parentLayout.rectTransform.sizeDelta.x >= testContentSize)
 					{
-						horizontalCells--;
+						break;
 					}
+					horizontalCells--;
 				}
 
 				// Row-major placement: with 3 columns, index 7 falls in row 2, column 1. At least
@@ -279,15 +280,17 @@ namespace ZALRAZO.Unity.XR.UI
 				int column = layoutIndex - (row * horizontalCells);
 
 				// Element position
-				// Grid layout is more readable with a margin from the top, instead of bottom in those cases, so negates the bottom margin and use only the top one.
+				// With a bottom pivot the rows grow upward from the bottom margin.
+				float ySign = -1.0f;
 				if (Mathf.Approximately( pivot.y, 0.0f ))
 				{
-					margins.z = -margins.w;
+					margins.z = margins.w;
+					ySign = 1.0f;
 				}
 				float xPos = (column == 0) ? 0 : column * this.parentLayout.gridSpacing.x;
 				float yPos = (row == 0) ? 0 : row * this.parentLayout.gridSpacing.y;
 				this.rectTransform.anchoredPosition = new Vector2(margins.x + column * this.parentLayout.cellSize.x + xPos,
-				                                                  -(row * this.parentLayout.cellSize.y + yPos + margins.z));
+				                                                  ySign * (row * this.parentLayout.cellSize.y + yPos + margins.z));
 			}
 
 			// Nested layouts are rebuilt after this element's size is set, so children see the new

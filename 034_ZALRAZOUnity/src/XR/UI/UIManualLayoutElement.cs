@@ -219,25 +219,28 @@ namespace ZALRAZO.Unity.XR.UI {
                 m_Rect.anchoredPosition = new Vector2(margins.x, -positionOffset.y);
             } else {
                 // Columns are the cells that fit in the width after margins. If spacing makes them
-                // overflow, one column is dropped. Example: width 300, no margins, cell 100,
+                // overflow, columns are dropped until they fit. Example: width 300, no margins, cell 100,
                 // spacing 10: 3 × 100 + 2 × 10 = 320 > 300, so 2 columns.
                 int amount = Mathf.Max(1, (int)((parentLayout.rectTransform.sizeDelta.x - (margins.x + margins.y)) / parentLayout.cellSize.x));
-                if(amount > 1) {
+                while(amount > 1) {
                     float min = margins.x + margins.y + ((amount - 1) * parentLayout.gridSpacing.x) + (parentLayout.cellSize.x * amount);
-                    if(parentLayout.rectTransform.sizeDelta.x < min) {
-                        amount--;
+                    if(parentLayout.rectTransform.sizeDelta.x >= min) {
+                        break;
                     }
+                    amount--;
                 }
                 // Row-major placement. Example: with 2 columns, index 5 sits at line 2, column 1.
                 int line = (int)(layoutIndex / (float)amount);
                 int column = layoutIndex - (line * amount);
 
+                float ySign = -1;
                 if(Mathf.Approximately(pivot.y, 0)) {
-                    margins.z = -margins.w;
+                    margins.z = margins.w;
+                    ySign = 1;
                 }
                 float xOff = column == 0 ? 0 : (column * parentLayout.gridSpacing.x);
                 float yOff = line == 0 ? 0 : (line * parentLayout.gridSpacing.y);
-                m_Rect.anchoredPosition = new Vector2(margins.x + (column * parentLayout.cellSize.x) + xOff, -((line * parentLayout.cellSize.y) + yOff + margins.z));
+                m_Rect.anchoredPosition = new Vector2(margins.x + (column * parentLayout.cellSize.x) + xOff, ySign * ((line * parentLayout.cellSize.y) + yOff + margins.z));
             }
 
             // Nested layouts are rebuilt after this element's size is set, so they lay out against
