@@ -1319,6 +1319,10 @@ namespace ZALRAZO.Unity.XR.UI
                 // Display the default manifest for this folder, and add a special class folder name if the user edit/add a class.
                 _saveLocationText = browserPath;
 
+                // A new class keeps its classroom-type labels.
+                if (_dataType == DataType.classroom)
+                    return;
+
                 // Request new class list
                 var newClassList = ClassManifest.GetAllChildClasses(_saveLocationText);
   
@@ -1343,9 +1347,9 @@ namespace ZALRAZO.Unity.XR.UI
 
             if (_dataType == DataType.user)
             {
-                // In change or new-user mode, OK is allowed on a class folder or on a folder that
-                // contains classes.
-                if ((windowType == WindowType.change) || (windowType == WindowType.newUser))
+                // In change, edit or new-user mode, OK is allowed on a class folder or on a folder
+                // that contains classes.
+                if ((windowType == WindowType.change) || (windowType == WindowType.edit) || (windowType == WindowType.newUser))
                 {
                     // We cannot edit a user folder here.
                     userBrowser.validationButton.interactable = ClassManifest.GetClassManifestFromFolder(folder) != null;

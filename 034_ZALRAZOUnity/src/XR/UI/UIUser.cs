@@ -947,9 +947,9 @@ namespace ZALRAZO.Unity.XR.UI
                 }
             }
 
-            // The popup callback fires whenever the window is standalone, even when validation
-            // failed and the window stays open.
-            if (standaloneUsage)
+            // The popup callback fires only when the window is standalone and validation
+            // succeeded.
+            if (standaloneUsage && valid)
             {
                 OnValidatePopup?.Invoke();
             }
@@ -1001,7 +1001,7 @@ namespace ZALRAZO.Unity.XR.UI
                 }
             }
 
-            if (standaloneUsage)
+            if (standaloneUsage && valid)
             {
                 OnValidatePopup?.Invoke();
             }
@@ -1279,6 +1279,10 @@ namespace ZALRAZO.Unity.XR.UI
             else
             {
                 _saveLocation.text = browserPath;
+                if (_dataType == DataType.classroom)
+                {
+                    return;
+                }
                 _classDropdown.ClearOptions();
 
                 List<ClassManifest.Data> classes = ClassManifest.GetAllChildClasses(_saveLocation.text);
@@ -1297,9 +1301,9 @@ namespace ZALRAZO.Unity.XR.UI
         {
             if (_dataType == DataType.user)
             {
-                if (_windowType == WindowType.change || _windowType == WindowType.newUser)
+                if (_windowType == WindowType.change || _windowType == WindowType.edit || _windowType == WindowType.newUser)
                 {
-                    // In change or new-user mode, validation is allowed on a folder that is a
+                    // In change, edit or new-user mode, validation is allowed on a folder that is a
                     // class or that holds at least one class.
                     _userBrowser.validationButton.interactable = ClassManifest.GetClassManifestFromFolder(folder) != null;
                     if (!_userBrowser.validationButton.interactable)
