@@ -590,7 +590,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 }
                 else
                 {
-                    if (i == desiredSlotIndex && this._slots[i].linkedItem.IsDestroyed())
+                    if (i == desiredSlotIndex && this._slots[i].linkedItem.IsDestroyed() && !this._slots.Any(x => x.linkedItem == userInventoryItem))
                     {
                         activeSlot               = this._slots[i];
                         this._currentSlots[side] = activeSlot.ID;

@@ -525,7 +525,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                     _currentSlots[side] = slot.ID;
                     break;
                 }
-                else if (i == desiredSlotIndex && _slots[i].linkedItem == null)
+                else if (i == desiredSlotIndex && _slots[i].linkedItem == null && !_slots.Any(x => x.linkedItem == userInventoryItem))
                 {
                     slot = _slots[i];
                     _currentSlots[side] = slot.ID; /* We indicate here in what slot we are, it is the state of the inventory */
