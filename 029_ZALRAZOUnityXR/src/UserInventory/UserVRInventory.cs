@@ -393,8 +393,8 @@ namespace ZALRAZO.Unity.XR.UserInventory
             if (input.IsButtonDown(ButtonID.ButtonA) || input.IsButtonDown(ButtonID.ButtonB))
             {
                 // The canvas is shown right away; the scale animation starts in LateUpdate once
-                // the parent is returned.
-                if (!_canvasGroup.IsCanvasGroupVisible())
+                // the parent is returned. A press while the panel is closing opens it again.
+                if (!_canvasGroup.IsCanvasGroupVisible() || _currentDisplayedSide == null)
                 {
                     _canvasGroup.ShowElement(_canvas,_raycaster);
                     parent = _activeUser.GetHand(side).transform;
@@ -512,6 +512,8 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 help.StartDialog("Inventory_VR");
             
             _currentSequence?.Kill();
+            // Killing a closing hides the canvas, so it is shown again here.
+            _canvasGroup.ShowElement(_canvas,_raycaster);
             UIStretchToParent.PropagateToChildren(transform);
             
             Vector3 targetPosition;

@@ -277,12 +277,24 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 }
                 else
                 {
-                    // Pressing on the other hand while the panel is open moves it over without
-                    // turning the first hand's device back on.
+                    // Pressing on the other hand while the panel is open moves it over, turning the
+                    // first hand's device back on and the new hand's off.
                     if (_currentDisplayedSide != side)
                     {
+                        if (_currentDisplayedSide.HasValue)
+                        {
+                            Side previousSide = _currentDisplayedSide.Value;
+                            _activeUser.GetDevice(previousSide).active = true;
+                            (previousSide == Side.left ? _leftDeviceInteractive : _rightDeviceInteractive).active = true;
+                            _activeUser.SetRayVisible(previousSide, _activeUser.useClick);
+                            _activeUser.SetGrabVisible(previousSide, _activeUser.useGrab);
+                        }
                         targetTransform = _activeUser.GetHand(side).transform;
                         _currentDisplayedSide = side;
+                        _activeUser.GetDevice(side).active = false;
+                        deviceInteractive.active = false;
+                        _activeUser.SetRayVisible(side, false);
+                        _activeUser.SetGrabVisible(side, false);
                     }
                     else//toggle
                     {
@@ -365,6 +377,8 @@ namespace ZALRAZO.Unity.XR.UserInventory
             {
                 _currentSequence.Kill(false);
             }
+
+            UIExtensions.ShowElement(_canvasGroup, _canvas, _raycaster);
 
             UIStretchToParent.PropagateToChildren(transform, null);
 
