@@ -98,6 +98,8 @@ namespace ZALRAZO.Unity.XR
             if (ReplayManager.isInstantiated)
                 ReplayManager.instance.OnStateChange -= ReplayStateChange;
 
+            InputDevices.deviceConnected -= InputDevices_deviceConnected;
+
             base.OnDestroy();
         }
 
