@@ -631,13 +631,13 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		/// <summary>
-		/// Returns null while the object is inactive in the hierarchy, so a hidden mark saves
-		/// nothing.
+		/// Returns null while the object is inactive in the hierarchy or the mark is hidden, so a
+		/// hidden mark saves nothing.
 		/// </summary>
 		public JSONNode SaveToJSON()
 		{
 			JSONNode node = null;
-			if (gameObject.activeInHierarchy)
+			if (gameObject.activeInHierarchy && active)
 			{
 				node = new JSONClass();
 				

@@ -247,11 +247,11 @@ namespace ZALRAZO.Unity.XR
 				}
 				else if(this._halo.fadeState == Halo.FadeState.Invisible)
 				{
-					if(this._directionArrowInstance != null)
+					if(this._directionArrowInstance != null && this._directionArrowStyle == DirectionArrowStyle.World)
 					{
 						this._directionArrowInstance.gameObject.SetActive(true);
 					}
-					if(this._directionUIArrowInstance != null)
+					if(this._directionUIArrowInstance != null && this._directionArrowStyle == DirectionArrowStyle.UI)
 					{
 						this._directionUIArrowInstance.gameObject.SetActive(true);
 					}
@@ -541,7 +541,7 @@ namespace ZALRAZO.Unity.XR
 				//If it changed the path length it needs to hide the existing and not used objects
 				if(finalIndex < this._existingProgress.Count)
 				{
-					for(int k = finalIndex + 1; k < this._existingProgress.Count; k++)
+					for(int k = Math.Max(finalIndex + 1, 0); k < this._existingProgress.Count; k++)
 					{
 						if(this._existingProgress[k] != null && this._existingProgress[k].activeInHierarchy)
 						{
@@ -673,7 +673,7 @@ namespace ZALRAZO.Unity.XR
 		{
 			Utils.JSON.JSONNode json = null;
 			// An inactive mark stores nothing and returns null.
-			if(this.gameObject.activeInHierarchy)
+			if(this.gameObject.activeInHierarchy && this.active)
 			{
 				json = new Utils.JSON.JSONClass();
 				this.transform.SaveTransformPosition(json);
