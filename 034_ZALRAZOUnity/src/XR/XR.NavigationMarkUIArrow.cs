@@ -72,9 +72,9 @@ namespace ZALRAZO.Unity.XR
 				destination = this._navigationMark.corners[1];
 			}
 			destination = new Vector3(destination.x, this._head.position.y, destination.z);
-			// Works in the head's parent space, so head pitch and roll do not change which sprite
-			// is picked.
-			Vector3 relativeDirectionToFollow = this._head.parent.InverseTransformPoint(destination);
+			// Works in a frame that follows only the head's yaw, so head pitch and roll do not change
+			// which sprite is picked.
+			Vector3 relativeDirectionToFollow = Quaternion.Inverse(Quaternion.Euler(0f, this._head.eulerAngles.y, 0f)) * (destination - this._head.position);
 			Vector2 dirXZ = new Vector2(relativeDirectionToFollow.x, relativeDirectionToFollow.z).normalized;
 			// Splits the circle into eight 45 degree sectors centered on the Direction values; the
 			// half-sector shift of 22.5 means 0 degrees (right) falls in the middle of sector 0.
