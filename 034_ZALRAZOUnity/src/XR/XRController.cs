@@ -61,6 +61,7 @@ namespace ZALRAZO.Unity.XR
         public void OnDestroy()
             {
             AsyncInitializerManager.Unregister(this);
+            InputDevices.deviceConnected -= InputDevices_deviceConnected;
             }
 
         public IEnumerator AsyncInit()
@@ -68,6 +69,7 @@ namespace ZALRAZO.Unity.XR
             // Waits one frame so devices and child models are ready before scanning.
             yield return null;
             Init();
+            asyncInitDone = true;
             }
 
         /// <summary>
