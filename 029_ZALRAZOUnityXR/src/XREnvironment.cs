@@ -337,9 +337,10 @@ namespace ZALRAZO.Unity.XR
         public static bool GetSessionIDDateTime(string sessionID, out DateTime dateTime)
         {
             bool res = false;
-            // The month and weekday groups each take one extra character to absorb the trailing
-            // dot of French abbreviations; only the weekday is dropped before parsing.
-            Match patternMatch = new Regex(@"^(?<year>[0-9]{4}) (?<month>\p{L}*.)(?<dayNb>[0-9]*)(?<day>[a-z]*.) (?<hour>[0-9]*)h(?<min>[0-9]*) (?<sec>[0-9]*)s$").Match(sessionID);
+            // The month group takes an optional trailing dot (mars, mai, juin and août have none)
+            // and the weekday group one extra character for its dot; only the weekday is dropped
+            // before parsing.
+            Match patternMatch = new Regex(@"^(?<year>[0-9]{4}) (?<month>\p{L}*\.?)(?<dayNb>[0-9]*)(?<day>[a-z]*.) (?<hour>[0-9]*)h(?<min>[0-9]*) (?<sec>[0-9]*)s$").Match(sessionID);
             if (patternMatch.Success)
             {
                 if(!DateTime.TryParseExact($"{patternMatch.Groups["year"].Value} {patternMatch.Groups["month"].Value} {patternMatch.Groups["dayNb"].Value} {patternMatch.Groups["hour"].Value} {patternMatch.Groups["min"].Value} {patternMatch.Groups["sec"].Value}", "yyyy MMM dd HH mm ss", Culture.fr, System.Globalization.DateTimeStyles.None, out dateTime))

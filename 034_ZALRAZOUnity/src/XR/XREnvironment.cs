@@ -376,7 +376,7 @@ namespace ZALRAZO.Unity.XR
             {
                 if (NotifyManager.instance != null)
                 {
-                    if (NotifyManager.instance.activeUser.IsDestroyed() && NotifyManager.instance.activeUser is CaveUser)
+                    if (!NotifyManager.instance.activeUser.IsDestroyed() && NotifyManager.instance.activeUser is CaveUser)
                     {
                         isCave = true;
                     }
@@ -558,10 +558,10 @@ namespace ZALRAZO.Unity.XR
         public static bool GetSessionIDDateTime(string sessionID, out System.DateTime dateTime)
         {
             bool error = false;
-            // The month and day groups each end with "." because the French abbreviated names
-            // usually carry a trailing dot. The day name is matched only so the hour group lines
+            // The month group ends with an optional "." and the day group with "." because most
+            // French abbreviated names carry a trailing dot. The day name is matched only so the hour group lines
             // up; it is not part of the parsed date.
-            Regex reg = new Regex(@"^(?<year>[0-9]{4}) (?<month>\p{L}*.)(?<dayNb>[0-9]*)(?<day>[a-z]*.) (?<hour>[0-9]*)h(?<min>[0-9]*) (?<sec>[0-9]*)s$");
+            Regex reg = new Regex(@"^(?<year>[0-9]{4}) (?<month>\p{L}*\.?)(?<dayNb>[0-9]*)(?<day>[a-z]*.) (?<hour>[0-9]*)h(?<min>[0-9]*) (?<sec>[0-9]*)s$");
 
             Match m = reg.Match(sessionID);
 
