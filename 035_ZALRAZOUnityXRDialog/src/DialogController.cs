@@ -123,6 +123,8 @@ namespace ZALRAZO.Unity.XR.Dialog
         }
 
         Transform _initialTransform;
+        Vector3 _initialPosition;
+        Quaternion _initialRotation;
         private void Init()
         {
             if (GetComponent<DialogData>() != null)
@@ -134,9 +136,11 @@ namespace ZALRAZO.Unity.XR.Dialog
             // show.
             if (_initialTransform == null)
             {
-                // This holds a reference to the live transform, not a copy, so UpdateConversation
-                // restores to wherever the controller currently is.
+                // The initial position and rotation are copied here so UpdateConversation can
+                // restore them.
                 _initialTransform = transform;
+                _initialPosition = transform.position;
+                _initialRotation = transform.rotation;
                 // Keeps the icon set in the scene so a conversation with no icon falls back to it.
                 _baseIconSprite = iconImage.sprite;
 
@@ -343,7 +347,7 @@ namespace ZALRAZO.Unity.XR.Dialog
             seq.OnComplete(() =>
             {
                 UpdateConversation(conversationID, false);
-                dialogPanel.text.text = activeConversation.dialogText;
+                dialogPanel.text.text = activeConversation != null ? activeConversation.dialogText : string.Empty;
             });
 
             return seq;
@@ -418,7 +422,7 @@ namespace ZALRAZO.Unity.XR.Dialog
 
             if (dialogPanel.grid != null)
             {
-                if (activeConversation.useCustomButtonSize)
+                if (activeConversation != null && activeConversation.useCustomButtonSize)
                 {
                     dialogPanel.grid.ResizeCell((int)activeConversation.gridButtonsSize.x, (int)activeConversation.gridButtonsSize.y);
                 }
@@ -427,8 +431,8 @@ namespace ZALRAZO.Unity.XR.Dialog
                 seq.Join(dialogPanel.grid.Show(true));
             }
 
-            // activeConversation is dereferenced here, before the null check just below.
-            dialogPanel.text.DisplayTextOverTime(activeConversation.dialogText, textSpeed, textDelay);
+            // Without an active conversation the text is revealed as empty.
+            dialogPanel.text.DisplayTextOverTime(activeConversation != null ? activeConversation.dialogText : string.Empty, textSpeed, textDelay);
 
             if (activeConversation != null)
             {
@@ -539,8 +543,8 @@ namespace ZALRAZO.Unity.XR.Dialog
                     _lastConversationID = activeConversation.ID;
                 }
 
-                // May become null when no conversation matches the ID; the text update below then
-                // dereferences it.
+                // May become null when no conversation matches the ID; the text is then cleared and
+                // the footer and grid are hidden.
                 activeConversation = newConversation;
 
                 if (newConversation != null && newConversation.useCustomPosition)
@@ -561,7 +565,7 @@ namespace ZALRAZO.Unity.XR.Dialog
                 {
                     // Without a custom position, the controller goes back to its recorded
                     // transform.
-                    transform.SetPositionAndRotation(_initialTransform.position, _initialTransform.rotation);
+                    transform.SetPositionAndRotation(_initialPosition, _initialRotation);
                 }
 
                 if (newConversation != null && newConversation.dialogIcon != null)
@@ -592,6 +596,12 @@ namespace ZALRAZO.Unity.XR.Dialog
                 seq.Append(dialogPanel.HideFooter(true));
 
                 seq.OnComplete(() => {
+                    if (activeConversation == null)
+                    {
+                        dialogPanel.text.text = string.Empty;
+                        return;
+                    }
+
                     bool withGrid = UpdateGrid(activeConversation.gridButtons);
                     // Hard-coded speed of 0.1 and no delay, unlike textSpeed and textDelay in
                     // ShowUIDialog.
@@ -627,9 +637,9 @@ namespace ZALRAZO.Unity.XR.Dialog
             }
             else
             {
-                dialogPanel.text.text = activeConversation.dialogText;
+                dialogPanel.text.text = activeConversation != null ? activeConversation.dialogText : string.Empty;
 
-                if (UpdateFooter(activeConversation.footersButtons))
+                if (activeConversation != null && UpdateFooter(activeConversation.footersButtons))
                 {
                     dialogPanel.ShowFooter(false);
                 }
@@ -640,7 +650,7 @@ namespace ZALRAZO.Unity.XR.Dialog
 
                 if (dialogPanel.grid != null)
                 {
-                    if (UpdateGrid(activeConversation.gridButtons))
+                    if (activeConversation != null && UpdateGrid(activeConversation.gridButtons))
                     {
                         dialogPanel.grid.Show(false);
                     }
