@@ -138,11 +138,11 @@ namespace ZALRAZO.Unity.Log
     {
       if (enabled == true)
       {
-        // A null list takes the format string as is, so braces in it are not parsed as
+        // A null or empty list takes the format string as is, so braces in it are not parsed as
         // placeholders.
-        if (paramList == null)
+        if (paramList == null || paramList.Length == 0)
         {
-          Debug.LogFormat(header + indentPrefix + format, Context.Get(paramList));
+          Debug.Log(header + indentPrefix + format, Context.Get(paramList));
         }
         else
         {
@@ -159,7 +159,7 @@ namespace ZALRAZO.Unity.Log
     {
       if (enabled == true)
       {
-        if (paramList == null)
+        if (paramList == null || paramList.Length == 0)
         {
           Debug.LogWarning(header + "[WARNING]" + indentPrefix + format, Context.Get(paramList));
         }
@@ -177,7 +177,7 @@ namespace ZALRAZO.Unity.Log
     {
       if (enabled == true)
       {
-        if (paramList == null)
+        if (paramList == null || paramList.Length == 0)
         {
           Debug.LogError(header + "[ERROR]" + indentPrefix + format, Context.Get(paramList));
         }

@@ -119,8 +119,8 @@ namespace ZALRAZO.Core.Utils.Log
 		{
             if (enabled)
             {
-                if (paramList == null)
-                    Debug.LogFormat(_header + indentPrefix + format, Get(paramList));
+                if (paramList == null || paramList.Length == 0)
+                    Debug.Log(_header + indentPrefix + format, Get(paramList));
                 else
                     Debug.LogFormat(Get(paramList), _header + indentPrefix + format, paramList);
             }
@@ -131,7 +131,7 @@ namespace ZALRAZO.Core.Utils.Log
 		{
             if(enabled)
             {
-                if (paramList == null)
+                if (paramList == null || paramList.Length == 0)
                     Debug.LogWarning(_header + "[WARNING]" + indentPrefix + format, Get(paramList));
                 else
                     Debug.LogWarningFormat(Get(paramList), _header + "[WARNING]" + indentPrefix + format, paramList);
@@ -143,7 +143,7 @@ namespace ZALRAZO.Core.Utils.Log
 		{
             if (enabled)
             {
-                if (paramList == null)
+                if (paramList == null || paramList.Length == 0)
                     Debug.LogError(_header + "[ERROR]" + indentPrefix + format, Get(paramList));
                 else
                     Debug.LogErrorFormat(Get(paramList), _header + "[ERROR]" + indentPrefix + format, paramList);
