@@ -107,9 +107,9 @@ namespace windowsStartupRegister
                 FileInfo[] fis = diStartup.GetFiles("*.lnk");
                 foreach (var fileInfo in fis)
                 {
-                    // This is a case-insensitive suffix match on the target path, so a shortcut to
+                    // This is a case-insensitive match on the target's file name, so a shortcut to
                     // any file with the same name in any folder is deleted too.
-                    if (GetShortcutTargetFile(fileInfo.FullName).EndsWith(targetExeName.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(System.IO.Path.GetFileName(GetShortcutTargetFile(fileInfo.FullName)), targetExeName.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
                         System.IO.File.Delete(fileInfo.FullName);
                     }
