@@ -75,6 +75,18 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void ReplayDataPairsAFrameWithTheNextWhenTicksStartAboveZero()
+		{
+			ReplayData<int> data = new ReplayData<int>();
+			data.SaveFrame(10, 0, 1);
+			data.SaveFrame(11, 0, 2);
+			data.SaveFrame(12, 0, 3);
+
+			Assert.True(data.LoadFrame(10, 0));
+			Assert.Equal((1, 2), (data.fd1, data.fd2));
+		}
+
+		[Fact]
 		public void GlobalAudioSettingsAreSavedAndReadBack()
 		{
 			float kept = GlobalAudioSettings.musicVolume;

@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
+using ZALRAZO.Core.Unity.Extensions;
 using ZALRAZO.Core.Unity.Serialization;
+using ZALRAZO.Core.Utils.JSON;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.SaveSystem;
 
@@ -39,6 +43,32 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new DateTime(2026, 12, 13), manifest.date);
 			Assert.True(VersionsSaveFile.TryGetVersion(typeof(ReplayTransform), out int version));
 			Assert.Equal(3, version);
+		}
+
+		[Fact]
+		public void ALoadThatNoComponentAnswersEndsAndClosesThePanel()
+		{
+			GameObject panel = new GameObject("SaveSystem");
+			panel.SetActive(false); // Awake needs the panel's screenshot camera
+			SaveSystemGlobalUI ui = panel.AddComponent<SaveSystemGlobalUI>();
+			ui.Show(false);
+			IEnumerator loading = (IEnumerator)typeof(SaveSystemGlobalUI).GetMethod("LoadingCoroutine", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ui, new object[] { new object[0] });
+
+			Assert.False(loading.MoveNext());
+			Assert.False(ui.visible);
+		}
+
+		class Waypoints { public Vector3[] points = { new Vector3(1, 2, 3), new Vector3(4, 5, 6) }; }
+
+		[Fact]
+		public void AnArrayFieldIsSavedLikeAList()
+		{
+			JSONNode node = new JSONClass();
+
+			SaveSystemHelper.SaveObjectToJSON(new Waypoints(), node);
+
+			Assert.Equal(2, node["points"].count);
+			Assert.Equal(new Vector3(4, 5, 6), node["points"][1].ReadVector3());
 		}
 
 		[Fact]
