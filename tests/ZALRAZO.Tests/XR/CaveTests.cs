@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZALRAZO.Unity.XR;
@@ -37,6 +38,39 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(4, settings.depth);
 			Assert.Equal(5, settings.displayCount);
 			Assert.Equal(29, settings.capAngle);
+		}
+
+		// A rig with its two rig children, a material and a camera prefab; it builds its views on activation.
+		static MultiFacer CreateRig()
+		{
+			GameObject rig = new GameObject("Rig");
+			rig.SetActive(false);
+			new GameObject("CameraRig").transform.parent = rig.transform;
+			new GameObject("ProjectionScreenRig").transform.parent = rig.transform;
+			GameObject prefabs = new GameObject("Prefabs");
+			new GameObject("Camera").AddComponent<Camera>().transform.parent = prefabs.transform;
+			MultiFacer multiFacer = rig.AddComponent<MultiFacer>();
+			multiFacer.prefabs = prefabs;
+			multiFacer.material = new Material((Shader)null);
+			rig.SetActive(true);
+			return multiFacer;
+		}
+
+		[Fact]
+		public void CaveViewsGetTheirOwnSlotAndKeepARectSetBeforeTheyAreBuilt()
+		{
+			// Three displays and no collaborative screen: no two walls share a slot.
+			MultiFacer.SaveType(MultiFacerType.Custom, new MultiFacer.CaveSettings { displayCount = 3, collaborativePosition = 0 });
+			MultiFacer multiFacer = CreateRig();
+			Assert.NotEmpty(multiFacer.views);
+			Assert.Equal(multiFacer.views.Count, multiFacer.views.Select(v => v.rect.x).Distinct().Count());
+
+			// A rect given before the view is built reaches its camera.
+			StereoRendering view = new GameObject("View").AddComponent<StereoRendering>();
+			view.rect = new Rect(0.5f, 0, 0.5f, 1);
+			view.Initialize(multiFacer, "View", 1, 1);
+			Assert.Equal(0.5f, view.camera.rect.x);
+			Assert.Equal(0.5f, view.camera.rect.width);
 		}
 
 		[Fact]
