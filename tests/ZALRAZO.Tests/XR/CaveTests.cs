@@ -1,10 +1,15 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using TMPro;
+using ZALRAZO.Tests.Cave;
+using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Cave;
+using ZALRAZO.Unity.XR.Cave.UI;
 
 namespace ZALRAZO.Tests.XR
 {
@@ -71,6 +76,27 @@ namespace ZALRAZO.Tests.XR
 			view.Initialize(multiFacer, "View", 1, 1);
 			Assert.Equal(0.5f, view.camera.rect.x);
 			Assert.Equal(0.5f, view.camera.rect.width);
+		}
+
+		[Fact]
+		public void CaveSettingsResetWithNoUserLoadedResetsEveryControl()
+		{
+			UICave ui = PlayerLoop.CreateSceneObject(typeof(UICave)).GetComponent<UICave>();
+			foreach (string name in new[] { "_navigationTypeTransform", "_forwardTypeTransform" })
+			{
+				Transform dropdown = ProjectorsTests.Field<Transform>(ui, name);
+				dropdown.gameObject.AddComponent<TMP_Dropdown>();
+				dropdown.gameObject.AddComponent<TextMeshProDropdown_Wrapper>();
+			}
+			ui.gameObject.SetActive(true);
+			for (IEnumerator init = ui.AsyncInit(); init.MoveNext();) { }
+			ui.systemCenterToggle.isOn = false;
+			ui.trackedHeadToggle.isOn = true;
+
+			ui.OnClickReset();
+
+			Assert.True(ui.systemCenterToggle.isOn);
+			Assert.False(ui.trackedHeadToggle.isOn);
 		}
 
 		[Fact]
