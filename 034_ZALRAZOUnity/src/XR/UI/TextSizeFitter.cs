@@ -249,7 +249,7 @@ namespace ZALRAZO.Unity.XR.UI
                 if (_fitWidth || _fitHeight)
                 {
                     preferredSize = new Vector2(_fitWidth ? _parentRect.sizeDelta.x - horizontalDiff : preferredSize.x,
-                                                _fitHeight ? _parentRect.sizeDelta.y - verticalDiff : preferredSize.y);
+                                                _fitHeight ? _parentRect.sizeDelta.y + verticalDiff : preferredSize.y);
                 }
 
                 m_Rect.sizeDelta = preferredSize;
