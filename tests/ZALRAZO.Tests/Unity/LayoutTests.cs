@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using ZALRAZO.Unity.UI;
+using ZALRAZO.Unity.XR.UI;
 using Xunit;
 
 namespace ZALRAZO.Tests.Unity
@@ -48,6 +49,35 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(new Vector2(270, -25), cells[1].anchoredPosition);
 			Assert.Equal(new Vector2(160, -85), cells[4].anchoredPosition);
 			Assert.Equal(new Vector2(100, 50), cells[3].sizeDelta);
+		}
+
+		[Fact]
+		public void ManualGridDropsColumnsUntilTheyFitAndStacksBottomPivotRowsUpward()
+		{
+			RectTransform[] Grid(bool bottomPivot)
+			{
+				GameObject grid = new GameObject("grid", typeof(RectTransform));
+				((RectTransform)grid.transform).sizeDelta = new Vector2(300, 200);
+				UIManualLayout layout = grid.AddComponent<UIManualLayout>();
+				layout.layoutType = LayoutType.grid;
+				layout.cellSize = new Vector2(100, 50);
+				layout.gridSpacing = new Vector2(110, 10);
+				RectTransform[] cells = Enumerable.Range(0, 3).Select(i =>
+				{
+					GameObject cell = new GameObject(i.ToString(), typeof(RectTransform));
+					cell.transform.SetParent(grid.transform, false);
+					UIManualLayoutElement element = cell.AddComponent<UIManualLayoutElement>();
+					element.useCustomPivot = bottomPivot;
+					element.customPivot = new Vector2(0, 0);
+					return (RectTransform)cell.transform;
+				}).ToArray();
+				layout.Rebuild();
+				return cells;
+			}
+
+			// 3 × 100 + 2 × 110 and 2 × 100 + 110 both overflow 300, so one column is left.
+			Assert.Equal(new[] { new Vector2(0, 0), new Vector2(0, -60), new Vector2(0, -120) }, Grid(false).Select(r => r.anchoredPosition));
+			Assert.Equal(new[] { new Vector2(0, 0), new Vector2(0, 60), new Vector2(0, 120) }, Grid(true).Select(r => r.anchoredPosition));
 		}
 	}
 }
