@@ -84,7 +84,7 @@ namespace ZALRAZO.Unity.XR
                         node["user"]["lastname"] = lastname;
                         node["user"]["gender"] = gender.ToString().ToLower();
                         node["user"]["gradelevel"] = "";
-                        node["user"]["birthdate"] = birthdate.ToString("yyyy/MM/dd");
+                        node["user"]["birthdate"] = birthdate.ToString("yyyy/MM/dd", ZALRAZO.Culture.fr);
 
                         // The school year is always recomputed from the save date, e.g. saved in
                         // 2024 it becomes "2024/2025", whatever was loaded.

@@ -82,7 +82,7 @@ namespace ZALRAZO.Unity.XR
                         usermasterNode["user"]["lastname"] = lastname;
                         usermasterNode["user"]["gender"] = gender.ToString().ToLower();
                         usermasterNode["user"]["gradelevel"] = "";
-                        usermasterNode["user"]["birthdate"] = birthdate.ToString("yyyy/MM/dd");
+                        usermasterNode["user"]["birthdate"] = birthdate.ToString("yyyy/MM/dd", ZALRAZO.Culture.fr);
                         // The school year is taken from the save date, not from the schoolYear
                         // field; saving in 2024 writes "2024/2025".
                         usermasterNode["user"]["schoolyear"] = string.Format("{0}/{1}", now.ToString("yyyy"), now.AddYears(1).ToString("yyyy"));
