@@ -386,5 +386,32 @@ namespace ZALRAZO.Tests.OldXR
 			}
 			finally { File.Delete(file); }
 		}
+
+		[Fact]
+		public void UIArrowPointsUpWhenTheMarkIsAheadOfTheHeadWhereverTheHeadTurnsOrStands()
+		{
+			var rig = new GameObject("Rig").transform;
+			var head = new GameObject("Head").transform;
+			head.SetParent(rig);
+			var markObject = new GameObject("Mark");
+			markObject.SetActive(false);
+			var mark = markObject.AddComponent<NavigationMark>();
+			var arrow = new GameObject("Arrow").AddComponent<NavigationMarkUIArrow>();
+			var image = new GameObject("Image").AddComponent<Image>();
+			var sprites = Enum.GetNames(typeof(NavigationMarkUIArrow.Direction)).Select(n => { var s = new Sprite(); s.name = n; return s; }).ToArray();
+			Set(arrow, "_directionsZALRAZOStyle", sprites);
+			Set(arrow, "_arrowImage", image);
+			arrow.Init(head, mark);
+
+			// Turned to the right, then standing away from the rig origin: the mark is straight ahead.
+			foreach (var (position, yaw) in new[] { (new Vector3(0, 1.7f, 0), 90f), (new Vector3(5, 1.7f, 0), 0f) })
+			{
+				head.SetPositionAndRotation(position, Quaternion.Euler(0, yaw, 0));
+				mark.transform.position = position + head.forward * 3f;
+				arrow.transform.position = position + head.forward * 1.5f;
+				arrow.Process();
+				Assert.Equal("up", image.sprite.name);
+			}
+		}
 	}
 }

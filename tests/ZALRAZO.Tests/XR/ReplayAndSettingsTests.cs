@@ -119,5 +119,25 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new[] { "Soudure", "Peinture" }, ListSettings.names);
 			Assert.Equal(new[] { 3, 5 }, ListSettings.sizes);
 		}
+
+		[Fact]
+		public void AHiddenNavigationMarkIsNotSaved()
+		{
+			NavigationMark mark = PlayerLoop.CreateSceneObject(typeof(NavigationMark)).GetComponent<NavigationMark>();
+			Assert.NotNull(mark.SaveToJSON());
+
+			mark.Hide();
+
+			Assert.Null(mark.SaveToJSON());
+		}
+
+		[Fact]
+		public void SessionIDsOfMonthsWithoutADotGiveTheirDate()
+		{
+			Assert.True(XREnvironment.GetSessionIDDateTime("2024 mars05mar. 14h07 09s", out DateTime march));
+			Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), march);
+			Assert.True(XREnvironment.GetSessionIDDateTime("2024 janv.05ven. 14h03 07s", out DateTime january));
+			Assert.Equal(new DateTime(2024, 1, 5, 14, 3, 7), january);
+		}
 	}
 }
