@@ -40,6 +40,22 @@ namespace ZALRAZO.Tests.CoreUnity
 		}
 
 		[Fact]
+		public void MessagesWithoutArgumentsAreWrittenAsTheyAre()
+		{
+			PlayMode.InitMainThreadID();
+			ILogger logger = new UnityLogger("JSON");
+			string text = ZALRAZO.Tests.Core.LoggerTests.Capture(() =>
+			{
+				logger.Info("{\"door\":3}");
+				logger.Warn("{}");
+				logger.Error("{0}");
+			});
+			Assert.Contains("[JSON] {\"door\":3}\n", text);
+			Assert.Contains("[JSON] [WARNING]{}", text);
+			Assert.Contains("[JSON] [ERROR]{0}", text);
+		}
+
+		[Fact]
 		public void OffMainThreadMessagesCarryTheThreadId()
 		{
 			PlayMode.InitMainThreadID();

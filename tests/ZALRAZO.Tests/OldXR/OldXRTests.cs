@@ -107,6 +107,40 @@ namespace ZALRAZO.Tests.OldXR
 		}
 
 		[Fact]
+		public void DialogGoesBackToItsPlaceAfterACustomPositionAndShowsAnUnknownConversationEmpty()
+		{
+			var data = new GameObject("Dialog data").AddComponent<DialogData>();
+			data.conversations = new[]
+			{
+				new Conversation { ID = "far", dialogText = "Ici", useCustomPosition = true, customWorldPosition = new Vector3(5f, 0f, 5f) },
+				new Conversation { ID = "home", dialogText = "Accueil" }
+			};
+			var controller = new GameObject("Dialog").AddComponent<DialogController>();
+			controller.transform.position = new Vector3(1f, 2f, 3f);
+			controller.data = data;
+			controller.userHeadAsTrackedTarget = false;
+			controller.anchor = new GameObject("Anchor").transform;
+			controller.iconImage = new GameObject("Icon").AddComponent<Image>();
+			GameObject canvas = new GameObject("Canvas");
+			canvas.AddComponent<BoxCollider>();
+			controller.interactiveCanvas = canvas.AddComponent<InteractiveCanvas>();
+			controller.dialogPanel = new GameObject("Panel").AddComponent<Panel>();
+			controller.dialogPanel.text = new GameObject("Text").AddComponent<UIGhostedText>();
+			controller.ShowUIDialog();
+
+			controller.UpdateConversationAndShowUIDialog("far");
+			Assert.Equal(new Vector3(5f, 0f, 5f), controller.transform.position);
+			controller.UpdateConversationAndShowUIDialog("home");
+			Assert.Equal(new Vector3(1f, 2f, 3f), controller.transform.position);
+
+			controller.UpdateConversationAndShowUIDialog("missing");
+			PlayerLoop.RunFrames(40);
+			Assert.Null(controller.activeConversation);
+			Assert.True(controller.isDisplayed);
+			Assert.Equal(string.Empty, controller.dialogPanel.text.text);
+		}
+
+		[Fact]
 		public void ContactFormMailsItsFieldsOnceTheyAreValid()
 		{
 			// A one-mail SMTP catcher on a loopback address of its own (UIContact's port 587 is fixed).
