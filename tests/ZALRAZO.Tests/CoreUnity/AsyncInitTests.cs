@@ -104,6 +104,15 @@ namespace ZALRAZO.Tests.CoreUnity
 			return data;
 		}
 
+		static void SetEvents(UnityCSharpEventsToUnity linker, params object[] eventData)
+		{
+			Type listType = typeof(List<>).MakeGenericType(typeof(UnityCSharpEventsToUnity).GetNestedType("EventData", BindingFlags.NonPublic));
+			var events = (System.Collections.IList)Activator.CreateInstance(listType);
+			foreach (object data in eventData)
+				events.Add(data);
+			typeof(UnityCSharpEventsToUnity).GetField("_events", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, events);
+		}
+
 		[Fact]
 		public void CSharpEventsAreRelayedToTheirUnityEvents()
 		{
@@ -117,11 +126,7 @@ namespace ZALRAZO.Tests.CoreUnity
 			onOpened.AddListener(() => opened++);
 			var onLocked = new UnityEvent();
 			onLocked.AddListener(() => locked++);
-			Type listType = typeof(List<>).MakeGenericType(typeof(UnityCSharpEventsToUnity).GetNestedType("EventData", BindingFlags.NonPublic));
-			var events = (System.Collections.IList)Activator.CreateInstance(listType);
-			events.Add(EventData(typeof(Door), "Opened", onOpened));
-			events.Add(EventData(typeof(Door), "Locked", onLocked));
-			typeof(UnityCSharpEventsToUnity).GetField("_events", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, events);
+			SetEvents(linker, EventData(typeof(Door), "Opened", onOpened), EventData(typeof(Door), "Locked", onLocked));
 			go.SetActive(true);
 
 			Assert.True(UnityCSharpEventsToUnity.ContainsValidEvent(typeof(Door)));
@@ -147,10 +152,7 @@ namespace ZALRAZO.Tests.CoreUnity
 			int opened = 0;
 			var onOpened = new UnityEvent();
 			onOpened.AddListener(() => opened++);
-			Type listType = typeof(List<>).MakeGenericType(typeof(UnityCSharpEventsToUnity).GetNestedType("EventData", BindingFlags.NonPublic));
-			var events = (System.Collections.IList)Activator.CreateInstance(listType);
-			events.Add(EventData(typeof(Door), "Opened", onOpened));
-			typeof(UnityCSharpEventsToUnity).GetField("_events", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, events);
+			SetEvents(linker, EventData(typeof(Door), "Opened", onOpened));
 			go.SetActive(true);
 
 			RunUntil(() => linker.asyncInitDone);

@@ -31,16 +31,22 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(2, unlocks);
 		}
 
-		[Fact]
-		public void HighlighterOutlinesATargetAndSwitchesItOff()
+		// The highlighter of a new NotifyManager, once its Init has found the two outline materials.
+		static void StartHighlighter()
 		{
 			NotifyManager.GetOrCreateInstance(true);
 			MaterialPool materials = new GameObject("Pools").AddComponent<MaterialPool>();
 			materials.items.Add(new Material((Shader)null) { name = "OutlineMask" });
 			materials.items.Add(new Material((Shader)null) { name = "OutlineFill" });
-			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
 			for (int i = 0; i < 200 && NotifyManager.highlight.outlineData == null; i++) PlayerLoop.RunFrame();
+		}
+
+		[Fact]
+		public void HighlighterOutlinesATargetAndSwitchesItOff()
+		{
+			StartHighlighter();
+			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
 
 			NotifyManager.highlight.On(target, HighlightColor.Orange);
 			Outline outline = target.GetComponent<Outline>();
@@ -55,15 +61,10 @@ namespace ZALRAZO.Tests.XR
 		[Fact]
 		public void OutliningARendererThatHoldsOneOutlineMaterialKeepsItsOwnMaterials()
 		{
-			NotifyManager.GetOrCreateInstance(true);
-			MaterialPool materials = new GameObject("Pools").AddComponent<MaterialPool>();
-			materials.items.Add(new Material((Shader)null) { name = "OutlineMask" });
-			materials.items.Add(new Material((Shader)null) { name = "OutlineFill" });
+			StartHighlighter();
 			GameObject target = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			Material wood = new Material((Shader)null) { name = "Wood" };
 			target.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null) { name = "OutlineMask (Instance)" }, wood };
-			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
-			for (int i = 0; i < 200 && NotifyManager.highlight.outlineData == null; i++) PlayerLoop.RunFrame();
 
 			NotifyManager.highlight.On(target, HighlightColor.Orange);
 

@@ -18,19 +18,25 @@ namespace ZALRAZO.Tests.XR
 
 		static void Set(object o, Type owner, string field, object value) => owner.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 
-		[Fact]
-		public void MasterLoaderLoadsASceneAdditivelyBehindItsLoadingScreen()
+		// A main scene whose master loader loads subScene, behind the launcher's loading screen or with none.
+		static void AddMainScene(string subScene, bool withLoadingScreen)
 		{
-			GameObject extraRoot = null;
 			SceneManager.scenesInBuild.Add(("Main", () => {
 				PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager));
 				PlayerLoop.CreateSceneObject(typeof(NotifyManager));
 				SimpleSceneLoader master = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader)).GetComponent<SimpleSceneLoader>();
 				Set(master, typeof(AsyncSceneLoaderBase), "isMaster", true);
-				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { "Extra" });
+				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { subScene });
 				UnityEngine.Object.DestroyImmediate(master.loadingScreen.gameObject);
-				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), master.transform).GetComponent<LoadingScreen>());
+				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", withLoadingScreen ? UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("LauncherLoadingScreen").WaitForCompletion(), master.transform).GetComponent<LoadingScreen>() : null);
 			}));
+		}
+
+		[Fact]
+		public void MasterLoaderLoadsASceneAdditivelyBehindItsLoadingScreen()
+		{
+			GameObject extraRoot = null;
+			AddMainScene("Extra", true);
 			SceneManager.scenesInBuild.Add(("Extra", () => extraRoot = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader))));
 			SceneManager.LoadNow("Main", 0, LoadSceneMode.Single);
 			AsyncSceneLoader loader = (AsyncSceneLoader)AsyncSceneLoaderBase.masterInstance;
@@ -51,15 +57,7 @@ namespace ZALRAZO.Tests.XR
 		[Fact]
 		public void MasterLoaderWithoutALoadingScreenLoadsAndItsLookupsFindNothingBeforeOrAfterASceneWithoutLoader()
 		{
-			SceneManager.scenesInBuild.Add(("Main", () => {
-				PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager));
-				PlayerLoop.CreateSceneObject(typeof(NotifyManager));
-				SimpleSceneLoader master = PlayerLoop.CreateSceneObject(typeof(SimpleSceneLoader)).GetComponent<SimpleSceneLoader>();
-				Set(master, typeof(AsyncSceneLoaderBase), "isMaster", true);
-				Set(master, typeof(AsyncSceneLoaderBase), "_scenes", new[] { "Props" });
-				UnityEngine.Object.DestroyImmediate(master.loadingScreen.gameObject);
-				Set(master, typeof(AsyncSceneLoader), "_loadingScreen", null); // the loading screen is optional
-			}));
+			AddMainScene("Props", false); // the loading screen is optional
 			SceneManager.scenesInBuild.Add(("Props", () => PlayerLoop.CreateSceneObject(typeof(Light))));
 			SceneManager.LoadNow("Main", 0, LoadSceneMode.Single);
 			AsyncSceneLoader loader = (AsyncSceneLoader)AsyncSceneLoaderBase.masterInstance;

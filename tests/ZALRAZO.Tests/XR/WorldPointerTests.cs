@@ -15,25 +15,32 @@ namespace ZALRAZO.Tests.XR
 		public WorldPointerTests() { PlayerLoop.Reset(); }
 		public void Dispose() { PlayerLoop.Reset(); }
 
-		[Fact]
-		public void ControllerPressOverAWorldButtonClicksIt()
+		// A world canvas turned by rotation, with an image at its centre under a right controller's hot spot.
+		static (WorldInputModule, GameObject, ControllerInput) WorldButton(Quaternion rotation)
 		{
 			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
 			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
 			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
+			canvasGo.transform.rotation = rotation;
 			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
 			buttonGo.transform.SetParent(canvasGo.transform, false);
 			buttonGo.AddComponent<Image>();
-			buttonGo.AddComponent<Button>();
 			((RectTransform)buttonGo.transform).sizeDelta = new Vector2(0.5f, 0.5f);
 			RectTransform hotSpot = (RectTransform)new GameObject("HotSpot", typeof(RectTransform)).transform;
 			hotSpot.SetParent(canvasGo.transform, false);
-			int clicks = 0;
-			buttonGo.GetComponent<Button>().onClick.AddListener(() => clicks++);
 			ControllerInput input = new ControllerInput("right", Side.Right);
 			canvasGo.GetComponent<WorldRaycaster>().AttachWorldInput(input.pointerId, new WorldRaycaster.WorldInput { hotSpot = hotSpot, controllerInput = input });
 			module.GetPointerEventData(input.pointerId);
+			return (module, buttonGo, input);
+		}
+
+		[Fact]
+		public void ControllerPressOverAWorldButtonClicksIt()
+		{
+			(WorldInputModule module, GameObject buttonGo, ControllerInput input) = WorldButton(Quaternion.identity);
+			int clicks = 0;
+			buttonGo.AddComponent<Button>().onClick.AddListener(() => clicks++);
 
 			PlayerLoop.RunFrame();
 			input.UpdateButtonValues(ButtonID.Action_A, true, true, false); // the device's input arrives within the frame the module processes
@@ -49,20 +56,7 @@ namespace ZALRAZO.Tests.XR
 		[Fact]
 		public void HotSpotOnARotatedWorldCanvasHitsTheButtonUnderIt()
 		{
-			WorldInputModule module = new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule)).GetComponent<WorldInputModule>();
-			GameObject canvasGo = new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(WorldRaycaster));
-			canvasGo.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-			((RectTransform)canvasGo.transform).sizeDelta = new Vector2(2, 2);
-			canvasGo.transform.rotation = Quaternion.Euler(0, 90, 0);
-			GameObject buttonGo = new GameObject("Button", typeof(RectTransform));
-			buttonGo.transform.SetParent(canvasGo.transform, false);
-			buttonGo.AddComponent<Image>();
-			((RectTransform)buttonGo.transform).sizeDelta = new Vector2(0.5f, 0.5f);
-			RectTransform hotSpot = (RectTransform)new GameObject("HotSpot", typeof(RectTransform)).transform;
-			hotSpot.SetParent(canvasGo.transform, false);
-			ControllerInput input = new ControllerInput("right", Side.Right);
-			canvasGo.GetComponent<WorldRaycaster>().AttachWorldInput(input.pointerId, new WorldRaycaster.WorldInput { hotSpot = hotSpot, controllerInput = input });
-			module.GetPointerEventData(input.pointerId);
+			(WorldInputModule module, GameObject buttonGo, ControllerInput input) = WorldButton(Quaternion.Euler(0, 90, 0));
 
 			PlayerLoop.RunFrame();
 			module.Process();
