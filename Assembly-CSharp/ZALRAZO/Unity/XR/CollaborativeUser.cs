@@ -71,7 +71,7 @@ namespace ZALRAZO.Unity.XR
 
         public override int userType
         {
-            get { return -1; }
+            get { return UserType.Observer; }
         }
 
         public ViewType view
@@ -421,12 +421,12 @@ namespace ZALRAZO.Unity.XR
         {
             if (NotifyManager.isActiveUserAssigned)
             {
-                // A type 2 user always activates this user. A type 1 user makes this user follow
+                // A CAVE user always activates this user. A VR user makes this user follow
                 // its mainMenuView. Any other type leaves the state unchanged.
-                if (NotifyManager.instance.activeUser.userType == 2)
+                if (NotifyManager.instance.activeUser.userType == UserType.CAVE)
                     active = true;
 
-                if (NotifyManager.instance.activeUser.userType == 1)
+                if (NotifyManager.instance.activeUser.userType == UserType.VR)
                     active = NotifyManager.instance.activeUser.mainMenuView;
             }
         }
