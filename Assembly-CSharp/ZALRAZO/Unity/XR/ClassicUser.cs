@@ -61,7 +61,7 @@ namespace ZALRAZO.Unity.XR
 				if (Application.platform == RuntimePlatform.WebGLPlayer)
 					return 4;
 
-				return 0;
+				return UserType.Classic;
 			}
 		}
 
