@@ -69,8 +69,7 @@ namespace ZALRAZO.Unity.XR
                                     // Eases the field of view from DEFAULT_FOV up to DEFAULT_FOV +
                                     // MAX_SPRINT_FOV over SPRINT_FOV_DURATION; halfway (0.25 s)
                                     // OutExpo gives about 0.97, so the view is already near 67.8.
-                                    float factor = OutExpo(Mathf.Clamp((Time.time - _sprintStart) / SPRINT_FOV_DURATION, 0, 1)) * MAX_SPRINT_FOV + DEFAULT_FOV;
-                                    user.mainCamera.fieldOfView = factor;
+                                    user.mainCamera.fieldOfView = OutExpo(Mathf.Clamp((Time.time - _sprintStart) / SPRINT_FOV_DURATION, 0, 1)) * MAX_SPRINT_FOV + DEFAULT_FOV;
                                     // Clearing the stored reset value makes the next ResetFOV
                                     // start its ease from whatever field of view the sprint
                                     // reached.
@@ -122,8 +121,7 @@ namespace ZALRAZO.Unity.XR
             {
                 // Blends from the captured offset down to zero, for example an offset of 8 and
                 // time 0.1 gives about (1 - 0.875) * 8 + 60 = 61.
-                float factor = (1 - OutExpo(time)) * _sprintResetInitialValue + DEFAULT_FOV;
-                user.mainCamera.fieldOfView = factor;
+                user.mainCamera.fieldOfView = (1 - OutExpo(time)) * _sprintResetInitialValue + DEFAULT_FOV;
             }
             else
             {
