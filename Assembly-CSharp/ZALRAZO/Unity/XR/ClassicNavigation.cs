@@ -230,7 +230,7 @@ namespace ZALRAZO.Unity.XR
                     float finalSpeed = translateSpeed * Time.deltaTime;
 
                     Vector3 trans;
-                    Vector3 tmpForward, tmpRight;
+                    Vector3 moveForward, moveRight;
                     switch (navigationType)
                     {
                         case Navigation.Type.Free:
@@ -240,18 +240,18 @@ namespace ZALRAZO.Unity.XR
                             user.Translate(trans);
                             break;
                         default:
-                            tmpForward = user.transform.forward;
-                            tmpRight = user.transform.right;
+                            moveForward = user.transform.forward;
+                            moveRight = user.transform.right;
                             if (!user.activeFloorData.activeFloor.IsDestroyed())
                             {
                                 // Builds forward and right on the floor plane from its normal so
                                 // walking follows slopes instead of pushing into them.
-                                tmpForward = Vector3.Cross(user.transform.right, user.activeFloorData.currentHit.normal).normalized;
-                                tmpRight = Vector3.Cross(user.activeFloorData.currentHit.normal, tmpForward).normalized;
+                                moveForward = Vector3.Cross(user.transform.right, user.activeFloorData.currentHit.normal).normalized;
+                                moveRight = Vector3.Cross(user.activeFloorData.currentHit.normal, moveForward).normalized;
                             }
                             if (!Mathf.Approximately(horizontal, 0) || !Mathf.Approximately(vertical, 0))
                             {
-                                trans = tmpRight * (horizontal * finalSpeed) + tmpForward * (vertical * finalSpeed);
+                                trans = moveRight * (horizontal * finalSpeed) + moveForward * (vertical * finalSpeed);
                                 user.Translate(trans);
                                 FootStepsUpdate();
                             }
