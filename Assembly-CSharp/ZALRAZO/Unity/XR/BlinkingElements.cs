@@ -643,7 +643,7 @@ namespace ZALRAZO.Unity.XR
 				if (obj == null) return false;
 				if (ReferenceEquals(obj, this)) return true;
 				if (obj is ColorTuple) return go == (obj as ColorTuple).go;
-				return obj is GameObject && (GameObject) go == (obj as GameObject);
+				return obj is GameObject && go == (obj as GameObject);
 			}
 
 			public bool Equals(ColorTuple ct)
