@@ -312,31 +312,31 @@ namespace ZALRAZO.Unity.XR
 
                     InitAvatars();
 
-                    GameObject avatar1, avatar2;
+                    GameObject shownAvatar, hiddenAvatar;
 
                     if (gender == Gender.Male)
                     {
-                        avatar1 = avatarMale;
-                        avatar2 = avatarFemale;
+                        shownAvatar = avatarMale;
+                        hiddenAvatar = avatarFemale;
 
                     }
                     else
                     {
-                        avatar1 = avatarFemale;
-                        avatar2 = avatarMale;
+                        shownAvatar = avatarFemale;
+                        hiddenAvatar = avatarMale;
                     }
 
                     // Neither avatar is shown in UserView, because there the camera sits at the
                     // wearer's eyes. In the other views only the avatar matching the chosen gender
                     // is shown.
-                    avatar1.SetActive(view != ViewType.UserView);
-                    avatar1.GetComponent<IAvatarVRIK_Wrapper>().active = view != ViewType.UserView;
-                    avatar1.GetComponent<IAvatarVRIK_Wrapper>().ForceRefresh();
+                    shownAvatar.SetActive(view != ViewType.UserView);
+                    shownAvatar.GetComponent<IAvatarVRIK_Wrapper>().active = view != ViewType.UserView;
+                    shownAvatar.GetComponent<IAvatarVRIK_Wrapper>().ForceRefresh();
 
                     // The VRIK wrapper is turned off before the object is deactivated, so the
                     // hidden avatar is left with no active IK.
-                    avatar2.GetComponent<IAvatarVRIK_Wrapper>().active = false;
-                    avatar2.SetActive(false);
+                    hiddenAvatar.GetComponent<IAvatarVRIK_Wrapper>().active = false;
+                    hiddenAvatar.SetActive(false);
                 }
                 else
                 {
