@@ -466,9 +466,9 @@ namespace ZALRAZO.Unity.XR
 
                         if (currentGo)
                         {
-                            UIScreen go = currentGo.GetComponentInParent<UIScreen>();
+                            UIScreen hoveredScreen = currentGo.GetComponentInParent<UIScreen>();
 
-                            bool currentScreenCollab = go != null && go == ui.screen;
+                            bool currentScreenCollab = hoveredScreen != null && hoveredScreen == ui.screen;
 
                             input.right.lockedButton = currentScreenCollab;
                             input.left.lockedButton = currentScreenCollab;
