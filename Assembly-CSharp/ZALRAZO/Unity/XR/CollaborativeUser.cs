@@ -616,7 +616,7 @@ namespace ZALRAZO.Unity.XR
 
         protected override void LoadCurrentSettingsFromJSON(JSONNode settingsNode)
         {
-            JSONSettings.LoadFromJSON((JSONNode)settingsNode["collaborativeUserSettings"],
+            JSONSettings.LoadFromJSON(settingsNode["collaborativeUserSettings"],
                                       typeof(GlobalCollaborativeUserSettings));
         }
 
