@@ -451,7 +451,7 @@ namespace ZALRAZO.Unity.XR
                     {
                         // Pointer id -1 is the one used for the mouse's left button in Unity's
                         // event system.
-                        GameObject currentGo = worldInputModule.GetPointerEventData(-1).pointerCurrentRaycast.gameObject;
+                        GameObject currentGo = worldInputModule.GetPointerEventData(PointerInputModule.kMouseLeftId).pointerCurrentRaycast.gameObject;
                         // When the pointer is over nothing, both hands' buttons are unlocked. When
                         // it is over something, they are locked only while that object sits on
                         // this user's own UI screen.
@@ -679,8 +679,7 @@ namespace ZALRAZO.Unity.XR
             {
                 Vector3 skimDir;
                 float skimDist;
-                // A view of 0 means UserView.
-                if (view == 0)
+                if (view == ViewType.UserView)
                 {
                     skimDir = transform.position - NotifyManager.instance.activeUser.head.transform.position;
                     skimDist = skimDir.magnitude;
@@ -690,7 +689,7 @@ namespace ZALRAZO.Unity.XR
                     // This works out to the opposite of the wearer's body forward, pointing
                     // straight behind them, and it is paired with a fixed reach of 3.5 units.
                     skimDir = NotifyManager.instance.activeUser.head.transform.position - (NotifyManager.instance.activeUser.head.transform.position + NotifyManager.instance.activeUser.transform.forward);
-                    skimDist = 3.5f;
+                    skimDist = CollaborativeNavigation.THIRD_PERSON_DISTANCE_CHECK;
                 }
                 skimDir.Normalize();
                 if (Physics.SphereCast(new Ray(NotifyManager.instance.activeUser.head.transform.position, skimDir), radius, out RaycastHit hit, skimDist))
