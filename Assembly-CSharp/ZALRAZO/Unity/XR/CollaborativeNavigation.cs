@@ -80,10 +80,10 @@ namespace ZALRAZO.Unity.XR
                         {
                             // Computed before the movement check so sprint with no movement input
                             // falls back to ResetFOV.
-                            float deltaTime = Mathf.Clamp((Time.time - _sprintStart) / ClassicNavigation.SPRINT_FOV_DURATION, 0, 1);
+                            float sprintProgress = Mathf.Clamp((Time.time - _sprintStart) / ClassicNavigation.SPRINT_FOV_DURATION, 0, 1);
                             if (Mathf.Abs(horizontal) > 0 || Mathf.Abs(vertical) > 0)
                             {
-                                float factor = ClassicNavigation.OutExpo(deltaTime) * 8f + ClassicNavigation.DEFAULT_FOV;
+                                float factor = ClassicNavigation.OutExpo(sprintProgress) * 8f + ClassicNavigation.DEFAULT_FOV;
                                 user.mainCamera.fieldOfView = factor;
                                 _sprintResetInitialValue = -1f;
                             }
