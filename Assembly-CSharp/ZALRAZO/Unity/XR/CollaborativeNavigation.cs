@@ -83,8 +83,7 @@ namespace ZALRAZO.Unity.XR
                             float sprintProgress = Mathf.Clamp((Time.time - _sprintStart) / ClassicNavigation.SPRINT_FOV_DURATION, 0, 1);
                             if (Mathf.Abs(horizontal) > 0 || Mathf.Abs(vertical) > 0)
                             {
-                                float factor = ClassicNavigation.OutExpo(sprintProgress) * 8f + ClassicNavigation.DEFAULT_FOV;
-                                user.mainCamera.fieldOfView = factor;
+                                user.mainCamera.fieldOfView = ClassicNavigation.OutExpo(sprintProgress) * ClassicNavigation.MAX_SPRINT_FOV + ClassicNavigation.DEFAULT_FOV;
                                 _sprintResetInitialValue = -1f;
                             }
                             else
@@ -123,8 +122,7 @@ namespace ZALRAZO.Unity.XR
             float time = (Time.time - _sprintStart) / ClassicNavigation.SPRINT_FOV_DURATION;
             if (time <= 1f)
             {
-                float factor = (1 - ClassicNavigation.OutExpo(time)) * _sprintResetInitialValue + ClassicNavigation.DEFAULT_FOV;
-                user.mainCamera.fieldOfView = factor;
+                user.mainCamera.fieldOfView = (1 - ClassicNavigation.OutExpo(time)) * _sprintResetInitialValue + ClassicNavigation.DEFAULT_FOV;
             }
             else
             {
