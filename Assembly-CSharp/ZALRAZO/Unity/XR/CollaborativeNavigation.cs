@@ -227,16 +227,16 @@ namespace ZALRAZO.Unity.XR
                             vertical = -user.input.right.padVertical;
                         }
 
-                        Vector3 fwd = forUser.head.transform.position;
+                        Vector3 headPosition = forUser.head.transform.position;
                         if (UIContextMenu.focusedMenu == null)
                         {
-                            gameObject.transform.RotateAround(fwd, gameObject.transform.up, -horizontal);
+                            gameObject.transform.RotateAround(headPosition, gameObject.transform.up, -horizontal);
 
                             // The pose after the yaw step is the fallback when the pitch step goes
                             // too steep.
-                            gameObject.transform.GetPositionAndRotation(out var tmpPosition, out var tmpRotation);
+                            gameObject.transform.GetPositionAndRotation(out var yawedPosition, out var yawedRotation);
 
-                            gameObject.transform.RotateAround(fwd, gameObject.transform.right, vertical);
+                            gameObject.transform.RotateAround(headPosition, gameObject.transform.right, vertical);
 
                             // A dot product of 0.97 or more with world up means the view points
                             // nearly straight up or down, where LookAt would become unstable, so
@@ -247,20 +247,20 @@ namespace ZALRAZO.Unity.XR
                             }
                             else
                             {
-                                _lastCorrectRotation = tmpRotation;
-                                _lastCorrectPosition = tmpPosition;
+                                _lastCorrectRotation = yawedRotation;
+                                _lastCorrectPosition = yawedPosition;
                             }
                         }
 
                         float distanceCheck = THIRD_PERSON_DISTANCE_CHECK;
-                        var dir = (gameObject.transform.position - fwd).normalized;
+                        var dir = (gameObject.transform.position - headPosition).normalized;
                         // Sphere cast from the head outwards with the followed user's radius to
                         // find obstacles between head and camera.
-                        if (Physics.SphereCast(new Ray(fwd, dir), forUser.radius, out var hit, distanceCheck))
+                        if (Physics.SphereCast(new Ray(headPosition, dir), forUser.radius, out var hit, distanceCheck))
                         {
                             if (hit.collider)
                             {
-                                distanceCheck = Vector3.Distance(fwd, hit.point);
+                                distanceCheck = Vector3.Distance(headPosition, hit.point);
                                 // Stops one radius short of the hit point so the camera sphere
                                 // does not sit inside the surface.
                                 distanceCheck -= forUser.radius;
@@ -271,10 +271,10 @@ namespace ZALRAZO.Unity.XR
                         // gives 1.7.
                         distanceCheck = Mathf.Clamp(distanceCheck, forUser.radius, THIRD_PERSON_DISTANCE_CHECK);
 
-                        var currentDistance = Vector3.Distance(fwd, gameObject.transform.position);
+                        var currentDistance = Vector3.Distance(headPosition, gameObject.transform.position);
                         if (currentDistance != distanceCheck)
                         {
-                            var trans = gameObject.transform.position - fwd;
+                            var trans = gameObject.transform.position - headPosition;
                             // Moves along the head-to-camera line by the difference only, which
                             // keeps the orbit direction.
                             trans = trans.normalized * (distanceCheck - currentDistance);
@@ -283,7 +283,7 @@ namespace ZALRAZO.Unity.XR
 
                         // Faces the head with world up to remove any roll built up by the orbit
                         // rotations.
-                        gameObject.transform.LookAt(fwd, Vector3.up);
+                        gameObject.transform.LookAt(headPosition, Vector3.up);
                     }
                     break;
             }
