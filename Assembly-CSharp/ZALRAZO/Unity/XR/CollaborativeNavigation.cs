@@ -330,8 +330,7 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                var smooth = smoothing;
-                if (!smooth)
+                if (!smoothing)
                 {
                     if (!useFullMouse)
                         return InputUtils.mousePosition;
