@@ -29,12 +29,12 @@ namespace ZALRAZO.Unity.XR
 				{
 					if (meshRenderers[i].sharedMaterials[j].name.Contains("_editable"))
 					{
-						IColorable colorable2 = meshRenderers[i].GetComponentInParent<IColorable>();
+						IColorable ownerColorable = meshRenderers[i].GetComponentInParent<IColorable>();
 						
-						if (!colorable2.IsDestroyed())
+						if (!ownerColorable.IsDestroyed())
 						{
-							if (colorable2.cachedColorData == null)
-								colorable2.cachedColorData = new List<ColorPickerCache>();
+							if (ownerColorable.cachedColorData == null)
+								ownerColorable.cachedColorData = new List<ColorPickerCache>();
 
 							// Reading .materials creates per-renderer instances, so their names
 							// lose the " (Instance)" suffix here and keep matching the shared
@@ -46,9 +46,9 @@ namespace ZALRAZO.Unity.XR
 							int hash = MaterialHash(meshRenderers[i].materials[j].name);
 
 							bool found = false;
-							for (int k = 0; k < colorable2.cachedColorData.Count; k++)
+							for (int k = 0; k < ownerColorable.cachedColorData.Count; k++)
 							{
-								if (colorable2.cachedColorData[k].hash == hash)
+								if (ownerColorable.cachedColorData[k].hash == hash)
 								{
 									found = true;
 									break;
@@ -58,7 +58,7 @@ namespace ZALRAZO.Unity.XR
 							// A repeat call leaves existing entries in place, so setup can be run
 							// again without duplicating entries.
 							if (!found)
-								colorable2.cachedColorData.Add(new ColorPickerCache(meshRenderers[i].materials[j], hash));
+								ownerColorable.cachedColorData.Add(new ColorPickerCache(meshRenderers[i].materials[j], hash));
 						}
 					}
 				}
