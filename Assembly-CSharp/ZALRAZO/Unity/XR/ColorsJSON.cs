@@ -114,8 +114,8 @@ namespace ZALRAZO.Unity.XR
 			JSONNode colorNode = node["colors"].AsArray;
 			for (int i = 0; i < colors.Length; i++)
 			{
-				JSONNode tn = colorNode["color"].AsObject;
-				colors[i].WriteJSONNode(tn);
+				JSONNode colorEntry = colorNode["color"].AsObject;
+				colors[i].WriteJSONNode(colorEntry);
 			}
             
 			File.WriteAllText(fileName, node.ToString(JSONFormat.prettyPrint));
