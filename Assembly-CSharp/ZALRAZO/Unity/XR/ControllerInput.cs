@@ -124,8 +124,8 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         internal XRInputActionBool GetButton(ButtonID buttonID)
         {
-            _buttons.TryGetValue(buttonID, out XRInputActionBool temp);
-            return temp;
+            _buttons.TryGetValue(buttonID, out XRInputActionBool button);
+            return button;
         }
         /// <summary>
         /// Query & update press transients for any caller attached to this relationship who has access
@@ -146,8 +146,8 @@ namespace ZALRAZO.Unity.XR
 
         internal XRInputActionFloat GetFloat(ButtonID buttonID)
         {
-            _axis.TryGetValue(buttonID, out XRInputActionFloat temp);
-            return temp;
+            _axis.TryGetValue(buttonID, out XRInputActionFloat axis);
+            return axis;
         }
         /// <summary>
         /// Updates any associated direction-of-travel states with the input.
@@ -171,9 +171,9 @@ namespace ZALRAZO.Unity.XR
         /// <returns>The state depict as current for the query on 'is this button pressed?', plus modifiers!</returns>
         public bool IsButtonDown(ButtonID buttonID)
         {
-            XRInputActionBool temp = GetButton(buttonID);
+            XRInputActionBool button = GetButton(buttonID);
             // An unmapped ID reads as not down instead of throwing.
-            return temp != null && temp.isDown;
+            return button != null && button.isDown;
         }
         /// <summary>
         /// Query Are You Holding Me Tightly?
@@ -182,8 +182,8 @@ namespace ZALRAZO.Unity.XR
         /// <returns>The state depict as current for the query on 'is this button pressed?', plus modifiers!</returns>
         public bool IsButtonPressed(ButtonID buttonID)
         {
-            XRInputActionBool temp = GetButton(buttonID);
-            return temp != null && temp.isPressed;
+            XRInputActionBool button = GetButton(buttonID);
+            return button != null && button.isPressed;
         }
         /// <summary>
         /// Querry If you Let Me Btn Be You
@@ -192,15 +192,15 @@ namespace ZALRAZO.Unity.XR
         /// <returns>The state depict as current for the query on 'is this button pressed?', plus modifiers!</returns>
         public bool IsButtonUp(ButtonID buttonID)
         {
-            XRInputActionBool temp = GetButton(buttonID);
-            return temp != null && temp.isUp;
+            XRInputActionBool button = GetButton(buttonID);
+            return button != null && button.isUp;
         }
 
         public float GetAxisValue(ButtonID buttonID)
         {
-            XRInputActionFloat temp = GetFloat(buttonID);
+            XRInputActionFloat axis = GetFloat(buttonID);
             // An unmapped axis reads as 0.
-            return ((temp != null) ? temp.value : 0f);
+            return ((axis != null) ? axis.value : 0f);
         }
         /// <summary>
         /// Merely provides some direction to the difference between up and down inputs.
@@ -212,8 +212,8 @@ namespace ZALRAZO.Unity.XR
             get
             {
                 // Reads the left stick, which OnMove fills with the move vector.
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_LeftStick_Vertical);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_LeftStick_Vertical);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
@@ -226,8 +226,8 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_LeftStick_Hroizontal);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_LeftStick_Hroizontal);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
@@ -241,8 +241,8 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_Trigger);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_Trigger);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
@@ -250,8 +250,8 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_Grip);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_Grip);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
@@ -266,8 +266,8 @@ namespace ZALRAZO.Unity.XR
             {
                 // The pad properties read the right stick axes, which OnRotate fills with the
                 // rotate vector.
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_RightStick_Hroizontal);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_RightStick_Hroizontal);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
@@ -280,8 +280,8 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                XRInputActionFloat temp = GetFloat(ButtonID.Axis_RightStick_Vertical);
-                return ((temp != null) ? temp.value : 0f);
+                XRInputActionFloat axis = GetFloat(ButtonID.Axis_RightStick_Vertical);
+                return ((axis != null) ? axis.value : 0f);
             }
         }
 
