@@ -52,10 +52,10 @@ namespace ZALRAZO.Unity.XR
                         // On press, the target is dropped and the hit kept in activeHit is used
                         // instead.
                         target = null;
-                        var p = activeHit;
-                        if (p.collider)
+                        var hit = activeHit;
+                        if (hit.collider)
                         {
-                            var find = false;
+                            var found = false;
                             // Reuses the first inactive entry and resets its timing from
                             // GlobalXRSettings. The pool grows only when every entry is still
                             // active.
@@ -66,16 +66,16 @@ namespace ZALRAZO.Unity.XR
                                     _pool[i].Clear();
                                     _pool[i].maxBlinkTime = GlobalXRSettings.blinkMaxTime;
                                     _pool[i].blinkRate = GlobalXRSettings.blinkFrequency;
-                                    _pool[i].AddElement(p.collider.gameObject, highlightColor, true, OutlineMode.OutlineVisible);
-                                    find = true;
+                                    _pool[i].AddElement(hit.collider.gameObject, highlightColor, true, OutlineMode.OutlineVisible);
+                                    found = true;
                                     break;
                                 }
                             }
-                            if (!find)
+                            if (!found)
                             {
-                                var blk = new BlinkingElements();
-                                blk.AddElement(p.collider.gameObject, highlightColor, true, OutlineMode.OutlineVisible);
-                                _pool.Add(blk);
+                                var newBlink = new BlinkingElements();
+                                newBlink.AddElement(hit.collider.gameObject, highlightColor, true, OutlineMode.OutlineVisible);
+                                _pool.Add(newBlink);
                             }
                         }
                     }
