@@ -64,8 +64,8 @@ namespace ZALRAZO.Unity.XR
 					// The return value is ignored. The hit is read from activeHit afterwards.
 					this.RaycastWith<ITargetInteractive>(null, false, true);
 					
-					var p = activeHit;
-					if (p.collider)
+					var hit = activeHit;
+					if (hit.collider)
 					{
 						Debug.Log("DeviceHelper");
 						GameObject helper = null;
@@ -87,8 +87,8 @@ namespace ZALRAZO.Unity.XR
 						{
 							// Spawns unrotated at the hit point. Helper is added if the prefab
 							// lacks it.
-							var i = Instantiate(helper, p.point, Quaternion.identity).GetComponentOrAdd<Helper>();
-							i.Place();
+							var placedHelper = Instantiate(helper, hit.point, Quaternion.identity).GetComponentOrAdd<Helper>();
+							placedHelper.Place();
 						}
 					}
 				}
