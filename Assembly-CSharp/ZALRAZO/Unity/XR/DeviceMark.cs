@@ -27,11 +27,11 @@ namespace ZALRAZO.Unity.XR
                 {
                     this.RaycastWith<ITargetInteractive>(null, false, true);
 
-                    var p = activeHit;
-                    if (p.collider)
+                    var hit = activeHit;
+                    if (hit.collider)
                     {
                         // The new mark destroys itself when it becomes invisible.
-                        var inst = Instantiate(navigationMarkPrefab, p.point, Quaternion.identity);
+                        var inst = Instantiate(navigationMarkPrefab, hit.point, Quaternion.identity);
                         NavigationMark newMark = inst.GetComponent<NavigationMark>();
 
                         newMark.DrawLine(inst.transform.position);
