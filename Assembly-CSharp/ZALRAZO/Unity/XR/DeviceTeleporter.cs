@@ -31,7 +31,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     // The sphere uses the user's radius so the body fits along the path. Its reach
                     // is click.distance.
-                    var hits = Physics.SphereCastNonAlloc(GetRay(side, RaycastPass.UserInterface), ((IHuman)NotifyManager.instance.activeUser).radius,
+                    var hits = Physics.SphereCastNonAlloc(GetRay(side, RaycastPass.UserInterface), NotifyManager.instance.activeUser.radius,
                                                   _cachedHits, click.distance);
 
                     if (hits > 0)
