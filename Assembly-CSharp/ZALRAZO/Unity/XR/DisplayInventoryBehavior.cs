@@ -12,7 +12,6 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         protected override bool DoInteract(IUserDevice userDevice)
         {
-            bool _result = false;
             if (userDevice.activeUser.userType == UserType.Model || userDevice.activeUser.userType == UserType.VR360Animator)
             {
                 if (userDevice.input.IsButtonDown(ButtonID.TriggerTips))
@@ -23,7 +22,7 @@ namespace ZALRAZO.Unity.XR
                 }
             }
             // Always returns false, even when the press was forwarded.
-            return _result;
+            return false;
         }
     }
 }
