@@ -81,8 +81,8 @@ namespace ZALRAZO.Unity.XR
             base.LoadFromJSON(node);
 
             // The loaded mark is stored in _previousMark, so the next placement shrinks it.
-            var nm = Instantiate(navigationMarkPrefab);
-            _previousMark = nm.GetComponent<NavigationMark>();
+            var markObject = Instantiate(navigationMarkPrefab);
+            _previousMark = markObject.GetComponent<NavigationMark>();
             _previousMark.LoadFromJSON(node["navigationMark"].AsObject);
         }
     }
