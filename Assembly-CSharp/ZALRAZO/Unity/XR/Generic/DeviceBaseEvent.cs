@@ -28,11 +28,11 @@ namespace ZALRAZO.Unity.XR.Generic
                 base.ReplayUpdate();
                 // Both buttons are read before either event fires, so a listener cannot change
                 // what the second check sees this frame.
-                bool DT_Down = input.IsButtonDown(ButtonID.Action);
-                bool UT_Down = input.IsButtonDown(ButtonID.Release);
+                bool actionDown = input.IsButtonDown(ButtonID.Action);
+                bool releaseDown = input.IsButtonDown(ButtonID.Release);
 
                 #region Event
-                if (DT_Down)
+                if (actionDown)
                 {
                     // Each event is guarded separately, so a throwing action listener does not
                     // stop the release event.
@@ -46,7 +46,7 @@ namespace ZALRAZO.Unity.XR.Generic
                     }
                 }
 
-                if (UT_Down)
+                if (releaseDown)
                 {
                     try
                     {
