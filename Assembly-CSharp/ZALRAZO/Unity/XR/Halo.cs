@@ -126,7 +126,7 @@ namespace ZALRAZO.Unity.XR
 			}
 		}
 
-		private void UpdateHalo(bool minDist)
+		private void UpdateHalo(bool outOfRange)
 		{
 			switch (fadeState)
 			{
@@ -156,7 +156,7 @@ namespace ZALRAZO.Unity.XR
 					break;
 			}
 
-			if (!minDist)
+			if (!outOfRange)
 			{
 				// Pause and the transition states match no case, so only a finished step starts
 				// the next one.
