@@ -420,7 +420,6 @@ namespace ZALRAZO.Unity.XR.Highlight
         /// </summary>
         public UnityEngine.Color GetColor(GameObject go)
         {
-            UnityEngine.Color last = _noColor;
             for (int i = _highlightStack.Count - 1; 0 <= i; --i)
             {
                 if (_highlightStack[i].go == go)
@@ -428,7 +427,7 @@ namespace ZALRAZO.Unity.XR.Highlight
                     return _highlightStack[i].color;
                 }
             }
-            return last;
+            return _noColor;
         }
         #endregion
 
