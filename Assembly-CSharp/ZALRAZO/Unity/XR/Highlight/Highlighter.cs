@@ -473,7 +473,6 @@ namespace ZALRAZO.Unity.XR.Highlight
 
         IEnumerator LoadAllOutlineData()
         {
-            _ = System.DateTime.Now;
             string pathSave = PathEx.CombineAndNormalize(Outline.GetSaveFolder(), "outline.dat");
 
 
@@ -520,7 +519,6 @@ namespace ZALRAZO.Unity.XR.Highlight
                 }
             }
 
-            _ = outlineData;
             yield return null;
         }
         #endregion
