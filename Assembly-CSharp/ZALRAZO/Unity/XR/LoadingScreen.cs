@@ -273,8 +273,8 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public RectTransform ParentToXR(IUser activeUser, Transform canvasParent)
         {
-            GameObject g = GetComponentInChildren<Canvas>(true).transform.GetChild(0).gameObject;
-            if (g != null)
+            GameObject canvasContent = GetComponentInChildren<Canvas>(true).transform.GetChild(0).gameObject;
+            if (canvasContent != null)
             {
                 if (IGameObjectHelper.IsDestroyed(activeUser) == false)
                 {
@@ -283,18 +283,18 @@ namespace ZALRAZO.Unity.XR
                     if (IGameObjectHelper.IsComponentDestroyed(xrPlayer.assistant) == false &&
                         IGameObjectHelper.IsDestroyed(xrPlayer.ui.screen) == false)
                     {
-                        g.transform.SetParentResetLocals(xrPlayer.ui.screen.transform);
+                        canvasContent.transform.SetParentResetLocals(xrPlayer.ui.screen.transform);
                     }
                     else if (IGameObjectHelper.IsDestroyed(xrPlayer.ui.canvas) == false)
                     {
-                        g.transform.SetParentResetLocals(xrPlayer.ui.canvas.transform);
+                        canvasContent.transform.SetParentResetLocals(xrPlayer.ui.canvas.transform);
                     }
                 }
                 else
                 {
                     try
                     {
-                        if (canvasParent != null) g.transform.SetParentResetLocals(canvasParent);
+                        if (canvasParent != null) canvasContent.transform.SetParentResetLocals(canvasParent);
                     }
                     catch (Exception e)
                     {
@@ -302,19 +302,19 @@ namespace ZALRAZO.Unity.XR
                     }
                 }
 
-                RectTransform rectTransform = g.transform as RectTransform;
+                RectTransform rectTransform = canvasContent.transform as RectTransform;
                 // The size is set in screen pixels, for example 1920 by 1080, and the inner child
                 // gets the same size.
                 rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
-                (g.transform.GetChild(0) as RectTransform).sizeDelta = rectTransform.sizeDelta;
+                (canvasContent.transform.GetChild(0) as RectTransform).sizeDelta = rectTransform.sizeDelta;
 
                 // Stretching is propagated in both the moved hierarchy and the one it left.
-                UIStretchToParent.PropagateToChildren(g.transform);
+                UIStretchToParent.PropagateToChildren(canvasContent.transform);
                 UIStretchToParent.PropagateToChildren(transform);
             }
 
 
-            return g.transform as RectTransform;
+            return canvasContent.transform as RectTransform;
         }
 
         #region Private and protected methods
