@@ -47,7 +47,7 @@ namespace ZALRAZO.Unity.XR
         {
             if (NotifyManager.isActiveUserAssigned)
             {
-                this.transform.LookAt(((IHuman)NotifyManager.instance.activeUser).head.transform);
+                this.transform.LookAt(NotifyManager.instance.activeUser.head.transform);
                 // After facing the head, X and Z are replaced by the fixed offsets and the yaw is
                 // only shifted. With zero offsets the object turns only around its vertical axis.
                 this.transform.localEulerAngles = new Vector3(angleOffsetX, this.transform.localEulerAngles.y + angleOffsetY, angleOffsetZ);
