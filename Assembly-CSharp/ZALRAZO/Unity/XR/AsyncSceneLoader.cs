@@ -111,14 +111,14 @@ namespace ZALRAZO.Unity.XR
                     if (userGenderSpawn != null)
                     {
                         _activeUser.transform.parent.SetPositionAndRotation(userGenderSpawn.transform.position,userGenderSpawn.transform.rotation);
-                        NotifyManager.SendMessage(this, "request_move_activity_launcher");
-                        NotifyManager.SendMessage(this, "user_gender_changed");
+                        NotifyManager.SendMessage(this, Message.REQUEST_MOVE_ACTIVITY_LAUNCHER);
+                        NotifyManager.SendMessage(this, Message.USER_GENDER_CHANGED);
                     }
                     else if (_slotStartGhost != null)
                     {
                         _activeUser.transform.parent.SetPositionAndRotation(_slotStartGhost.position, _slotStartGhost.rotation);
-                        NotifyManager.SendMessage(this, "request_move_activity_launcher");
-                        NotifyManager.SendMessage(this, "user_gender_changed");
+                        NotifyManager.SendMessage(this, Message.REQUEST_MOVE_ACTIVITY_LAUNCHER);
+                        NotifyManager.SendMessage(this, Message.USER_GENDER_CHANGED);
                         Destroy(_slotStartGhost.gameObject);
                     }
                 }
