@@ -266,7 +266,7 @@ namespace ZALRAZO.Unity.XR
         {
             base.OnMessage(sender, message, parameters);
 
-            if (message == "user_change")
+            if (message == Message.USER_CHANGE)
             {
                 if (sender == this)
                 {
@@ -293,7 +293,7 @@ namespace ZALRAZO.Unity.XR
                     UpdateAvatar();
                 }
             }
-            else if (message == "user_gender_changed")
+            else if (message == Message.USER_GENDER_CHANGED)
             {
                 UpdateAvatar();
             }
@@ -368,7 +368,7 @@ namespace ZALRAZO.Unity.XR
                 if (_active != value)
                 {
                     SetActive(value);
-                    NotifyManager.SendMessage(this, "assist_view_state_change", _active, _view);
+                    NotifyManager.SendMessage(this, Message.ASSIST_VIEW_STATE_CHANGE, _active, _view);
                 }
             }
         }
