@@ -115,19 +115,19 @@ namespace ZALRAZO.Unity.XR
                     {
                         case MoverState.Opened:
                             AudioManager.instance.PlayRandom(_openedClips, this.transform);
-                            NotifyManager.SendMessage(this, "switched_on");
+                            NotifyManager.SendMessage(this, Message.SWITCHED_ON);
                             break;
                         case MoverState.Opening:
                             AudioManager.instance.PlayRandom(_openingClips, this.transform);
-                            NotifyManager.SendMessage(this, "switching_on");
+                            NotifyManager.SendMessage(this, Message.SWITCHING_ON);
                             break;
                         case MoverState.Closed:
                             AudioManager.instance.PlayRandom(_closedClips, this.transform);
-                            NotifyManager.SendMessage(this, "switched_off");
+                            NotifyManager.SendMessage(this, Message.SWITCHED_OFF);
                             break;
                         case MoverState.Closing:
                             AudioManager.instance.PlayRandom(_closingClips, this.transform);
-                            NotifyManager.SendMessage(this, "switching_off");
+                            NotifyManager.SendMessage(this, Message.SWITCHING_OFF);
                             break;
                     }
 
