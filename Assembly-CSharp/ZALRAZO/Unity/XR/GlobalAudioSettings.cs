@@ -43,7 +43,7 @@ namespace ZALRAZO.Unity.XR
             set
             {
                 _masterVolume = value;
-                NotifyManager.SendMessage(null, "change_mixer_volume", AudioGroup.Master, value);
+                NotifyManager.SendMessage(null, Message.CHANGE_MIXER_VOLUME, AudioGroup.Master, value);
                 // The key is the setter's method name, for example "set_masterVolume", so renaming
                 // a property changes the key listeners see.
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
@@ -56,7 +56,7 @@ namespace ZALRAZO.Unity.XR
             set
             {
                 _ambientVolume = value;
-                NotifyManager.SendMessage(null, "change_mixer_volume", AudioGroup.Ambient, value);
+                NotifyManager.SendMessage(null, Message.CHANGE_MIXER_VOLUME, AudioGroup.Ambient, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
@@ -67,7 +67,7 @@ namespace ZALRAZO.Unity.XR
             set
             {
                 _sfxVolume = value;
-                NotifyManager.SendMessage(null, "change_mixer_volume", AudioGroup.SFX, value);
+                NotifyManager.SendMessage(null, Message.CHANGE_MIXER_VOLUME, AudioGroup.SFX, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
@@ -78,7 +78,7 @@ namespace ZALRAZO.Unity.XR
             set
             {
                 _voicesVolume = value;
-                NotifyManager.SendMessage(null, "change_mixer_volume", AudioGroup.Voices, value);
+                NotifyManager.SendMessage(null, Message.CHANGE_MIXER_VOLUME, AudioGroup.Voices, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR
             set
             {
                 _musicVolume = value;
-                NotifyManager.SendMessage(null, "change_mixer_volume", AudioGroup.Music, value);
+                NotifyManager.SendMessage(null, Message.CHANGE_MIXER_VOLUME, AudioGroup.Music, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
