@@ -41,7 +41,7 @@ namespace ZALRAZO.Unity.XR {
                 _snappingRotationSpeed = value;
                 // Broadcast before the event so message-based consumers see the new speed no later
                 // than event listeners.
-                NotifyManager.SendMessage(null, "snapping_change_rotation_speed", value);
+                NotifyManager.SendMessage(null, Message.SNAPPING_CHANGE_ROTATION_SPEED, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
@@ -57,7 +57,7 @@ namespace ZALRAZO.Unity.XR {
             set
             {
                 _activateGrab = value;
-                NotifyManager.SendMessage(null, "grab_state_changed", value);
+                NotifyManager.SendMessage(null, Message.GRAB_STATE_CHANGED, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
@@ -85,7 +85,7 @@ namespace ZALRAZO.Unity.XR {
             set
             {
                 _activateClick = value;
-                NotifyManager.SendMessage(null, "click_state_changed", value);
+                NotifyManager.SendMessage(null, Message.CLICK_STATE_CHANGED, value);
                 OnSettingsChanged?.Invoke(MethodBase.GetCurrentMethod().Name, value);
             }
         }
