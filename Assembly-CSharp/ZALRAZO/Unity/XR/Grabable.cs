@@ -259,10 +259,10 @@ namespace ZALRAZO.Unity.XR {
         public bool Grab(ITargetInteractive target, Side side, IUser user, bool animated = true, IUserDevice newDevice = null) {
             // Saving is suspended for the whole grab and re-enabled on every exit path, including
             // the early null-user return.
-            NotifyManager.SendMessage(target as MonoBehaviour, "save_system_disable_save");
+            NotifyManager.SendMessage(target as MonoBehaviour, Message.SAVE_SYSTEM_DISABLE_SAVE);
 
             if (user == null) {
-                NotifyManager.SendMessage(target as MonoBehaviour, "save_system_enable_save");
+                NotifyManager.SendMessage(target as MonoBehaviour, Message.SAVE_SYSTEM_ENABLE_SAVE);
                 return false;
             }
 
@@ -438,7 +438,7 @@ namespace ZALRAZO.Unity.XR {
                 grabbed = true;
             }
             
-            NotifyManager.SendMessage(target as MonoBehaviour, "save_system_enable_save");
+            NotifyManager.SendMessage(target as MonoBehaviour, Message.SAVE_SYSTEM_ENABLE_SAVE);
             
             return grabbed;
         }
