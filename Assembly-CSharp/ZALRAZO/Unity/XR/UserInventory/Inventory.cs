@@ -71,7 +71,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                     XRLogger.LogException(e, e.Message);
                 }
 
-                NotifyManager.SendMessage(this, "added", item, itemIndex);
+                NotifyManager.SendMessage(this, Message.ADDED, item, itemIndex);
             }
 
             return returnValue;
@@ -117,7 +117,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 {
                     XRLogger.LogException(e, e.Message);
                 }
-                NotifyManager.SendMessage(this, "removed", item);
+                NotifyManager.SendMessage(this, Message.REMOVED, item);
             }
 
             return returnValue;
