@@ -78,12 +78,12 @@ namespace ZALRAZO.Unity.XR
             {
                 get
                 {
-                    GameObject tmp = null;
+                    GameObject senderObject = null;
                     if (sender && sender.gameObject)
                     {
-                        tmp = sender.gameObject;
+                        senderObject = sender.gameObject;
                     }
-                    return tmp;
+                    return senderObject;
                 }
             }
 
@@ -335,7 +335,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public static string Combine(params object[] parts)
         {
-            string tmp = string.Empty;
+            string combined = string.Empty;
 
             // This check runs before the loop; a null entry inside parts throws
             // NullReferenceException from ToString, not MessageException.
@@ -357,11 +357,11 @@ namespace ZALRAZO.Unity.XR
                 {
                     throw new MessageException(string.Format("Use of separator identifier '{0}' is forbidden", SEPARATOR));
                 }
-                tmp += part;
+                combined += part;
                 if (i < parts.Length - 1)
-                    tmp += SEPARATOR;
+                    combined += SEPARATOR;
             }
-            return tmp;
+            return combined;
         }
     }
 }
