@@ -463,8 +463,7 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                IUser activeUser = _activeUser;
-                return activeUser;
+                return _activeUser;
             }
         }
         /// <summary>
@@ -474,8 +473,7 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                IUser collaborativeUser = _collaborativeUser;
-                return collaborativeUser;
+                return _collaborativeUser;
             }
         }
 
