@@ -113,8 +113,7 @@ namespace ZALRAZO.Unity.XR {
         static string FormatText(string text) {
             // Strips anything between angle brackets, such as rich-text tags, so they are not
             // spoken.
-            string newText = System.Text.RegularExpressions.Regex.Replace(text, "(?<val>\\<.*?\\>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            return newText;
+            return System.Text.RegularExpressions.Regex.Replace(text, "(?<val>\\<.*?\\>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         public static void PlayText(string text, bool stopFirst) {
