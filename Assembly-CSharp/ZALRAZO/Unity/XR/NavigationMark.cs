@@ -360,9 +360,9 @@ namespace ZALRAZO.Unity.XR
 		public static void StartHUDPrompt()
 		{
 			var helpHUD = UserHUD.instance.GetHUDPanel<UserHelpHUD>();
-			if (!helpHUD.StartDialog("UniquePrompts", "navigationMark01", false))
+			if (!helpHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS, "navigationMark01", false))
 			{
-				helpHUD.StartDialog("UniquePrompts", "navigationMark02", false);
+				helpHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS, "navigationMark02", false);
 			}
 		}
 
