@@ -279,12 +279,12 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 if (NotifyManager.instance.activeUser.userType == UserType.VR ||
                     NotifyManager.instance.activeUser.userType == UserType.VRStaff)
                 {
-                    lenaHUD.StartDialog("UniquePrompts",
+                    lenaHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS,
                                         $"{HAS_INVENTORY_ITEM_HUD_DIALOG_NAME}_VR");
                 }
                 else
                 {
-                    lenaHUD.StartDialog("UniquePrompts",
+                    lenaHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS,
                                         $"{HAS_INVENTORY_ITEM_HUD_DIALOG_NAME}_Classic");
                 }
             }
@@ -301,12 +301,12 @@ namespace ZALRAZO.Unity.XR.UserInventory
                 if (NotifyManager.instance.activeUser.userType == UserType.VR ||
                     NotifyManager.instance.activeUser.userType == UserType.VRStaff)
                 {
-                    lenaHUD.StartDialog("UniquePrompts",
+                    lenaHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS,
                                         $"{STORE_ITEM_HUD_DIALOG_NAME}_VR");
                 }
                 else
                 {
-                    lenaHUD.StartDialog("UniquePrompts",
+                    lenaHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS,
                                         $"{STORE_ITEM_HUD_DIALOG_NAME}_Classic");
                 }
             }
