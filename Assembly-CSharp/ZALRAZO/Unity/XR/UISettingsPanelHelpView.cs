@@ -222,7 +222,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     // The guide toggle is locked while the collaboration or welcome dialogs are
                     // shown and unlocked for any other dialog.
-                    _useLena.interactable = !(helpDialog.dialogName == "collabMode" || helpDialog.dialogName == "welcome_classic" || helpDialog.dialogName == "welcome_vr");
+                    _useLena.interactable = !(helpDialog.dialogName == UIWelcome.COLLAB_MODE || helpDialog.dialogName == UIWelcome.WELCOME_CLASSIC || helpDialog.dialogName == UIWelcome.WELCOME_VR);
                 }
             }
         }
