@@ -160,7 +160,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     public void SwapControllers()
     {
-      if (NotifyManager.instance.activeUser.userType != 2)
+      if (NotifyManager.instance.activeUser.userType != UserType.CAVE)
         return;
       IUser activeUser = NotifyManager.instance.activeUser;
     }
@@ -207,7 +207,7 @@ namespace ZALRAZO.Unity.XR.UI
     {
       bool flag = false;
       // Only users of type 2 load this panel; for others it returns false and stays unchanged.
-      if (sender is IUser user && user.userType == 2)
+      if (sender is IUser user && user.userType == UserType.CAVE)
       {
         flag = true;
         this.loading = true;
