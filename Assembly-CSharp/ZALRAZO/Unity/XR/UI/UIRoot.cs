@@ -223,7 +223,7 @@ namespace ZALRAZO.Unity.XR.UI
 				bool toolBoxVisible = false;
 				if(XREnvironment.isCave)
 				{
-					if ( NotifyManager.instance.activeUser.userType == 2 )
+					if ( NotifyManager.instance.activeUser.userType == UserType.CAVE )
 					{
 						toolBoxVisible = NotifyManager.instance.activeUser.GetCollaborativeScreenSettings( out row, out column, out rowPos, out columnPos );
 					}
