@@ -1847,10 +1847,10 @@ namespace ZALRAZO.Unity.XR {
                 // A userType of 0 shows the classic release prompt; any other value shows the VR
                 // prompt.
                 if (userType == 0) {
-                    helpHUD.StartDialog("UniquePrompts", "release_classic", false);
+                    helpHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS, "release_classic", false);
                 }
                 else {
-                    helpHUD.StartDialog("UniquePrompts", "release_vr", false);
+                    helpHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS, "release_vr", false);
                 }
 
                 success = true;
