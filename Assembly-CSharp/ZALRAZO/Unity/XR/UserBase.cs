@@ -1846,7 +1846,7 @@ namespace ZALRAZO.Unity.XR {
 
                 // A userType of 0 shows the classic release prompt; any other value shows the VR
                 // prompt.
-                if (userType == 0) {
+                if (userType == UserType.Classic) {
                     helpHUD.StartDialog(UserHelpHUD.UNIQUE_PROMPTS, "release_classic", false);
                 }
                 else {
