@@ -238,7 +238,7 @@ namespace ZALRAZO.Unity.XR.UI
 				int version = recording[ "version" ].GetInt( 0 ); // if version is 0, then use default values
 				if ( version > 0 && version <= jsonVersion )
 				{
-					frameRateSlider.SetValue( (float)recording[ "frameRate" ].GetInt( (int)frameRateSlider.value ) );
+					frameRateSlider.SetValue( recording[ "frameRate" ].GetInt( (int)frameRateSlider.value ) );
 					_codec.value = version > 1 ? recording[ "codec" ].GetInt( 2 ) : 2; // backward compatibility : 2 => H264-AMD (default one)
 					customResolution.value = version > 2 ? recording[ "resolution" ].GetInt( 0 ) : 0; // backward compatibility : 0 => Original (default one)
 				}
