@@ -276,7 +276,7 @@ namespace ZALRAZO.Unity.XR.UI
 
 				// Row-major placement: with 3 columns, index 7 falls in row 2, column 1. At least
 				// one column is always used.
-				int row = (int)((float)layoutIndex / (float)horizontalCells);
+				int row = (int)((float)layoutIndex / horizontalCells);
 				int column = layoutIndex - (row * horizontalCells);
 
 				// Element position
