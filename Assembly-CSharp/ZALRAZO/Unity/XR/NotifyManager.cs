@@ -919,7 +919,7 @@ namespace ZALRAZO.Unity.XR
                             // example, a delay of 1500 at Time.time 10 gives a send time of 11.5.
                             // Because Time.time is scaled, a timeScale of 0 holds these messages
                             // back.
-                            messageData.time = Time.time + (float)(delay / 1000f);
+                            messageData.time = Time.time + delay / 1000f;
                         }
                         _instance.messagePool.Insert(0, messageData);
                     }
