@@ -678,7 +678,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public T GetReplayObjectComponent<T>(string id)
         {
-            T tmp = default;
+            T found = default;
 
             if (id != string.Empty)
             {
@@ -693,19 +693,19 @@ namespace ZALRAZO.Unity.XR
                         IActivable c = component as IActivable;
                         if (c != null && c.active)
                         {
-                            tmp = component;
+                            found = component;
                             ++count;
                         }
                     }
                     else
                     {
-                        tmp = component;
+                        found = component;
                         ++count;
                     }
                 }
             }
 
-            return tmp;
+            return found;
         }
 
         #region Logger
