@@ -499,11 +499,11 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {                
-                string tmp = Path.Combine(loadedSettings.applicationDataFolder, "ZALRAZO", "Cache");
-                if(!Directory.Exists(tmp))
-                    Directory.CreateDirectory(tmp);
+                string cacheFolder = Path.Combine(loadedSettings.applicationDataFolder, "ZALRAZO", "Cache");
+                if(!Directory.Exists(cacheFolder))
+                    Directory.CreateDirectory(cacheFolder);
 
-                return tmp;
+                return cacheFolder;
             }
         }
         public static string GetTempFolder()
