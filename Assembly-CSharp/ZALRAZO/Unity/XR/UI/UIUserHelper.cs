@@ -1362,12 +1362,12 @@ namespace ZALRAZO.Unity.XR.UI
             }
             else
             {
-                bool result = UserManifest.GetUserManifestFromFolder(folder) != null;
-                bool result2 = ClassManifest.GetClassManifestFromFolder(folder) != null;
+                bool isUserFolder = UserManifest.GetUserManifestFromFolder(folder) != null;
+                bool isClassFolder = ClassManifest.GetClassManifestFromFolder(folder) != null;
 
                 // In class mode, the chosen folder must be neither a user folder nor a class
                 // folder, since new classes are created inside it.
-                userBrowser.validationButton.interactable = (result == false) && (result2 == false);
+                userBrowser.validationButton.interactable = (isUserFolder == false) && (isClassFolder == false);
             }
         }
 
