@@ -54,11 +54,11 @@ namespace ZALRAZO.Unity.XR.SaveSystem
 
                     var uiem = gameObject.GetComponent<UISubAdvancedImageEntity>();
 
-                    ColorBlock tmpColor;
+                    ColorBlock cb;
 
                     if (!value)
                     {
-                        tmpColor = new ColorBlock
+                        cb = new ColorBlock
                         {
                             normalColor = _defaultColor,
                             highlightedColor = uiem.colorBlock.highlightedColor,
@@ -68,7 +68,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     }
                     else
                     {
-                        tmpColor = new ColorBlock
+                        cb = new ColorBlock
                         {
                             normalColor = new Color(0.1f, 0.19f, 0.1f, 1),
                             highlightedColor = uiem.colorBlock.highlightedColor,
@@ -76,8 +76,6 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                             selectedColor = uiem.colorBlock.selectedColor
                         };
                     }
-
-                    var cb = tmpColor;
 
                     gameObject.GetComponent<Image>().color = cb.normalColor;
 
