@@ -259,7 +259,7 @@ namespace ZALRAZO.Unity.XR.UI
     {
       if (!this.asyncInitDone || !((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
         return;
-      bool flag1 = false;
+      bool clickedOutside = false;
       // The close-on-outside-click test runs only while shown and while the pointer is not both
       // focusing and inside.
       if (this._visible && (!this._focused || !this._pointerInside))
@@ -272,23 +272,23 @@ namespace ZALRAZO.Unity.XR.UI
           PointerEventData pointerEventData2 = currentInputModule.GetPointerEventData(-2);
           if ((pointerEventData1 != null && pointerEventData1.eligibleForClick) || (pointerEventData2 != null && pointerEventData2.eligibleForClick))
           {
-            bool flag2 = false;
-            bool flag3 = false;
+            bool firstPointerOnMenu = false;
+            bool secondPointerOnMenu = false;
             if (pointerEventData1 != null && (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module != (UnityEngine.Object) null)
-              flag2 = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
+              firstPointerOnMenu = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
             if (pointerEventData2 != null && (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module != (UnityEngine.Object) null)
-              flag3 = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
-            if (!flag2 && !flag3)
-              flag1 = true;
+              secondPointerOnMenu = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
+            if (!firstPointerOnMenu && !secondPointerOnMenu)
+              clickedOutside = true;
           }
         }
         else if (Mouse.current.leftButton.wasPressedThisFrame || Mouse.current.rightButton.wasPressedThisFrame || Mouse.current.middleButton.wasPressedThisFrame)
         {
           // With a mouse, any button press while this menu's trigger is not the selected object
           // closes it.
-          flag1 = (UnityEngine.Object) EventSystem.current.currentSelectedGameObject == (UnityEngine.Object) null || (UnityEngine.Object) EventSystem.current.currentSelectedGameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+          clickedOutside = (UnityEngine.Object) EventSystem.current.currentSelectedGameObject == (UnityEngine.Object) null || (UnityEngine.Object) EventSystem.current.currentSelectedGameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
         }
-        if (flag1)
+        if (clickedOutside)
         {
           // The focused menu closes through the setter so focus is cleared too; any other menu
           // just hides.
@@ -300,23 +300,23 @@ namespace ZALRAZO.Unity.XR.UI
       }
       // Target opacity and fade speed: hidden fades to 0 at rate 10, hovered or focused goes to 1
       // at rate 10, otherwise dims to 0.8 at rate 5.
-      float num1 = 0.0f;
-      float num2 = 10f;
+      float targetAlpha = 0.0f;
+      float fadeSpeed = 10f;
       if (this._visible)
       {
         if (this._pointerInside || this._focused)
         {
-          num1 = 1f;
+          targetAlpha = 1f;
         }
         else
         {
-          num2 = 5f;
-          num1 = 0.8f;
+          fadeSpeed = 5f;
+          targetAlpha = 0.8f;
         }
       }
       // Frame-rate based easing: at 60 fps and rate 10 each frame covers about 17% of the
       // remaining gap.
-      this._canvasGroup.alpha = Mathf.Lerp(this._canvasGroup.alpha, num1, Time.deltaTime * num2);
+      this._canvasGroup.alpha = Mathf.Lerp(this._canvasGroup.alpha, targetAlpha, Time.deltaTime * fadeSpeed);
       // Once a visible menu fades below 0.01 the canvas is switched off while _visible stays true.
       if (!this._visible || (double) this._canvasGroup.alpha >= 0.00999999977648258)
         return;
@@ -328,18 +328,18 @@ namespace ZALRAZO.Unity.XR.UI
       // Focus by hover is not tracked when isAndroid is set.
       if (this.isAndroid)
         return;
-      bool flag = false;
+      bool keepFocus = false;
       if ((UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject != (UnityEngine.Object) null)
       {
         UIContextMenu componentInParent = eventData.pointerCurrentRaycast.gameObject.GetComponentInParent<UIContextMenu>();
         // Leaving onto a child of this same menu, or onto a "Blocker" object carrying a Button,
         // keeps the focus.
         if ((UnityEngine.Object) componentInParent != (UnityEngine.Object) null && (UnityEngine.Object) componentInParent == (UnityEngine.Object) this)
-          flag = true;
+          keepFocus = true;
         else if (eventData.pointerCurrentRaycast.gameObject.name == "Blocker" && (UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject.GetComponent<Button>() != (UnityEngine.Object) null)
-          flag = true;
+          keepFocus = true;
       }
-      if (flag)
+      if (keepFocus)
         return;
       this._focused = false;
     }
