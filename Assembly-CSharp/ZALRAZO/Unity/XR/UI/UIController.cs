@@ -185,12 +185,12 @@ namespace ZALRAZO.Unity.XR.UI
       this.loading = true;
       uiBattery.assignGroup.SetAllTogglesOff();
       uiBattery.controllerAddress.text = dsDetail.local;
-      bool flag = dsDetail.state == Cave.DsState.Connected;
+      bool isConnected = dsDetail.state == Cave.DsState.Connected;
       // Assignment toggles are usable only while the pad is connected.
-      uiBattery.assignNone.interactable = flag;
-      uiBattery.assignLeft.interactable = flag;
-      uiBattery.assignRight.interactable = flag;
-      if (flag && this._user != null)
+      uiBattery.assignNone.interactable = isConnected;
+      uiBattery.assignLeft.interactable = isConnected;
+      uiBattery.assignRight.interactable = isConnected;
+      if (isConnected && this._user != null)
       {
         // Right is checked first, so a pad on both hands shows as right.
         if (dsDetail.local == this.navigation.controllerRightAddress)
@@ -205,17 +205,17 @@ namespace ZALRAZO.Unity.XR.UI
 
     public bool OnLoadSettings(object sender)
     {
-      bool flag = false;
+      bool loaded = false;
       // Only users of type 2 load this panel; for others it returns false and stays unchanged.
       if (sender is IUser user && user.userType == UserType.CAVE)
       {
-        flag = true;
+        loaded = true;
         this.loading = true;
         this._user = user;
         this.gameObject.SetActive(true);
         this.loading = false;
       }
-      return flag;
+      return loaded;
     }
 
     public override void OnClickReset()
