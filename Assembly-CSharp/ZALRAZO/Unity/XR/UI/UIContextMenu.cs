@@ -58,7 +58,7 @@ namespace ZALRAZO.Unity.XR.UI
       {
         // Deactivating the focused menu releases the focus, which also hides it.
         if (!value && (UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
-          UIContextMenu.focusedMenu = (UIContextMenu) null;
+          UIContextMenu.focusedMenu = null;
         this._active = value;
       }
     }
@@ -100,7 +100,7 @@ namespace ZALRAZO.Unity.XR.UI
           {
             if (IGameObjectHelper.IsComponentDestroyed((UnityEngine.Object) UnityEngine.EventSystems.EventSystem.current))
               return;
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject((GameObject) null);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
           }
         }
         else
@@ -110,7 +110,7 @@ namespace ZALRAZO.Unity.XR.UI
           UIContextMenu._focusedMenu = value;
           if (IGameObjectHelper.IsComponentDestroyed((UnityEngine.Object) UnityEngine.EventSystems.EventSystem.current))
             return;
-          UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject((GameObject) null);
+          UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         }
       }
     }
@@ -146,7 +146,7 @@ namespace ZALRAZO.Unity.XR.UI
           onShow();
         MonoObjectEvent onShowArgument = this.OnShowArgument;
         if (onShowArgument != null)
-          onShowArgument((UnityEngine.Object) null);
+          onShowArgument(null);
       }
       catch (Exception ex)
       {
@@ -167,7 +167,7 @@ namespace ZALRAZO.Unity.XR.UI
           onHide();
         MonoObjectEvent onHideArgument = this.OnHideArgument;
         if (onHideArgument != null)
-          onHideArgument((UnityEngine.Object) null);
+          onHideArgument(null);
       }
       catch (Exception ex)
       {
@@ -190,7 +190,7 @@ namespace ZALRAZO.Unity.XR.UI
         // with no focus.
         if (UIContextMenu._instances.Count == 0)
         {
-          UIContextMenu.focusedMenu = (UIContextMenu) null;
+          UIContextMenu.focusedMenu = null;
           UIContextMenu._focusedMenuName = string.Empty;
         }
       }
@@ -200,7 +200,7 @@ namespace ZALRAZO.Unity.XR.UI
     public override IEnumerator AsyncInit()
     {
       // Waits one frame so sibling components exist before they are fetched.
-      yield return (object) null;
+      yield return null;
       this._graphicRaycaster = this.GetComponent<GraphicRaycaster>();
       this._canvasGroup = this.GetComponent<CanvasGroup>();
       this._canvas = this.GetComponent<Canvas>();
@@ -252,7 +252,7 @@ namespace ZALRAZO.Unity.XR.UI
       if (!string.IsNullOrEmpty(UIContextMenu._focusedMenuName) && UIContextMenu._focusedMenuName == this.name)
         UIContextMenu.focusedMenu = this;
       this.asyncInitDone = true;
-      yield return (object) null;
+      yield return null;
     }
 
     private void LateUpdate()
@@ -293,7 +293,7 @@ namespace ZALRAZO.Unity.XR.UI
           // The focused menu closes through the setter so focus is cleared too; any other menu
           // just hides.
           if ((UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
-            UIContextMenu.focusedMenu = (UIContextMenu) null;
+            UIContextMenu.focusedMenu = null;
           else
             this.Hide();
         }
@@ -371,7 +371,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     private IEnumerator RebuildLayoutCoroutine()
     {
-      yield return (object) null;
+      yield return null;
       this.RebuildLayout();
     }
 
