@@ -32,11 +32,11 @@ namespace ZALRAZO.Unity.XR.UI
     /// <summary>
     /// Null unless a user is loaded and its active navigation is a WandNavigation.
     /// </summary>
-    public WandNavigation navigation => this._user == null || this._user.activeNavigation == null || !(this._user.activeNavigation is WandNavigation) ? (WandNavigation) null : this._user.activeNavigation as WandNavigation;
+    public WandNavigation navigation => this._user == null || this._user.activeNavigation == null || !(this._user.activeNavigation is WandNavigation) ? null : this._user.activeNavigation as WandNavigation;
 
     public override IEnumerator AsyncInit()
     {
-      yield return (object) null;
+      yield return null;
       this._swapControllers.onClick.AddListener((UnityAction) (() => this.SwapControllers()));
       this._interactiveCanvas = this.GetComponentInParent<InteractiveCanvas>();
       this.asyncInitDone = true;
@@ -44,7 +44,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     private UIBattery FindBattery(string name)
     {
-      UIBattery uiBattery = (UIBattery) null;
+      UIBattery uiBattery = null;
       Transform transform = this.transform.Find(name);
       if ((bool) (UnityEngine.Object) transform)
         uiBattery = transform.GetComponent<UIBattery>();
@@ -167,7 +167,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     public void OnShowBatteryMenu(UIBattery uiBattery)
     {
-      Debug.LogFormat("OnShowBatteryMenu {0}", (object) uiBattery);
+      Debug.LogFormat("OnShowBatteryMenu {0}", uiBattery);
       Cave.DsPadId padId = Cave.DsPadId.None;
       // Only the two known widgets map to pad ids; any other widget is ignored.
       if ((UnityEngine.Object) uiBattery == (UnityEngine.Object) this._battery1)
@@ -177,7 +177,7 @@ namespace ZALRAZO.Unity.XR.UI
       if (padId == Cave.DsPadId.None)
         return;
       IUser activeUser = NotifyManager.instance.activeUser;
-      Cave.DsDetail dsDetail = (Cave.DsDetail) null;
+      Cave.DsDetail dsDetail = null;
       if (dsDetail == null || !(bool) (UnityEngine.Object) uiBattery.controllerAddress)
         return;
       // loading stays true while toggles are set so their listeners do not write back to
