@@ -21,7 +21,7 @@ namespace ZALRAZO.Unity
 
         private const string __TEMPLATE_NAME = "template.html";
 
-        private static Process _currentPocess;
+        private static Process _currentProcess;
 
         public static bool finished { get; private set; }
 
@@ -58,26 +58,26 @@ namespace ZALRAZO.Unity
                         if (!string.IsNullOrEmpty(reportFileDestination))
                             arguments += string.Format(" -html {0}", PathEx.Shellify(reportFileDestination));
 
-                        _currentPocess = new Process();
-                        _currentPocess.StartInfo.FileName = XREnvironment.pythonExePath;
+                        _currentProcess = new Process();
+                        _currentProcess.StartInfo.FileName = XREnvironment.pythonExePath;
                         // Python's -u disables output buffering, so stderr lines come through
                         // while the script is still running.
-                        _currentPocess.StartInfo.Arguments = string.Format("-u {0} {1}", script, arguments);
-                        _currentPocess.StartInfo.UseShellExecute = false;
-                        _currentPocess.StartInfo.RedirectStandardError = true;
-                        _currentPocess.StartInfo.RedirectStandardOutput = true;
-                        _currentPocess.StartInfo.CreateNoWindow = true;
+                        _currentProcess.StartInfo.Arguments = string.Format("-u {0} {1}", script, arguments);
+                        _currentProcess.StartInfo.UseShellExecute = false;
+                        _currentProcess.StartInfo.RedirectStandardError = true;
+                        _currentProcess.StartInfo.RedirectStandardOutput = true;
+                        _currentProcess.StartInfo.CreateNoWindow = true;
                         // Needed for Exited to fire, which is what sets finished.
-                        _currentPocess.EnableRaisingEvents = true;
-                        _currentPocess.Exited += new EventHandler(ProcessExited);
+                        _currentProcess.EnableRaisingEvents = true;
+                        _currentProcess.Exited += new EventHandler(ProcessExited);
                         // Stdout is redirected, so it is read even though unused, to keep a full
                         // pipe buffer from blocking the script.
-                        _currentPocess.OutputDataReceived += new DataReceivedEventHandler((sender, e) =>
+                        _currentProcess.OutputDataReceived += new DataReceivedEventHandler((sender, e) =>
                         {
                             // standard output is only drained
                         });
 
-                        _currentPocess.ErrorDataReceived += new DataReceivedEventHandler((sender, e) =>
+                        _currentProcess.ErrorDataReceived += new DataReceivedEventHandler((sender, e) =>
                         {
                             try
                             {
@@ -93,11 +93,11 @@ namespace ZALRAZO.Unity
                         });
 
                         Debug.Log(arguments);
-                        // A new call replaces _currentPocess without waiting for or stopping an
+                        // A new call replaces _currentProcess without waiting for or stopping an
                         // earlier run.
-                        _currentPocess.Start();
-                        _currentPocess.BeginOutputReadLine();
-                        _currentPocess.BeginErrorReadLine();
+                        _currentProcess.Start();
+                        _currentProcess.BeginOutputReadLine();
+                        _currentProcess.BeginErrorReadLine();
                     }
                     else
                         Report.finished = true;
