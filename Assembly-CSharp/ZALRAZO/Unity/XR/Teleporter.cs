@@ -316,7 +316,7 @@ namespace ZALRAZO.Unity.XR
 
                 // The range must be known before the arc is built, because it limits how far the
                 // arc is sampled.
-                CalcultateMaximalRange();
+                CalculateMaximalRange();
                 CalculateTrajectoryPositions(initialSpeed);
 
                 switch (_user.teleportTargetType)
@@ -763,7 +763,7 @@ namespace ZALRAZO.Unity.XR
         }
 
         // PARABOLIC UTILS
-        private void CalcultateMaximalRange()
+        private void CalculateMaximalRange()
         {
             // v² / (2g) with g = 9.81 is the apex height of a vertical throw; for example, a speed
             // of 8 gives about 3.26 m. Twice that, plus the controller-to-feet distance, caps the
