@@ -247,7 +247,7 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		public virtual bool OnPointer(PointerEvent pointer, IUserDevice userDevice)
 		{
-			bool flag = false;
+			bool accepted = false;
 
 			// Every call clears all cached results, so the caches reflect only the current event.
 			// Entries are reset, not removed.
@@ -258,30 +258,30 @@ namespace ZALRAZO.Unity.XR
 			_devicesStates.Clear();
 			
 			if (!active || !CanValidatePointerInteraction(pointer, userDevice)) 
-				return flag;
+				return accepted;
 			
-			flag = ValidateTargetInteractive(pointer, userDevice);
+			accepted = ValidateTargetInteractive(pointer, userDevice);
 			// Either the catch-all ITargetInteractive check or any type-specific check is enough
 			// to continue.
-			flag |= ValidateInteraction(pointer, userDevice);
+			accepted |= ValidateInteraction(pointer, userDevice);
 			
-			if (flag)
+			if (accepted)
 			{
 				switch (pointer)
 				{
 					case PointerEvent.POINTER_ENTER:
-						flag = OnPointerEnter(userDevice);
-						if (flag)
+						accepted = OnPointerEnter(userDevice);
+						if (accepted)
 							OnEnterEvent(userDevice);
 						break;
 					case PointerEvent.POINTER_STAY:
-						flag = OnPointerStay(userDevice);
-						if (flag)
+						accepted = OnPointerStay(userDevice);
+						if (accepted)
 							OnStayEvent(userDevice);
 						break;
 					case PointerEvent.POINTER_EXIT:
-						flag = OnPointerExit(userDevice);
-						if (flag)
+						accepted = OnPointerExit(userDevice);
+						if (accepted)
 							OnExitEvent(userDevice);
 						break;
 					default:
@@ -289,7 +289,7 @@ namespace ZALRAZO.Unity.XR
 				}
 			}
 			
-			return flag;
+			return accepted;
 		}
 		
 		protected bool ValidateInteraction(PointerEvent pointer, IUserDevice userDevice)
@@ -371,15 +371,15 @@ namespace ZALRAZO.Unity.XR
 		{
 			// Unlike OnPointer, this does not clear the device cache; entries are only
 			// overwritten.
-			bool flag = false;
+			bool accepted = false;
 			if (active)
 			{
-				flag = ValidateDeviceInteractive(userDevice);
-				flag |= ValidateDeviceForInteract(userDevice);
-				if (flag)
+				accepted = ValidateDeviceInteractive(userDevice);
+				accepted |= ValidateDeviceForInteract(userDevice);
+				if (accepted)
 				{
-					flag = DoInteract(userDevice);
-					if (flag)
+					accepted = DoInteract(userDevice);
+					if (accepted)
 					{
 						try
 						{
@@ -395,7 +395,7 @@ namespace ZALRAZO.Unity.XR
 				}
 			}
 			
-			return flag;
+			return accepted;
 		}
 		
 		protected bool ValidateDeviceInteractive(IUserDevice userDevice)
