@@ -494,7 +494,7 @@ namespace ZALRAZO.Unity.XR
 			var changeRotations = !_lastFootPos.HasValue || !((IHuman)activeUser).footPosition.EqualsTo(_lastFootPos.Value, 0.00000001f);
 			if (!changeRotations)
 				changeRotations = !_lastPos.HasValue || !transform.position.EqualsTo(_lastPos.Value, 0.00000001f);
-			var tempInit = 0;
+			var segmentStartIndex = 0;
 
 			var localDist = _intervalSize * _localProgress;
 			// With no corners or the user already close, all dots hide and the indicator points at
@@ -537,7 +537,7 @@ namespace ZALRAZO.Unity.XR
 				insertIndex = 0;
 				for (var i = corners.Length - 2; i > -1; i--)
 				{
-					tempInit = insertIndex < 0 ? 0 : insertIndex;
+					segmentStartIndex = insertIndex < 0 ? 0 : insertIndex;
 
 					insertIndex += (int)(Vector3.Distance(corners[i], lastCorner) / _intervalSize);
 					if (i == 0)
@@ -562,7 +562,7 @@ namespace ZALRAZO.Unity.XR
 					var diffPos     = path * localDist;
 					var transformNumber = (i == corners.Length - 2) ? 1 : 0;
 
-					for (var j = tempInit; j <= insertIndex; j++)
+					for (var j = segmentStartIndex; j <= insertIndex; j++)
 					{
 						if (j >= _existingProgress.Count)
 						{
@@ -576,7 +576,7 @@ namespace ZALRAZO.Unity.XR
 						if (_existingProgress[j].showHalo)
 							_existingProgress[j].haloHeight = (totalIndex <= 0 ? -1 : m * j + MAX);
 						_existingProgress[j].position = lastCorner + (path * (transformNumber * _intervalSize + _halfSize) - diffPos);
-						_existingProgress[j].scale    = (j == tempInit && i == corners.Length - 2) ? Vector3.Lerp(Vector3.one, Vector3.zero, _localProgress) :
+						_existingProgress[j].scale    = (j == segmentStartIndex && i == corners.Length - 2) ? Vector3.Lerp(Vector3.one, Vector3.zero, _localProgress) :
 														(j == insertIndex) ? Vector3.Lerp(Vector3.zero, Vector3.one, _localProgress) :
 														Vector3.one;
 					
