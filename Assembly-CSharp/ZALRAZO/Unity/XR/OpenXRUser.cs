@@ -333,8 +333,8 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		internal void StepBack()
 		{
-			Vector3 tempForward = new Vector3(head.transform.forward.x, 0, head.transform.forward.z).normalized;
-			Vector3 pos = transform.position - tempForward;
+			Vector3 flatForward = new Vector3(head.transform.forward.x, 0, head.transform.forward.z).normalized;
+			Vector3 pos = transform.position - flatForward;
 			Vector3 movingDir = pos - head.transform.position;
 			int resultLength = Physics.SphereCastNonAlloc(new Ray(head.transform.position, movingDir.normalized), playerSettings.radius, _stepBackResults, movingDir.magnitude * 1.1f);
 
