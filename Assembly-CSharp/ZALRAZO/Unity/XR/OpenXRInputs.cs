@@ -281,8 +281,8 @@ namespace ZALRAZO.Unity.XR
             // twice.
             if (!_actionsHooked)
             {
-                HookHand(_leftActions, (ControllerInput)_left);
-                HookHand(_rightActions, (ControllerInput)_right);
+                HookHand(_leftActions, _left);
+                HookHand(_rightActions, _right);
                 
                 SetActionCallbacks(true);
             }
