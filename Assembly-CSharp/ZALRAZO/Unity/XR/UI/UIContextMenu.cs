@@ -125,7 +125,7 @@ namespace ZALRAZO.Unity.XR.UI
       // Only showing moves the menu onto its anchor; hiding leaves the position where it is.
       if (state && (UnityEngine.Object) this._anchor != (UnityEngine.Object) null)
         this.transform.position = this._anchor.position;
-      UIUtils.SetVisible(this._canvasGroup, this._canvas, (BaseRaycaster) this._graphicRaycaster, state);
+      UIUtils.SetVisible(this._canvasGroup, this._canvas, this._graphicRaycaster, state);
     }
 
     private void Show()
