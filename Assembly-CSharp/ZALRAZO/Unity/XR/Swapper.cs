@@ -90,12 +90,12 @@ namespace ZALRAZO.Unity.XR
                 
                 delta = new Vector2(_startPos.x - horizontal, _startPos.y - vertical);
 
-                var delta_aben = delta.Abs();
+                var absDelta = delta.Abs();
 
                 // The axis that moved more wins; a tie goes to vertical.
-                if (delta_aben.x> delta_aben.y)
+                if (absDelta.x> absDelta.y)
                 {
-                    if(delta_aben.x > startDelta.x)
+                    if(absDelta.x > startDelta.x)
                     {
                         selectedAxis = Axis.HORIZONTAL;
                         _startValue = horizontal;
@@ -108,7 +108,7 @@ namespace ZALRAZO.Unity.XR
                 }
                 else 
                 {
-                    if (delta_aben.y > startDelta.y)
+                    if (absDelta.y > startDelta.y)
                     {
                         selectedAxis = Axis.VERTICAL;
                         _startValue = vertical;
@@ -120,7 +120,7 @@ namespace ZALRAZO.Unity.XR
                     }
                 }
 
-                return delta_aben;    
+                return absDelta;    
             }
 
             public Info Update(float horizontal, float vertical, bool isPressed = false)
