@@ -71,7 +71,7 @@ namespace ZALRAZO.Unity.XR
 			{ Navigation.ForwardDirection.bothHands,	"Deux mains" }
 		};
 
-		public override string asyncInitFamily { get { return "0012_XR_CORE"; } }
+		public override string asyncInitFamily { get { return XRAsyncInitFamiliesData.CORE; } }
 
 		public override IEnumerator AsyncInit()
 		{
