@@ -814,7 +814,7 @@ namespace ZALRAZO.Unity.XR
 			}
 		}
 		
-		public override string asyncInitFamily => "005_XR_COMPONENTS";
+		public override string asyncInitFamily => XRAsyncInitFamiliesData.COMPONENTS;
 
 		public override System.Collections.IEnumerator AsyncInit()
 		{
