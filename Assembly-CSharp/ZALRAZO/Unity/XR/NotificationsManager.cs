@@ -140,7 +140,7 @@ namespace ZALRAZO.Unity.XR
             ApplyNewReplayId("_018_notifications_manager");
         }
 
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         /// <summary>
         /// A second instance destroys its own GameObject while an earlier live instance exists.
