@@ -10,7 +10,7 @@ namespace ZALRAZO.Unity.XR
 		/// Runs after NORMAL replayables, in the same init family as ReplayTransform.
 		/// </summary>
 		public override OrderingLevel orderingLevel => OrderingLevel.AFTER;
-		public override string asyncInitFamily => "006_XR_REPLAY";
+		public override string asyncInitFamily => XRAsyncInitFamiliesData.REPLAY;
 
 		protected override void Reset()
         {
