@@ -16,7 +16,7 @@ namespace ZALRAZO.Unity.XR
         protected const int __REPLAY_TRANSFORM_SAVE_VERSION = 1;
         
         public override OrderingLevel orderingLevel => OrderingLevel.AFTER;
-        public override string asyncInitFamily => "006_XR_REPLAY";
+        public override string asyncInitFamily => XRAsyncInitFamiliesData.REPLAY;
 
         public override void LoadFromJSON(JSONNode node)
         {
