@@ -65,7 +65,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         /// </summary>
         VersionsSaveFile _versions;
 
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         public override void Awake()
         {
