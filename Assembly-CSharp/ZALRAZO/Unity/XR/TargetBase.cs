@@ -461,7 +461,7 @@ namespace ZALRAZO.Unity.XR
 		#endregion
 		#region Init
 		
-		public override string asyncInitFamily => "102_GENERAL_TARGETS";
+		public override string asyncInitFamily => XRAsyncInitFamiliesData.GENERAL_TARGETS;
 		#endregion
 		#region Save & Load
 
