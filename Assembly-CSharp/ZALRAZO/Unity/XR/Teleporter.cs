@@ -205,7 +205,7 @@ namespace ZALRAZO.Unity.XR
 
         bool _reassignActiveTime;
 
-        public override string asyncInitFamily => "005_XR_COMPONENTS";
+        public override string asyncInitFamily => XRAsyncInitFamiliesData.COMPONENTS;
 
         /// <summary>
         /// Waits one frame before setup, presumably so that the parent IUser and the pools exist.
