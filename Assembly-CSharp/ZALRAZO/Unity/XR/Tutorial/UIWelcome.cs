@@ -80,7 +80,7 @@ namespace ZALRAZO.Unity.XR.Tutorial
             get; private set;
         }
 
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         public override void Awake()
         {
