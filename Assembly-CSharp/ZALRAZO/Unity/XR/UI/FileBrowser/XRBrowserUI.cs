@@ -70,7 +70,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 
         private ITextMeshProUGUI_Wrapper _displayPath;
 
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         public event StringEvent OnFolderClickEvent;
 
