@@ -63,7 +63,7 @@ namespace ZALRAZO.Unity.XR.UI
       }
     }
 
-    public override string asyncInitFamily => "0039_UI_SCREENS";
+    public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
     public event EmptyEvent OnShow;
 
