@@ -33,7 +33,7 @@ namespace ZALRAZO.Unity.XR.UI
 		[SerializeField, Required] private Transform _classicLock;
 		private int videoCounter = 0;
 
-		public override string asyncInitFamily => "0039_UI_SCREENS";
+		public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
 		public override IEnumerator AsyncInit( )
 		{
