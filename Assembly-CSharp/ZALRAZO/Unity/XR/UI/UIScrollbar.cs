@@ -19,7 +19,7 @@ namespace ZALRAZO.Unity.XR.UI
         
         public UnityEngine.UI.Scrollbar scrollbar;
 
-        public override string asyncInitFamily => "0032_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_02;
 
         public override System.Collections.IEnumerator AsyncInit()
         {
