@@ -95,7 +95,7 @@ namespace ZALRAZO.Unity.XR
         private const string __IP_REGEX = "\\b\\d{1,3}\\.\\d{1,3}\\.\\d{1,3}\\.\\d{1,3}\\b";
 
         #region AsyncInit
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         #region COROUTINES
         public override System.Collections.IEnumerator AsyncInit()
