@@ -154,7 +154,7 @@ namespace ZALRAZO.Unity.XR {
 
         public override OrderingLevel orderingLevel { get => OrderingLevel.Low; }
 
-        public override string asyncInitFamily => "001_XR_PLAYER";
+        public override string asyncInitFamily => XRAsyncInitFamiliesData.PLAYER;
 
         [Obsolete]
         public virtual IEnumerator StartInit() {
