@@ -16,7 +16,7 @@ namespace ZALRAZO.Unity.XR
         [SerializeField, Interface(typeof(IUserHUDPanel))] private Object[] _panels;
 
         public static UserHUD instance { get; private set; }
-        public override string asyncInitFamily => "0031_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_01;
         public IUserHUDPanel[] panels { get; private set; }
 
         public override void GenerateReplayId() => ApplyNewReplayId("_011_user-vr-canvas-HUD");
