@@ -17,7 +17,7 @@ namespace ZALRAZO.Unity.XR {
     /// help HUD.
     /// </summary>
     public class UserHelpHUDCollaborativeInstance : SimpleAsyncInitable, ISequence {
-        public override string asyncInitFamily => "106_GENERAL_UIS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_UIS;
         
         [SerializeField] private UserHelpHUDScreen _screen;
         [SerializeField] [Required] private GameObject _validationContent;
