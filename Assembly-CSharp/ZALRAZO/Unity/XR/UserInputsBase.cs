@@ -32,7 +32,7 @@ namespace ZALRAZO.Unity.XR
         public bool locked { get; set; } = false;
 
         public override OrderingLevel orderingLevel => OrderingLevel.BEFORE_NORMAL;
-        public override string asyncInitFamily => "001_CORE";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.CORE;
 
         public override void GenerateReplayId()
         {
