@@ -58,7 +58,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
             set => this._locked = value;
         }
 
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         public override void Awake()
         {
