@@ -43,7 +43,7 @@ namespace ZALRAZO.Unity.XR
         private MethodInfo _applyPlayerSettingsMethod;
         private MethodInfo _getOrCreatePlayerSettingsMethod;
 
-        public override string asyncInitFamily => "000_INIT_LOADING";
+        public override string asyncInitFamily => CoreAsyncInitFamiliesData.INIT_LOADING;
 
         [SerializeField]
         private XRSettings _settings;
