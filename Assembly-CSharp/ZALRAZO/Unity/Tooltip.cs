@@ -86,7 +86,7 @@ namespace ZALRAZO.Unity
         private Transform _selectedAnchor = default;
 
         /// <inheritdoc/>
-        public override string asyncInitFamily { get { return "105_GENERAL_BEHAVIOURS"; } }
+        public override string asyncInitFamily { get { return ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS; } }
 
         /// <inheritdoc/>
         public override IEnumerator AsyncInit()
