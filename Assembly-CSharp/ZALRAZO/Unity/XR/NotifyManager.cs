@@ -383,13 +383,13 @@ namespace ZALRAZO.Unity.XR
             if (user is CollaborativeUser)
             {
                 InternalUserChange(user, enabled, ref _collaborativeUser);
-                SendMessage(this, "assist_user_change", user);
+                SendMessage(this, Message.ASSIST_USER_CHANGE, user);
             }
             else
             {
                 InternalUserChange(user, enabled, ref _activeUser);
                 XREnvironment.IsCAVE();
-                SendMessage(this, "active_user_change", user);
+                SendMessage(this, Message.ACTIVE_USER_CHANGE, user);
             }
         }
 
@@ -406,7 +406,7 @@ namespace ZALRAZO.Unity.XR
             {
                 userReference = user;
 
-                SendMessage(this, "load", userReference);
+                SendMessage(this, Message.LOAD, userReference);
             }
         }
 
@@ -418,7 +418,7 @@ namespace ZALRAZO.Unity.XR
         /// <param name="parameters">Paramêtres optionnels.</param>
         void InternalOnMessage(MonoBehaviour sender, string message, params object[] parameters)
         {
-            if(message == "user_change")
+            if(message == Message.USER_CHANGE)
             {
                 if(sender is IUser)
                 {
@@ -426,7 +426,7 @@ namespace ZALRAZO.Unity.XR
                     _instance.UserChange(sender as IUser, (bool)parameters[0]);
                 }
             }
-            else if(message == "load")
+            else if(message == Message.LOAD)
             {
                 // Only a "load" sent by the manager itself is acted on, so other components can
                 // use the same message name without triggering a load.
@@ -581,7 +581,7 @@ namespace ZALRAZO.Unity.XR
             // first. The actual exit happens on a later Update.
             if (isQuitting == false && isRestarting == false)
             {
-                SendMessage(this, "quit");
+                SendMessage(this, Message.QUIT);
                 Save();
                 isQuitting = true;
             }
@@ -610,7 +610,7 @@ namespace ZALRAZO.Unity.XR
                 // The loading screen is shown before the "restart" message and the save. The scene
                 // load itself happens in Update once deferred is false.
                 DisplayLoadingScreen();
-                SendMessage(this, "restart");
+                SendMessage(this, Message.RESTART);
                 Save();
                 isRestarting = true;
             }
@@ -660,7 +660,7 @@ namespace ZALRAZO.Unity.XR
             // When doWait is true, the coroutine stays here until restartAsyncWait is set back to
             // false from outside.
             yield return new WaitUntil(() => restartAsyncWait == false);
-            SendMessage(this, "restart");
+            SendMessage(this, Message.RESTART);
             if (!string.IsNullOrEmpty(mainScene))
             {
                 AsyncOperation loadingOperation = SceneManager.LoadSceneAsync(mainScene);
