@@ -137,7 +137,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             // Answers only once per instance, because the handler unsubscribes itself right away.
             // The result stays null when no save is pending, so the sender gets no answer from
             // here.
-            if (message == "save_system_try_load_from_other_scene")
+            if (message == Message.SAVE_SYSTEM_TRY_LOAD_FROM_OTHER_SCENE)
             {
                 var blockOthers = true;
                 NotifyManager.instance.OnMessageWithResult -= OnMessageWithResult;
@@ -179,11 +179,11 @@ namespace ZALRAZO.Unity.XR.SaveSystem
 
         void OnMessage(MonoBehaviour sender, string message, params object[] parameters)
         {
-            if (message == "quit" || message == "restart")
+            if (message == Message.QUIT || message == Message.RESTART)
             {
                 _currentLoadedSave = null;
             }
-            else if (message == "save_system_add_version")
+            else if (message == Message.SAVE_SYSTEM_ADD_VERSION)
             {
                 if (_versions != null)
                 {
@@ -201,7 +201,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     _versions.AddVersion(version, basefileType, fileName);
                 }
             }
-            else if (message == "save_system_show_load_ui")
+            else if (message == Message.SAVE_SYSTEM_SHOW_LOAD_UI)
             {
                 _loadingObject.SetActive(false);
                 _backButton.gameObject.SetActive(false);
@@ -216,7 +216,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                 _closeButton.interactable = true;
                 Show(true);
             }
-            else if (message == "save_system_show_save_ui")
+            else if (message == Message.SAVE_SYSTEM_SHOW_SAVE_UI)
             {
                 _loadingObject.SetActive(false);
                 _backButton.gameObject.SetActive(false);
@@ -274,11 +274,11 @@ namespace ZALRAZO.Unity.XR.SaveSystem
 
                 RebuildLayoutAsync(0f);
             }
-            else if (message == "save_system_setup_save_folder")
+            else if (message == Message.SAVE_SYSTEM_SETUP_SAVE_FOLDER)
             {
                 _currentSaveFolder = parameters[0].ToString();
             }
-            else if (message == "activity_started")
+            else if (message == Message.ACTIVITY_STARTED)
             {
                 // The activity ID is expected at parameters[2]. An ID not added through
                 // "save_system_add_activity" leaves the state unchanged.
@@ -307,23 +307,23 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     Hide(true);
                 }
             }
-            else if (message == "save_system_disable_save")
+            else if (message == Message.SAVE_SYSTEM_DISABLE_SAVE)
             {
                 Hide(true);
             }
-            else if (message == "save_system_enable_save")
+            else if (message == Message.SAVE_SYSTEM_ENABLE_SAVE)
             {
                 Hide(true);
             }
-            else if (message == "save_system_disable_load")
+            else if (message == Message.SAVE_SYSTEM_DISABLE_LOAD)
             {
                 Hide(true);
             }
-            else if (message == "save_system_enable_load")
+            else if (message == Message.SAVE_SYSTEM_ENABLE_LOAD)
             {
                 Hide(true);
             }
-            else if (message == "save_system_add_activity")
+            else if (message == Message.SAVE_SYSTEM_ADD_ACTIVITY)
             {
                 _saveSystemActivitySelector.AddActivity(parameters[0].ToString(), parameters[1].ToString(), (int)parameters[2]);
             }
@@ -382,7 +382,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                 var temporaryPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                 Directory.CreateDirectory(temporaryPath);
                 Debug.Log(temporaryPath);
-                var saveResult = NotifyManager.SendMessageWithResult(this, "save_system_save");
+                var saveResult = NotifyManager.SendMessageWithResult(this, Message.SAVE_SYSTEM_SAVE);
                 // With no responders nothing is written at all, not even the manifest.
                 if (saveResult != null && saveResult.Length > 0)
                 {
@@ -557,7 +557,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                             VersionsSaveFile.Load(versionsPath);
                         }
 
-                        var loadObjects = NotifyManager.SendMessageWithResult(this, "save_system_load", path);
+                        var loadObjects = NotifyManager.SendMessageWithResult(this, Message.SAVE_SYSTEM_LOAD, path);
                         StartCoroutine(LoadingCoroutine(loadObjects));
                     }
                     else
@@ -599,7 +599,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
 
             if (stack.Count == 0)
             {
-                NotifyManager.SendMessage(this, "save_system_load_over");
+                NotifyManager.SendMessage(this, Message.SAVE_SYSTEM_LOAD_OVER);
                 Hide(true);
                 yield break;
             }
@@ -641,7 +641,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                     yield return null;
             } while (loading);
 
-            NotifyManager.SendMessage(this, "save_system_load_over");
+            NotifyManager.SendMessage(this, Message.SAVE_SYSTEM_LOAD_OVER);
 
             Hide(true);
         }
