@@ -151,7 +151,7 @@ namespace ZALRAZO.Unity.XR.SaveSystem
                 // readonly fields are not.
                 if (fi.IsLiteral && !fi.IsInitOnly && fi.Name.ToLower().Contains("save_version"))
                 {
-                    NotifyManager.SendMessage(null, "save_system_add_version", fi.GetValue(null), fi.DeclaringType, fi.Name);
+                    NotifyManager.SendMessage(null, Message.SAVE_SYSTEM_ADD_VERSION, fi.GetValue(null), fi.DeclaringType, fi.Name);
                 }
             }
         }
