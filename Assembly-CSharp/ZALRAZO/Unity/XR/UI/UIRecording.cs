@@ -80,7 +80,7 @@ namespace ZALRAZO.Unity.XR.UI
 		{
 			// parameters[0] is read as a bool that says whether the user is being attached (true)
 			// or detached.
-			if ( message == "user_change" && sender is IUser user )
+			if ( message == Message.USER_CHANGE && sender is IUser user )
 			{
 				if ( !( sender is CollaborativeUser ) )
 				{
