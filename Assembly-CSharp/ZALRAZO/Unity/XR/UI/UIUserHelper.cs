@@ -305,7 +305,7 @@ namespace ZALRAZO.Unity.XR.UI
         void OnMessage(MonoBehaviour sender, string message, params object[] parameters)
         {
             // Settings are reloaded only on "load" messages that NotifyManager itself sends.
-            if (message == "load")
+            if (message == Message.LOAD)
                 if (sender is NotifyManager)
                 {
                     ReloadSettings();
