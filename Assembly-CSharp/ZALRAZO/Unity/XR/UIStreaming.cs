@@ -188,7 +188,7 @@ namespace ZALRAZO.Unity.XR
             // For a non-collaborative user, parameters[0] must be a bool. True subscribes to save
             // and load and false unsubscribes, so the calls must pair up to avoid duplicate
             // handlers.
-            if (message == "user_change" && sender is IUser)
+            if (message == Message.USER_CHANGE && sender is IUser)
             {
                 if (!(sender is CollaborativeUser))
                 {
@@ -427,7 +427,7 @@ namespace ZALRAZO.Unity.XR
         {
             // Waits until both a non-collaborative and a collaborative user exist and are alive,
             // runs the checkup once, then unsubscribes.
-            if (message == "user_change" && sender is IUser)
+            if (message == Message.USER_CHANGE && sender is IUser)
             {
                 if (sender is CollaborativeUser) _collaborativeUser = sender as CollaborativeUser;
                 else _activeUser = sender as IUser;
