@@ -649,17 +649,17 @@ namespace ZALRAZO.Unity.XR {
             bool updateGrab = false;
 
             switch (message) {
-                case "grab_state_changed":
+                case Message.GRAB_STATE_CHANGED:
                     // Each message carries its flags as bool parameters. For
                     // click_grab_state_changed, the first is click and the second is grab.
                     useGrab = (bool)parameters[0];
                     updateGrab = true;
                     break;
-                case "click_state_changed":
+                case Message.CLICK_STATE_CHANGED:
                     useClick = (bool)parameters[0];
                     updateClick = true;
                     break;
-                case "click_grab_state_changed":
+                case Message.CLICK_GRAB_STATE_CHANGED:
                     useClick = (bool)parameters[0];
                     updateClick = true;
                     break;
@@ -676,7 +676,7 @@ namespace ZALRAZO.Unity.XR {
 
             // The grab half of click_grab_state_changed is applied after the click rays are
             // updated. The switch above only handles its click half.
-            if (message == "click_grab_state_changed") {
+            if (message == Message.CLICK_GRAB_STATE_CHANGED) {
                 useGrab = (bool)parameters[1];
                 updateGrab = true;
             }
@@ -840,7 +840,7 @@ namespace ZALRAZO.Unity.XR {
 
         protected virtual void OnDisable() {
             if (initDone)
-                NotifyManager.SendMessage(this, "user_change", false);
+                NotifyManager.SendMessage(this, Message.USER_CHANGE, false);
         }
         #endregion
 
