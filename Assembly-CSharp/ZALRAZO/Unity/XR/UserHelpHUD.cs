@@ -98,7 +98,7 @@ namespace ZALRAZO.Unity.XR {
         }
 
         private void OnMessage(MonoBehaviour sender, string message, params object[] parameters) {
-            if (sender == NotifyManager.instance && message == "restart") {
+            if (sender == NotifyManager.instance && message == Message.RESTART) {
                 UserHelpHUDDialogEntry.ResetDisplayCount();
             }
         }
