@@ -160,7 +160,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
             {
                 switch (message)
                 {
-                    case "added":
+                    case Message.ADDED:
                     {
                         IUserInventoryItem addedItem = parameters[0] as IUserInventoryItem;
                         int desiredIndex = (int) parameters[1];
@@ -218,7 +218,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                         break;
                     }
 
-                    case "removed":
+                    case Message.REMOVED:
                     {
                         IUserInventoryItem removedItem = parameters[0] as IUserInventoryItem;
                         // Equipment is matched by item name, not by reference, so only the first
@@ -243,7 +243,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                     }
                 }
             }
-            else if (message == "update_inventory_quantity")
+            else if (message == Message.UPDATE_INVENTORY_QUANTITY)
             {
                 IUserInventoryItem item = parameters[0] as IUserInventoryItem;
                 // FirstOrDefault returns null when no slot holds the item; the destroyed check
@@ -254,7 +254,7 @@ namespace ZALRAZO.Unity.XR.UserInventory
                     slot.UpdateQuantity();
                 }
             }
-            else if (message == "activity_started")
+            else if (message == Message.ACTIVITY_STARTED)
             {
                 this.locked = false;
             }
