@@ -22,7 +22,7 @@ namespace ZALRAZO.Unity.XR.UserInventory {
                     GameObject.Destroy(deviceGO);
                 }
                 else {
-                    NotifyManager.SendMessage(sender, "update_inventory_quantity", inventoryItem);
+                    NotifyManager.SendMessage(sender, Message.UPDATE_INVENTORY_QUANTITY, inventoryItem);
                 }
             }
         }
