@@ -547,10 +547,10 @@ namespace ZALRAZO.Unity.XR
 
             yield return null;
 
-            NotifyManager.SendMessage(currentUserBase, "user_change", true);
+            NotifyManager.SendMessage(currentUserBase, Message.USER_CHANGE, true);
             if (!this.assistant.IsComponentDestroyed())
             {
-                NotifyManager.SendMessage(this.assistant.GetComponent<IUser>() as UserBase, "user_change", true);
+                NotifyManager.SendMessage(this.assistant.GetComponent<IUser>() as UserBase, Message.USER_CHANGE, true);
             }
 
             yield return null;
@@ -565,7 +565,7 @@ namespace ZALRAZO.Unity.XR
                     if (genderSpawn != null)
                     {
                         GetIUser().transform.parent.SetPositionAndRotation(genderSpawn.transform.position, genderSpawn.transform.rotation);
-                        NotifyManager.SendMessage(this, "request_move_activity_launcher");
+                        NotifyManager.SendMessage(this, Message.REQUEST_MOVE_ACTIVITY_LAUNCHER);
                     }
                 }
             }
