@@ -409,7 +409,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 						// folder; otherwise the environment manifest makes a user folder, but only
 						// if it loads; otherwise classManifest.json makes a class folder; anything
 						// else is a plain folder.
-						var userManifest			= Directory.GetFiles(directory, "userManifest.json", SearchOption.TopDirectoryOnly);
+						var userManifest			= Directory.GetFiles(directory, XREnvironment.USER_MANIFEST_FILENAME, SearchOption.TopDirectoryOnly);
 						
 						GameObject folder			= null;
 						if(userManifest.Length > 0)
@@ -449,7 +449,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
 
 						if(!isUserOrClass)
 						{
-							userManifest			= Directory.GetFiles(directory, "classManifest.json", SearchOption.TopDirectoryOnly);
+							userManifest			= Directory.GetFiles(directory, XREnvironment.CLASS_MANIFEST_FILENAME, SearchOption.TopDirectoryOnly);
 							if(userManifest.Length > 0)
 							{
 								folder				= _classFoldersPool.FirstOrDefault(g => g.activeInHierarchy == false);
