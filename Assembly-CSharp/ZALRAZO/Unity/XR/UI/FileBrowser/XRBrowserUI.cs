@@ -340,7 +340,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
                 foreach (var item in Directory.GetDirectories(path, folderMask, SearchOption.TopDirectoryOnly))
                 {
                     GameObject folder;
-                    var files = Directory.GetFiles(item, "userManifest.json", SearchOption.TopDirectoryOnly);
+                    var files = Directory.GetFiles(item, XREnvironment.USER_MANIFEST_FILENAME, SearchOption.TopDirectoryOnly);
 
                     // dir contenant un profile user
                     if (files.Length > 0)
@@ -378,7 +378,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
                     folder.GetComponentInChildren<ITextMeshProUGUI_Wrapper>().text = Path.GetFileName(item);
                 }
 
-                var users = Directory.GetFiles(path, "userManifest.json", SearchOption.TopDirectoryOnly);
+                var users = Directory.GetFiles(path, XREnvironment.USER_MANIFEST_FILENAME, SearchOption.TopDirectoryOnly);
 
                 // Inside a user folder, or below one, no new user can be added; OK is only allowed
                 // in the user folder itself.
@@ -452,7 +452,7 @@ namespace ZALRAZO.Unity.XR.UI.FileBrowser
                         {
                             Directory.CreateDirectory(pathUser);
 
-                            var filenameUser = Path.Combine(pathUser, "userManifest.json");
+                            var filenameUser = Path.Combine(pathUser, XREnvironment.USER_MANIFEST_FILENAME);
                             userData.Save(filenameUser);
 
                             // Moves into the new user folder, which refreshes the listing and
