@@ -357,7 +357,7 @@ namespace ZALRAZO.Unity.XR.UI
             if (newSourceClassroom.manifestFile.Contains("Corbeille"))
             {
                 path = Path.Combine(XREnvironment.userRootPath, "gr_default");
-                path = Path.Combine(path, "classManifest.json");
+                path = Path.Combine(path, XREnvironment.CLASS_MANIFEST_FILENAME);
 
                 if (File.Exists(path))
                 {
@@ -760,7 +760,7 @@ namespace ZALRAZO.Unity.XR.UI
 
                             // The manifest path is pointed at the moved folder before saving;
                             // otherwise Save would write to the old, now missing location.
-                            classDataToModify.manifestFile = Path.Combine(newClassFolderPath, "classManifest.json");
+                            classDataToModify.manifestFile = Path.Combine(newClassFolderPath, XREnvironment.CLASS_MANIFEST_FILENAME);
 
                             classDataToModify.Save();
 
@@ -835,7 +835,7 @@ namespace ZALRAZO.Unity.XR.UI
                         {
                             Directory.CreateDirectory(folderPath);
 
-                            var filePath = Path.Combine(folderPath, "userManifest.json");
+                            var filePath = Path.Combine(folderPath, XREnvironment.USER_MANIFEST_FILENAME);
                             manifestData.Save(filePath);
 
                             ChangeUserManifestPath(folderPath, manifestData, "Création d'un utilisateur", "Un nouvel utilisateur a été crée.");
@@ -902,7 +902,7 @@ namespace ZALRAZO.Unity.XR.UI
                     {
                         Directory.CreateDirectory(folderPath);
 
-                        string filepath = Path.Combine(folderPath, "classManifest.json");                        
+                        string filepath = Path.Combine(folderPath, XREnvironment.CLASS_MANIFEST_FILENAME);                        
                         classManifestData.Save(filepath);
 
                         ZALRAZO.Unity.XR.NotificationsManager.ShowNotification(ZALRAZO.Unity.XR.NotificationsManager.NotificationType.information, "Création d'une classe", "Une nouvelle classe a été crée.");
@@ -953,7 +953,7 @@ namespace ZALRAZO.Unity.XR.UI
             // The folder-click handler is removed when the browser hides, but the OnHide lambda
             // itself is never removed, so one is added on every click.
             userBrowser.OnFolderClickEvent += OnFolderClickEventOtherLocation;
-            userBrowser.fileMask = "classManifest.json";
+            userBrowser.fileMask = XREnvironment.CLASS_MANIFEST_FILENAME;
             userBrowser.validationButton.interactable = false;
 
             userBrowser.OnHide += (sender, result) => 
@@ -1003,7 +1003,7 @@ namespace ZALRAZO.Unity.XR.UI
                 {                    
                     // Counts every userManifest.json under the class folder at any depth, so this
                     // includes users in nested folders.
-                    var files = Directory.GetFiles(Path.GetDirectoryName(classData.manifestFile), "userManifest.json", SearchOption.AllDirectories);
+                    var files = Directory.GetFiles(Path.GetDirectoryName(classData.manifestFile), XREnvironment.USER_MANIFEST_FILENAME, SearchOption.AllDirectories);
 
                     if ((files != null) && (files.Length > 0))
                     {
@@ -1125,7 +1125,7 @@ namespace ZALRAZO.Unity.XR.UI
                 ClassManifest.Data classData = new();
                 classData.Load(NotifyManager.instance.activeUser.classManifestFile);
 
-                var files = Directory.GetFiles(Path.GetDirectoryName(classData.manifestFile), "userManifest.json", SearchOption.AllDirectories);
+                var files = Directory.GetFiles(Path.GetDirectoryName(classData.manifestFile), XREnvironment.USER_MANIFEST_FILENAME, SearchOption.AllDirectories);
                 if (files != null)
                 {
                     // Move all our files
@@ -1443,7 +1443,7 @@ namespace ZALRAZO.Unity.XR.UI
 
                 foreach (var f in Directory.GetDirectories(folder))
                 {
-                    var files = Directory.GetFiles(f, "userManifest.json", SearchOption.TopDirectoryOnly);
+                    var files = Directory.GetFiles(f, XREnvironment.USER_MANIFEST_FILENAME, SearchOption.TopDirectoryOnly);
                     if (files.Length > 0)
                     {
                         UserManifest.Data data = new();
