@@ -64,9 +64,9 @@ namespace ZALRAZO.Unity.XR.UI
         {
           // Unassigning writes the all-zero address to whichever hand held this pad.
           if (this.navigation.controllerRightAddress == uiBattery.controllerAddress.text)
-            this.navigation.controllerRightAddress = "00:00:00:00:00:00";
+            this.navigation.controllerRightAddress = WandNavigation.UNASSIGNED_ADDRESS;
           if (this.navigation.controllerLeftAddress == uiBattery.controllerAddress.text)
-            this.navigation.controllerLeftAddress = "00:00:00:00:00:00";
+            this.navigation.controllerLeftAddress = WandNavigation.UNASSIGNED_ADDRESS;
         }
         UIStretchToParent.PropagateToChildren(this._interactiveCanvas.transform);
       }));
