@@ -301,7 +301,7 @@ namespace ZALRAZO.Unity.XR {
                 // With no folder chosen yet, this defaults to the gr_default class folder plus the
                 // OS account name.
                 if (_userPath == null) {
-                    _userPath = Path.Combine(XREnvironment.userRootPath, "gr_default");
+                    _userPath = Path.Combine(XREnvironment.userRootPath, XREnvironment.DEFAULT_CLASS);
                     _userPath = Path.Combine(_userPath, System.Environment.UserName);
                 }
                 return _userPath;
@@ -971,7 +971,7 @@ namespace ZALRAZO.Unity.XR {
                 if (string.IsNullOrEmpty(userPath)) {
                     return string.Empty;
                 }
-                return PathEx.Normalize(Path.Combine(userPath, "userManifest.json"));
+                return PathEx.Normalize(Path.Combine(userPath, XREnvironment.USER_MANIFEST_FILENAME));
             }
         }
 
@@ -984,7 +984,7 @@ namespace ZALRAZO.Unity.XR {
                 // The class manifest lives in the parent folder of the user folder, shared by
                 // every user of that class.
                 DirectoryInfo parentInfo = userPathInfo.Directory.Parent;
-                return PathEx.Normalize(Path.Combine(parentInfo.FullName, "classManifest.json"));
+                return PathEx.Normalize(Path.Combine(parentInfo.FullName, XREnvironment.CLASS_MANIFEST_FILENAME));
             }
         }
 
@@ -1036,7 +1036,7 @@ namespace ZALRAZO.Unity.XR {
             }
 
             if (userFolder == null) {
-                userFolder = Path.Combine(Path.Combine(XREnvironment.userRootPath, "gr_default"), System.Environment.UserName);
+                userFolder = Path.Combine(Path.Combine(XREnvironment.userRootPath, XREnvironment.DEFAULT_CLASS), System.Environment.UserName);
             }
 
             string oldPath = userPath;
@@ -1146,14 +1146,14 @@ namespace ZALRAZO.Unity.XR {
                 // Users that sit directly in gr_default, or in a folder without a class manifest,
                 // are moved under the default class folder.
                 bool parentfolderIsClass = XREnvironment.ContainsClassManifest(parentFolder, out _);
-                if (Path.GetFileName(parentFolder) == "gr_default" || !parentfolderIsClass) {
+                if (Path.GetFileName(parentFolder) == XREnvironment.DEFAULT_CLASS || !parentfolderIsClass) {
                     string oldUserPath = userName;
 
                     string classFolder = Path.GetDirectoryName(XREnvironment.defaultClassManifest);
                     _userPath = Path.Combine(classFolder, oldUserPath);
                     _userPath = _userPath.Replace("/", "\\");
 
-                    _manifestFile = Path.Combine(_userPath, "userManifest.json");
+                    _manifestFile = Path.Combine(_userPath, XREnvironment.USER_MANIFEST_FILENAME);
                 }
 
                 // The folder name is split on spaces: the last word becomes the last name and the
@@ -1203,7 +1203,7 @@ namespace ZALRAZO.Unity.XR {
 
                 // A missing class manifest in gr_default becomes the default class. Anywhere else
                 // it is marked as an unknown class.
-                if (Path.GetFileName(parentFolder) == "gr_default") {
+                if (Path.GetFileName(parentFolder) == XREnvironment.DEFAULT_CLASS) {
                     classManifestData.additionalClassroom = "Classe par défaut";
                     classManifestData.isDefault = true;
                 }
