@@ -356,7 +356,7 @@ namespace ZALRAZO.Unity.XR.UI
             // If it's the bin, move to the default class
             if (newSourceClassroom.manifestFile.Contains("Corbeille"))
             {
-                path = Path.Combine(XREnvironment.userRootPath, "gr_default");
+                path = Path.Combine(XREnvironment.userRootPath, XREnvironment.DEFAULT_CLASS);
                 path = Path.Combine(path, XREnvironment.CLASS_MANIFEST_FILENAME);
 
                 if (File.Exists(path))
