@@ -204,7 +204,7 @@ namespace ZALRAZO.Unity.XR
                                 // userManifest.json, so later saves go to the new name.
                                 if (Path.GetFileNameWithoutExtension(file) == "manifest")
                                 {
-                                    manifestFile = PathEx.RenameFile(file, "userManifest.json");
+                                    manifestFile = PathEx.RenameFile(file, XREnvironment.USER_MANIFEST_FILENAME);
                                 }
 
                                 success = true;
@@ -277,7 +277,7 @@ namespace ZALRAZO.Unity.XR
             string found = null;
             try
             {
-                string nameUser = Path.GetFileNameWithoutExtension("userManifest.json");
+                string nameUser = Path.GetFileNameWithoutExtension(XREnvironment.USER_MANIFEST_FILENAME);
                 string nameManif = Path.GetFileNameWithoutExtension(XREnvironment.manifestFile);
                 string[] files = Directory.EnumerateFiles(folder).ToArray();
                 for (int i = 0; i < files.Length; i++)
