@@ -47,9 +47,9 @@ namespace ZALRAZO.Unity.XR.UI
 			// Option order matters: indices are saved to settings, and index 2 is the default for
 			// older settings versions.
 			if ( SystemInfo.graphicsDeviceVendor.ToLower( ).Contains( "nvidia" ) )
-				_codec.AddOptions( new List<string> { "MPEG4 (mp4)", "HEVC (NVIDIA)", "H264 (NVIDIA)" } );
+				_codec.AddOptions( new List<string> { VideoSettings.MPEG4, VideoSettings.NVIDIA, VideoSettings.NVIDIA_H264 } );
 			else
-				_codec.AddOptions( new List<string> { "MPEG4 (mp4)", "HEVC (AMD)", "H264 (AMD)" } );
+				_codec.AddOptions( new List<string> { VideoSettings.MPEG4, VideoSettings.AMD, VideoSettings.AMD_H264 } );
 			// Index 1 selects the vendor HEVC entry by default.
 			_codec.value = 1;
 
@@ -104,18 +104,18 @@ namespace ZALRAZO.Unity.XR.UI
 
 					if ( canvasSize.x > VideoSettings.R_FHD_size.x && canvasSize.y > VideoSettings.R_FHD_size.y )
 					{
-						customResolution.AddOptions( new List<string> { "Natif", "1080p", "720p", "480p" } );
+						customResolution.AddOptions( new List<string> { VideoSettings.R_NATIVE, VideoSettings.R_FHD, VideoSettings.R_HD, VideoSettings.R_SD } );
 					}
 					else if ( canvasSize.x > VideoSettings.R_HD_size.x && canvasSize.y > VideoSettings.R_HD_size.y )
 					{
-						customResolution.AddOptions( new List<string> { "Natif", "720p", "480p" } );
+						customResolution.AddOptions( new List<string> { VideoSettings.R_NATIVE, VideoSettings.R_HD, VideoSettings.R_SD } );
 					}
 					else if ( canvasSize.x > VideoSettings.R_SD_size.x && canvasSize.y > VideoSettings.R_SD_size.y )
 					{
-						customResolution.AddOptions( new List<string> { "Natif", "480p" } );
+						customResolution.AddOptions( new List<string> { VideoSettings.R_NATIVE, VideoSettings.R_SD } );
 					}
 					else
-						customResolution.AddOptions( new List<string> { "Natif" } );
+						customResolution.AddOptions( new List<string> { VideoSettings.R_NATIVE } );
 				}
 			}
 		}
