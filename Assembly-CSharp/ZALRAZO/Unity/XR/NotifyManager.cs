@@ -887,7 +887,7 @@ namespace ZALRAZO.Unity.XR
                     // The delay is in milliseconds, with negative values used as modes: 0 sends at
                     // once, -1 sends on the next Update, -2 sends in this frame's LateUpdate, -3
                     // sends on the next LateUpdate, and a positive value schedules by time.
-                    if (delay == 0)
+                    if (delay == Message.IMMEDIATE)
                     {
                         messageData.type = Message.Type.Immediate;
                         SendMessage(messageData);
@@ -901,13 +901,13 @@ namespace ZALRAZO.Unity.XR
                             // default, which MessageUpdate may not match.
                             switch (delay)
                             {
-                                case -1:
+                                case Message.NEXT_UPDATE:
                                     messageData.type = Message.Type.NextUpdate;
                                     break;
-                                case -2:
+                                case Message.LATE_UPDATE:
                                     messageData.type = Message.Type.LateUpdate;
                                     break;
-                                case -3:
+                                case Message.NEXT_LATE_UPDATE:
                                     messageData.type = Message.Type.NextLateUpdate;
                                     break;
                             }
