@@ -168,7 +168,7 @@ namespace ZALRAZO.Unity.XR {
 
             // Audio stays muted from here until the Z_FINISH initializer fires and
             // PostLoad_OnAsyncInitStarted restores the volume.
-            new StandaloneAsyncInitable("Z_FINISH").OnAsyncInitDone += PostLoad_OnAsyncInitStarted;
+            new StandaloneAsyncInitable(CoreAsyncInitFamiliesData.FINISH_FIRST_PASS).OnAsyncInitDone += PostLoad_OnAsyncInitStarted;
 
             AudioListener.volume = 0;
             _passLockable = GetComponent<ZALRAZO.License.IPassLockable>();
