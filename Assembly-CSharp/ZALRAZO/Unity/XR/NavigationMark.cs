@@ -374,12 +374,12 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		private Vector3 GetRandomPosition(Vector3 to, Vector2 range)
 		{
-			var randomRadion = UnityEngine.Random.Range(range.x, range.y);
+			var randomRadius = UnityEngine.Random.Range(range.x, range.y);
 			var hasFound = false;
 			var finalTargetPos = to;
 			for (var i = 0; i < __MAX_CASTS; i++)
 			{
-				var offset  = UnityEngine.Random.insideUnitCircle * randomRadion;
+				var offset  = UnityEngine.Random.insideUnitCircle * randomRadius;
 				var camPos  = new Vector3(
 					to.x + offset.x,
 					to.y + 0.11f,
@@ -387,7 +387,7 @@ namespace ZALRAZO.Unity.XR
 				);
 				finalTargetPos = camPos;
 				hasFound       = true;
-				var hitCount   = Physics.SphereCastNonAlloc(new Ray(to, (camPos - to).normalized), 0.05f, _hits, randomRadion);
+				var hitCount   = Physics.SphereCastNonAlloc(new Ray(to, (camPos - to).normalized), 0.05f, _hits, randomRadius);
 				if (hitCount > 0)
 				{
 					// Hits are sorted so the nearest decides: a wall in front of a floor rejects
