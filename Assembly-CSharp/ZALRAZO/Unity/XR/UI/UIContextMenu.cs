@@ -212,19 +212,19 @@ namespace ZALRAZO.Unity.XR.UI
       if ((UnityEngine.Object) this._eventTrigger == (UnityEngine.Object) null)
         this._eventTrigger = this.gameObject.AddComponent<EventTrigger>();
   
-      EventTrigger.Entry entry1 = new EventTrigger.Entry();
-      entry1.eventID = EventTriggerType.PointerClick;
-      entry1.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      EventTrigger.Entry clickEntry = new EventTrigger.Entry();
+      clickEntry.eventID = EventTriggerType.PointerClick;
+      clickEntry.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
       {
         if (!this._eventTrigger.enabled || !(eventData is PointerEventData pointerEventData1))
           return;
         int button = (int) pointerEventData1.button;
       }));
-      this._eventTrigger.triggers.Add(entry1);
+      this._eventTrigger.triggers.Add(clickEntry);
   
-      EventTrigger.Entry entry2 = new EventTrigger.Entry();
-      entry2.eventID = EventTriggerType.PointerEnter;
-      entry2.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      EventTrigger.Entry enterEntry = new EventTrigger.Entry();
+      enterEntry.eventID = EventTriggerType.PointerEnter;
+      enterEntry.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
       {
         if (!this._eventTrigger.enabled)
           return;
@@ -235,17 +235,17 @@ namespace ZALRAZO.Unity.XR.UI
           return;
         UIContextMenu.focusedMenu = this;
       }));
-      this._eventTrigger.triggers.Add(entry2);
+      this._eventTrigger.triggers.Add(enterEntry);
   
-      EventTrigger.Entry entry3 = new EventTrigger.Entry();
-      entry3.eventID = EventTriggerType.PointerExit;
-      entry3.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
+      EventTrigger.Entry exitEntry = new EventTrigger.Entry();
+      exitEntry.eventID = EventTriggerType.PointerExit;
+      exitEntry.callback.AddListener((UnityAction<BaseEventData>) (eventData =>
       {
         if (!this._eventTrigger.enabled)
           return;
         this._pointerInside = false;
       }));
-      this._eventTrigger.triggers.Add(entry3);
+      this._eventTrigger.triggers.Add(exitEntry);
       // Every menu starts hidden; only the remembered focused name brings one back to visible.
       this._focused = false;
       this.SetVisible(false);
