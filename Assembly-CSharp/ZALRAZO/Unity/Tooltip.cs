@@ -135,10 +135,10 @@ namespace ZALRAZO.Unity
                 if (this._selectedAnchor != null)
                 {
                     // With no active user the rotation is left unchanged for this frame.
-                    var au = NotifyManager.instance.activeUser; //local::active-user. Find the active user in any interaction we do so we can use its pose to check the rotation.
-                    if (au != null)
+                    var activeUser = NotifyManager.instance.activeUser; // Find the active user in any interaction we do so we can use its pose to check the rotation.
+                    if (activeUser != null)
                     {
-                        this._mainAnchor.rotation = au.orientation;
+                        this._mainAnchor.rotation = activeUser.orientation;
                         if (freezeRotation.HasFlag(RotationAxis.X) == true)
                             this._mainAnchor.localEulerAngles = this._mainAnchor.localEulerAngles.X(0);
 
