@@ -1159,15 +1159,15 @@ namespace ZALRAZO.Unity.XR {
                 // The folder name is split on spaces: the last word becomes the last name and the
                 // rest the first name. "Anne Marie Roux" gives "Anne Marie" and "Roux", while a
                 // single word is all first name.
-                string[] sa = userName.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] words = userName.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-                for (int sai = 0; sai < sa.Length; sai++) {
-                    if (sa.Length == 1 || sai < sa.Length - 1) {
-                        if (sai > 0) manifestData.firstname += " ";
-                        manifestData.firstname += sa[sai];
+                for (int wordIndex = 0; wordIndex < words.Length; wordIndex++) {
+                    if (words.Length == 1 || wordIndex < words.Length - 1) {
+                        if (wordIndex > 0) manifestData.firstname += " ";
+                        manifestData.firstname += words[wordIndex];
                     }
                     else {
-                        manifestData.lastname = sa[sai];
+                        manifestData.lastname = words[wordIndex];
                     }
                 }
                 manifestData.gender = Gender.Undefined;
