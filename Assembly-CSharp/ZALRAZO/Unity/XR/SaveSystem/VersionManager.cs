@@ -140,8 +140,8 @@ namespace ZALRAZO.Unity.XR.SaveSystem
         /// <param name="type"></param>
         public static void GetAllVersionConsts(Type type)
         {
-            var ind = BindingFlags.FlattenHierarchy | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-            var fields = type.GetFields(ind);
+            var flags = BindingFlags.FlattenHierarchy | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            var fields = type.GetFields(flags);
 
             for (int i = 0; i < fields.Length; i++)
             {
