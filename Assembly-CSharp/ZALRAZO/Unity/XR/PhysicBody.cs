@@ -66,9 +66,9 @@ namespace ZALRAZO.Unity.XR
                         // With physics disabled, the enabled child colliders are turned off and
                         // the Rigidbody is removed while held.
                         _enabledColliders = GetComponentsInChildren<Collider>().Where(c => c.enabled).ToList();
-                        foreach (var _clider in _enabledColliders)
+                        foreach (var enabledCollider in _enabledColliders)
                         {
-                            _clider.enabled = false;
+                            enabledCollider.enabled = false;
                         }
                         Destroy(_rigidbody);
                     }
@@ -114,9 +114,9 @@ namespace ZALRAZO.Unity.XR
                     // before the grab.
                     _rigidbody = gameObject.AddComponent<Rigidbody>();
 
-                    foreach (var _clider in _enabledColliders)
+                    foreach (var enabledCollider in _enabledColliders)
                     {
-                        _clider.enabled = true;
+                        enabledCollider.enabled = true;
                     }
 
                 }
