@@ -198,23 +198,23 @@ namespace ZALRAZO.Unity.XR.UI
 			else
 			{
 				// Find the percentatge of the parent's size that this child element should be, based on the total flexible child size.
-				Vector2 flexibleMultipler = flexibleSize;
+				Vector2 flexibleMultiplier = flexibleSize;
 				// A zero total would divide by zero, so the raw flexible value is kept as the
 				// multiplier in that case.
 				if (totalFlexibleSize.x > 0)
 				{
-					flexibleMultipler.x /= totalFlexibleSize.x;
+					flexibleMultiplier.x /= totalFlexibleSize.x;
 				}
 				if (totalFlexibleSize.y > 0)
 				{
-					flexibleMultipler.y /= totalFlexibleSize.y;
+					flexibleMultiplier.y /= totalFlexibleSize.y;
 				}
 
 				// Element size will be the same as parent's scaled to the flexible size (based on percentatge of total flexible size) if it's not already fixed size.
 				if (elmtSize.x <= 0)
-					elmtSize.x = layoutType == LayoutType.vertical && flexibleMultipler.x >= 0 ? width : width * flexibleMultipler.x;
+					elmtSize.x = layoutType == LayoutType.vertical && flexibleMultiplier.x >= 0 ? width : width * flexibleMultiplier.x;
 				if (elmtSize.y <= 0)
-					elmtSize.y = layoutType == LayoutType.horizontal && flexibleMultipler.y >= 0 ? height : height * flexibleMultipler.y;
+					elmtSize.y = layoutType == LayoutType.horizontal && flexibleMultiplier.y >= 0 ? height : height * flexibleMultiplier.y;
 
 				if(_copyFlexibleSizeToFixedSize)
 				{
