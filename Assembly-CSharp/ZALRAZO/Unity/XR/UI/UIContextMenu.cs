@@ -57,7 +57,7 @@ namespace ZALRAZO.Unity.XR.UI
       set
       {
         // Deactivating the focused menu releases the focus, which also hides it.
-        if (!value && (UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
+        if (!value && UIContextMenu.focusedMenu == this)
           UIContextMenu.focusedMenu = null;
         this._active = value;
       }
@@ -79,13 +79,13 @@ namespace ZALRAZO.Unity.XR.UI
       set
       {
         // Assigning the current value again does nothing, so Show and Hide are not fired twice.
-        if ((UnityEngine.Object) UIContextMenu._focusedMenu == (UnityEngine.Object) value)
+        if (UIContextMenu._focusedMenu == value)
           return;
         // The previous menu is hidden before any checks on the new value, so assigning an inactive
         // menu hides the old one while focus stays recorded on it.
         if ((bool) (UnityEngine.Object) UIContextMenu._focusedMenu)
           UIContextMenu._focusedMenu.Hide();
-        if ((UnityEngine.Object) value != (UnityEngine.Object) null)
+        if (value != null)
         {
           // An inactive menu never takes focus.
           if (!value.active)
@@ -120,10 +120,10 @@ namespace ZALRAZO.Unity.XR.UI
     private void SetVisible(bool state)
     {
       // The raycaster may still be unset if SetVisible runs before AsyncInit has fetched it.
-      if ((UnityEngine.Object) this._graphicRaycaster == (UnityEngine.Object) null)
+      if (this._graphicRaycaster == null)
         this._graphicRaycaster = this._canvasGroup.GetComponent<GraphicRaycaster>();
       // Only showing moves the menu onto its anchor; hiding leaves the position where it is.
-      if (state && (UnityEngine.Object) this._anchor != (UnityEngine.Object) null)
+      if (state && this._anchor != null)
         this.transform.position = this._anchor.position;
       UIUtils.SetVisible(this._canvasGroup, this._canvas, this._graphicRaycaster, state);
     }
@@ -131,7 +131,7 @@ namespace ZALRAZO.Unity.XR.UI
     private void Show()
     {
       // Without a CanvasGroup the menu was not initialised, so Show and Hide do nothing.
-      if (!((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+      if (!(this._canvasGroup != null))
         return;
       this.SetVisible(true);
       // The layout is rebuilt after the canvas is made visible so sizes are measured on the shown
@@ -156,7 +156,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     public void Hide()
     {
-      if (!((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+      if (!(this._canvasGroup != null))
         return;
       this.SetVisible(false);
       this._visible = false;
@@ -209,7 +209,7 @@ namespace ZALRAZO.Unity.XR.UI
       this._canvasFit = this.GetComponent<UILayoutFitCanvasHeight>();
       this._rectTransform.anchoredPosition = Vector2.zero;
       // The listeners below need a trigger, so one is added when none was assigned.
-      if ((UnityEngine.Object) this._eventTrigger == (UnityEngine.Object) null)
+      if (this._eventTrigger == null)
         this._eventTrigger = this.gameObject.AddComponent<EventTrigger>();
   
       EventTrigger.Entry clickEntry = new EventTrigger.Entry();
@@ -231,7 +231,7 @@ namespace ZALRAZO.Unity.XR.UI
         this._pointerInside = true;
         // Entering a menu moves focus to it only while some menu already holds focus; with no menu
         // focused, hovering never opens one.
-        if (!((UnityEngine.Object) UIContextMenu.focusedMenu != (UnityEngine.Object) null))
+        if (!(UIContextMenu.focusedMenu != null))
           return;
         UIContextMenu.focusedMenu = this;
       }));
@@ -257,7 +257,7 @@ namespace ZALRAZO.Unity.XR.UI
 
     private void LateUpdate()
     {
-      if (!this.asyncInitDone || !((UnityEngine.Object) this._canvasGroup != (UnityEngine.Object) null))
+      if (!this.asyncInitDone || !(this._canvasGroup != null))
         return;
       bool clickedOutside = false;
       // The close-on-outside-click test runs only while shown and while the pointer is not both
@@ -274,10 +274,10 @@ namespace ZALRAZO.Unity.XR.UI
           {
             bool firstPointerOnMenu = false;
             bool secondPointerOnMenu = false;
-            if (pointerEventData1 != null && (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module != (UnityEngine.Object) null)
-              firstPointerOnMenu = (UnityEngine.Object) pointerEventData1.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData1.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
-            if (pointerEventData2 != null && (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module != (UnityEngine.Object) null)
-              secondPointerOnMenu = (UnityEngine.Object) pointerEventData2.pointerPressRaycast.module.gameObject == (UnityEngine.Object) this.gameObject || (UnityEngine.Object) pointerEventData2.pointerPressRaycast.gameObject == (UnityEngine.Object) this._eventTrigger.gameObject;
+            if (pointerEventData1 != null && pointerEventData1.pointerPressRaycast.module != null)
+              firstPointerOnMenu = pointerEventData1.pointerPressRaycast.module.gameObject == this.gameObject || pointerEventData1.pointerPressRaycast.gameObject == this._eventTrigger.gameObject;
+            if (pointerEventData2 != null && pointerEventData2.pointerPressRaycast.module != null)
+              secondPointerOnMenu = pointerEventData2.pointerPressRaycast.module.gameObject == this.gameObject || pointerEventData2.pointerPressRaycast.gameObject == this._eventTrigger.gameObject;
             if (!firstPointerOnMenu && !secondPointerOnMenu)
               clickedOutside = true;
           }
@@ -286,13 +286,13 @@ namespace ZALRAZO.Unity.XR.UI
         {
           // With a mouse, any button press while this menu's trigger is not the selected object
           // closes it.
-          clickedOutside = (UnityEngine.Object) EventSystem.current.currentSelectedGameObject == (UnityEngine.Object) null || (UnityEngine.Object) EventSystem.current.currentSelectedGameObject != (UnityEngine.Object) this._eventTrigger.gameObject;
+          clickedOutside = EventSystem.current.currentSelectedGameObject == null || EventSystem.current.currentSelectedGameObject != this._eventTrigger.gameObject;
         }
         if (clickedOutside)
         {
           // The focused menu closes through the setter so focus is cleared too; any other menu
           // just hides.
-          if ((UnityEngine.Object) UIContextMenu.focusedMenu == (UnityEngine.Object) this)
+          if (UIContextMenu.focusedMenu == this)
             UIContextMenu.focusedMenu = null;
           else
             this.Hide();
@@ -329,14 +329,14 @@ namespace ZALRAZO.Unity.XR.UI
       if (this.isAndroid)
         return;
       bool keepFocus = false;
-      if ((UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject != (UnityEngine.Object) null)
+      if (eventData.pointerCurrentRaycast.gameObject != null)
       {
         UIContextMenu componentInParent = eventData.pointerCurrentRaycast.gameObject.GetComponentInParent<UIContextMenu>();
         // Leaving onto a child of this same menu, or onto a "Blocker" object carrying a Button,
         // keeps the focus.
-        if ((UnityEngine.Object) componentInParent != (UnityEngine.Object) null && (UnityEngine.Object) componentInParent == (UnityEngine.Object) this)
+        if (componentInParent != null && componentInParent == this)
           keepFocus = true;
-        else if (eventData.pointerCurrentRaycast.gameObject.name == "Blocker" && (UnityEngine.Object) eventData.pointerCurrentRaycast.gameObject.GetComponent<Button>() != (UnityEngine.Object) null)
+        else if (eventData.pointerCurrentRaycast.gameObject.name == "Blocker" && eventData.pointerCurrentRaycast.gameObject.GetComponent<Button>() != null)
           keepFocus = true;
       }
       if (keepFocus)
