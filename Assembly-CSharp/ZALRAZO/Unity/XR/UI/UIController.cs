@@ -60,7 +60,7 @@ namespace ZALRAZO.Unity.XR.UI
       uiBattery.assignNone.onValueChanged.AddListener((UnityAction<bool>) (value =>
       {
         // Skipped while loading so toggles set in code do not rewrite the assignment.
-        if (value && !this.loading && (UnityEngine.Object) this.navigation != (UnityEngine.Object) null && (UnityEngine.Object) uiBattery.controllerAddress != (UnityEngine.Object) null)
+        if (value && !this.loading && this.navigation != null && uiBattery.controllerAddress != null)
         {
           // Unassigning writes the all-zero address to whichever hand held this pad.
           if (this.navigation.controllerRightAddress == uiBattery.controllerAddress.text)
@@ -72,7 +72,7 @@ namespace ZALRAZO.Unity.XR.UI
       }));
       uiBattery.assignLeft.onValueChanged.AddListener((UnityAction<bool>) (value =>
       {
-        if (value && !this.loading && (UnityEngine.Object) this.navigation != (UnityEngine.Object) null)
+        if (value && !this.loading && this.navigation != null)
         {
           // Choosing left for the pad held by the right hand swaps the two addresses so no pad
           // sits on both hands.
@@ -84,7 +84,7 @@ namespace ZALRAZO.Unity.XR.UI
       }));
       uiBattery.assignRight.onValueChanged.AddListener((UnityAction<bool>) (value =>
       {
-        if (value && !this.loading && (UnityEngine.Object) this.navigation != (UnityEngine.Object) null)
+        if (value && !this.loading && this.navigation != null)
         {
           if (this.navigation.controllerLeftAddress == uiBattery.controllerAddress.text)
             this.navigation.controllerLeftAddress = this.navigation.controllerRightAddress;
@@ -99,16 +99,16 @@ namespace ZALRAZO.Unity.XR.UI
     {
       // The widgets are looked up each frame until found; callbacks are wired once per lookup that
       // yields a widget.
-      if ((UnityEngine.Object) this._battery1 == (UnityEngine.Object) null)
+      if (this._battery1 == null)
       {
         this._battery1 = this.FindBattery(this._battery1Name);
-        if ((UnityEngine.Object) this._battery1 != (UnityEngine.Object) null)
+        if (this._battery1 != null)
           this.AssignBatteryCallbacks(this._battery1);
       }
-      if ((UnityEngine.Object) this._battery2 == (UnityEngine.Object) null)
+      if (this._battery2 == null)
       {
         this._battery2 = this.FindBattery(this._battery2Name);
-        if ((UnityEngine.Object) this._battery2 != (UnityEngine.Object) null)
+        if (this._battery2 != null)
           this.AssignBatteryCallbacks(this._battery2);
       }
     }
@@ -170,9 +170,9 @@ namespace ZALRAZO.Unity.XR.UI
       Debug.LogFormat("OnShowBatteryMenu {0}", uiBattery);
       Cave.DsPadId padId = Cave.DsPadId.None;
       // Only the two known widgets map to pad ids; any other widget is ignored.
-      if ((UnityEngine.Object) uiBattery == (UnityEngine.Object) this._battery1)
+      if (uiBattery == this._battery1)
         padId = Cave.DsPadId.Id1;
-      else if ((UnityEngine.Object) uiBattery == (UnityEngine.Object) this._battery2)
+      else if (uiBattery == this._battery2)
         padId = Cave.DsPadId.Id2;
       if (padId == Cave.DsPadId.None)
         return;
