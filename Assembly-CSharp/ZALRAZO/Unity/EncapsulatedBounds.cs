@@ -33,9 +33,9 @@ namespace ZALRAZO.Unity
         /// <summary>
         /// Compares only the offset, ignoring the bounds.
         /// </summary>
-        public readonly bool Equals(Vector3 cO)
+        public readonly bool Equals(Vector3 offset)
         {
-            return centerOffset == cO;
+            return centerOffset == offset;
         }
 
         public override readonly int GetHashCode()
