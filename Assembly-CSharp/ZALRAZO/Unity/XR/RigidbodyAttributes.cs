@@ -17,31 +17,31 @@ namespace ZALRAZO.Unity.XR
         public CollisionDetectionMode  collisionDetectionMode;
         public RigidbodyConstraints    constraints;
 
-        public RigidbodyAttributes(Rigidbody rigibody)
+        public RigidbodyAttributes(Rigidbody rigidbody)
         {
-            this.mass                   = rigibody.mass;
-            this.drag                   = rigibody.drag;
-            this.angularDrag            = rigibody.angularDrag;
-            this.useGravity             = rigibody.useGravity;
-            this.isKinematic            = rigibody.isKinematic;
-            this.interpolation          = rigibody.interpolation;
-            this.collisionDetectionMode = rigibody.collisionDetectionMode;
-            this.constraints            = rigibody.constraints;
+            this.mass                   = rigidbody.mass;
+            this.drag                   = rigidbody.drag;
+            this.angularDrag            = rigidbody.angularDrag;
+            this.useGravity             = rigidbody.useGravity;
+            this.isKinematic            = rigidbody.isKinematic;
+            this.interpolation          = rigidbody.interpolation;
+            this.collisionDetectionMode = rigidbody.collisionDetectionMode;
+            this.constraints            = rigidbody.constraints;
         }
 
         /// <summary>
         /// Writes every captured setting back. Nothing is kept from the target's current values.
         /// </summary>
-        public void CopyTo(Rigidbody rigibody)
+        public void CopyTo(Rigidbody rigidbody)
         {
-            rigibody.mass                   = this.mass;
-            rigibody.drag                   = this.drag;
-            rigibody.angularDrag            = this.angularDrag;
-            rigibody.useGravity             = this.useGravity;
-            rigibody.isKinematic            = this.isKinematic;
-            rigibody.interpolation          = this.interpolation;
-            rigibody.collisionDetectionMode = this.collisionDetectionMode;
-            rigibody.constraints            = this.constraints;
+            rigidbody.mass                   = this.mass;
+            rigidbody.drag                   = this.drag;
+            rigidbody.angularDrag            = this.angularDrag;
+            rigidbody.useGravity             = this.useGravity;
+            rigidbody.isKinematic            = this.isKinematic;
+            rigidbody.interpolation          = this.interpolation;
+            rigidbody.collisionDetectionMode = this.collisionDetectionMode;
+            rigidbody.constraints            = this.constraints;
         }
     }
 }
