@@ -153,7 +153,7 @@ namespace ZALRAZO.Unity
             // Captured before the loop so that an exit can bank time only when the previous call
             // saw us inside.
             bool alreadyInside = _isInside;
-            bool exitTimer = false;
+            bool areaFound = false;
             if (started)
             {
                 // On va chercher si cette aire est dans la liste.
@@ -161,7 +161,7 @@ namespace ZALRAZO.Unity
                 {
                     if (areasToCheck[i] == cubicArea)
                     {
-                        exitTimer = true;
+                        areaFound = true;
                         // The entry time is set only when the area is entered. With
                         // resetAfterExit off, the stay is banked only on exit.
                         if (!alreadyInside)
@@ -174,7 +174,7 @@ namespace ZALRAZO.Unity
                 }
 
                 // Si on est sorti dans le calcul précédent
-                if (!exitTimer)
+                if (!areaFound)
                 {
                     float lastEnterTime = _lastEnterTime;
                     _isInside = false;
@@ -195,7 +195,7 @@ namespace ZALRAZO.Unity
                 }
             }
 
-            return exitTimer;
+            return areaFound;
         }
     }
 }
