@@ -29,7 +29,7 @@ namespace ZALRAZO.Unity.UI
             {
                 // Looks up the text components once, lazily, so text can be set before Awake or
                 // Start has run.
-                AssignValues();
+                AssignComponents();
 
                 if (_textComponent != null)
                 {
@@ -46,7 +46,7 @@ namespace ZALRAZO.Unity.UI
             }
             set
             {
-                AssignValues();
+                AssignComponents();
 
                 if (_textComponent != null)
                 {
@@ -71,7 +71,7 @@ namespace ZALRAZO.Unity.UI
             }
         }
 
-        private void AssignValues()
+        private void AssignComponents()
         {
             if (!_componentsAssigned)
             {
