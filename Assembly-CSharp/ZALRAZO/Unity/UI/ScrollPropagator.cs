@@ -41,11 +41,11 @@ namespace ZALRAZO.Unity.UI
         {
             // A multi-line input field in the parents keeps the scroll for itself. Otherwise the
             // scroll is passed on.
-            var territory = true;
+            var propagate = true;
             if(!_inputField.IsDestroyed())
-                territory = !_inputField.multiLine;
+                propagate = !_inputField.multiLine;
                                                                                 
-            if (active && !manualScrollRect.IsComponentDestroyed() && territory)
+            if (active && !manualScrollRect.IsComponentDestroyed() && propagate)
                 manualScrollRect.OnScroll(data);
         }
     }
