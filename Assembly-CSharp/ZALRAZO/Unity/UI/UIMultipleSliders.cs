@@ -239,11 +239,11 @@ namespace ZALRAZO.Unity.UI
         {
             // The reset gives N equal shares. For example, 3 sliders (4 categories) are set to 25,
             // 50 and 75.
-            var sliderCount = _instancedSliders.Length + 1;
-            var sharedValue = 100f / sliderCount;
+            var categoryCount = _instancedSliders.Length + 1;
+            var sharedValue = 100f / categoryCount;
 
             var currentValue = sharedValue;
-            for (var i = 0; i < sliderCount - 1; i++)
+            for (var i = 0; i < categoryCount - 1; i++)
             {
                 _instancedSliders[i].SetValueWithoutNotify(currentValue);
                 currentValue += sharedValue;
