@@ -130,19 +130,19 @@ namespace ZALRAZO.Unity.UI
             _circle.anchorMax = new Vector2(0.5f, 1);
             _circle.pivot = new Vector2(0.5f, 0.5f);
 
-            Vector2 r = _rectTransform.sizeDelta;
+            Vector2 size = _rectTransform.sizeDelta;
             if (TryGetComponent(out IUIManualLayoutElement manualLayout))
             {
                 // A fixed size of zero means none is set, so the RectTransform size is kept.
                 if (manualLayout.fixedSize.sqrMagnitude > 0)
                 {
-                    r = manualLayout.fixedSize;
+                    size = manualLayout.fixedSize;
                 }
             }
 
             // The knob is half the switch's width and stretches vertically. For a width of 100,
             // the knob is 50 wide and starts at x = -25.
-            _circle.sizeDelta = Vector2.right * (r.x/2f);
+            _circle.sizeDelta = Vector2.right * (size.x/2f);
             _circle.anchoredPosition = Vector2.left *( _circle.sizeDelta.x / 2f);
 
             _circleImage = _circle.GetComponent<Image>();
