@@ -202,7 +202,7 @@ namespace ZALRAZO.Unity.UI
 			int cornerY = (int)startCorner / 2;
 
 			int cellsPerMainAxis, actualCellCountX, actualCellCountY;
-			if ((int)startAxis == 0)
+			if (startAxis == Axis.Horizontal)
 			{
 				cellsPerMainAxis = cellCountX;
 				// Clamped to what the children actually occupy, so alignment uses the filled size.
@@ -252,7 +252,7 @@ namespace ZALRAZO.Unity.UI
 				{
 					positionOffset++;
 					int positionX, positionY;
-					if ((int) startAxis == 0)
+					if (startAxis == Axis.Horizontal)
 					{
 						// For example, with 3 cells per row, offset 4 lands at x = 1, y = 1.
 						positionX = positionOffset % cellsPerMainAxis;
