@@ -97,8 +97,8 @@ namespace ZALRAZO.Unity.UI
 			// Width = padding + n × (cell + spacing) − spacing, because the last cell has no
 			// trailing gap. For example, 3 columns of 100 with spacing 10 and no padding need 320.
 			SetLayoutInputForAxis(
-				padding.horizontal + (cellSize.x + spacing.x) * (float)minColumns - spacing.x,
-				padding.horizontal + (cellSize.x + spacing.x) * (float)preferredColumns - spacing.x,
+				padding.horizontal + (cellSize.x + spacing.x) * minColumns - spacing.x,
+				padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x,
 				-1, 0);
 		}
 
@@ -231,7 +231,7 @@ namespace ZALRAZO.Unity.UI
 			{
 				if (rectChildren.IndexOf(rectChildrenOrder[i]) < 0 && rectChildrenOrder[i] != null)
 				{
-					if (rectChildrenOrder[i] && (rectChildrenOrder[i].transform as RectTransform).parent != rectTransform)
+					if (rectChildrenOrder[i] && rectChildrenOrder[i].parent != rectTransform)
 						rectChildrenOrder.RemoveAt(i);
 				}
 			}
