@@ -548,10 +548,10 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 			if (_initables.TryGetValue(new FamilyData(familyID), out List<IAsyncInitable> initables))
 			{
 				FamilyData family = GetFamily(familyID);
-				foreach (IAsyncInitable IAsyncInitable in initables)
+				foreach (IAsyncInitable initable in initables)
 				{
 					family.StartNewProcess();
-					StartInit(IAsyncInitable);
+					StartInit(initable);
 				}
 			}
 		}
@@ -591,10 +591,10 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 			{
 				if (_logger == null)
 				{
-					ILogging	tmpLogging = Implementator.Get<ILogging>();
+					ILogging	logging = Implementator.Get<ILogging>();
 
-					if (tmpLogging != null)
-						_logger		= tmpLogging.Get("UnityLogger", "INIT");
+					if (logging != null)
+						_logger		= logging.Get("UnityLogger", "INIT");
 				}
 				
 				return _logger; 
