@@ -36,10 +36,10 @@ namespace ZALRAZO.Unity
 			{
 				if (_logger == null)
 				{
-					ILogging	tmpLogging = Implementator.Get<ILogging>();
+					ILogging	logging = Implementator.Get<ILogging>();
 
-					if (tmpLogging != null)
-						_logger		= tmpLogging.Get("UnityLogger", "BAKED_LIGHTS_DISABLER");
+					if (logging != null)
+						_logger		= logging.Get("UnityLogger", "BAKED_LIGHTS_DISABLER");
 				}
 				return _logger; 
 			}
