@@ -269,7 +269,7 @@ namespace ZALRAZO.Unity
         {
             // direction is in local space and converted here, so rotating the conveyor rotates the
             // flow.
-            Vector3 finalPos = transform.TransformDirection(direction) * currentSpeed;
+            Vector3 flowVelocity = transform.TransformDirection(direction) * currentSpeed;
 
             for (int i = 0; i < items.Count; i++)
             {
@@ -281,30 +281,30 @@ namespace ZALRAZO.Unity
                     rb.angularVelocity = Vector3.zero;
                     if (mode == Mode.SetPosition)
                     {
-                        Vector3 newPos = rb.position + (finalPos * deltaTime);
+                        Vector3 newPos = rb.position + (flowVelocity * deltaTime);
                         rb.MovePosition(newPos);
                     }
                     else if (mode == Mode.SetVelocity)
                     {
-                        rb.velocity = finalPos;
+                        rb.velocity = flowVelocity;
                     }
                     else if (mode == Mode.AddForce)
                     {
-                        rb.AddForce(finalPos * forceMultiplier, ForceMode.Force);
+                        rb.AddForce(flowVelocity * forceMultiplier, ForceMode.Force);
                     }
                     else if (mode == Mode.AddForceWithVelocity)
                     {
                         // The divisors /100 and /10 scale each mode's strength. Changing them
                         // changes how fast items move in those modes.
-                        rb.AddForce(finalPos / 100.0f, ForceMode.VelocityChange);
+                        rb.AddForce(flowVelocity / 100.0f, ForceMode.VelocityChange);
                     }
                     else if (mode == Mode.AddForceWithAcceleration)
                     {
-                        rb.AddForce(finalPos, ForceMode.Acceleration);
+                        rb.AddForce(flowVelocity, ForceMode.Acceleration);
                     }
                     else if (mode == Mode.AddRelativeForceWithImpulse)
                     {
-                        rb.AddRelativeForce(finalPos / 10.0f, ForceMode.Impulse);
+                        rb.AddRelativeForce(flowVelocity / 10.0f, ForceMode.Impulse);
                     }
                 }
             }
