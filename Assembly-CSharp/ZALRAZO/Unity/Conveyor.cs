@@ -281,8 +281,7 @@ namespace ZALRAZO.Unity
                     rb.angularVelocity = Vector3.zero;
                     if (mode == Mode.SetPosition)
                     {
-                        Vector3 newPos = rb.position + (flowVelocity * deltaTime);
-                        rb.MovePosition(newPos);
+                        rb.MovePosition(rb.position + (flowVelocity * deltaTime));
                     }
                     else if (mode == Mode.SetVelocity)
                     {
