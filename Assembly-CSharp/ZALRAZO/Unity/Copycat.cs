@@ -28,8 +28,7 @@ namespace ZALRAZO.Unity
         {
             // Only in play mode, so the copied mesh stays visible while editing but is not
             // duplicated at runtime.
-            bool hookCanAttach = Application.isPlaying && deleteMeshAtStart;
-            if (hookCanAttach)
+            if (Application.isPlaying && deleteMeshAtStart)
             {
                 DeleteMesh();
             }
