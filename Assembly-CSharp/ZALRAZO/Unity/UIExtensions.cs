@@ -20,11 +20,11 @@ namespace ZALRAZO.Unity
             {
                 // Layout must be current, or positions and sizes below are stale.
                 Canvas.ForceUpdateCanvases();
-                RectTransform coordinationSelfRT = scrollRect.GetComponent<RectTransform>();
-                float scrollY = coordinationSelfRT.InverseTransformPoint(scrollRect.content.position).y - coordinationSelfRT.InverseTransformPoint(target.position).y;
+                RectTransform scrollRectTransform = scrollRect.GetComponent<RectTransform>();
+                float scrollY = scrollRectTransform.InverseTransformPoint(scrollRect.content.position).y - scrollRectTransform.InverseTransformPoint(target.position).y;
                 // Limits scrolling to content height minus viewport height, e.g. 800 minus 300
                 // gives 500 at most; there is no lower bound.
-                float maxScrollY = scrollRect.content.sizeDelta.y - coordinationSelfRT.sizeDelta.y;
+                float maxScrollY = scrollRect.content.sizeDelta.y - scrollRectTransform.sizeDelta.y;
                 scrollY = Mathf.Min(scrollY, maxScrollY);
 
                 Vector2 newValue = new Vector2(scrollRect.content.anchoredPosition.x, scrollY);
@@ -45,9 +45,9 @@ namespace ZALRAZO.Unity
             if (target != null)
             {
                 Canvas.ForceUpdateCanvases();
-                RectTransform coordinationSelfRT = scrollRect.GetComponent<RectTransform>();
-                float scrollY = coordinationSelfRT.InverseTransformPoint(scrollRect.content.position).y - coordinationSelfRT.InverseTransformPoint(target.position).y;
-                float maxScrollY = scrollRect.content.sizeDelta.y - coordinationSelfRT.sizeDelta.y;
+                RectTransform scrollRectTransform = scrollRect.GetComponent<RectTransform>();
+                float scrollY = scrollRectTransform.InverseTransformPoint(scrollRect.content.position).y - scrollRectTransform.InverseTransformPoint(target.position).y;
+                float maxScrollY = scrollRect.content.sizeDelta.y - scrollRectTransform.sizeDelta.y;
                 scrollY = Mathf.Min(scrollY, maxScrollY);
 
                 Vector2 newValue = new Vector2(scrollRect.content.anchoredPosition.x, scrollY);
