@@ -19,11 +19,11 @@ namespace ZALRAZO.Unity
                 Debug.LogErrorFormat("Missing reference for script {1}", gameObject, gameObject.Path());
 
             // The instance is placed under this object and keeps its local transform values.
-            GameObject dynamicallyInstance = reference.InstantiateTo(gameObject, initActive: true, localTransform: true);
+            GameObject instance = reference.InstantiateTo(gameObject, initActive: true, localTransform: true);
 
             // A null instanceName throws here, and a blank one keeps the default clone name.
             if (!string.IsNullOrEmpty(instanceName.Trim()))
-                dynamicallyInstance.name = instanceName;
+                instance.name = instanceName;
 
             if (sibling && sibling.transform)
             {
@@ -31,14 +31,14 @@ namespace ZALRAZO.Unity
                 {
                     case SiblingMode.above:
                         // Above takes the sibling's index, pushing the sibling down by one.
-                        dynamicallyInstance.transform.SetSiblingIndex(sibling.transform.GetSiblingIndex());
+                        instance.transform.SetSiblingIndex(sibling.transform.GetSiblingIndex());
                         break;
                     case SiblingMode.below:
-                        dynamicallyInstance.transform.SetSiblingIndex(sibling.transform.GetSiblingIndex() + 1);
+                        instance.transform.SetSiblingIndex(sibling.transform.GetSiblingIndex() + 1);
                         break;
                 }
             }
-            dynamicallyInstance.SetActive(true);
+            instance.SetActive(true);
         }
     }
 }
