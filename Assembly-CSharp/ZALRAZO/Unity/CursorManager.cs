@@ -154,8 +154,7 @@ namespace ZALRAZO.Unity
                             {
                                 // Argument order matches the reflected signature: pointer id, out
                                 // event data, create flag false so no new pointer data is made.
-                                object[] param = { PointerInputModule.kMouseLeftId, null, false };
-                                customInputModule.GetPointerEventData((int)param[0], out PointerEventData pd, (bool)param[2]);
+                                customInputModule.GetPointerEventData(PointerInputModule.kMouseLeftId, out PointerEventData pd, false);
 
                                 if (pd != null)
                                 {
