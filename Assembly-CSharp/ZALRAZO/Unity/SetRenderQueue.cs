@@ -22,8 +22,7 @@ namespace ZALRAZO.Unity
             {
                 // Renderer.materials returns per-renderer instances, so shared materials are left
                 // unchanged.
-                var materials = renderer.materials;
-                SetMaterialsRenderQueue(materials);
+                SetMaterialsRenderQueue(renderer.materials);
             }
         }
 
