@@ -386,11 +386,11 @@ namespace ZALRAZO.Unity
             }
             // The previous Gizmos matrix is saved here and restored below, so later gizmo drawing
             // is unaffected.
-            Matrix4x4 rotationMatrix = Gizmos.matrix;
+            Matrix4x4 previousMatrix = Gizmos.matrix;
             Gizmos.matrix = Matrix4x4.TRS(cubicArea.GetCenter(transform), cubicArea.GetRotation(transform), Vector3.one);
             Gizmos.DrawWireCube(Vector3.zero, cubicArea.size);
 
-            Gizmos.matrix = rotationMatrix;
+            Gizmos.matrix = previousMatrix;
         }
         
         /// <summary>
@@ -416,11 +416,11 @@ namespace ZALRAZO.Unity
                 cubicArea.UpdatePoints(transform);
             }
             // Same matrix save and restore as above, with a solid cube instead of a wire.
-            Matrix4x4 rotationMatrix = Gizmos.matrix;
+            Matrix4x4 previousMatrix = Gizmos.matrix;
             Gizmos.matrix = Matrix4x4.TRS(cubicArea.GetCenter(transform), cubicArea.GetRotation(transform), Vector3.one);
             Gizmos.DrawCube(Vector3.zero, cubicArea.size);
 
-            Gizmos.matrix = rotationMatrix;
+            Gizmos.matrix = previousMatrix;
         }
 
         #endregion
