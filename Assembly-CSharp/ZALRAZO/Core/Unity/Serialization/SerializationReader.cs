@@ -22,7 +22,7 @@ namespace ZALRAZO.Core.Unity.Serialization
 
 		public override string ReadString()
 		{
-			return ReadByte() == 11 ? base.ReadString() : null;
+			return ReadByte() == (byte)ObjType.stringType ? base.ReadString() : null;
 		}
 
 		public string[] ReadStringArray()

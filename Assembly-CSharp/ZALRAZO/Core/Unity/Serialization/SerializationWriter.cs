@@ -28,7 +28,7 @@ namespace ZALRAZO.Core.Unity.Serialization
 
 		public override void Write(string value)
 		{
-			Write((byte)(value == null ? 0 : 11));
+			Write((byte)(value == null ? ObjType.nullType : ObjType.stringType));
 			if (value != null) base.Write(value);
 		}
 
