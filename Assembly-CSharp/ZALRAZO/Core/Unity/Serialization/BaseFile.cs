@@ -156,8 +156,7 @@ namespace ZALRAZO.Core.Unity.Serialization
 					using (Stream fileStream = File.OpenRead(file))
 					{
 						// Retrieve the binary formatted data.
-						var formatter = LazyBinaryFormatter.Create();
-						obj = formatter.Deserialize(fileStream) as BaseFile;
+						obj = LazyBinaryFormatter.Create().Deserialize(fileStream) as BaseFile;
 					}
 				}
 				catch (Exception e)

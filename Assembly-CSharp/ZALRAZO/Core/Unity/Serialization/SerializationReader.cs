@@ -541,8 +541,7 @@ namespace ZALRAZO.Core.Unity.Serialization
 					return ReadVector2Array();
 				
 				case ObjType.otherType:
-					var formatter = LazyBinaryFormatter.Create();
-					return formatter.Deserialize(BaseStream);
+					return LazyBinaryFormatter.Create().Deserialize(BaseStream);
 				
 				case ObjType.nullType:
 				default:
