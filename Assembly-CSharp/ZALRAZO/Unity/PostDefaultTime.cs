@@ -27,8 +27,7 @@ namespace ZALRAZO.Unity
 				if (postDefaultTime == null)
 				{
 					var gameobject = new GameObject("PostDefaultTime");
-					var component = gameobject.AddComponent<PostDefaultTime>();
-					return component;
+					return gameobject.AddComponent<PostDefaultTime>();
 				}
 				else
 				{

@@ -25,8 +25,7 @@ namespace ZALRAZO.Unity
 				if (preDefaultTime == null)
 				{
 					var gameobject = new GameObject("PreDefaultTime");
-					var component = gameobject.AddComponent<PreDefaultTime>();
-					return component;
+					return gameobject.AddComponent<PreDefaultTime>();
 				}
 				else
 				{
