@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
-using Logging = ZALRAZO.Core.Utils.Implementator;
+using Implementator = ZALRAZO.Core.Utils.Implementator;
 using ILogging = ZALRAZO.Core.Utils.Log.ILogging;
 using ILogger = ZALRAZO.Core.Utils.Log.ILogger;
 using Debug = UnityEngine.Debug;
@@ -747,7 +747,7 @@ namespace ZALRAZO.Unity
 			{
 				if (_logger == null)
 				{
-					var logging = Logging.Get<ILogging>();
+					var logging = Implementator.Get<ILogging>();
 					if (logging != null)
 					{
 						_logger = logging.Get("UnityLogger", "DEFAULT_TIME");
