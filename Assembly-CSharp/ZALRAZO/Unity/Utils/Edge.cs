@@ -123,19 +123,19 @@ namespace ZALRAZO.Unity.Utils
 		/// <summary>
 		/// Direction-free: edge (p, q) equals edge (q, p). Two nulls are equal by reference.
 		/// </summary>
-		public static bool operator ==( Edge ledge, Edge rEdge )
+		public static bool operator ==( Edge lEdge, Edge rEdge )
 		{
-			if ( ReferenceEquals( ledge, rEdge ) ) { return true; }
+			if ( ReferenceEquals( lEdge, rEdge ) ) { return true; }
 
-			if ( ledge is null || rEdge is null ) { return false; }
+			if ( lEdge is null || rEdge is null ) { return false; }
 
-			return ( rEdge.A.EqualsTo( ledge.A ) || rEdge.A.EqualsTo( ledge.B ) ) &&
-				   ( rEdge.B.EqualsTo( ledge.A ) || rEdge.B.EqualsTo( ledge.B ) );
+			return ( rEdge.A.EqualsTo( lEdge.A ) || rEdge.A.EqualsTo( lEdge.B ) ) &&
+				   ( rEdge.B.EqualsTo( lEdge.A ) || rEdge.B.EqualsTo( lEdge.B ) );
 		}
 
-		public static bool operator !=( Edge ledge, Edge rEdge )
+		public static bool operator !=( Edge lEdge, Edge rEdge )
 		{
-			return !( ledge == rEdge );
+			return !( lEdge == rEdge );
 		}
 
 		public override bool Equals( object obj ) { return this == obj as Edge; }
