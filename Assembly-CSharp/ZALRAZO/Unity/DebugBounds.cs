@@ -12,20 +12,20 @@ namespace ZALRAZO.Unity
 		[Conditional("UNITY_EDITOR")]
 		public static void Draw(Bounds bounds, Color lineColor)
 		{
-			Vector3 b1 = bounds.min;
-			Vector3 b2 = bounds.max;
+			Vector3 min = bounds.min;
+			Vector3 max = bounds.max;
 
 			// With min and max, these make up the box's eight corners.
-			Vector3 tempV1 = new Vector3(b1.x, b1.y, b2.z);
-			Vector3 tempV2 = new Vector3(b1.x, b2.y, b1.z);
-			Vector3 tempV3 = new Vector3(b2.x, b1.y, b1.z);
-			Vector3 tempV4 = new Vector3(b1.x, b2.y, b2.z);
-			Vector3 tempV5 = new Vector3(b2.x, b1.y, b2.z);
-			Vector3 tempV6 = new Vector3(b2.x, b2.y, b1.z);
+			Vector3 tempV1 = new Vector3(min.x, min.y, max.z);
+			Vector3 tempV2 = new Vector3(min.x, max.y, min.z);
+			Vector3 tempV3 = new Vector3(max.x, min.y, min.z);
+			Vector3 tempV4 = new Vector3(min.x, max.y, max.z);
+			Vector3 tempV5 = new Vector3(max.x, min.y, max.z);
+			Vector3 tempV6 = new Vector3(max.x, max.y, min.z);
 
 			// Top face, where y is max.
-			Debug.DrawLine(tempV4, b2, lineColor);
-			Debug.DrawLine(b2, tempV6, lineColor);
+			Debug.DrawLine(tempV4, max, lineColor);
+			Debug.DrawLine(max, tempV6, lineColor);
 			Debug.DrawLine(tempV6, tempV2, lineColor);
 			Debug.DrawLine(tempV2, tempV4, lineColor);
 
@@ -33,15 +33,15 @@ namespace ZALRAZO.Unity
 			// Bottom face, where y is min.
 			Debug.DrawLine(tempV1, tempV5, lineColor);
 			Debug.DrawLine(tempV5, tempV3, lineColor);
-			Debug.DrawLine(tempV3, b1, lineColor);
-			Debug.DrawLine(b1, tempV1, lineColor);
+			Debug.DrawLine(tempV3, min, lineColor);
+			Debug.DrawLine(min, tempV1, lineColor);
 
 
 			// The four vertical edges joining the two faces, for twelve edges in all.
 			Debug.DrawLine(tempV4, tempV1, lineColor);
-			Debug.DrawLine(b2, tempV5, lineColor);
+			Debug.DrawLine(max, tempV5, lineColor);
 			Debug.DrawLine(tempV6, tempV3, lineColor);
-			Debug.DrawLine(tempV2, b1, lineColor);
+			Debug.DrawLine(tempV2, min, lineColor);
 		}
 	}
 }
