@@ -86,7 +86,7 @@ namespace ZALRAZO.Unity.SystemProcess
                 foreach(var path in environmentPaths)
                 {
                     // Each path is added to the child's PATH with a ';' separator.
-                    var path_ = startInfo.EnvironmentVariables; path_["PATH"] += ";"+path;
+                    startInfo.EnvironmentVariables["PATH"] += ";"+path;
                 }
             }
 
