@@ -197,7 +197,7 @@ namespace TTS
 
 
         private static void CopyRegistryKey(
-            RegistryKey source, RegistryKey destination, bool reccursive = true)
+            RegistryKey source, RegistryKey destination, bool recursive = true)
         {
             string[] names = source.GetSubKeyNames();
             foreach (string name in names)
@@ -223,8 +223,8 @@ namespace TTS
 
                         // Recursion only runs for newly created keys, so a partially copied
                         // existing token is not completed.
-                        if (reccursive)
-                            CopyRegistryKey(keySource, keyNew, reccursive);
+                        if (recursive)
+                            CopyRegistryKey(keySource, keyNew, recursive);
                     }
                 }
                 catch (Exception ex) 
