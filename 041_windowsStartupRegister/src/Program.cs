@@ -116,9 +116,9 @@ namespace windowsStartupRegister
                 }
 
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
-                Console.Write(exx);
+                Console.Write(ex);
             }
         }
 
