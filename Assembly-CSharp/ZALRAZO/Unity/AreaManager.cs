@@ -126,7 +126,7 @@ namespace ZALRAZO.Unity
         /// <summary>
         /// Retourne la famille d'asyncinit.
         /// </summary>
-        public override string asyncInitFamily => "001_CORE";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.CORE;
 
         #endregion
 
