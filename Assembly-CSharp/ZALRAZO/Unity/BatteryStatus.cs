@@ -9,7 +9,7 @@ namespace ZALRAZO.Unity
     {
         private float _nextTime;
 
-        public override string asyncInitFamily => "105_GENERAL_BEHAVIOURS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
 
         public override IEnumerator AsyncInit()
         {
