@@ -131,7 +131,7 @@ namespace ZALRAZO.Unity
         /// <summary>
         /// Retourne la famille d'asyncinit.
         /// </summary>
-        public override string asyncInitFamily => "105_GENERAL_BEHAVIOURS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
 
         /// <summary>
         /// Méthode de démarrage au niveau du composant
