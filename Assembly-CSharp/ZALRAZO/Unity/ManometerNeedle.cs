@@ -76,7 +76,7 @@ namespace ZALRAZO.Unity
 
         public Tween rotationTween { get; private set; }
 
-        public override string asyncInitFamily => "105_GENERAL_BEHAVIOURS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
         public override IEnumerator AsyncInit()
         {
             switch(_rotationAxis)
