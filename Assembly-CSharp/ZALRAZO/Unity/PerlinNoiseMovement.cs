@@ -30,7 +30,7 @@ namespace ZALRAZO.Unity
             set => _maximumAngularShake = value;
         }
 
-        public override string asyncInitFamily => "105_GENERAL_BEHAVIOURS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
         public override System.Collections.IEnumerator AsyncInit()
         {
             // A random seed gives each instance its own noise path.
