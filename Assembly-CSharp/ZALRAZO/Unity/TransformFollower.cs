@@ -18,7 +18,7 @@ namespace ZALRAZO.Unity
         protected Vector3 _targetPosition;
         protected Quaternion _targetRotation;
 
-        public override string asyncInitFamily => "105_GENERAL_BEHAVIOURS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
         public override System.Collections.IEnumerator AsyncInit()
         {
             // Takes the first pose at once, so the first Update does not jump to the origin.
