@@ -19,7 +19,7 @@ namespace ZALRAZO.Unity.UI
         [SerializeField] [Required] ManualScrollRect _manualScrollRect;
         public ManualScrollRect manualScrollRect { get => _manualScrollRect; set => _manualScrollRect = value; }
 
-        public override string asyncInitFamily => "0031_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_01;
 
         private ITextMeshProInputField_Wrapper _inputField;
 
