@@ -28,7 +28,7 @@ namespace ZALRAZO.Core.Unity.UI
         protected IUISubAdvancedEntityBase[] _childEntities;
 
         public T selectable { get; protected set; }
-        public virtual string asyncInitFamily => "003_XR_UI";
+        public virtual string asyncInitFamily => AsyncInitializerManager.Families.__XR_UI;
         public bool asyncInitDone { get; protected set; }
 
         public virtual void Awake() { GetSelectable(); AsyncInitializerManager.Register(this); }
