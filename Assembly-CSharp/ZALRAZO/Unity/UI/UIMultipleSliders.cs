@@ -33,7 +33,7 @@ namespace ZALRAZO.Unity.UI
         private string[] _labels;
         private ITextMeshProUGUI_Wrapper[] _legendLabels;
 
-        public override string asyncInitFamily => "0032_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_02;
 
         public override IEnumerator AsyncInit()
         {
