@@ -18,7 +18,7 @@ namespace ZALRAZO.Unity.UI
         /// <summary>
         /// Family key grouping this panel's async init with the other UI screens.
         /// </summary>
-        public override string asyncInitFamily => "0039_UI_SCREENS";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS;
 
         public abstract void OnClickReset();
 
