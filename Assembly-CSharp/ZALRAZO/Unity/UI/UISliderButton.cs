@@ -114,7 +114,7 @@ namespace ZALRAZO.Unity.UI
             }
         }
 
-        public override string asyncInitFamily => "0031_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_01;
 
         public override IEnumerator AsyncInit()
         {
