@@ -22,7 +22,7 @@ namespace ZALRAZO.Unity.UI
 
         [SerializeField] private bool _allowSwitchOff;
 
-        public override string asyncInitFamily => "0032_UI";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_02;
 
         public override IEnumerator AsyncInit()
         {
