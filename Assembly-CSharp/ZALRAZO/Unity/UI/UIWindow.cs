@@ -39,7 +39,7 @@ namespace ZALRAZO.Unity.UI
         }
 
         #region IAsyncInitable Implementation
-        public override string asyncInitFamily => "002_UI_WINDOW";
+        public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.UI_WINDOW;
 
         public override IEnumerator AsyncInit()
         {
