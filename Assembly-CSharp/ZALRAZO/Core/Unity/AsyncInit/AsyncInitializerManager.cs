@@ -376,19 +376,19 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 			if (_initables != null)
 			{
 				// As in Register, only the ID matters for this lookup.
-				FamilyData	tmpKey = new FamilyData(initableElement.asyncInitFamily);
-				if (_initables.ContainsKey(tmpKey))
+				FamilyData	probeKey = new FamilyData(initableElement.asyncInitFamily);
+				if (_initables.ContainsKey(probeKey))
 				{
 					if (_initCoroutines.TryGetValue(initableElement, out Coroutine initCoroutine))
 					{
 						StopCoroutine(initCoroutine);
 						_initCoroutines.Remove(initableElement);
-						GetFamily(tmpKey.ID).EndProcess();
+						GetFamily(probeKey.ID).EndProcess();
 						_initsInProgress.Remove(initableElement);
 						_wait = false;
 					}
 					
-					_initables[tmpKey].Remove(initableElement);
+					_initables[probeKey].Remove(initableElement);
 				}
 			}
 		}
@@ -425,7 +425,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 						{
 							parallelFamilyName	= keyVal.Key.ID;
 							
-							IAsyncInitable	cachedKeyVal	= keyVal.Value[i];
+							IAsyncInitable	initable	= keyVal.Value[i];
 							
 							// Counted before StartCoroutine. StartCoroutine runs DoInit up to its
 							// first yield at once, so the element is in _initsInProgress before
@@ -445,7 +445,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
 									Debug.LogException(e);
 								}
 							}
-							StartInit(cachedKeyVal);
+							StartInit(initable);
 						}
 
 						// Stop the pass as soon as this family is full; later families wait for a
