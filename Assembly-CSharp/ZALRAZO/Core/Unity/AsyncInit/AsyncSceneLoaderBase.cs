@@ -270,7 +270,7 @@ namespace ZALRAZO.Core.Unity.AsyncInit
                 yield return null;
             }
             // Block objects updating
-            AsyncInitializerManager.instance.ForceInit("000_INIT_LOADING");
+            AsyncInitializerManager.instance.ForceInit(CoreAsyncInitFamiliesData.INIT_LOADING);
             if (mainPlayer != null)
             {
                 // Scenes start loading only once the main player finished its own async init.
