@@ -14,7 +14,7 @@ namespace ZALRAZO.Core.Unity.Audio
         public static bool dataLoaded { get; private set; }
         public static bool dataInitialized { get; private set; }
 
-        public override string asyncInitFamily { get { return "0016_AUDIO_DATA"; } }
+        public override string asyncInitFamily { get { return AudioAsyncInitFamiliesData.AUDIO_DATA; } }
 
         protected override string loadingText => LOADING_TEXT;
 
