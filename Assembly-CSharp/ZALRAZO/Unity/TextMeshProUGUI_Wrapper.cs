@@ -170,7 +170,7 @@ namespace ZALRAZO.Unity
             {
                 // Groups every text wrapper under one init family so culture text setup can run
                 // across them together.
-                return "W_CULTURE_SETUP_ALL_TEXTS";
+                return AsyncInitializerManager.Families.__CULTURE_FINALIZE;
             }
         }
 
