@@ -102,7 +102,7 @@ namespace ZALRAZO.Unity.XR
 
 
 
-        public override string asyncInitFamily => "002_XR_AVATAR";
+        public override string asyncInitFamily => XRAsyncInitFamiliesData.AVATAR;
         private IHuman _human;
         private IVRIK_Wrapper _ik;
         
