@@ -41,7 +41,7 @@ namespace ZALRAZO.Unity.XR
         public Type type => _type;
         public string customAttribute => _customAttribute;
         public Renderer linkedRenderer { get; private set; }
-        public override string asyncInitFamily => "104_02_GENERAL_AVATAR_CLOTHES";
+        public override string asyncInitFamily => XRAsyncInitFamiliesData.GENERAL_AVATAR_CLOTHES;
         public void UpdateMaterial(Material material)
         {
             // Material changes are ignored until AsyncInit has cached the renderer and finished,
