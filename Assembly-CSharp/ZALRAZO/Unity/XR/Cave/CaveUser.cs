@@ -21,7 +21,7 @@ namespace ZALRAZO.Unity.XR.Cave {
 
         public override int userType {
             get {
-                return 2;
+                return UserType.CAVE;
             }
         }
 
