@@ -226,7 +226,7 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
         MonoBehaviour sender, string message,
         params object[] parameters
     ) {
-      if (message == "active_user_change") {
+      if (message == Message.ACTIVE_USER_CHANGE) {
         if (sender is NotifyManager) {
           if (!(NotifyManager.instance.activeUser is CaveUser)
               && NotifyManager.isActiveUserAssigned) {

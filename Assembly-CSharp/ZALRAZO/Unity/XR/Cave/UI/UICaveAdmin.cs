@@ -115,7 +115,7 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
     ) {
       // Unlike Start, this does not check that a user is assigned. It also uses `instances`
       // without a null check.
-      if (message == "active_user_change") {
+      if (message == Message.ACTIVE_USER_CHANGE) {
         if (sender is NotifyManager &&
             !(NotifyManager.instance.activeUser is CaveUser)) {
           UISettings.instances.Remove (this);
