@@ -381,7 +381,7 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
     /// </summary>
     public override void OnClickReset () {
       stereoCheckbox.isOn = true;
-      eyeSeparationSlider.value = 0.064f;
+      eyeSeparationSlider.value = IMultiFacer.DEFAULT_EYE_SEP;
 
       teleportationNavigationToggle.isOn = true;
       classicNavigationToggle.isOn = false;
