@@ -32,7 +32,7 @@ namespace ZALRAZO.Unity.XR.Cave
 
         [SerializeField]
         [Range(__MIN_EYE_SEP, __MAX_EYE_SEP)]
-        private float _eyeSeparation = 0.064f;
+        private float _eyeSeparation = IMultiFacer.DEFAULT_EYE_SEP;
         const float __MIN_EYE_SEP = 0.055f;
         const float __MAX_EYE_SEP = 0.075f;
 
