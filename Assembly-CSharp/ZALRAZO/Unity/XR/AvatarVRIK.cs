@@ -64,7 +64,6 @@ namespace ZALRAZO.Unity.XR
             // IK transforms and heights.
             get
             {
-                var _ = _human;
                 return _human;
             } 
             private set
