@@ -58,8 +58,7 @@ namespace ZALRAZO.Unity.XR.Cave
             var matrixbottom = bottom * nearClipPlane;
             var matrixtop = top * nearClipPlane;
 
-            var m = PerspectiveOffCenter(matrixleft, matrixright, matrixbottom, matrixtop, nearClipPlane, farClipPlane);
-            return m;
+            return PerspectiveOffCenter(matrixleft, matrixright, matrixbottom, matrixtop, nearClipPlane, farClipPlane);
         }
 
 		void LateUpdate()
@@ -83,8 +82,7 @@ namespace ZALRAZO.Unity.XR.Cave
                     return;
                 }
 
-			var off = ComputeOffMatrix(_cam.transform, _cam.nearClipPlane, _cam.farClipPlane);
-            _cam.projectionMatrix = off;
+            _cam.projectionMatrix = ComputeOffMatrix(_cam.transform, _cam.nearClipPlane, _cam.farClipPlane);
 
         }
 
