@@ -177,8 +177,7 @@ namespace ZALRAZO.Core.Utils.Network {
 					}
 					ends = new string[] { "/wpad.dat", "/wpad.da", "/proxy.pac" };
 					for (int j = 0; j < ends.Length; j++) {
-						string s = string.Format("{0}{1}", start, ends[j]);
-						wpadUrls.Add(s);
+						wpadUrls.Add(string.Format("{0}{1}", start, ends[j]));
 					}
 				}
 			}
