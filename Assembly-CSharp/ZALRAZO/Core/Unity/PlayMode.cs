@@ -143,8 +143,6 @@ namespace ZALRAZO.Core.Unity
             editor = new StateItem("Editor");
             application = new StateItem("Application");
 
-            var baseMethod = System.Reflection.MethodBase.GetCurrentMethod();
-
             isEditor = UnityEngine.Application.isEditor;
             
             // Only the thread running the static constructor gets the invariant culture. Other
