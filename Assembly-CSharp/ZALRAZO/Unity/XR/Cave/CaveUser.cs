@@ -111,8 +111,6 @@ namespace ZALRAZO.Unity.XR.Cave {
         protected override void DoUpdate() {
             base.DoUpdate();
 
-            var mf = IGameObjectHelper.IsDestroyed(multiFacer);
-
             UpdateCalibration();
 
             UpdateWand(_right);
