@@ -156,16 +156,16 @@ namespace ZALRAZO.Unity.XR.Cave {
             Debug.Log("Calibrating HEIGHT");
             // This takes the rig's y minus the stored height. Adding the head height above it,
             // plus 0.18, gives the new stored height. The rig is then shifted by the difference.
-            // For example, with rig y 0, stored height 1.7 and head y 1.6: vuo = -1.7, ovale = 1.6
-            // + 1.7 + 0.18 = 3.48, and the rig moves up 1.78.
-            float vuo = transform.position.y - playerSettings.height;
-            float ovale = head.transform.position.y - vuo + 0.18f;
-            var suovale = ovale - playerSettings.height;
-            var v = transform.localPosition;
-            v.y = v.y + suovale;
-            transform.localPosition = v;
+            // For example, with rig y 0, stored height 1.7 and head y 1.6: baseY = -1.7,
+            // newHeight = 1.6 + 1.7 + 0.18 = 3.48, and the rig moves up 1.78.
+            float baseY = transform.position.y - playerSettings.height;
+            float newHeight = head.transform.position.y - baseY + 0.18f;
+            var heightChange = newHeight - playerSettings.height;
+            var localPosition = transform.localPosition;
+            localPosition.y = localPosition.y + heightChange;
+            transform.localPosition = localPosition;
 
-            playerSettings.height = ovale;
+            playerSettings.height = newHeight;
         }
 
         public override IUserDevice Grab(Side side, GameObject gameObject, bool applyLayer = true, bool animated = true, AdvancedAudioClip grabClip = null) {
