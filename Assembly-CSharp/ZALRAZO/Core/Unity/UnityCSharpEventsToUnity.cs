@@ -199,50 +199,50 @@ namespace ZALRAZO.Core.Unity
         /// Builds a delegate of the event's exact handler type that ignores the event arguments and
         /// invokes unityEvent through the method named methodName on this component.
         /// </summary>
-        protected void BindEvents(Type behaviourType, string methodName, string eventType, object target, UnityEvent unityEvent)
+        protected void BindEvents(Type behaviourType, string methodName, string eventName, object target, UnityEvent unityEvent)
         {
             BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             Type type = GetType();
-            EventInfo targetEvent = behaviourType.GetEvent(eventType, flags);
+            EventInfo targetEvent = behaviourType.GetEvent(eventName, flags);
             MethodInfo invokeInfo = targetEvent.EventHandlerType.GetMethod(INVOKE_MTHD_NAME);
-            MethodInfo eventCallTHD = type.GetMethod(methodName, flags);
+            MethodInfo callMethod = type.GetMethod(methodName, flags);
             ParameterInfo[] parameters = invokeInfo.GetParameters();
             Type[] paramTypes = parameters.Select((o) => { return o.ParameterType; }).ToArray();
-            MethodInfo actionMTDHD = null;
-            MethodInfo actionMTDHDCall = null;
+            MethodInfo actionMethod = null;
+            MethodInfo boundActionMethod = null;
             // For example, a void handler with two parameters selects ActionWithTwoArg, a handler
             // returning bool with one parameter selects ActionWithOneArgReturn.
             string actionName = GenerateMethodName(invokeInfo.ReturnType != typeof(void), parameters.Length);
             if (invokeInfo.ReturnType == typeof(void))
             {
-                actionMTDHD = type.GetMethod(actionName, flags);
+                actionMethod = type.GetMethod(actionName, flags);
                 if (parameters.Length == 0)
-                    actionMTDHDCall = actionMTDHD;
+                    boundActionMethod = actionMethod;
                 // Only the zero-argument void helper is non-generic; every other helper needs its
                 // parameter types, plus the return type when there is one.
-                if (actionMTDHDCall == null)
-                    actionMTDHDCall = actionMTDHD.MakeGenericMethod(paramTypes);
+                if (boundActionMethod == null)
+                    boundActionMethod = actionMethod.MakeGenericMethod(paramTypes);
             }
             else
             {
-                actionMTDHD = type.GetMethod(actionName, flags);
+                actionMethod = type.GetMethod(actionName, flags);
                 if (parameters.Length == 0)
-                    actionMTDHDCall = actionMTDHD.MakeGenericMethod(invokeInfo.ReturnType);
-                if (actionMTDHDCall == null)
+                    boundActionMethod = actionMethod.MakeGenericMethod(invokeInfo.ReturnType);
+                if (boundActionMethod == null)
                 {
-                    List<Type> l = new List<Type>(paramTypes);
-                    l.Add(invokeInfo.ReturnType);
-                    actionMTDHDCall = actionMTDHD.MakeGenericMethod(l.ToArray());
+                    List<Type> typeArguments = new List<Type>(paramTypes);
+                    typeArguments.Add(invokeInfo.ReturnType);
+                    boundActionMethod = actionMethod.MakeGenericMethod(typeArguments.ToArray());
                 }
             }
             
-            if(actionMTDHDCall != null)
+            if(boundActionMethod != null)
             {
-                Delegate d = (Delegate)actionMTDHDCall.Invoke(this, new object[] { eventCallTHD, unityEvent });
+                Delegate action = (Delegate)boundActionMethod.Invoke(this, new object[] { callMethod, unityEvent });
                 // Recreates the delegate as the event's own handler type, because a generic Action
                 // or Func cannot be added directly to an event of another delegate type.
-                Delegate d2 = Delegate.CreateDelegate(targetEvent.EventHandlerType, d.Target, d.Method);
-                targetEvent.AddEventHandler(target, d2);
+                Delegate handler = Delegate.CreateDelegate(targetEvent.EventHandlerType, action.Target, action.Method);
+                targetEvent.AddEventHandler(target, handler);
             }
         }
 
