@@ -130,18 +130,18 @@ namespace ZALRAZO.Unity.XR.Cave
             leftReference.position = _owner.cameraRig.transform.position;
             if (stereo)
             {
-                var c = _owner.eyeSeparation;
+                var separation = _owner.eyeSeparation;
                 // Inverting swaps which side each eye sits on.
                 if (invert)
                 {
-                    c = -c;
+                    separation = -separation;
                 }
 
-                var distance = _owner.cameraRig.transform.right;
+                var rightAxis = _owner.cameraRig.transform.right;
                 // Each eye moves half the separation along the rig's right axis. Example:
                 // separation 0.064 puts each eye 0.032 from the centre.
-                rightReference.Translate(distance * c / 2.0f, Space.World);
-                leftReference.Translate(distance * -c / 2.0f, Space.World);
+                rightReference.Translate(rightAxis * separation / 2.0f, Space.World);
+                leftReference.Translate(rightAxis * -separation / 2.0f, Space.World);
             }
         }
 
