@@ -147,14 +147,14 @@ namespace ZALRAZO.Unity.XR.Cave.UI {
     /// When the active user is not a CaveUser, both cap sliders are hidden.
     /// </summary>
     void UpdateCapSliderVisibility () {
-      bool collab = false;
+      bool capActive = false;
 
       if ((NotifyManager.instance.activeUser as CaveUser) is {} user) {
-        collab = user.multiFacer.GetCapActive ();
+        capActive = user.multiFacer.GetCapActive ();
       }
 
-      _capInclinaison.SetActive (collab);
-      _capLength.SetActive (collab);
+      _capInclinaison.SetActive (capActive);
+      _capLength.SetActive (capActive);
     }
 
     /// <summary>
