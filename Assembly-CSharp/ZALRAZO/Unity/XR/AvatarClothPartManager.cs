@@ -60,7 +60,7 @@ namespace ZALRAZO.Unity.XR
         public List<AvatarClothPart> GetAvatarClothPartsOfType(Gender gender, AvatarClothPart.Type clothType, string customAttribute = null)
         {
 
-            List<AvatarClothPart> types = new List<AvatarClothPart>(_avatarClothParts.Count);
+            List<AvatarClothPart> clothParts = new List<AvatarClothPart>(_avatarClothParts.Count);
             // Any returns an empty list, not every part.
             if (clothType != AvatarClothPart.Type.Any)
             {
@@ -72,7 +72,7 @@ namespace ZALRAZO.Unity.XR
                         {
                             if (_avatarClothParts[i].type == clothType)
                             {
-                                types.Add(_avatarClothParts[i]);
+                                clothParts.Add(_avatarClothParts[i]);
                             }
                         }
                         else
@@ -81,7 +81,7 @@ namespace ZALRAZO.Unity.XR
                             // matches parts whose attribute is null.
                             if(_avatarClothParts[i].type == AvatarClothPart.Type.Custom && _avatarClothParts[i].customAttribute == customAttribute)
                             {
-                                types.Add(_avatarClothParts[i]);
+                                clothParts.Add(_avatarClothParts[i]);
                             }
                         }
 
@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR
                 }
             }
 
-            return types;
+            return clothParts;
         }
         
         private readonly List<AvatarClothPart> _avatarClothParts = new List<AvatarClothPart>(10);
