@@ -614,11 +614,11 @@ namespace ZALRAZO.Unity.XR.Cave
                     int version = jsonData["version"].AsInt;
                     if (version > 0 && version <= __JSON_VERSION)
                     {
-                        MultiFacerType? modifierType = null;
+                        MultiFacerType? savedType = null;
                         if (version >= 2 && version <= 4)
                         {
-                            modifierType = (MultiFacerType) System.Enum.Parse(typeof(MultiFacerType), jsonData["type"]);
-                            if (modifierType == MultiFacerType.Custom)
+                            savedType = (MultiFacerType) System.Enum.Parse(typeof(MultiFacerType), jsonData["type"]);
+                            if (savedType == MultiFacerType.Custom)
                             {
                                 custom = new CaveSettings()
                                 {
@@ -631,20 +631,20 @@ namespace ZALRAZO.Unity.XR.Cave
                                 };
                             }
                         }
-                        if (version >= 3 && version <= 4 && modifierType.HasValue)
+                        if (version >= 3 && version <= 4 && savedType.HasValue)
                         {
-                            if (modifierType == MultiFacerType.Custom)
+                            if (savedType == MultiFacerType.Custom)
                             {
                                 custom.capAngle = jsonData["custom"]["capAngle"].AsFloat;
                                 custom.capHeight = jsonData["custom"]["capHeight"].AsFloat;
                             }
                         }
-                        if (version >= 4 && modifierType.HasValue)
+                        if (version >= 4 && savedType.HasValue)
                         {
-                            if (modifierType == MultiFacerType.DMNpWFront ||
-                                modifierType == MultiFacerType.DMNpWBottom ||
-                                modifierType == MultiFacerType.CappedCollaborative ||
-                                modifierType == MultiFacerType.CappedCollaborativeType0)
+                            if (savedType == MultiFacerType.DMNpWFront ||
+                                savedType == MultiFacerType.DMNpWBottom ||
+                                savedType == MultiFacerType.CappedCollaborative ||
+                                savedType == MultiFacerType.CappedCollaborativeType0)
                             {
                                 if (jsonData.HasChild("capCollaborative"))
                                 {
@@ -657,9 +657,9 @@ namespace ZALRAZO.Unity.XR.Cave
                             }
                         }
 
-                        if (modifierType.HasValue)
+                        if (savedType.HasValue)
                         {
-                            type = modifierType.Value;
+                            type = savedType.Value;
                             // Presets are always applied through Sync, so for preset types only
                             // the cap values in custom are used.
                             caveSettings = new CaveSettings();
