@@ -82,14 +82,14 @@ namespace ZALRAZO.Unity.XR.Cave
             }
         }
 
-        private string formatJB(int buttonNum, int joystickId)
+        private string FormatJoystickButton(int buttonNum, int joystickId)
         {
             return string.Format("joystick {0} button {1}", joystickId, buttonNum);
         }
 
         private void DebugJoystickButton(int buttonNum, int joystickId = 1)
         {
-            Input.GetKey(formatJB(buttonNum, joystickId));
+            Input.GetKey(FormatJoystickButton(buttonNum, joystickId));
         }
 
         /// <summary>
