@@ -134,8 +134,8 @@ namespace ZALRAZO.Core.Utils.Log
             indentLevel++;
             // Frame 1 is the method that called Indent, so its name is logged at the new, deeper
             // level.
-            var sf = new StackTrace();
-            Info(sf.GetFrame(1).GetMethod().Name);
+            var stackTrace = new StackTrace();
+            Info(stackTrace.GetFrame(1).GetMethod().Name);
         }
 
         public void Unindent()

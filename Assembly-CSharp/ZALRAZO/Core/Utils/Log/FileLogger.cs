@@ -207,8 +207,8 @@ namespace ZALRAZO.Core.Utils.Log
             indentLevel++;
 
             // Frame 1 is the caller of Indent, whose name is written at the deeper level.
-            var sf = new StackTrace();
-            Info(sf.GetFrame(1).GetMethod().Name);
+            var stackTrace = new StackTrace();
+            Info(stackTrace.GetFrame(1).GetMethod().Name);
 
             // Keeps the console echo at the same depth as the file.
             _consoleLogger?.Indent();
