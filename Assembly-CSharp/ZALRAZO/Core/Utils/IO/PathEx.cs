@@ -343,9 +343,9 @@ namespace ZALRAZO.Core.Utils.IO {
                 // Only a non-null result is cached, so the lookup repeats on every read until an
                 // ILogging implementation is registered.
                 if( _logger == null ) {
-                    ILogging l = Implementator.Get<ILogging>();
-                    if( l!=null ) {
-                        _logger = l.Get( "UnityLogger", "UTILS" );
+                    ILogging logging = Implementator.Get<ILogging>();
+                    if( logging!=null ) {
+                        _logger = logging.Get( "UnityLogger", "UTILS" );
                     }
                 }
                 return _logger;
