@@ -262,9 +262,9 @@ namespace ZALRAZO.Unity.XR
         static public Log.ILogger logger {
             get {
                 if(_logger == null) {
-                    Log.ILogging l = Implementator.Get<Log.ILogging>();
-                    if(l != null)
-                        _logger = l.Get("UnityLogger", "AVATAR");
+                    Log.ILogging logging = Implementator.Get<Log.ILogging>();
+                    if(logging != null)
+                        _logger = logging.Get("UnityLogger", "AVATAR");
                 }
                 return _logger;
             }
