@@ -73,18 +73,18 @@ namespace ZALRAZO.Core.Utils.Log
 		
 		private string indentPrefix {
 			get {
-				string d = "";
-				d += _indentPrefix;
+				string prefix = "";
+				prefix += _indentPrefix;
 				switch(_level) {
 				 case Level.Up:
-					d = d.Replace(__INDENT_LEVEL_MD, __INDENT_LEVEL_UP);
+					prefix = prefix.Replace(__INDENT_LEVEL_MD, __INDENT_LEVEL_UP);
 					break;
 				case Level.Down:
 					if(indentLevel > 0) {
-						d = d.Replace(__INDENT_LEVEL_MD, __INDENT_SEPARATOR2+__INDENT_LEVEL_DN);
+						prefix = prefix.Replace(__INDENT_LEVEL_MD, __INDENT_SEPARATOR2+__INDENT_LEVEL_DN);
 					} else {
 						// At depth 0 there is no "┣━" to replace, so the end marker is appended.
-						d += " "+__INDENT_LEVEL_DN+" ";
+						prefix += " "+__INDENT_LEVEL_DN+" ";
 					}
 					break;
 				}
@@ -92,9 +92,9 @@ namespace ZALRAZO.Core.Utils.Log
 				// shows "┏━" or "┗━".
 				_level = Level.None;
 				if(!PlayMode.isMainThread) {
-					d += $"Ⓣ:{System.Threading.Thread.CurrentThread.ManagedThreadId} ";
+					prefix += $"Ⓣ:{System.Threading.Thread.CurrentThread.ManagedThreadId} ";
 				}
-				return d;
+				return prefix;
 			}
 		}
         public bool enabled { get; set; } = true;
