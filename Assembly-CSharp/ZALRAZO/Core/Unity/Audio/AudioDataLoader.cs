@@ -38,7 +38,7 @@ namespace ZALRAZO.Core.Unity.Audio
         IEnumerator LoadData()
         {
             Debug.LogFormat("Loading audio data...");
-            float t = Time.unscaledTime;
+            float startTime = Time.unscaledTime;
             yield return null;
 
             //Load Addressables assets
@@ -46,7 +46,7 @@ namespace ZALRAZO.Core.Unity.Audio
 
             // The flag is set before the event so handlers already see dataLoaded as true.
             dataLoaded = true;
-            Debug.LogFormat("Loading audio resources done in {0} sec", Time.unscaledTime - t);
+            Debug.LogFormat("Loading audio resources done in {0} sec", Time.unscaledTime - startTime);
 
             // A throwing handler is logged and cannot stop the initialization step.
             try
@@ -74,7 +74,7 @@ namespace ZALRAZO.Core.Unity.Audio
 
             // Time covers both loading and initialization, measured in unscaled time so pausing
             // the game does not skew it.
-            Debug.LogFormat("Loading audio data done in {0} sec", Time.unscaledTime - t);
+            Debug.LogFormat("Loading audio data done in {0} sec", Time.unscaledTime - startTime);
         }
     }
 }
