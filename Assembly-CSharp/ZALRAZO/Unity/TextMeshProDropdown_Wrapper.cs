@@ -41,26 +41,26 @@ namespace ZALRAZO.Unity
 
         private void TranslateMultiSelect()
         {
-            FieldInfo pi = typeof(TMP_Dropdown).GetField("k_NothingOption", BindingFlags.NonPublic | BindingFlags.Static);
-            if (pi != null)
+            FieldInfo optionField = typeof(TMP_Dropdown).GetField("k_NothingOption", BindingFlags.NonPublic | BindingFlags.Static);
+            if (optionField != null)
             {
-                TMP_Dropdown.OptionData nothingOption = pi.GetValue(null) as TMP_Dropdown.OptionData;
+                TMP_Dropdown.OptionData nothingOption = optionField.GetValue(null) as TMP_Dropdown.OptionData;
                 if (nothingOption != null)
                     nothingOption.text = "Pas d'options";
             }
 
-            pi = typeof(TMP_Dropdown).GetField("k_EverythingOption", BindingFlags.NonPublic | BindingFlags.Static);
-            if (pi != null)
+            optionField = typeof(TMP_Dropdown).GetField("k_EverythingOption", BindingFlags.NonPublic | BindingFlags.Static);
+            if (optionField != null)
             {
-                TMP_Dropdown.OptionData everythingOption = pi.GetValue(null) as TMP_Dropdown.OptionData;
+                TMP_Dropdown.OptionData everythingOption = optionField.GetValue(null) as TMP_Dropdown.OptionData;
                 if (everythingOption != null)
                     everythingOption.text = "Toutes les options";
             }
 
-            pi = typeof(TMP_Dropdown).GetField("k_MixedOption", BindingFlags.NonPublic | BindingFlags.Static);
-            if (pi != null)
+            optionField = typeof(TMP_Dropdown).GetField("k_MixedOption", BindingFlags.NonPublic | BindingFlags.Static);
+            if (optionField != null)
             {
-                TMP_Dropdown.OptionData mixedOption = pi.GetValue(null) as TMP_Dropdown.OptionData;
+                TMP_Dropdown.OptionData mixedOption = optionField.GetValue(null) as TMP_Dropdown.OptionData;
                 if (mixedOption != null)
                     mixedOption.text = "Plusieurs options...";
             }
