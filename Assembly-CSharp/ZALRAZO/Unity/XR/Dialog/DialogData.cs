@@ -24,7 +24,7 @@ namespace ZALRAZO.Unity.XR.Dialog
         [Required]
         string _dialogDataName = string.Empty;
 
-        public string dialgDataName { get { return _dialogDataName; } }
+        public string dialogDataName { get { return _dialogDataName; } }
         public Conversation[] conversations = new Conversation[0];
         public System.Collections.Generic.List<GridButtonContent> gridButtonPool = new System.Collections.Generic.List<GridButtonContent>();
 
