@@ -220,7 +220,7 @@ namespace ZALRAZO.Unity.XR.Dialog
             {
                 // Null when the conversation has no footer button of this type; the OnClick call
                 // below then throws and the exception is logged.
-                FooterButtonContent fbc = activeConversation.GetFooterButtonByType(type);
+                FooterButtonContent footerButton = activeConversation.GetFooterButtonByType(type);
 
                 string message = null;
 
@@ -247,8 +247,8 @@ namespace ZALRAZO.Unity.XR.Dialog
                 // so listeners receive the current choice on validate or cancel.
                 if (dialogPanel.grid != null)
                 {
-                    GridButtonContent[] f = activeConversation.ConvertUIButtonInButtonContent(dialogPanel.grid.GetSelectedButtons());
-                    NotifyManager.SendMessage(this, Message.Combine(message), activeConversation, f, pointerId);
+                    GridButtonContent[] selectedButtons = activeConversation.ConvertUIButtonInButtonContent(dialogPanel.grid.GetSelectedButtons());
+                    NotifyManager.SendMessage(this, Message.Combine(message), activeConversation, selectedButtons, pointerId);
                 }
                 else
                 {
@@ -259,7 +259,7 @@ namespace ZALRAZO.Unity.XR.Dialog
                 // cannot break the click handling.
                 try
                 {
-                    fbc.OnClick?.Invoke();
+                    footerButton.OnClick?.Invoke();
                 }
                 catch (System.Exception e)
                 {
@@ -274,16 +274,16 @@ namespace ZALRAZO.Unity.XR.Dialog
             {
                 // Null when no grid button has this ID; that null is sent with the message, and
                 // the invoke below then throws and is logged.
-                GridButtonContent gbc = activeConversation.GetGridButtonByID(buttonID);
+                GridButtonContent gridButton = activeConversation.GetGridButtonByID(buttonID);
 
                 // An empty ID sends plain "clicked"; otherwise the ID is appended through
                 // Message.Combine.
                 var message = string.IsNullOrEmpty(buttonID) ? "clicked" : Message.Combine("clicked", buttonID);
-                NotifyManager.SendMessage(this, message, activeConversation, pointerId, gbc);
+                NotifyManager.SendMessage(this, message, activeConversation, pointerId, gridButton);
 
                 try
                 {
-                    gbc.OnClick?.Invoke();
+                    gridButton.OnClick?.Invoke();
                 }
                 catch (System.Exception e)
                 {
