@@ -38,7 +38,7 @@ namespace ZALRAZO.Unity
         /// <returns>The <see cref="UserGenderSpawn"/></returns>
         public static UserGenderSpawn GetGenderSpawn(Gender gender)
         {
-            UserGenderSpawn userGenScp = null;
+            UserGenderSpawn genderSpawn = null;
 
             if (instances != null)
             {
@@ -48,13 +48,13 @@ namespace ZALRAZO.Unity
                 {
                     if (instances[i]._gender == gender)
                     {
-                        userGenScp = instances[i];
+                        genderSpawn = instances[i];
                         break;
                     }
                 }
             }
 
-            return userGenScp;
+            return genderSpawn;
         }
         /// <summary>
         /// The OnDestroy
