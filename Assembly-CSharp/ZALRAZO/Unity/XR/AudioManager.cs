@@ -85,10 +85,10 @@ namespace ZALRAZO.Unity.XR
             {
                 // The manager comes from a prefab registered under "AudioManager" in the prefab
                 // pool; if that lookup gives null, nothing is created and null is returned.
-                GameObject goAM = Pool<GameObject>.Get("AudioManager", typeof(PrefabPool));
-                if(goAM != null)
+                GameObject prefab = Pool<GameObject>.Get("AudioManager", typeof(PrefabPool));
+                if(prefab != null)
                 {
-                    GameObject go = Instantiate(goAM);
+                    GameObject go = Instantiate(prefab);
                     // Awake of the new copy normally assigns _instance before this line runs; this
                     // assignment keeps the same reference.
                     _instance = go.GetComponent<AudioManager>();
