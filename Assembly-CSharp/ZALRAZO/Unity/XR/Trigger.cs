@@ -121,12 +121,12 @@ namespace ZALRAZO.Unity.XR
         {
             if (attachedUser != null && boxCollider != null)
             {
-                var u = Color.red;
-                u.a = 0.8f;
-                var r = 0.05f;
+                var color = Color.red;
+                color.a = 0.8f;
+                var radius = 0.05f;
 
-                Gizmos.color = u;
-                Gizmos.DrawSphere(ptOnBounds, r);
+                Gizmos.color = color;
+                Gizmos.DrawSphere(ptOnBounds, radius);
             }
         }
 
