@@ -35,8 +35,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public bool OnCollision(IUser user, RaycastHit hit)
         {
-            var flag = true;
-            return flag;
+            return true;
         }
     }
 }
