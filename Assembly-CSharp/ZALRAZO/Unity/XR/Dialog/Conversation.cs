@@ -57,24 +57,24 @@ namespace ZALRAZO.Unity.XR.Dialog {
         public GridButtonContent[] ConvertUIButtonInButtonContent(GridButton[] uiButton)
         {
             // Gives null rather than an empty array when no buttons are selected.
-            GridButtonContent[] but = new GridButtonContent[uiButton == null ? 0 : uiButton.Length];
+            GridButtonContent[] buttonContents = new GridButtonContent[uiButton == null ? 0 : uiButton.Length];
             
             //Check if no button, if the array is null or empty
             if (uiButton == null || uiButton.Length == 0)
             {
-                but = null;
+                buttonContents = null;
             }
             else
             {
-                for (int i = 0; i < but.Length; i++)
+                for (int i = 0; i < buttonContents.Length; i++)
                 {
                     // A UI button whose ID is not in this conversation leaves a null entry at its
                     // index.
-                    but[i] = GetGridButtonByID(uiButton[i].ID);
+                    buttonContents[i] = GetGridButtonByID(uiButton[i].ID);
                 }
             }
 
-            return but;
+            return buttonContents;
         }
 
         /// <summary>
