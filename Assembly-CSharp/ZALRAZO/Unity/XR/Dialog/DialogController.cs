@@ -677,9 +677,9 @@ namespace ZALRAZO.Unity.XR.Dialog
         private bool UpdateFooter(List<FooterButtonContent> buttons)
         {
             List<FooterButton.Type> types = new List<FooterButton.Type>();
-            foreach (var but in buttons)
+            foreach (var button in buttons)
             {
-                types.Add(but.Type);
+                types.Add(button.Type);
             }
 
             // Duplicate footer entries of one type count once; the return is true when at least
@@ -703,17 +703,17 @@ namespace ZALRAZO.Unity.XR.Dialog
                 // Clears the grid so buttons from the previous conversation are not kept.
                 dialogPanel.grid.Clear();
 
-                foreach (var but in buttons)
+                foreach (var button in buttons)
                 {
                     // A per-button override takes priority over the controller-wide selected
                     // colour.
-                    Color selectedSquareColor = but.overrideSelectedSquareGlobalColor ? but.selectedSquareColor : gridButtonsSelectedSquareColor;
+                    Color selectedSquareColor = button.overrideSelectedSquareGlobalColor ? button.selectedSquareColor : gridButtonsSelectedSquareColor;
 
-                    dialogPanel.grid.AddGridButton(but.ID, 
-                        but.groupID, 
-                        but.buttonText, 
-                        but.sprite, 
-                        but.color, 
+                    dialogPanel.grid.AddGridButton(button.ID, 
+                        button.groupID, 
+                        button.buttonText, 
+                        button.sprite, 
+                        button.color, 
                         selectedSquareColor);
                 }
             }
