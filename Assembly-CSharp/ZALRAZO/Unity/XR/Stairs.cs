@@ -46,9 +46,8 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public virtual bool AllowTeleportation(IUser user, ref RaycastHit hit, float maximumSlopeAngle)
         {
-            var flag = true;
             hit.normal = Vector3.up;
-            return flag;
+            return true;
         }
 
         public virtual void ManageTeleportation(Teleport.State state, IUser user, Vector3 position)
