@@ -11,15 +11,13 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
         {
-            var flag = false;
-
             if (Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice))
             {
                 base.OnPointer(pointer, userDevice);
                 return true;
             }
 
-            return flag;
+            return false;
         }
 
         /// <summary>
