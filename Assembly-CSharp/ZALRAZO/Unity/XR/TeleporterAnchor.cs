@@ -105,9 +105,9 @@ namespace ZALRAZO.Unity.XR
         {
             // A hit farther than maxDistance from the anchor, 2 by default, is refused; for
             // example a hit 2.5 away fails.
-            var flag = Vector3.Distance(hit.point, transform.position) <= maxDistance;
+            var withinRange = Vector3.Distance(hit.point, transform.position) <= maxDistance;
             hit.normal = transform.up; // override the teleport surface normal with the anchor's up
-            return flag;
+            return withinRange;
         }
 
         public virtual void ManageTeleportation(Teleport.State state, IUser user, Vector3 position)
