@@ -235,31 +235,31 @@ namespace ZALRAZO.Unity.EventSystems
 		// Return if a World Input was added.
 		public bool AddWorldInput(int pointerId, WorldInput worldInput)
 		{
-			bool _ret = false;
+			bool added = false;
 			// Returns true only for a new pointerId. An out-of-range entry is replaced but still
 			// returns false. An in-range entry is kept and the new one is ignored.
 			if (!activeWorldInputs.ContainsKey(pointerId))
 			{
 				activeWorldInputs.Add(pointerId, worldInput);
-				_ret = true;
+				added = true;
 			}
 			else if (activeWorldInputs[pointerId].outOfRange)
 			{
 				activeWorldInputs[pointerId] = worldInput;
 			}
-			return _ret;
+			return added;
 		}
 
 		// Return if a World Input was remove.
 		public bool RemoveWorldInput(int pointerId)
 		{
-			bool _ret = false;
+			bool removed = false;
 			if (activeWorldInputs.ContainsKey(pointerId))
 			{
 				activeWorldInputs.Remove(pointerId);
-				_ret = true;
+				removed = true;
 			}
-			return _ret;
+			return removed;
 		}
 
 		public bool IsWorldInputActive(int pointerId)
