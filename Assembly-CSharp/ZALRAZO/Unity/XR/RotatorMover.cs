@@ -125,21 +125,21 @@ namespace ZALRAZO.Unity.XR {
             float closedAngle = BindAngle(closedRotation[index]);
             float openedAngle = BindAngle(openedRotation[index]);
 
-            float d1 = 0f;
-            float d2 = 0f;
+            float closedDelta = 0f;
+            float openedDelta = 0f;
 
-            d1 = AngleBetween(angle, closedAngle);
-            d2 = AngleBetween(angle, openedAngle);
+            closedDelta = AngleBetween(angle, closedAngle);
+            openedDelta = AngleBetween(angle, openedAngle);
 
             float dir = 1f;
             if (inverseLimitsDirection)
                 dir = -1f;
 
-            if (Mathf.Abs(d1) < Mathf.Abs(d2)) {
-                if (Mathf.Sign(d1) == dir)
+            if (Mathf.Abs(closedDelta) < Mathf.Abs(openedDelta)) {
+                if (Mathf.Sign(closedDelta) == dir)
                     pivotRotation = Quaternion.Euler(closedRotation);
             } else {
-                if (Mathf.Sign(d2) == -dir)
+                if (Mathf.Sign(openedDelta) == -dir)
                     pivotRotation = Quaternion.Euler(openedRotation);
             }
         }
