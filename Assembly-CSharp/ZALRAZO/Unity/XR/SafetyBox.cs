@@ -105,12 +105,10 @@ namespace ZALRAZO.Unity.XR {
         /// Returns true even when the item was not in the box, and kills the current flight.
         /// </summary>
         public override bool Remove(ContainerItem item) {
-            bool remove = false;
             items.Remove(item);
             this.Kill();
 
-            remove = true;
-            return remove;
+            return true;
         }
 
         public void Kill(bool complete = false) {
