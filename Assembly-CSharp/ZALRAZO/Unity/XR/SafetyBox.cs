@@ -81,7 +81,7 @@ namespace ZALRAZO.Unity.XR {
         }
 
         public override bool Add(ContainerItem item) {
-            bool add = false;
+            bool added = false;
             if (base.Add(item)) {
 
                 // Stops any tween still running on the item so it cannot fight the new path.
@@ -96,9 +96,9 @@ namespace ZALRAZO.Unity.XR {
                         break;
                     }
                 }
-                add = true;
+                added = true;
             }
-            return add;
+            return added;
         }
 
         /// <summary>
