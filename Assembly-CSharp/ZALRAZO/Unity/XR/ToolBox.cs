@@ -309,7 +309,6 @@ namespace ZALRAZO.Unity.XR
 		/*! \param item The item to be removed from the toolbox.*/
 		public override bool Remove(ContainerItem item)
 		{
-			bool result = false;
 			// The items list changes before the fan is rebuilt, so Open(true) spaces only the
 			// items that remain.
 			items.Remove(item);
@@ -323,8 +322,7 @@ namespace ZALRAZO.Unity.XR
 			// Removing an item always re-fans the remaining items and sets the state to Opening,
 			// even if the box was closed.
 			Open(true);
-			result = true;
-			return result;
+			return true;
 		}
 
 		//! Kill the current toobox animation.
