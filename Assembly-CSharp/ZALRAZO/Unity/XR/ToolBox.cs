@@ -229,7 +229,7 @@ namespace ZALRAZO.Unity.XR
                 // Items are spread over 160 degrees: 5 items are placed 40 degrees apart at 0, 40,
                 // 80, 120 and 160. With one item the step divides by zero, but it is added only
                 // after that single item has been placed.
-                angle += 160.0f / (float)(items.Count - 1);
+                angle += 160.0f / (items.Count - 1);
 			}
 			if (!update)
 				seq.Join(mainAnchor.transform.DOLocalRotate(new Vector3(0.0f, 0.0f, -80.0f), 1.0f, RotateMode.FastBeyond360));
