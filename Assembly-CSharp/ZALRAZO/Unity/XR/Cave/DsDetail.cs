@@ -2,7 +2,7 @@ namespace ZALRAZO.Unity.XR.Cave
 {
     public class DsDetail
     {
-        protected DsPadId   _serial;
+        protected DsPadId   _pad;
         protected DsModel   _model;
         protected DsConnection _mode;
         protected DsBattery _charge;
@@ -21,7 +21,7 @@ namespace ZALRAZO.Unity.XR.Cave
 
         public DsDetail(DsPadId PadId, DsState State, DsModel Model, byte[] Mac, DsConnection Mode, DsBattery Level)
         {
-            _serial = PadId;
+            _pad = PadId;
             _state = State;
             _model = Model;
             _mode = Mode;
@@ -38,7 +38,7 @@ namespace ZALRAZO.Unity.XR.Cave
         /// </summary>
         internal DsDetail Load(DsPadId PadId, DsState State, DsModel Model, byte[] Mac, DsConnection Mode, DsBattery Level)
         {
-            _serial = PadId;
+            _pad = PadId;
             _state = State;
             _model = Model;
             _mode = Mode;
@@ -50,7 +50,7 @@ namespace ZALRAZO.Unity.XR.Cave
             return this;
         }
 
-        public DsPadId pad => _serial;
+        public DsPadId pad => _pad;
         public DsState state => _state;
         public DsModel model => _model;
         public string local { get; private set; }
