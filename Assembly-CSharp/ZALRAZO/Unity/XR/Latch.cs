@@ -82,10 +82,10 @@ namespace ZALRAZO.Unity.XR
             if (!inProgress)
             {
                 inProgress = true;
-                Sequence scaleHandleSequence = DOTween.Sequence();
+                Sequence rotateSequence = DOTween.Sequence();
                 Vector3 endValue = new Vector3(0, 0, 90);
-                scaleHandleSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
-                scaleHandleSequence.OnStart(delegate() {
+                rotateSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
+                rotateSequence.OnStart(delegate() {
                     // Locking is applied when the animation starts, but unlocking only when it
                     // completes.
                     if (!update)
@@ -93,11 +93,11 @@ namespace ZALRAZO.Unity.XR
                         lockable.Lock();
                     }
                 });
-                scaleHandleSequence.OnComplete(delegate() {
+                rotateSequence.OnComplete(delegate() {
                     inProgress = false;
                 });
-                _currentSequence = scaleHandleSequence;
-                return scaleHandleSequence;
+                _currentSequence = rotateSequence;
+                return rotateSequence;
             }
 
             return null;
@@ -108,20 +108,20 @@ namespace ZALRAZO.Unity.XR
             if (!inProgress)
             {
                 inProgress = true;
-                Sequence scaleHandleSequence = DOTween.Sequence();
+                Sequence rotateSequence = DOTween.Sequence();
                 Vector3 endValue = new Vector3(0, 0, 0);
-                scaleHandleSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
+                rotateSequence.Append(transform.DOLocalRotate(endValue, 0.5f).SetEase(Ease.OutExpo));
                 // inProgress is cleared here, or by Kill when the sequence is killed without
                 // completing.
-                scaleHandleSequence.OnComplete(delegate() {
+                rotateSequence.OnComplete(delegate() {
                     if (!update)
                     {
                         lockable.Unlock();
                     }
                     inProgress = false;
                 });
-                _currentSequence = scaleHandleSequence;
-                return scaleHandleSequence;        
+                _currentSequence = rotateSequence;
+                return rotateSequence;        
             }
 
             return null;
