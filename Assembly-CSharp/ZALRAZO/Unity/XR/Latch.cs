@@ -131,9 +131,7 @@ namespace ZALRAZO.Unity.XR
         /*Handle pointer event for XR system */
         public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
         {
-            bool changeState = false;
-            changeState |= Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
-            return changeState;
+            return Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
         }
 
         protected override bool DoInteract(IUserDevice userDevice)
