@@ -562,9 +562,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         protected virtual bool OnPointerExit(IUserDevice userDevice = null)
         {
-            bool result = false;
-            result |= Target.ValidateInteraction(PointerEvent.Exit, this, typeof(ITargetKey), userDevice);
-            return result;
+            return Target.ValidateInteraction(PointerEvent.Exit, this, typeof(ITargetKey), userDevice);
         }
 
         /// <summary>
