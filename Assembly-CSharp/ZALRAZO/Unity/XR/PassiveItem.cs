@@ -94,11 +94,7 @@ namespace ZALRAZO.Unity.XR
 
 		public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
 		{
-			bool hit = false;
-
-			hit |= Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
-			
-			return hit;
+			return Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice);
 		}
 		
 		protected override bool DoInteract(IUserDevice userDevice)
