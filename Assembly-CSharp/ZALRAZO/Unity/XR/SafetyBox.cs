@@ -124,8 +124,7 @@ namespace ZALRAZO.Unity.XR {
         #region Interactions
 
         public override bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null) {
-            var right = false;
-            return right |= Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice) |
+            return Target.ValidateInteraction(pointer, this, typeof(ITargetDefault), userDevice) |
                 Target.ValidateInteraction(pointer, this, typeof(ITargetInteractive), userDevice);
         }
 
