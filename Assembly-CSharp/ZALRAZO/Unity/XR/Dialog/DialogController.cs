@@ -161,7 +161,7 @@ namespace ZALRAZO.Unity.XR.Dialog
                 if (userHeadAsTrackedTarget) {
                     // With the default true, this casts the active user to IHuman; a user that is
                     // not an IHuman throws here.
-                    trackedTarget = ((IHuman)_activeUser).head.transform;
+                    trackedTarget = _activeUser.head.transform;
                 }
             }
         }
@@ -198,14 +198,14 @@ namespace ZALRAZO.Unity.XR.Dialog
                 {
                     if (lookAtUser)
                     {
-                        transform.LookAt(((IHuman)_activeUser).head.transform);
+                        transform.LookAt(_activeUser.head.transform);
                         // Keeps only the yaw so the panel turns toward the head without tilting.
                         transform.localEulerAngles = new Vector3(0f, transform.localEulerAngles.y, 0f);
                     }
                     
                     if (anchor && anchorLookAtUser)
                     {
-                        anchor.LookAt(((IHuman)_activeUser).head.transform);
+                        anchor.LookAt(_activeUser.head.transform);
                         anchor.localEulerAngles = new Vector3(0f, anchor.localEulerAngles.y, 0f);
                     }
                 }
@@ -557,7 +557,7 @@ namespace ZALRAZO.Unity.XR.Dialog
                     }
                     else if (!_activeUser.IsDestroyed())
                     {
-                        var userHeadTransform = ((IHuman)_activeUser).head.transform;
+                        var userHeadTransform = _activeUser.head.transform;
                         transform.position = userHeadTransform.position + userHeadTransform.forward;
                     }
                 }
