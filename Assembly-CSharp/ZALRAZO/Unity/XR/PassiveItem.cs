@@ -32,7 +32,7 @@ namespace ZALRAZO.Unity.XR
 			{
 				if (lookAtUser == true)
 				{
-					transform.LookAt(((IHuman)activeUser).head.transform.position);
+					transform.LookAt(activeUser.head.transform.position);
 				}
 				else if (applyCustomRotation == true)
 				{
