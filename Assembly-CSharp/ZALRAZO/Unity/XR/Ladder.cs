@@ -274,7 +274,7 @@ namespace ZALRAZO.Unity.XR
                 {
                     // Set next position a bit in front of the user.
                     // Needed to help grounded movement comparer to avoid a status mismatch.
-                    Vector3 position = ((IGameObject)attachedUser).transform.position - _initialDirection.normalized * 0.5f;
+                    Vector3 position = attachedUser.transform.position - _initialDirection.normalized * 0.5f;
                     TeleportAndDetachUser(position);
                     // Returns at once because the detach only completes when the teleport
                     // finishes.
@@ -291,7 +291,7 @@ namespace ZALRAZO.Unity.XR
                     MoveToDefaultBottomPosition();
                     return;
                 }
-                Vector3 position = ((IGameObject)attachedUser).transform.position;
+                Vector3 position = attachedUser.transform.position;
                 position.y += attachedUser.stepHeight;
                 TeleportAndDetachUser(position);
                 return;
@@ -499,7 +499,7 @@ namespace ZALRAZO.Unity.XR
             if (Target.ValidateInteraction(PointerEvent.Enter, this, typeof(ITargetDefault), userDevice))
             {
                 // Pointer enter is accepted only while the device is holding a target.
-                if (((IUserDevice)userDevice).targetGrabbed)
+                if (userDevice.targetGrabbed)
                 {
                     enabled = true;
                 }
@@ -519,9 +519,9 @@ namespace ZALRAZO.Unity.XR
         {
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
-                if (((IUserDevice)userDevice).input.IsButtonDown(ButtonID.Grab))
+                if (userDevice.input.IsButtonDown(ButtonID.Grab))
                 {
-                    if (((IUserDevice)userDevice).targetGrabbed)
+                    if (userDevice.targetGrabbed)
                     {
                         // A grab press with a target held attaches the device's user and records
                         // the hand anchor.
