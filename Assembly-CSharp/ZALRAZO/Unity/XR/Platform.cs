@@ -108,7 +108,7 @@ namespace ZALRAZO.Unity.XR
                 // frame's delta, so that user rides along with the platform.
                 if ((user.activeFloorData.activeFloor as IGameObject).gameObject == floor && user.isGrounded)
                 {
-                    ((IGameObject)user).transform.position += delta;
+                    user.transform.position += delta;
                 }
                 //This script is not multi player compatible !
 
