@@ -372,9 +372,9 @@ namespace ZALRAZO.Unity.XR
 			{
 				if (_logger == null)
 				{
-					ILogging logger = Implementator.Get<ILogging>();
-					if (logger != null)
-						MoverBase._logger = logger.Get("UnityLogger", "MOVER");
+					ILogging logging = Implementator.Get<ILogging>();
+					if (logging != null)
+						MoverBase._logger = logging.Get("UnityLogger", "MOVER");
 				}
 				return _logger;
 			}
