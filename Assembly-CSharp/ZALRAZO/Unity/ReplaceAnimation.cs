@@ -143,8 +143,7 @@ namespace ZALRAZO.Unity
             }
 
             // A local with the same name as the field; both end up pointing to the same sequence.
-            Sequence currentSequence = Pull(user);
-            this.currentSequence = currentSequence;
+            currentSequence = Pull(user);
             // The swap happens only at the end, so the original stays visible while the copies
             // fly.
             currentSequence.OnComplete(() =>
