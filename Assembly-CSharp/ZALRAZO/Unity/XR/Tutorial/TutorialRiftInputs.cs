@@ -50,17 +50,17 @@ namespace ZALRAZO.Unity.XR.Tutorial
                     {
                         case ArgumentType.buttonID:
 
-                            ButtonID bid;
+                            ButtonID button;
                             // Button names that don't parse are skipped. A parsed button blinks
                             // yellow on every controller model that has that button.
-                            if (System.Enum.TryParse(tutorialStep.arguments[i].value, out bid))
+                            if (System.Enum.TryParse(tutorialStep.arguments[i].value, out button))
                             {
                                 foreach (XRController xRController in NotifyManager.instance.activeUser.transform.GetComponentsInChildren<XRController>())
                                 {
-                                    Transform buttonT = xRController.activeModel.GetButton(bid);
-                                    if (buttonT != null)
+                                    Transform buttonTransform = xRController.activeModel.GetButton(button);
+                                    if (buttonTransform != null)
                                     {
-                                        _blinkingElements.AddElement(buttonT.gameObject, Highlight.Color.Yellow);
+                                        _blinkingElements.AddElement(buttonTransform.gameObject, Highlight.Color.Yellow);
                                     }
                                 }
                             }
