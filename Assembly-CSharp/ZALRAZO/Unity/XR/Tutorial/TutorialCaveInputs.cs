@@ -47,8 +47,8 @@ namespace ZALRAZO.Unity.XR.Tutorial
                     {
                         case ArgumentType.buttonID:
 
-                            ButtonID bid;
-                            Enum.TryParse(tutorialStep.arguments[i].value, out bid);
+                            ButtonID button;
+                            Enum.TryParse(tutorialStep.arguments[i].value, out button);
                             break;
 
                         case ArgumentType.other:
