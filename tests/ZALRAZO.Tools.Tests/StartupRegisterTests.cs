@@ -7,7 +7,7 @@ namespace ZALRAZO.Tools.Tests
 {
     public class StartupRegisterTests
     {
-        // Starts the real 041 program as 016's UISettingsPanelLauncherView.StartProcess does ("<bool> \"<exe>\"").
+        // Starts the real startup register as UISettingsPanelLauncherView.StartProcess does ("<bool> \"<exe>\"").
         static string Run(string folder, bool value, string exe)
         {
             var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "windowsStartupRegister.exe"), string.Format("{0} \"{1}\"", value, exe))

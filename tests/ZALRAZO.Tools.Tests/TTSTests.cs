@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ZALRAZO.Tools.Tests
 {
-    // Runs the real 040 TTS program in this process: Mono shares the named map and mutex only inside one process.
+    // Runs the real TTS program in this process: Mono shares the named map and mutex only inside one process.
     public class TtsService
     {
         readonly StringWriter output = new StringWriter();
@@ -33,7 +33,7 @@ namespace ZALRAZO.Tools.Tests
             Assert.Contains(line, Lines);
         }
 
-        // Writes as 029's TTS.PlayTextThreaded does: under the named mutex, a length-prefixed string at the start of the map.
+        // Writes as the XR TTS.PlayTextThreaded does: under the named mutex, a length-prefixed string at the start of the map.
         public void PlayText(string text)
         {
             Mutex mutex;

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace ZALRAZO.Core
 {
     /// <summary>
-    /// The Core generation's event delegates (038's ZALRAZO.Unity Events.cs is their older copy).
+    /// The Core generation's event delegates (KeptOut/ZALRAZO/Unity/Events.cs is their older copy).
     /// </summary>
     public delegate void EmptyEvent();
     public delegate object EmptyObjectEvent();

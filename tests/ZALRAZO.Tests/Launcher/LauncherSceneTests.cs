@@ -264,7 +264,7 @@ namespace ZALRAZO.Tests.Launcher
 			UISettingsPanelLauncherView view = panel.GetComponentInChildren<UISettingsPanelLauncherView>();
 			view.transform.Find("AutoStartVRTools").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(!before, LauncherOptionsSettings.autoStartVRTools);
-			// The server's partners are offered, and "Lancer au démarrage de Windows" hands 041 the value chosen.
+			// The server's partners are offered, and "Lancer au démarrage de Windows" hands the startup register the value chosen.
 			TMPro.TMP_Dropdown partners = view.transform.Find("Partner").GetComponent<TMPro.TMP_Dropdown>();
 			partners.value = partners.options.FindIndex(o => o.text == "Acme");
 			Assert.Equal("Acme", LauncherOptionsSettings.partner);

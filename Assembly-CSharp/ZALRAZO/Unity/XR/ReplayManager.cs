@@ -134,7 +134,7 @@ namespace ZALRAZO.Unity.XR
         static public ReplayManager instance => GetOrCreateInstance();
 
         /// <summary>
-        /// Log prefix of 034's API: the current tick, or R[-] without a manager.
+        /// Log prefix of the older ReplayManager's API: the current tick, or R[-] without a manager.
         /// </summary>
         public static string prefix => _instance ? $"R[{_instance._tick}]" : "R[-]";
 

@@ -266,12 +266,12 @@ namespace ZALRAZO.Unity.XR.UI
 
         public void CollaborativeViewAsCAO()
         {
-            // this.collaborativeUser.view = CollaborativeUser.View.collaborativeCAO; 029 CollaborativeUser has no CAO view (README)
+            // this.collaborativeUser.view = CollaborativeUser.View.collaborativeCAO; the built CollaborativeUser has no CAO view (README)
         }
 
         public void CollaborativeViewAsTOP()
         {
-            // this.collaborativeUser.view = CollaborativeUser.View.collaborativeTOP; 029 CollaborativeUser has no TOP view (README)
+            // this.collaborativeUser.view = CollaborativeUser.View.collaborativeTOP; the built CollaborativeUser has no TOP view (README)
         }
 
         private void SwitchStatisticView()
