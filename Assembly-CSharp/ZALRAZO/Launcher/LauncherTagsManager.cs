@@ -42,7 +42,7 @@ namespace ZALRAZO.Launcher
         [SerializeField, Required] private Scrollbar _scrollbar;
         private IUIManualLayout _manualLayout;
 
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
         public override void Awake()
         {
