@@ -12,7 +12,7 @@ namespace ZALRAZO.Launcher.UI
     /// </summary>
     public class LauncherDarkColorMode : SimpleAsyncInitable
     {
-        public override string asyncInitFamily => "100_LAUNCHER_DARKMODE";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_DARKMODE;
 
         /// <summary>
         /// Both colour blocks use a multiplier of 1, so the tints are shown exactly as given.
