@@ -189,7 +189,7 @@ namespace ZALRAZO.Launcher.UI
         {
             get
             {
-                return "035_LAUNCHER_UI_APPS";
+                return LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
             }
         }
 
