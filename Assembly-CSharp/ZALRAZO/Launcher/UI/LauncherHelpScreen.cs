@@ -58,7 +58,7 @@ namespace ZALRAZO.Launcher.UI
 		#endregion
 		#region Properties
 
-		public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+		public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
 		#endregion
 		#region PopupBase
