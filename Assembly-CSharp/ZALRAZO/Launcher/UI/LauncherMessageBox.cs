@@ -32,7 +32,7 @@ namespace ZALRAZO.Launcher.UI
         EmptyEvent _onClickOK;
         EmptyEvent _onClickClose;
 
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
         protected override IEnumerator InternalInit()
         {
