@@ -38,7 +38,7 @@ namespace ZALRAZO.Launcher.UI
         /// </summary>
         private const float __SWITCH_TIME = 20;
 
-        public override string          asyncInitFamily => "020_LAUNCHER_NEWS";
+        public override string          asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_NEWS;
         
 
         [SerializeField, Required] private Image                   _pictoImage             = default;
