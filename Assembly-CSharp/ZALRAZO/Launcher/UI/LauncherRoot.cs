@@ -53,7 +53,7 @@ namespace ZALRAZO.Launcher.UI
         public ModalScreen modal { get; private set; }
 
         public float width { get { return (transform as RectTransform).sizeDelta.x; } }
-        public override string asyncInitFamily { get { return "001_LAUNCHER_BASE_CORE"; } }
+        public override string asyncInitFamily { get { return LauncherAsyncInitFamiliesData.LAUNCHER_BASE_CORE; } }
 
         private List<UIWindow> _popups = new List<UIWindow>(20);
         private float _nextInternetCheckupEvent = -1f;
