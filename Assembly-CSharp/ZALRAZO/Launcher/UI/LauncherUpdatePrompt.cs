@@ -53,7 +53,7 @@ namespace ZALRAZO.Launcher.UI
 
         static public LauncherUpdatePrompt instance { get; private set;}
 
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
         public override void Awake()
         {
