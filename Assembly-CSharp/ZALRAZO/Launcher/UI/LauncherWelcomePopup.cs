@@ -8,7 +8,7 @@ namespace ZALRAZO.Launcher.UI
     /// </summary>
     public class LauncherWelcomePopup : PopupBase
     {
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
         protected override IEnumerator InternalInit()
         {
