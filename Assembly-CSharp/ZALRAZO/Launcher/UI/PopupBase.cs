@@ -23,7 +23,7 @@ namespace ZALRAZO.Launcher.UI
         internal virtual bool isCave => false;
 
         public float flexibleWidth => _flexibleWidth;
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
 
         public override IEnumerator AsyncInit()
         {
