@@ -93,7 +93,7 @@ namespace ZALRAZO.Launcher.UI
             instance = this;
             base.Awake();
         }
-        public override string asyncInitFamily => "035_LAUNCHER_UI_APPS";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.LAUNCHER_UI_APPS;
         protected override IEnumerator InternalInit()
         {
             yield return null;
