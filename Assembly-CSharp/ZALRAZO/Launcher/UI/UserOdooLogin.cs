@@ -89,7 +89,7 @@ namespace ZALRAZO.Launcher.UI
         #endregion // static properties
 
         #region override
-        public override string asyncInitFamily => "030_ODOO_LOGIN_UI";
+        public override string asyncInitFamily => LauncherAsyncInitFamiliesData.ODOO_LOGIN_UI;
         public override void Awake()
         {
             if (IGameObjectHelper.IsDestroyed(instance))
