@@ -40,9 +40,9 @@ namespace ZALRAZO.Unity.Corporate
 
             if (Screen.fullScreen)
             {
-                int sW = PlayerPrefs.GetInt("Screenmanager Resolution Height");
-                int sH = PlayerPrefs.GetInt("Screenmanager Resolution Width");
-                Debug.LogFormat("Screenmanager (from registry) = {0}x{1}", sH, sW);
+                int savedHeight = PlayerPrefs.GetInt("Screenmanager Resolution Height");
+                int savedWidth = PlayerPrefs.GetInt("Screenmanager Resolution Width");
+                Debug.LogFormat("Screenmanager (from registry) = {0}x{1}", savedWidth, savedHeight);
                 Debug.LogFormat("Screen.currentResolution = {0}x{1}", Screen.currentResolution.width, Screen.currentResolution.height);
                 Debug.LogFormat("Screen = {0}x{1}", Screen.width, Screen.height);
                 List<string> screens = new List<string>();
@@ -61,11 +61,11 @@ namespace ZALRAZO.Unity.Corporate
                 // what resolution we set be the end of the day we'll always get 
                 // the desktop size so the conflict is purely academic at the moment.
                 if (Screen.resolutions.Length == 1 &&
-                     sH > 0)
+                     savedWidth > 0)
 
                 {
                     // Only grows the resolution to the current desktop size; it never shrinks it.
-                    if (sH < Screen.currentResolution.width)
+                    if (savedWidth < Screen.currentResolution.width)
                     {
                         Screen.SetResolution(
                             Screen.currentResolution.width,
