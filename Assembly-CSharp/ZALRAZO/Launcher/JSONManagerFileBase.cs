@@ -31,8 +31,7 @@ namespace ZALRAZO.Launcher
             _fileReadOver = false;
             try
             {
-                var fileRead = await System.IO.File.ReadAllTextAsync(fileToRead);
-                _lastFileContent = fileRead;
+                _lastFileContent = await System.IO.File.ReadAllTextAsync(fileToRead);
             }
             catch(System.Exception)
             {
