@@ -43,50 +43,50 @@ namespace ZALRAZO.Unity
             // A null asset leaves every default in place.
             if(launcherPaths != null)
             {
-                string tmpData;
-                if(launcherPaths.TryGetValue("CAVEWebpage", out tmpData))
+                string storedPath;
+                if(launcherPaths.TryGetValue("CAVEWebpage", out storedPath))
                 {
                     // The CAVE page is joined to the website base, not the server base used by the
                     // other entries.
-                    caveWebpage = ZALRAZOPaths.zalrazoWebsite + tmpData;
+                    caveWebpage = ZALRAZOPaths.zalrazoWebsite + storedPath;
                 }
                 
                 // Stored values are paths only; the base is added here, so an entry must begin
                 // with "/" to join the way the defaults do.
                 string domainBase = ZALRAZOPaths.zalrazoServer;
-                if(launcherPaths.TryGetValue("ApplicationRootURL", out tmpData))
+                if(launcherPaths.TryGetValue("ApplicationRootURL", out storedPath))
                 {
-                    applicationRootURL = domainBase + tmpData;
+                    applicationRootURL = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("ApplicationManifestsURL", out tmpData))
+                if(launcherPaths.TryGetValue("ApplicationManifestsURL", out storedPath))
                 {
-                    applicationManifestsURL = domainBase + tmpData;
+                    applicationManifestsURL = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("AppCustomData", out tmpData))
+                if(launcherPaths.TryGetValue("AppCustomData", out storedPath))
                 {
-                    appCustomData = domainBase + tmpData;
+                    appCustomData = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("LauncherDocumentationURL", out tmpData))
+                if(launcherPaths.TryGetValue("LauncherDocumentationURL", out storedPath))
                 {
-                    launcherDocumentationURL = domainBase + tmpData;
+                    launcherDocumentationURL = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("CaseDocumentationURL", out tmpData))
+                if(launcherPaths.TryGetValue("CaseDocumentationURL", out storedPath))
                 {
-                    caseDocumentationURL = domainBase + tmpData;
+                    caseDocumentationURL = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("NewsJSON_URL", out tmpData))
+                if(launcherPaths.TryGetValue("NewsJSON_URL", out storedPath))
                 {
-                    newsJSON_URL = domainBase + tmpData;
+                    newsJSON_URL = domainBase + storedPath;
                 }
-                if(launcherPaths.TryGetValue("PartnerDataJSON_URL", out tmpData))
+                if(launcherPaths.TryGetValue("PartnerDataJSON_URL", out storedPath))
                 {
-                    partnerDataJSON_URL = domainBase + tmpData;
+                    partnerDataJSON_URL = domainBase + storedPath;
                 }
 
                 // Taken as is, with no base prepended.
-                if(launcherPaths.TryGetValue("RustDesk", out string _rustDesk))
+                if(launcherPaths.TryGetValue("RustDesk", out string storedRustDeskName))
                 {
-                    rustDeskName = _rustDesk;
+                    rustDeskName = storedRustDeskName;
                 }
             }
         }
