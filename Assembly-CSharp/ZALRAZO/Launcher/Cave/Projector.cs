@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using PowerCommand = ZALRAZO.PJLink.Commands.PowerCommand;
-using PowerCommand2 = ZALRAZO.PJLegacy.Commands.PowerCommand;
+using LegacyPowerCommand = ZALRAZO.PJLegacy.Commands.PowerCommand;
 using ErrorStatusCommand = ZALRAZO.PJLink.Commands.ErrorStatusCommand;
 using LampStatusCommand = ZALRAZO.PJLink.Commands.LampStatusCommand;
 using InputCommand = ZALRAZO.PJLink.Commands.InputCommand;
@@ -27,7 +27,7 @@ namespace ZALRAZO.Launcher.Cave
         /// arrived.
         /// </summary>
         PowerCommand.PowerStatus _powerStatus = PowerCommand.PowerStatus.Error;
-        PowerCommand2.PowerStatus _powerStatus2 = PowerCommand2.PowerStatus.Error;
+        LegacyPowerCommand.PowerStatus _legacyPowerStatus = LegacyPowerCommand.PowerStatus.Error;
         int _numOfLamps;
         /// <summary>
         /// The lamp lists stay null until the first lamp status reply; readers must check for null.
@@ -110,10 +110,10 @@ namespace ZALRAZO.Launcher.Cave
             set => _powerStatus = value;
         }
 
-        public PowerCommand2.PowerStatus powerStatus2
+        public LegacyPowerCommand.PowerStatus legacyPowerStatus
         {
-            get => _powerStatus2;
-            set => _powerStatus2 = value;
+            get => _legacyPowerStatus;
+            set => _legacyPowerStatus = value;
         }
         public int numOfLamps
         {

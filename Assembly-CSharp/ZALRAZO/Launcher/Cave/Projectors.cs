@@ -219,9 +219,9 @@ namespace ZALRAZO.Launcher.Cave
                     
                                 if (cmd is ZALRAZO.PJLegacy.Commands.PowerCommand)
                                 {
-                                    p.powerStatus2 = (cmd as ZALRAZO.PJLegacy.Commands.PowerCommand).status;
+                                    p.legacyPowerStatus = (cmd as ZALRAZO.PJLegacy.Commands.PowerCommand).status;
 
-                                    logger.Info("\t - Power status is {1}", p, p.powerStatus2);
+                                    logger.Info("\t - Power status is {1}", p, p.legacyPowerStatus);
                                 }
                             }
                             else

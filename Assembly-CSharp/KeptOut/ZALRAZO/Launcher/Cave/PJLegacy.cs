@@ -78,10 +78,10 @@ namespace ZALRAZO.Launcher.Cave
 
                                 if (command is ZALRAZO.PJLegacy.Commands.PowerCommand)
                                 {
-                                    projector.powerStatus2 = (command as ZALRAZO.PJLegacy.Commands.PowerCommand).status;
+                                    projector.legacyPowerStatus = (command as ZALRAZO.PJLegacy.Commands.PowerCommand).status;
                                     // The format uses index {1}, so the projector argument is
                                     // skipped and only the power status is printed.
-                                    logger.Info("\t - Power status is {1}", projector, projector.powerStatus2);
+                                    logger.Info("\t - Power status is {1}", projector, projector.legacyPowerStatus);
                                 }
 
                             }

@@ -60,7 +60,7 @@ namespace ZALRAZO.Launcher.Cave
         /// button in this state.
         /// </summary>
         private PowerCommand.PowerStatus _powerStatus = PowerCommand.PowerStatus.Unknown;
-        private ZALRAZO.PJLegacy.Commands.PowerCommand.PowerStatus _powerStatus2 = ZALRAZO.PJLegacy.Commands.PowerCommand.PowerStatus.Unknown;
+        private ZALRAZO.PJLegacy.Commands.PowerCommand.PowerStatus _legacyPowerStatus = ZALRAZO.PJLegacy.Commands.PowerCommand.PowerStatus.Unknown;
         private int _numOfLamps;
         /// <summary>
         /// Both lamp lists stay null until set; UIProjector takes a null hour list to mean "no
@@ -108,10 +108,10 @@ namespace ZALRAZO.Launcher.Cave
             get { return _powerStatus; }
             set { _powerStatus = value; }
         }
-        public PJLegacy.Commands.PowerCommand.PowerStatus powerStatus2
+        public PJLegacy.Commands.PowerCommand.PowerStatus legacyPowerStatus
         {
-            get { return _powerStatus2; }
-            set { _powerStatus2 = value; }
+            get { return _legacyPowerStatus; }
+            set { _legacyPowerStatus = value; }
         }
         public int numOfLamps
         {
