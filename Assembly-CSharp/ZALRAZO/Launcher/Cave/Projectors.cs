@@ -75,13 +75,13 @@ namespace ZALRAZO.Launcher.Cave
 
             if (projectors != null)
             {
-                bool allProjectorspowerStatus = true;
+                bool allProjectorsDisabled = true;
 
                 for(int i=0; i< projectors.Count; i++)
                 {
                     if (projectors[i].powerStatus != ZALRAZO.PJLink.Commands.PowerCommand.PowerStatus.Disable)
                     {
-                        allProjectorspowerStatus = false;
+                        allProjectorsDisabled = false;
                     }
 
                     // Stops at the first projector that is not on once the all-disabled check has
@@ -89,14 +89,14 @@ namespace ZALRAZO.Launcher.Cave
                     if (projectors[i].powerStatus != ZALRAZO.PJLink.Commands.PowerCommand.PowerStatus.On)
                     {
                         ret = false;
-                        if (!allProjectorspowerStatus)
+                        if (!allProjectorsDisabled)
                         {
                             break;
                         }
                     }
                 }
 
-                if (allProjectorspowerStatus)
+                if (allProjectorsDisabled)
                 {
                     ret = true;
                 }
