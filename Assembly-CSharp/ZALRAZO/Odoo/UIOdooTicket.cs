@@ -142,7 +142,7 @@ namespace ZALRAZO.Odoo
 
 		public override string asyncInitFamily 
 		{
-			get { return "0039_UI_SCREENS"; }
+			get { return ZALRAZOAssetsAsyncInitFamiliesData.UI_SCREENS; }
 		}
 
         public override void Awake()
