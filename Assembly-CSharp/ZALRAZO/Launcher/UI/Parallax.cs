@@ -124,12 +124,12 @@ namespace ZALRAZO.Launcher.UI
 
         public void Update(PointerEventData eventData)
         {
-            Vector2 targetPosition = CalcultateTargetPosition(eventData);
+            Vector2 targetPosition = CalculateTargetPosition(eventData);
             _image01.rectTransform.anchoredPosition = targetPosition;
             _image02.rectTransform.anchoredPosition = targetPosition;
         }
 
-        private Vector2 CalcultateTargetPosition(PointerEventData eventData)
+        private Vector2 CalculateTargetPosition(PointerEventData eventData)
         {
             Vector2 fixedInput = eventData.position;
             // A pointer outside the container or the screen is treated as the bottom-left corner.
@@ -143,13 +143,13 @@ namespace ZALRAZO.Launcher.UI
             }
 
             Vector2 size = _container.sizeDelta / 2f;
-            Vector2 out1;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(_container, fixedInput, eventData.enterEventCamera, out out1);
+            Vector2 localPoint;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(_container, fixedInput, eventData.enterEventCamera, out localPoint);
 
             // Divisors are a quarter and an eighth of the padding, so vertical movement is twice
             // as sensitive; with a padding of 40 the offset is the local x shift divided by 10 and
             // the y shift divided by 5.
-            Vector2 targetPosition = new Vector2((out1.x - size.x) / (_horizontalPadding / 4), (out1.y + size.y) / (_horizontalPadding / 8));
+            Vector2 targetPosition = new Vector2((localPoint.x - size.x) / (_horizontalPadding / 4), (localPoint.y + size.y) / (_horizontalPadding / 8));
 
             return targetPosition;
         }

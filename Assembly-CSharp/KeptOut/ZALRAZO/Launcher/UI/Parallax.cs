@@ -166,7 +166,7 @@ namespace ZALRAZO.Launcher.UI
                 _currentSequence.Kill();
             }
             // Get the target position with animation adaptation form elapsed time and calculated depends on mouse position
-            Vector2 triggerPosition = CalcultateTargetPosition(eventData);
+            Vector2 triggerPosition = CalculateTargetPosition(eventData);
             // Launch animation for ech parallax image
             _currentSequence = DOTween.Sequence();
             _currentSequence.Append(_image01.rectTransform.DOAnchorPos(triggerPosition, _animationSpeed - deltaAnimationTime).SetEase(_ease));
@@ -183,7 +183,7 @@ namespace ZALRAZO.Launcher.UI
             if (_currentSequence == null)
             {
                 // Get the target position with animation adaptation form elapsed time and calculated depends on mouse position
-                Vector2 triggerPosition = CalcultateTargetPosition(eventData);
+                Vector2 triggerPosition = CalculateTargetPosition(eventData);
                 _image01.rectTransform.anchoredPosition = triggerPosition;
                 _image02.rectTransform.anchoredPosition = triggerPosition;
                 return;
@@ -198,7 +198,7 @@ namespace ZALRAZO.Launcher.UI
         /// <summary>
         /// Calculates the coordinates of the destination point.
         /// </summary>
-        private Vector2 CalcultateTargetPosition(PointerEventData eventData)
+        private Vector2 CalculateTargetPosition(PointerEventData eventData)
         {
             // World coordinate of the mouse
             Vector2 mousePosWorld = eventData.position;
