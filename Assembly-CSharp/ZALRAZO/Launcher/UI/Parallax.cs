@@ -149,9 +149,7 @@ namespace ZALRAZO.Launcher.UI
             // Divisors are a quarter and an eighth of the padding, so vertical movement is twice
             // as sensitive; with a padding of 40 the offset is the local x shift divided by 10 and
             // the y shift divided by 5.
-            Vector2 targetPosition = new Vector2((localPoint.x - size.x) / (_horizontalPadding / 4), (localPoint.y + size.y) / (_horizontalPadding / 8));
-
-            return targetPosition;
+            return new Vector2((localPoint.x - size.x) / (_horizontalPadding / 4), (localPoint.y + size.y) / (_horizontalPadding / 8));
         }
 
         private enum MovementType
