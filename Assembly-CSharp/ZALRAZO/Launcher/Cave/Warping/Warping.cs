@@ -67,7 +67,7 @@ namespace ZALRAZO.Launcher.Cave.Warping
                 {
                     // Pitch rises or falls linearly, e.g. 0.6, 0.8, 1.0 for the success warp
                     // pattern.
-                    _beep.pitch = initialPitch + diffPitch * (float)i;
+                    _beep.pitch = initialPitch + diffPitch * i;
                     _beep.Play();
 
                     yield return new WaitForSeconds(waitTime);
