@@ -190,9 +190,9 @@ namespace ZALRAZO.Launcher.Cave.Warping
                 // null until then.
                 if (_logger == null)
                 {
-                    var logger = Implementator.Get<ILogging>();
-                    if (logger != null)
-                        _logger = logger.Get("UnityLogger", "Warping");
+                    var logging = Implementator.Get<ILogging>();
+                    if (logging != null)
+                        _logger = logging.Get("UnityLogger", "Warping");
                 }
 
                 return _logger;
