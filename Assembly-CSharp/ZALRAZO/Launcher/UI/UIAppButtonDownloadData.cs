@@ -167,7 +167,7 @@ namespace ZALRAZO.Launcher.UI
             try { OnDownloadStarted?.Invoke(); } catch (Exception ex) { UnityEngine.Debug.LogException(ex); }
         }
 
-        void DownloadProgress(string fullProductName, float value, long TotalBytesToReceive, long BytesReceived)
+        void DownloadProgress(string fullProductName, float value, long BytesReceived, long TotalBytesToReceive)
         {
             // Skips a second update within the same frame; several progress reports in one frame
             // would only redraw the bar repeatedly.
