@@ -153,7 +153,7 @@ namespace ZALRAZO.Launcher.Cave.UI
         }
 
 
-        private void DownloadProgress(string fullProductName, float value, long TotalBytesToReceive, long BytesReceived)
+        private void DownloadProgress(string fullProductName, float value, long BytesReceived, long TotalBytesToReceive)
         {
         }
         private void DownloadComplete(string fullProductName, bool result)
