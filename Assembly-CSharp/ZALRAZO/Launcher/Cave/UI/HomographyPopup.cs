@@ -44,8 +44,7 @@ namespace ZALRAZO.Launcher.Cave.UI
         {
             warp = GetComponent<Warping.Warping>();
             _defaultTextColor = (_outputText as ITextMeshProUGUI_Wrapper).color;
-            bool autoWarp = LauncherCAVEOptionsSettings.autoWarp;
-            _autoWarpCheckbox.isOn = autoWarp;
+            _autoWarpCheckbox.isOn = LauncherCAVEOptionsSettings.autoWarp;
             _autoWarpCheckbox.onValueChanged.AddListener(OnWarpValueChanged);
             _homographyAppButton.onClick.AddListener(OnClickHomographyButton);
             _closeButton.onClick.AddListener(() => {
