@@ -107,7 +107,7 @@ namespace ZALRAZO.Launcher.Cave.UI
                     {
                         if (processApp.Start())
                         {
-                            NotifyManager.SendMessage(this, "log_launch", LauncherStatic.GetProductFullName(__HMGRPH_REF));
+                            NotifyManager.SendMessage(this, Statistics.StatisticsMessages.LOG_LAUNCH, LauncherStatic.GetProductFullName(__HMGRPH_REF));
                             // Waits for the window to accept input, so it can then be brought to
                             // the front.
                             processApp.WaitForInputIdle();
