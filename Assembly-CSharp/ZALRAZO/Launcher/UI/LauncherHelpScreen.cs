@@ -243,7 +243,7 @@ namespace ZALRAZO.Launcher.UI
 			if (item != null)
 			{
 				_currentDisplayedIndex = index;
-				NotifyManager.SendMessage(this, "resource_started", item.reference, item.resourceType);
+				NotifyManager.SendMessage(this, Statistics.StatisticsMessages.RESOURCE_STARTED, item.reference, item.resourceType);
 				
 				switch (item.resourceType)
 				{
@@ -275,7 +275,7 @@ namespace ZALRAZO.Launcher.UI
 			if (_currentDisplayedIndex >= 0 && _currentDisplayedIndex < _currentEntry.resources.Count)
 			{
 				ResourceItem item = LauncherStatic.applicationCustomData.resources.FirstOrDefault(x => x.reference == _currentEntry.resources[_currentDisplayedIndex]);
-				NotifyManager.SendMessage(this, "resource_exited", item.reference, item.resourceType);
+				NotifyManager.SendMessage(this, Statistics.StatisticsMessages.RESOURCE_EXITED, item.reference, item.resourceType);
 				_currentDisplayedIndex = -1;
 			}
 		}
