@@ -125,7 +125,7 @@ namespace ZALRAZO.Launcher.UI
             yield return new WaitUntil(() => { return !string.IsNullOrEmpty(LauncherStatic.sessionID); });
 
             // Add the new session ID to the server logs
-            NotifyManager.SendMessage(this, "start_session", LauncherStatic.sessionID);
+            NotifyManager.SendMessage(this, Statistics.StatisticsMessages.START_SESSION, LauncherStatic.sessionID);
 
             if (!Application.isEditor)
             {
@@ -198,7 +198,7 @@ namespace ZALRAZO.Launcher.UI
 
         private void OnApplicationQuit()
         {
-            NotifyManager.SendMessage(this, "send_to_server");
+            NotifyManager.SendMessage(this, Statistics.StatisticsMessages.SEND_TO_SERVER);
 
             Debug.LogFormat("Application Quit : TIME={0} FRAME={1}", Time.time, Time.frameCount);
         }
