@@ -121,7 +121,7 @@ namespace ZALRAZO.Launcher.UI
             instance._currentLauncherVersion = launcherVersion;
 
             // check data exists
-            ApplicationCustomData.Entry customEntry = LauncherStatic.GetApplicationCustomEntry(998);
+            ApplicationCustomData.Entry customEntry = LauncherStatic.GetApplicationCustomEntry(LauncherRoot.LAUNCHER_PROJECT_ID);
             if (customEntry == null || !customEntry.latestVersions.ContainsKey(Target.Classic))
                 return;
 
