@@ -123,13 +123,13 @@ namespace ZALRAZO.Launcher
                                     JSONNode dataNode = rootObj["data"].AsArray;
                                     for (int j = 0; j < dataNode.count; j++)
                                     {
-                                        PartnerDataEntry newE = PartnerDataEntry.FromJson(partnerName, dataNode[j].AsObject);
-                                        String key = $"{partnerName}_{newE.key}";
+                                        PartnerDataEntry newEntry = PartnerDataEntry.FromJson(partnerName, dataNode[j].AsObject);
+                                        String key = $"{partnerName}_{newEntry.key}";
                                         // The first entry for a key wins; duplicates later in the
                                         // file are ignored.
                                         if(!entries.ContainsKey(key))
                                         {
-                                            entries.Add(key, newE);
+                                            entries.Add(key, newEntry);
                                         }
                                     }
                                 }
@@ -228,28 +228,28 @@ namespace ZALRAZO.Launcher
             string logoURL = GetTextData("mainLogo");
             if (!string.IsNullOrEmpty(logoURL))
             {
-                Network.URLData _urlData = new Network.URLData(logoURL);
+                Network.URLData urlData = new Network.URLData(logoURL);
                 if (LauncherStatic.globalInternetState)
                 {
-                    await Network.CheckForInternetConnectionTaskAsync(_urlData, false);
+                    await Network.CheckForInternetConnectionTaskAsync(urlData, false);
                 }
-                if (_urlData.isReachable)
+                if (urlData.isReachable)
                 {
                     instance._downloadDone = false;
                     String file = PathEx.CombineAndNormalize(LauncherStatic.cacheFolder, Path.GetFileName(logoURL));
                     // A fresh URLData is used for the download, separate from the one used for the
                     // reachability check.
-                    _urlData = new Network.URLData(logoURL);
-                    await Network.GetFileTask(_urlData, file, PartnerImageDownloaded);
+                    urlData = new Network.URLData(logoURL);
+                    await Network.GetFileTask(urlData, file, PartnerImageDownloaded);
                     if (File.Exists(file))
                     {
-                        byte[] idata = await File.ReadAllBytesAsync(file);
+                        byte[] imageBytes = await File.ReadAllBytesAsync(file);
                         // The 2×2 size is a placeholder; LoadImage resizes the texture to the
                         // image.
                         var tex2D = new Texture2D(2,2, TextureFormat.ARGB32, false);
                         try
                         {
-                            tex2D.LoadImage(idata);
+                            tex2D.LoadImage(imageBytes);
                         }
                         catch (Exception ex)
                         {
