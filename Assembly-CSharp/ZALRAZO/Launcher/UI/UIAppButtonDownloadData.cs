@@ -70,8 +70,7 @@ namespace ZALRAZO.Launcher.UI
         {
             get
             {
-                ApplicationCustomData.Entry result = currentApplicationEntryBase as ApplicationCustomData.Entry;
-                return result;
+                return currentApplicationEntryBase as ApplicationCustomData.Entry;
             }
         }
 
