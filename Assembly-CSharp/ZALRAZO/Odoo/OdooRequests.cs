@@ -103,8 +103,7 @@ namespace ZALRAZO.Odoo
             postData["jsonrpc"] = "2.0";
             postData["params"] = json_params;
 
-            StringContent c = new StringContent(postData.ToString((JSONFormat)null), Encoding.UTF8, __JSON_MEDIA_TYPE);
-            return c;
+            return new StringContent(postData.ToString((JSONFormat)null), Encoding.UTF8, __JSON_MEDIA_TYPE);
         }
 
         public static async Task<HttpResponseMessage> PostAsync(HttpClient client, string endpoint, JSONNode json_params = null)
