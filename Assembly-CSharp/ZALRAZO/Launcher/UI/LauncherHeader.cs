@@ -219,23 +219,23 @@ namespace ZALRAZO.Launcher.UI
             _headsetContextMenu.SetupEvents(OnClickHeadsetButton);
 
             // The headset menu buttons are expected to follow the order of the ControllerType enum
-            // values, so position i2 finds the button for the saved headset type. With no match or
+            // values, so position buttonIndex finds the button for the saved headset type. With no match or
             // too few buttons, the text and image are left unchanged.
             Array values = Enum.GetValues(typeof(ControllerType));
-            int i2 = 0;
+            int buttonIndex = 0;
 
             foreach(object v in values)
             {
                 if(((int)v) == XREnvironment.loadedSettings.headsetType)
                 {
-                    if (i2 < _headsetContextMenu.headsetButtons.Length)
+                    if (buttonIndex < _headsetContextMenu.headsetButtons.Length)
                     {
-                        _headsetText.text = _headsetContextMenu.headsetButtons[i2].text;
-                        _headsetImage.sprite = _headsetContextMenu.headsetButtons[i2].sprite;
+                        _headsetText.text = _headsetContextMenu.headsetButtons[buttonIndex].text;
+                        _headsetImage.sprite = _headsetContextMenu.headsetButtons[buttonIndex].sprite;
                     }
                     break;
                 }
-                i2++;
+                buttonIndex++;
             }
             // The headset button starts hidden. It appears only after an OpenXR target is chosen
             // in OnClickSystemButtonSystem.
