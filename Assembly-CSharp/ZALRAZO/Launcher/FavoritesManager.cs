@@ -46,19 +46,19 @@ namespace ZALRAZO.Launcher
 
                     for (int i = 0; i < favoritesArray.count; i++)
                     {
-                        var tempFavItem = new FavoriteItem(favoritesArray[i].AsObject);
+                        var favoriteItem = new FavoriteItem(favoritesArray[i].AsObject);
 
                         // Items with no product name are dropped; the rest are grouped into one
                         // list per target.
-                        if (!string.IsNullOrEmpty(tempFavItem.productName))
+                        if (!string.IsNullOrEmpty(favoriteItem.productName))
                         {
-                            if (LauncherStatic.favorites.ContainsKey(tempFavItem.target))
+                            if (LauncherStatic.favorites.ContainsKey(favoriteItem.target))
                             {
-                                LauncherStatic.favorites[tempFavItem.target].Add(tempFavItem);
+                                LauncherStatic.favorites[favoriteItem.target].Add(favoriteItem);
                             }
                             else
                             {
-                                LauncherStatic.favorites.Add(tempFavItem.target, new List<FavoriteItem>() { tempFavItem });
+                                LauncherStatic.favorites.Add(favoriteItem.target, new List<FavoriteItem>() { favoriteItem });
                             }
                         }
                     }
