@@ -278,7 +278,6 @@ namespace ZALRAZO.Launcher.UI
             // button shrinks to a 60-wide icon.
             if (XREnvironment.isCave)
             {
-                float fy = Mathf.Min(_allApplicationsText.fontSize, _myApplicationsText.fontSize, _systemText.fontSize);
                 _allApplicationsText.autoSize = false;
                 _myApplicationsText.autoSize = false;
                 _systemText.enableAutoSizing = false;
