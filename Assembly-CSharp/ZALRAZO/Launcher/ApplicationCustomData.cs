@@ -230,8 +230,7 @@ namespace ZALRAZO.Launcher {
 
 			JSONNode jsonResources = result["resources"].AsArray;
 			for (int resourceCount = 0; resourceCount < jsonResources.count; resourceCount++) {
-				ResourceItem item = ResourceItem.FromJSON(jsonResources[resourceCount].AsObject);
-				instance.resources.Add(item);
+				instance.resources.Add(ResourceItem.FromJSON(jsonResources[resourceCount].AsObject));
 			}
 			return instance;
 		}
