@@ -96,9 +96,9 @@ namespace ZALRAZO.Launcher.UI
         {
             // The progress text sits inside the bar layout, whose first child is the fill element;
             // the hierarchy must keep that shape or these lookups fail.
-            _progressBarLayout = ((Core.Unity.Interfaces.IGameObject)(_progressText as ITextMeshProUGUI_Wrapper)).transform.parent.GetComponent<IUIManualLayout>();
-            _progressBarLayoutElement = ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.GetChild(0).GetComponent<IUIManualLayoutElement>();
-            ((Core.Unity.Interfaces.IGameObject)(_progressText as ITextMeshProUGUI_Wrapper)).transform.parent.parent.gameObject.SetActive(false);
+            _progressBarLayout = (_progressText as ITextMeshProUGUI_Wrapper).transform.parent.GetComponent<IUIManualLayout>();
+            _progressBarLayoutElement = _progressBarLayout.transform.GetChild(0).GetComponent<IUIManualLayoutElement>();
+            (_progressText as ITextMeshProUGUI_Wrapper).transform.parent.parent.gameObject.SetActive(false);
 
             _cancelButton.onClick.RemoveAllListeners();
             _cancelButton.onClick.AddListener(OnClickCancelDL);
@@ -150,7 +150,7 @@ namespace ZALRAZO.Launcher.UI
         {
             _downloadCanceled = false;
             _isDownloading = true;
-            ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(true);
+            _progressBarLayout.transform.parent.gameObject.SetActive(true);
 
             UpdateProgressText("0 %");
             _progressBarLayoutElement.fixedSize = new Vector2(0, _progressBarLayoutElement.fixedSize.y);
@@ -176,7 +176,7 @@ namespace ZALRAZO.Launcher.UI
 
                 if (LauncherStatic.GetProductFullName(currentApplicationEntryBase.reference) == fullProductName)
                 {
-                    ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(true);
+                    _progressBarLayout.transform.parent.gameObject.SetActive(true);
                     (_progressText as ITextMeshProUGUI_Wrapper).text = string.Format("{0:0.##} %", value * 100f);
                     // The fill width is the layout width times the fraction, e.g. 400 px at 0.25
                     // gives 100 px; zero or negative values show an empty bar.
@@ -201,11 +201,11 @@ namespace ZALRAZO.Launcher.UI
                 // A failed download ends like a canceled one: not installed, download button shown again.
                 _downloadCanceled |= !result;
                 _cancelButton.gameObject.SetActive(false);
-                ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(true);
+                _progressBarLayout.transform.parent.gameObject.SetActive(true);
                 (_progressText as ITextMeshProUGUI_Wrapper).text = "Installation en cours";
                 // Fills the bar to the full parent width while installing, whatever the last
                 // reported progress was.
-                _progressBarLayoutElement.fixedSize = new Vector2((((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent as RectTransform).sizeDelta.x, _progressBarLayoutElement.fixedSize.y);
+                _progressBarLayoutElement.fixedSize = new Vector2((_progressBarLayout.transform.parent as RectTransform).sizeDelta.x, _progressBarLayoutElement.fixedSize.y);
                 // The coroutine is created but never started here, so this call does not rebuild
                 // the layout; the fill set above still lands on the next rebuild.
                 RebuildProgressBarAsync();
@@ -284,7 +284,7 @@ namespace ZALRAZO.Launcher.UI
                 _isUninstalling = true;
 
                 _cancelButton.gameObject.SetActive(false);
-                ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(true);
+                _progressBarLayout.transform.parent.gameObject.SetActive(true);
                 _progressBarLayout.Rebuild();
                 UpdateProgressText("Désinstallation");
                 _progressBarLayoutElement.fixedSize = new Vector2(0, _progressBarLayoutElement.fixedSize.y);
@@ -314,7 +314,7 @@ namespace ZALRAZO.Launcher.UI
         {
             // Cleared first, so this runs once per completion.
             _installComplete = false;
-            ((Core.Unity.Interfaces.IGameObject)_progressBarLayout).transform.parent.gameObject.SetActive(false);
+            _progressBarLayout.transform.parent.gameObject.SetActive(false);
 
             if (!_isUninstalling)
             {
