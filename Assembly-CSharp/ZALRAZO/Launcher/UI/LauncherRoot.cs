@@ -324,7 +324,7 @@ namespace ZALRAZO.Launcher.UI
                 if (popupPrefabs[p].TryGetComponent(out window))
                 {
                     // Do not instantiate the popup if we're not in a Cave environment (for certains popups only)
-                    if (XREnvironment.isCave || !popupPrefabs[p].TryGetComponent(out PopupBase popupTmp) || !popupTmp.isCave)
+                    if (XREnvironment.isCave || !popupPrefabs[p].TryGetComponent(out PopupBase popupBase) || !popupBase.isCave)
                     {
                         LauncherStatic.UpdateLoadingTexts(string.Format("Création des interfaces... {0}/{1}", p + 1, popupPrefabs.Count));
 
