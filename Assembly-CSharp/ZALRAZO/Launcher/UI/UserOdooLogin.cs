@@ -136,7 +136,7 @@ namespace ZALRAZO.Launcher.UI
             // wait for the load session routine to end
             yield return new WaitUntil(() => { return !_sessionLoading; });
             // initialize client
-            client = OdooRequests.GetHttpClient(45, "zalrazo", false, null);
+            client = OdooRequests.GetHttpClient(OdooRequests.TIMEOUT, OdooRequests.DEFAULT_DATABASE, false, null);
         }
         #endregion // init
 
