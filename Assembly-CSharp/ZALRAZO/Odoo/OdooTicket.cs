@@ -46,8 +46,7 @@ namespace ZALRAZO.Odoo
 
             public async Task<JSONNode> Send(string systemInformation, string project)
             {
-                JSONNode json_params = GetJSONParams(systemInformation, project);
-                return await OdooTicket.Send(this, json_params);
+                return await OdooTicket.Send(this, GetJSONParams(systemInformation, project));
             }
 
             internal JSONNode GetJSONParams(string systemInformation, string project)
@@ -113,8 +112,7 @@ namespace ZALRAZO.Odoo
                                                                                                                         OdooLinks.ticketURL, jsonParams);
                 if (response != null)
                 {
-                    string rawInputResponse = response.Content.ReadAsStringAsync().Result;
-                    serverResponse = JSON.Parse(rawInputResponse);
+                    serverResponse = JSON.Parse(response.Content.ReadAsStringAsync().Result);
                 }
             }
 
