@@ -238,8 +238,7 @@ namespace ZALRAZO.Odoo
                 rememberLogin = _keepCredentials.value;
             }
 
-            (JSONNode node, OdooUser res_loginOdooData) = await OdooLogin.Login(_client, email, password, rememberLogin, UpdateStateText);
-            JSONNode result = node;
+            (JSONNode result, OdooUser res_loginOdooData) = await OdooLogin.Login(_client, email, password, rememberLogin, UpdateStateText);
             // currentUser keeps its previous value if login returns no user.
             if (res_loginOdooData != null)
             {
