@@ -238,11 +238,11 @@ namespace ZALRAZO.Odoo
                 rememberLogin = _keepCredentials.value;
             }
 
-            (JSONNode result, OdooUser res_loginOdooData) = await OdooLogin.Login(_client, email, password, rememberLogin, UpdateStateText);
+            (JSONNode result, OdooUser loggedUser) = await OdooLogin.Login(_client, email, password, rememberLogin, UpdateStateText);
             // currentUser keeps its previous value if login returns no user.
-            if (res_loginOdooData != null)
+            if (loggedUser != null)
             {
-                currentUser = res_loginOdooData;
+                currentUser = loggedUser;
             }
             
             bool loginResult = false;
