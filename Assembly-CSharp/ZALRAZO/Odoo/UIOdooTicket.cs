@@ -421,13 +421,13 @@ namespace ZALRAZO.Odoo
 
 		private void InputValueChanged(string newVal)
 		{
-			bool firstNameValid = !string.IsNullOrEmpty((_lastName as ITextMeshProInputField_Wrapper).text);
-            bool lastNameValid = !string.IsNullOrEmpty((_firstName as ITextMeshProInputField_Wrapper).text);
+			bool lastNameValid = !string.IsNullOrEmpty((_lastName as ITextMeshProInputField_Wrapper).text);
+            bool firstNameValid = !string.IsNullOrEmpty((_firstName as ITextMeshProInputField_Wrapper).text);
             bool emailValid = ZALRAZO.Core.Utils.RegexUtils.IsValidEmailAddress(_email.text);
 			bool messageTitleValid = !string.IsNullOrEmpty(_messageTitle.text);
 			bool messageContentValid = !string.IsNullOrEmpty(_messageContent.text);
 
-			_sendButton.interactable = firstNameValid && lastNameValid && emailValid && messageTitleValid && messageContentValid ;
+			_sendButton.interactable = lastNameValid && firstNameValid && emailValid && messageTitleValid && messageContentValid ;
 		}
 
         public void OpenFAQ()
