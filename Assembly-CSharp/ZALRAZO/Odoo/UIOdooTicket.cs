@@ -307,16 +307,16 @@ namespace ZALRAZO.Odoo
 
         public async void Send()
         {
-            OdooTicket.OdooTicketData d = new OdooTicket.OdooTicketData(_email.text, (_lastName as ITextMeshProInputField_Wrapper).text, (_firstName as ITextMeshProInputField_Wrapper).text, _messageTitle.text, _messageContent.text, _address.text, _ticketType, _school.text);
+            OdooTicket.OdooTicketData ticketData = new OdooTicket.OdooTicketData(_email.text, (_lastName as ITextMeshProInputField_Wrapper).text, (_firstName as ITextMeshProInputField_Wrapper).text, _messageTitle.text, _messageContent.text, _address.text, _ticketType, _school.text);
 
-            if(d.IsDataValid())
+            if(ticketData.IsDataValid())
             {
                 _sendButton.interactable = false;
                 SetLockState(true);
 
                 try
                 {
-                    JSONNode answer = await d.Send(OdooTicketMetaData.GetSystemInformation(), OdooTicketMetaData.GetProjectTag(_overridenProjectTag, _ticketType));
+                    JSONNode answer = await ticketData.Send(OdooTicketMetaData.GetSystemInformation(), OdooTicketMetaData.GetProjectTag(_overridenProjectTag, _ticketType));
 
                     if(answer != null)
                     {
@@ -368,7 +368,7 @@ namespace ZALRAZO.Odoo
                 _errorTransform.gameObject.SetActive(true);
                 _error.text = string.Empty;
 
-                _error.text = d.isEmailValid == false ? "Votre addesse mail n'est pas valide\n" : string.Format("{0}Un des champs du formulaire est vide", _error.text);
+                _error.text = ticketData.isEmailValid == false ? "Votre addesse mail n'est pas valide\n" : string.Format("{0}Un des champs du formulaire est vide", _error.text);
                 SetLockState(false);
             }
 
