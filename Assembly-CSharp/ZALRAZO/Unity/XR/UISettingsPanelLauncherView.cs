@@ -444,14 +444,14 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         private void StartProcess(bool value)
         {
-            var quotedExe = PathEx.CombineAndNormalize(XREnvironment.appExePath, LauncherStatic.windowsStartupRegisterPath);
-            var theExePath = XREnvironment.appExePath;
-            theExePath = string.Format("{0}\\e-space ZALRAZO.exe", theExePath);
+            var helperExePath = PathEx.CombineAndNormalize(XREnvironment.appExePath, LauncherStatic.windowsStartupRegisterPath);
+            var launcherExePath = XREnvironment.appExePath;
+            launcherExePath = string.Format("{0}\\e-space ZALRAZO.exe", launcherExePath);
 
             var start = new ProcessStartInfo
             {
-                FileName = quotedExe,
-                Arguments = string.Format("{0} \"{1}\"", value, theExePath),
+                FileName = helperExePath,
+                Arguments = string.Format("{0} \"{1}\"", value, launcherExePath),
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden,
                 UseShellExecute = false,
