@@ -269,7 +269,7 @@ namespace ZALRAZO.Launcher.UI
                 // null in _displayedNews.
                 for (int i = newsNode.count - 1, j = 0; j < newsNode.count; j++, --i)
                 {
-                    if (j < 5)
+                    if (j < NewsData.__MAX_DISPLAYED_NEWS)
                     {
                         JSONNode    newsJSONNode    = newsNode[i].AsObject;
                         NewsData    newsData        = null;
@@ -677,7 +677,7 @@ namespace ZALRAZO.Launcher.UI
             int next          = _currentNews + 1;
             // Wraps to 0 after the fifth item or the last slot. It also falls back to 0 when the
             // next slot is null, for example after a failed parse.
-            if (next >= 5 || next >= _displayedNews.Length)
+            if (next >= NewsData.__MAX_DISPLAYED_NEWS || next >= _displayedNews.Length)
             {
                 next = 0;
             }
