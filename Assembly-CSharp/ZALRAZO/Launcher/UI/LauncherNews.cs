@@ -108,7 +108,7 @@ namespace ZALRAZO.Launcher.UI
             // Each arrow's graphic is its first child. It starts 425 units off to the side and
             // slides in on hover (see CheckNavigationButtonsVisibility).
             _nextButtonImage = _next.transform.GetChild(0).transform as RectTransform;
-            (_nextButtonImage.transform as RectTransform).anchoredPosition = new Vector2(425f, 0);
+            _nextButtonImage.anchoredPosition = new Vector2(425f, 0);
 
             _next.onClick.AddListener(OnClickNext) ;
             if (XREnvironment.isCave)
@@ -120,7 +120,7 @@ namespace ZALRAZO.Launcher.UI
 
             _previousButtonImage = _previous.transform.GetChild(0).transform as RectTransform;
             _previous.onClick.AddListener(OnClickPrevious);
-            (_previousButtonImage.transform as RectTransform).anchoredPosition = new Vector2(-425f, 0);
+            _previousButtonImage.anchoredPosition = new Vector2(-425f, 0);
             
             _moreButton.onClick.AddListener(OnClickMoreInfo);
 
