@@ -22,6 +22,9 @@ using ZALRAZO.Unity.XR.Mountpoint;
 using ZALRAZO.Unity.XR.Tutorial;
 using ZALRAZO.Unity.XR.UI;
 
+using ZALRAZO.Tests.CoreUnity;
+using ZALRAZO.Tests.XR;
+
 namespace ZALRAZO.Tests.OldXR
 {
 	[Collection("PlayerLoop")]
@@ -270,7 +273,7 @@ namespace ZALRAZO.Tests.OldXR
 		[Fact]
 		public void ToolboxWithAutoFindCenterKeepsItsAnchorAtTheRenderersCentre()
 		{
-			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			AsyncInitTests.CreateManager();
 			var toolbox = new GameObject("Toolbox").AddComponent<Toolbox>();
 			toolbox.autoFindCenter = true;
 			GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -285,7 +288,7 @@ namespace ZALRAZO.Tests.OldXR
 		[Fact]
 		public void SafetyBoxItemTakesTheScaleOfItsSlot()
 		{
-			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			AsyncInitTests.CreateManager();
 			var safetyBox = new GameObject("Safety box").AddComponent<SafetyBox>();
 			var slot = new GameObject("Slot").AddComponent<SafetyBoxSlot>();
 			slot.transform.SetParent(safetyBox.transform);
@@ -299,19 +302,10 @@ namespace ZALRAZO.Tests.OldXR
 			Assert.Equal(slot.transform.lossyScale, mask.transform.lossyScale);
 		}
 
-		static ClassicUser ActiveUser()
-		{
-			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
-			user.AwakeInit();
-			user.StartCoroutine(user.StartInit());
-			RunUntil(() => user.initDone);
-			return user;
-		}
-
 		[Fact]
 		public void EquippedToolIsMarkedEquippedAndNotEquippedTwice()
 		{
-			ClassicUser user = ActiveUser();
+			ClassicUser user = UserRigTests.CreateClassicUser();
 			NotifyManager.highlight.StartCoroutine(NotifyManager.highlight.Init());
 			RunUntil(() => NotifyManager.highlight.outlineData != null);
 			var tool = new GameObject("Mask").AddComponent<Tool>();
@@ -330,7 +324,7 @@ namespace ZALRAZO.Tests.OldXR
 		[Fact]
 		public void ReplaceAnimationOfAnObjectWithoutMeshStillSwapsInTheReplacer()
 		{
-			ClassicUser user = ActiveUser();
+			ClassicUser user = UserRigTests.CreateClassicUser();
 			var animation = new GameObject("Suit").AddComponent<ReplaceAnimation>();
 			animation.replacer = new GameObject("Worn suit");
 			PlayerLoop.RunFrame();
@@ -393,13 +387,9 @@ namespace ZALRAZO.Tests.OldXR
 			try
 			{
 				// The steps blink the active user's controllers, so a user is brought up as XRPlayer does.
-				ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
-				user.AwakeInit();
-				user.StartCoroutine(user.StartInit());
-				RunUntil(() => user.initDone);
+				ClassicUser user = UserRigTests.CreateClassicUser();
 				NotifyManager.SendMessage(user, "user_change", true);
-				AsyncInitializerManager manager = PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>();
-				manager.locked = false;
+				AsyncInitializerManager manager = AsyncInitTests.CreateManager();
 				var tutorial = new GameObject("Tutorial").AddComponent<TutorialCaveInputs>();
 				Set(tutorial, "_jsonFile", "test_tutorial.json");
 				RunUntil(() => tutorial.asyncInitDone);

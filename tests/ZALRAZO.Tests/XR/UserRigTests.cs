@@ -14,7 +14,7 @@ namespace ZALRAZO.Tests.XR
 		public void Dispose() { PlayerLoop.Reset(); }
 
 		// The rig as XRPlayer brings it up: AwakeInit, then the StartInit coroutine.
-		static ClassicUser CreateClassicUser()
+		internal static ClassicUser CreateClassicUser()
 		{
 			NotifyManager.GetOrCreateInstance(true);
 			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();

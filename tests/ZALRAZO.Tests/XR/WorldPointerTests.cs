@@ -68,11 +68,7 @@ namespace ZALRAZO.Tests.XR
 		public void UserChangeOfAnAlreadyRecordedUserReachesTheLaterListeners()
 		{
 			new GameObject("EventSystem", typeof(WorldEventSystem), typeof(WorldInputModule));
-			NotifyManager.GetOrCreateInstance(true);
-			ClassicUser user = PlayerLoop.CreateSceneObject(typeof(ClassicUser), typeof(ClassicInputs), typeof(ClassicNavigation)).GetComponent<ClassicUser>();
-			user.AwakeInit();
-			user.StartCoroutine(user.StartInit());
-			for (int i = 0; i < 50 && !user.initDone; i++) PlayerLoop.RunFrame();
+			ClassicUser user = UserRigTests.CreateClassicUser();
 			NotifyManager.SendMessage(user, "user_change", true);
 			WorldRaycasterDataHandler handler = WorldRaycasterDataHandler.instance; // records the active user
 			int received = 0;
