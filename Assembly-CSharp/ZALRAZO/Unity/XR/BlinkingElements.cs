@@ -394,11 +394,14 @@ namespace ZALRAZO.Unity.XR
 			// Add all gameobjects that do exist.
 			for (int i = 0; i < objects.Count; i++)
 			{
+				// Destroyed inputs are skipped, as in the GameObject list version.
+				if (objects[i].IsDestroyed())
+					continue;
+
 				bool exists = false;
 				for (int e = 0; e < _elements.Count; e++)
 				{
-					// Destroyed inputs are skipped, as in the GameObject list version.
-					if (!objects[i].IsDestroyed() && _elements[e].go == objects[i].gameObject)
+					if (_elements[e].go == objects[i].gameObject)
 					{
 						//This is to avoid repetitions
 						exists = true;
@@ -407,7 +410,7 @@ namespace ZALRAZO.Unity.XR
 					}
 				}
 
-				if (!exists && !objects[i].IsDestroyed())
+				if (!exists)
 				{
 					_elements.Add(new ColorTuple(objects[i].gameObject, color, includeChilds, outlineMode));
 				}
