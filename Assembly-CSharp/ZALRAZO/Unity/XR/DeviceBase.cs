@@ -117,21 +117,13 @@ namespace ZALRAZO.Unity.XR
                         {
                             // smallestDistance updates only for a hit that is accepted, so a
                             // refused zero-distance hit does not mask any farther hit.
+                            // we use normally greater than
+                            // if hit.distance is 0, it means inside something, and this is not what we want (raycast to be ignored)
+                            // BUT we have issue for things on top of the user that are considered at 0 distance, so we need to manage this case
                             if (hit.distance < smallestDistance && (hit.distance > 0 || settings.insideHitAllowed))
                             {
                                 smallestDistance = hit.distance;
-
-                                // we use normally greater than
-                                // if hit.distance is 0, it means inside something, and this is not what we want (raycast to be ignored)
-                                if (hit.distance > 0)
-                                {
-                                    targetHit = hit;
-                                }
-                                // BUT we have issue for things on top of the user that are considered at 0 distance, so we need to manage this case
-                                else if (hit.distance <= 0 && settings.insideHitAllowed)
-                                {
-                                    targetHit = hit;
-                                }
+                                targetHit = hit;
                             }
                         }
                     }
