@@ -171,7 +171,8 @@ namespace ZALRAZO.Unity.XR.Cave {
         public override IUserDevice Grab(Side side, GameObject gameObject, bool applyLayer = true, bool animated = true, AdvancedAudioClip grabClip = null) {
             // The item's transform is captured before base.Grab, which may reparent it. The scale
             // is then put back afterwards so the item keeps its size in hand.
-            if(gameObject && gameObject.GetComponent<IUserItem>() != null) {
+            bool isUserItem = gameObject && gameObject.GetComponent<IUserItem>() != null;
+            if(isUserItem) {
                 _userItemTransformData = new TransformData();
                 _userItemTransformData.CopyFrom(gameObject.transform);
             }
@@ -180,7 +181,7 @@ namespace ZALRAZO.Unity.XR.Cave {
 
             // The cached scale is applied only when this grab's object is a user item, whose
             // data was captured just above.
-            if(_userItemTransformData && gameObject && gameObject.GetComponent<IUserItem>() != null) {
+            if(isUserItem && _userItemTransformData) {
                 gameObject.transform.localScale = _userItemTransformData.localScale;
             }
 
