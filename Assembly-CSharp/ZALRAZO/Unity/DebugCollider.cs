@@ -198,9 +198,6 @@ namespace ZALRAZO.Unity
                                 Gizmos.DrawMesh(collider.sharedMesh, Vector3.zero, Quaternion.identity, Vector3.one * (1 + scaleOffset));
                             if (type == Type.Inside || type == Type.Both)
                             {
-                                // This matrix is the object's local one, used for the inside mesh and for
-                                // the wireframe that follows, until it is restored below.
-                                Gizmos.matrix = gameObject.transform.localToWorldMatrix;
                                 Gizmos.DrawMesh(collider.sharedMesh, Vector3.zero, Quaternion.identity, Vector3.one * -(1 + scaleOffset));
                             }
                         }
