@@ -142,7 +142,6 @@ namespace ZALRAZO.Unity
                 count++;
             }
 
-            // A local with the same name as the field; both end up pointing to the same sequence.
             currentSequence = Pull(user);
             // The swap happens only at the end, so the original stays visible while the copies
             // fly.
