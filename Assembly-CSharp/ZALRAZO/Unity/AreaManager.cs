@@ -147,22 +147,7 @@ namespace ZALRAZO.Unity
             _cachedAreasHashes = new Dictionary<int, CubicArea>(areas.Length);
             for (int i = 0; i < areas.Length; i++)
             {
-                // Il faut ajouter ici un global transform pour le position. 
-                areas[i].UpdatePoints(transform);
-                // On duplicate names the first area wins the name cache. Later duplicates stay in
-                // the array and can still be found by GetFirstInside and GetAllInside.
-                if (!_cachedAreas.ContainsKey(areas[i].name))
-                {
-                    _cachedAreas.Add(areas[i].name, areas[i]);
-                }
-
-                // Hashes come from each area's serialized field and are not recalculated here.
-                // Areas that share a hash value, for example two areas both left at 0, collapse to
-                // the first one.
-                if (!_cachedAreasHashes.ContainsKey(areas[i].hash))
-                {
-                    _cachedAreasHashes.Add(areas[i].hash, areas[i]);
-                }
+                CacheArea(areas[i]);
             }
             
             // Registration happens only after the caches are full, so static lookups never see a
@@ -304,8 +289,23 @@ namespace ZALRAZO.Unity
             
             // The added area's points are recomputed against this manager's transform, and it is
             // placed in both caches.
+            CacheArea(area);
+        }
+
+        private void CacheArea(CubicArea area)
+        {
+            // Il faut ajouter ici un global transform pour le position. 
             area.UpdatePoints(transform);
-            _cachedAreas.Add(area.name, area);
+            // On duplicate names the first area wins the name cache. Later duplicates stay in
+            // the array and can still be found by GetFirstInside and GetAllInside.
+            if (!_cachedAreas.ContainsKey(area.name))
+            {
+                _cachedAreas.Add(area.name, area);
+            }
+
+            // Hashes come from each area's serialized field and are not recalculated here.
+            // Areas that share a hash value, for example two areas both left at 0, collapse to
+            // the first one.
             if (!_cachedAreasHashes.ContainsKey(area.hash))
             {
                 _cachedAreasHashes.Add(area.hash, area);
