@@ -26,7 +26,7 @@ namespace ZALRAZO.Launcher
             return	new AsyncInitFamilyData[]
             {
                 new  AsyncInitFamilyData  (LAUNCHER_BASE_CORE,    maxSynchronousInits:1,  "Chargement des paramètres"),
-                new  AsyncInitFamilyData  (LAUNCHER_NEWS,         maxSynchronousInits:1,  CultureManager.GetValue(LauncherCulture.GetButtonLangKey("news"), "Chargement des actualités")),
+                new  AsyncInitFamilyData  (LAUNCHER_NEWS,         maxSynchronousInits:1,  CultureManager.GetValue(LauncherCulture.GetLoadingLangKey("news"), "Chargement des actualités")),
                 new  AsyncInitFamilyData  (ODOO_LOGIN_UI,         maxSynchronousInits:1,  "Chargement des interfaces"),
                 new  AsyncInitFamilyData  (LAUNCHER_UI_APPS,      maxSynchronousInits:1,  "Chargement des interfaces"),
                 new  AsyncInitFamilyData  (LAUNCHER_MAIN_UI,      maxSynchronousInits:1,  "Chargement de l'interface principale"),

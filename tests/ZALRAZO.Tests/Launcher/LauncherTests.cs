@@ -206,6 +206,7 @@ namespace ZALRAZO.Tests.Launcher
 		{
 			CultureManager.currentLanguage = Language.EN;
 			Assert.Equal("Login", CultureManager.GetValue(LauncherCulture.GetButtonLangKey("login")));
+			Assert.Equal("Loading news", new LauncherAsyncInitFamiliesData().GetAsyncInitFamilies().First(f => f.id == LauncherAsyncInitFamiliesData.LAUNCHER_NEWS).loadingText);
 			CultureManager.currentLanguage = Language.FR;
 			Assert.Equal("Se connecter", CultureManager.GetValue(LauncherCulture.GetButtonLangKey("login")));
 			Assert.Equal("Chargement des actualités", CultureManager.GetValue(LauncherCulture.GetLoadingLangKey("news")));
