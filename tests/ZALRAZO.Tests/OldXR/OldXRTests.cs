@@ -149,11 +149,15 @@ namespace ZALRAZO.Tests.OldXR
 			// A one-mail SMTP catcher on a loopback address of its own (UIContact's port 587 is fixed).
 			var listener = new TcpListener(IPAddress.Parse("127.58.7.42"), 587);
 			listener.Start();
+			// The catcher greets only once the click has returned, as a slow server would.
+			var clickReturned = new System.Threading.ManualResetEventSlim();
+			bool greetedAfterClick = false;
 			Task<string> mail = Task.Run(() =>
 			{
 				using TcpClient client = listener.AcceptTcpClient();
 				var reader = new StreamReader(client.GetStream());
 				var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true };
+				greetedAfterClick = clickReturned.Wait(3000);
 				writer.WriteLine("220 catcher");
 				for (string line; !(line = reader.ReadLine()).StartsWith("DATA");) writer.WriteLine("250 OK");
 				writer.WriteLine("354 go");
@@ -194,8 +198,10 @@ namespace ZALRAZO.Tests.OldXR
 				Assert.False(mail.IsCompleted);
 				fields["_mail"].text = "anne@example.org";
 				contact.OnClickOK();
+				clickReturned.Set();
 
 				Assert.True(mail.Wait(5000));
+				Assert.True(greetedAfterClick);
 				Assert.Equal("Type de demande : Démonstration\nNom : Martin\nPrénom : Anne\nEntreprise/établissement : Lycée Test\nMail : anne@example.org\nTéléphone : 06 12 34 56 78\n\nRappelez-moi pour la démo.", mail.Result);
 			}
 			finally { listener.Stop(); System.Environment.SetEnvironmentVariable("ZALRAZO_SMTP_HOST", null); }

@@ -183,7 +183,7 @@ namespace ZALRAZO.Unity.XR.UI
             this.GetComponent<UIWindow>().Show(true);
         }
 
-        public void OnClickOK()
+        public async void OnClickOK()
         {
             this.AssignComponents();
             this.TrimInputs();
@@ -195,15 +195,15 @@ namespace ZALRAZO.Unity.XR.UI
                 mail.Subject = "Using the new SMTP client.";
                 mail.Body = mailData;
 
-                // Send blocks the calling thread until the SMTP exchange ends or fails; failures
-                // are only logged and nothing is shown to the user.
+                // The SMTP exchange runs without blocking the calling thread; failures are only
+                // logged and nothing is shown to the user.
                 SmtpClient smtpServer = new SmtpClient(System.Environment.GetEnvironmentVariable("ZALRAZO_SMTP_HOST") ?? "127.0.0.1");
                 smtpServer.UseDefaultCredentials = true;
                 smtpServer.Port = 587;
 
                 try
                 {
-                    smtpServer.Send(mail);
+                    await smtpServer.SendMailAsync(mail);
                 }
                 catch (System.Exception e)
                 {
