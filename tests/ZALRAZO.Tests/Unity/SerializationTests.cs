@@ -93,6 +93,20 @@ namespace ZALRAZO.Tests.Unity
 		}
 
 		[Fact]
+		public void CatchAllValueIsReadOnlyForAFileType()
+		{
+			var stream = new MemoryStream();
+			stream.WriteByte((byte)ObjType.otherType);
+			LazyBinaryFormatter.Create().Serialize(stream, NewNote());
+			stream.WriteByte((byte)ObjType.otherType);
+			LazyBinaryFormatter.Create().Serialize(stream, new ZALRAZO.Unity.FamilyData("id", "name", null));
+			stream.Position = 0;
+			var reader = new SerializationReader(stream);
+			Assert.Equal("héllo", Assert.IsType<NoteFile>(reader.ReadObject()).text);
+			Assert.Throws<SerializationException>(() => reader.ReadObject());
+		}
+
+		[Fact]
 		public void NewerFileVersionIsNotRead()
 		{
 			string path = Path.Combine(_dir, "future.json");

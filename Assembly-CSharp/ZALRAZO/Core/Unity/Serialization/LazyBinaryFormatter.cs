@@ -8,7 +8,8 @@ namespace ZALRAZO.Core.Unity.Serialization
 {
 	/// <summary>
 	/// Binary formatter for ISerializable objects whose entries are byte arrays (what SerializationWriter.AddToInfo stores):
-	/// the type name, then each entry; reading calls the type's (SerializationInfo, StreamingContext) constructor.
+	/// the type name, then each entry; reading calls the type's (SerializationInfo, StreamingContext) constructor,
+	/// for a BaseFile type only (the files BaseFile.Serialize writes).
 	/// </summary>
 	public class LazyBinaryFormatter
 	{
@@ -39,6 +40,8 @@ namespace ZALRAZO.Core.Unity.Serialization
 		{
 			using BinaryReader reader = new BinaryReader(stream, Encoding.UTF8, true);
 			Type type = Type.GetType(reader.ReadString(), true);
+			if (!typeof(BaseFile).IsAssignableFrom(type))
+				throw new SerializationException(type + " is not a file type");
 			SerializationInfo info = new SerializationInfo(type, new FormatterConverter());
 			for (int count = reader.ReadInt32(); count > 0; count--)
 				info.AddValue(reader.ReadString(), reader.ReadBytes(reader.ReadInt32()));
