@@ -228,9 +228,11 @@ namespace ZALRAZO.Unity
 			float showDuration = 0.25f;
 
 			showCompleted = false;
-			this.enabled = true;
 
+			// Killing a running hide fires its kill callback, which disables the component, so it is
+			// enabled only afterwards.
 			Kill();
+			this.enabled = true;
 
 			Sequence seq = DOTween.Sequence();
 			if (delayed)
