@@ -116,5 +116,32 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(1, clicks);
 			Assert.Equal(part.colorBlock.normalColor, icon.GetComponent<Image>().color);
 		}
+
+		[Fact]
+		public void AdvancedButtonMadeUnusableWhileHoveredStillLeavesTheHover()
+		{
+			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
+			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
+			icon.transform.SetParent(go.transform, false);
+			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
+			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.ColorTint);
+			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			PlayerLoop.RunFrames(10);
+			int exits = 0;
+			button.OnExit += (sender, ped) => exits++;
+
+			button.OnPointerEnter(new PointerEventData(null));
+			button.interactable = false;
+			button.OnPointerExit(new PointerEventData(null));
+			Assert.Equal(1, exits);
+			Assert.Equal(part.colorBlock.normalColor, icon.GetComponent<Image>().color);
+
+			button.interactable = true;
+			button.OnPointerEnter(new PointerEventData(null));
+			button.SetActive(false);
+			button.OnPointerExit(new PointerEventData(null));
+			Assert.Equal(2, exits);
+			Assert.Equal(part.colorBlock.disabledColor, icon.GetComponent<Image>().color);
+		}
 	}
 }

@@ -22,11 +22,23 @@ namespace ZALRAZO.Core.Unity.UI
         public override string asyncInitFamily => "003_XR_UI";
 
         /// <summary>
+        /// Set while the base has seen an enter without its exit.
+        /// </summary>
+        private bool _entered;
+
+        /// <summary>
         /// Turns raycast hits and interactability on or off together, then passes the same state to
         /// every child entity; a null child array is skipped.
         /// </summary>
         public void SetActive(bool state)
         {
+            // A hovered button that is switched off leaves its hover first, so its parts then keep
+            // the disabled look.
+            if (!state && _entered)
+            {
+                OnPointerExit(null);
+            }
+
             button.targetGraphic.raycastTarget = state;
             button.interactable = state;
 
@@ -41,12 +53,14 @@ namespace ZALRAZO.Core.Unity.UI
 
         /// <summary>
         /// Every pointer handler here uses the same guard: a missing, non-interactable or disabled
-        /// button swallows the event, so the base never sees half an enter/exit pair from it.
+        /// button swallows the event; only the exit that ends an enter the base has seen still
+        /// reaches it, so the base is never left with half an enter/exit pair.
         /// </summary>
         public override void OnPointerEnter(PointerEventData ped)
         {
             if (button != null && button.interactable && button.enabled)
             {
+                _entered = true;
                 base.OnPointerEnter(ped);
             }
         }
@@ -77,8 +91,9 @@ namespace ZALRAZO.Core.Unity.UI
 
         public override void OnPointerExit(PointerEventData ped)
         {
-            if (button != null && button.interactable && button.enabled)
+            if (button != null && (_entered || button.interactable && button.enabled))
             {
+                _entered = false;
                 base.OnPointerExit(ped);
             }
         }
