@@ -143,5 +143,23 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(2, exits);
 			Assert.Equal(part.colorBlock.disabledColor, icon.GetComponent<Image>().color);
 		}
+
+		[Fact]
+		public void AdvancedButtonShowsAHiddenScalePartOnHover()
+		{
+			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
+			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
+			icon.transform.SetParent(go.transform, false);
+			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
+			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.Scale);
+			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			PlayerLoop.RunFrames(30);
+			Assert.False(icon.activeSelf);
+
+			button.OnPointerEnter(new PointerEventData(null));
+			PlayerLoop.RunFrames(30);
+			Assert.True(icon.activeSelf);
+			Assert.Equal(1.5f, icon.transform.localScale.x, 3);
+		}
 	}
 }

@@ -113,10 +113,9 @@ namespace ZALRAZO.Core.Unity.UI
 		
 		public override void OnPointerEnter(PointerEventData ped)
 		{
-			// Scale mode deactivates the object on exit, so a hidden object ignores enter here;
-			// Scale therefore only works with _hideWhenExit off or when something else activates
-			// the object.
-			if (gameObject.activeInHierarchy)
+			// A hidden object ignores enter here, except in Scale mode with _hideWhenExit, which
+			// deactivates the object on exit and activates it again below.
+			if (gameObject.activeInHierarchy || (_transition == Transition.Scale && _hideWhenExit))
 			{
 				base.OnPointerEnter(ped);
 				switch (_transition)
