@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Unity.UI;
+using ZALRAZO.Unity.XR;
 using Xunit;
 
 namespace ZALRAZO.Tests.Unity
@@ -77,6 +78,24 @@ namespace ZALRAZO.Tests.Unity
 			window.Hide(true);
 			PlayerLoop.RunFrames(10);
 			Assert.Equal(0f, bar.anchoredPosition.y, 3);
+		}
+
+		[Fact]
+		public void ExitPopupRestartsOnceTheActivityReportsItFinished()
+		{
+			// The manager is a singleton that an earlier test can leave quitting; a new one refuses no restart.
+			UnityEngine.Object.DestroyImmediate(NotifyManager.instance.gameObject);
+			PlayerLoop.CreateSceneObject(typeof(AsyncInitializerManager)).GetComponent<AsyncInitializerManager>().locked = false;
+			ExitPopup popup = new GameObject("popup", typeof(RectTransform), typeof(CanvasGroup), typeof(UIWindow)).AddComponent<ExitPopup>();
+			PlayerLoop.FillSerializedFields(popup);
+			for (int i = 0; i < 50 && !popup.asyncInitDone; i++) PlayerLoop.RunFrame();
+			popup.popupType = ExitPopup.PopupType.Restart;
+			popup.OnRequestFinishActivityEvent = () => { };
+
+			popup.OnClickYes();
+			Assert.False(NotifyManager.instance.isRestarting);
+			NotifyManager.SendMessage(null, "activity_finished");
+			Assert.True(NotifyManager.instance.isRestarting);
 		}
 	}
 }

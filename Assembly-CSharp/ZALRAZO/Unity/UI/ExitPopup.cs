@@ -108,14 +108,17 @@ namespace ZALRAZO.Unity.UI
         /// <param name="parameters"></param>
         private void OnMessage(MonoBehaviour sender, string message, params object[] parameters)
         {
-            // Quits only once the external finish handler has been run by a Yes click. A pending
-            // Restart does nothing here.
+            // Quits or restarts only once the external finish handler has been run by a Yes click.
             if (message == "activity_finished" && _activityEndPending)
             {
                 // If the clicked user has chosen exit
                 if (popupType == PopupType.Exit)
                 {
                     NotifyManager.instance.Quit();
+                }
+                else
+                {
+                    NotifyManager.instance.Restart();
                 }
             }
         }
