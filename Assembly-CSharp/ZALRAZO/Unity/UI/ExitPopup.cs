@@ -199,7 +199,7 @@ namespace ZALRAZO.Unity.UI
                 _showFromClassicUserView = false;
 
                 var user = NotifyManager.instance.collaborativeUser as CollaborativeUser;
-                if (user != null && user.active == false)
+                if (user != null && user.active == true)
                 {
                     // NotifyManager.instance.activeUser.collaborativeView = false; the current IUser has no collaborativeView (README)
                     user.active = false;
