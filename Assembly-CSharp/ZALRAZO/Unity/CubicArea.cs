@@ -128,9 +128,9 @@ namespace ZALRAZO.Unity
             Quaternion preQuaternion = Quaternion.Euler(rotation);
             if (isLocal && linkedTransform != null)
             {
-                // The local rotation is inverted and applied before the parent rotation. Editing
-                // this composition changes every local area's orientation and its gizmo.
-                preQuaternion = Quaternion.Inverse(preQuaternion) * linkedTransform.rotation;
+                // The local rotation is applied inside the parent rotation, as a child's would be.
+                // Editing this composition changes every local area's orientation and its gizmo.
+                preQuaternion = linkedTransform.rotation * preQuaternion;
             }
 
             return preQuaternion;

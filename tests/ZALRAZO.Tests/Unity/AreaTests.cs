@@ -84,6 +84,20 @@ namespace ZALRAZO.Tests.Unity
 		}
 
 		[Fact]
+		public void LocalAreaTakesItsOwnRotationInsideTheManagersRotation()
+		{
+			GameObject go = new GameObject("areas");
+			go.transform.position = new Vector3(10, 0, 0);
+			go.transform.rotation = Quaternion.Euler(0, 90, 0);
+			AreaManager manager = go.AddComponent<AreaManager>();
+			manager.areas = new[] { new CubicArea { name = "beam", rotation = new Vector3(0, 0, 90), size = new Vector3(4, 1, 1), isLocal = true, hash = 1 } };
+			for (int i = 0; i < 10 && !manager.asyncInitDone; i++) PlayerLoop.RunFrame();
+
+			Assert.Equal("beam", manager.GetFirstInside(new Vector3(10, 1.5f, 0))?.name);
+			Assert.Null(manager.GetFirstInside(new Vector3(10, 0, 1.5f)));
+		}
+
+		[Fact]
 		public void TimerCheckedEveryFrameFiresOnceDuringAStay()
 		{
 			AreaManager manager = NewManager();
