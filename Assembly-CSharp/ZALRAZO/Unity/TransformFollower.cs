@@ -21,9 +21,10 @@ namespace ZALRAZO.Unity
         public override string asyncInitFamily => ZALRAZOAssetsAsyncInitFamiliesData.GENERAL_BEHAVIOURS;
         public override System.Collections.IEnumerator AsyncInit()
         {
-            // Takes the first pose at once, so the first Update does not jump to the origin.
-            LateUpdate();
+            // Takes the first pose at once, once the flag LateUpdate reads is set, so the first
+            // Update does not jump to the origin.
             asyncInitDone = true;
+            LateUpdate();
             yield return null;
         }
 

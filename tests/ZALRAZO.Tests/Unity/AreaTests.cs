@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using ZALRAZO.Core.Unity.AsyncInit;
 using ZALRAZO.Unity;
@@ -95,6 +96,19 @@ namespace ZALRAZO.Tests.Unity
 
 			Assert.Equal("beam", manager.GetFirstInside(new Vector3(10, 1.5f, 0))?.name);
 			Assert.Null(manager.GetFirstInside(new Vector3(10, 0, 1.5f)));
+		}
+
+		[Fact]
+		public void FollowerTakesTheTargetsPoseFromItsFirstFrame()
+		{
+			GameObject target = new GameObject("target");
+			target.transform.SetPositionAndRotation(new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0));
+			TransformFollower follower = new GameObject("follower").AddComponent<TransformFollower>();
+			typeof(TransformFollower).GetField("_target", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(follower, target.transform);
+			for (int i = 0; i < 10 && !follower.asyncInitDone; i++) PlayerLoop.RunFrame();
+
+			Assert.Equal(new Vector3(1, 2, 3), follower.transform.position);
+			Assert.True(Quaternion.Euler(0, 90, 0) == follower.transform.rotation);
 		}
 
 		[Fact]
