@@ -49,7 +49,7 @@ namespace ZALRAZO.Unity.XR
 						}
 						if (input.IsButtonUp(ButtonID.Primary))
 						{
-							Vector3 direction = GetRay(Side.right, RaycastPass.UserInterface).direction;
+							Vector3 direction = GetRay(side, RaycastPass.UserInterface).direction;
 
 							activeUser.Release(gameObject);
 
