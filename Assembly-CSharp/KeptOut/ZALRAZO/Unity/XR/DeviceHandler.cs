@@ -134,9 +134,8 @@ namespace ZALRAZO.Unity.XR {
                         }
                     }
                     if (input.buttonUp.Contains(ButtonID.Trigger)) {
-                        // Throw direction always comes from the right-hand click ray, whichever
-                        // side this device is.
-                        Vector3 direction = GetRay(Side.Right, RaycastPass.Click).direction;
+                        // Throw direction comes from the click ray of this device's own side.
+                        Vector3 direction = GetRay(side, RaycastPass.Click).direction;
                         // try to release the item
                         activeUser.Release(gameObject);
                         Rigidbody r =  gameObject.GetComponent<Rigidbody>();
