@@ -52,6 +52,24 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void ClothPartsOfAnyTypeAreAllThePartsOfThatGender()
+		{
+			AvatarClothPart Part(Gender gender, AvatarClothPart.Type type)
+			{
+				AvatarClothPart part = new GameObject(type.ToString(), typeof(MeshRenderer)).AddComponent<AvatarClothPart>();
+				typeof(AvatarClothPart).GetField("_gender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, gender);
+				typeof(AvatarClothPart).GetField("_type", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, type);
+				AvatarClothPartManager.instance.RegisterClothPart(part);
+				return part;
+			}
+			AvatarClothPart hat = Part(Gender.female, AvatarClothPart.Type.Hat), shoes = Part(Gender.female, AvatarClothPart.Type.Shoes);
+			Part(Gender.male, AvatarClothPart.Type.Hat);
+
+			Assert.Equal(new[] { hat, shoes }, AvatarClothPartManager.instance.GetAvatarClothPartsOfType(Gender.female, AvatarClothPart.Type.Any));
+			Assert.Equal(new[] { hat }, AvatarClothPartManager.instance.GetAvatarClothPartsOfType(Gender.female, AvatarClothPart.Type.Hat));
+		}
+
+		[Fact]
 		public void BoundaryWallFlashesWhenTheActiveUserAloneIsInsideItsArea()
 		{
 			ClassicUser user = CreateClassicUser();

@@ -61,31 +61,28 @@ namespace ZALRAZO.Unity.XR
         {
 
             List<AvatarClothPart> clothParts = new List<AvatarClothPart>(_avatarClothParts.Count);
-            // Any returns an empty list, not every part.
-            if (clothType != AvatarClothPart.Type.Any)
+            // Any takes every part of the gender, whatever its type.
+            for (int i = 0; i < _avatarClothParts.Count; i++)
             {
-                for (int i = 0; i < _avatarClothParts.Count; i++)
+                if (_avatarClothParts[i].gender == gender)
                 {
-                    if (_avatarClothParts[i].gender == gender)
+                    if (clothType != AvatarClothPart.Type.Custom)
                     {
-                        if (clothType != AvatarClothPart.Type.Custom)
+                        if (clothType == AvatarClothPart.Type.Any || _avatarClothParts[i].type == clothType)
                         {
-                            if (_avatarClothParts[i].type == clothType)
-                            {
-                                clothParts.Add(_avatarClothParts[i]);
-                            }
+                            clothParts.Add(_avatarClothParts[i]);
                         }
-                        else
-                        {
-                            // Custom parts match only on an equal customAttribute; a null argument
-                            // matches parts whose attribute is null.
-                            if(_avatarClothParts[i].type == AvatarClothPart.Type.Custom && _avatarClothParts[i].customAttribute == customAttribute)
-                            {
-                                clothParts.Add(_avatarClothParts[i]);
-                            }
-                        }
-
                     }
+                    else
+                    {
+                        // Custom parts match only on an equal customAttribute; a null argument
+                        // matches parts whose attribute is null.
+                        if(_avatarClothParts[i].type == AvatarClothPart.Type.Custom && _avatarClothParts[i].customAttribute == customAttribute)
+                        {
+                            clothParts.Add(_avatarClothParts[i]);
+                        }
+                    }
+
                 }
             }
 
