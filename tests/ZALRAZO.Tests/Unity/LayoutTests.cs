@@ -79,5 +79,25 @@ namespace ZALRAZO.Tests.Unity
 			Assert.Equal(new[] { new Vector2(0, 0), new Vector2(0, -60), new Vector2(0, -120) }, Grid(false).Select(r => r.anchoredPosition));
 			Assert.Equal(new[] { new Vector2(0, 0), new Vector2(0, 60), new Vector2(0, 120) }, Grid(true).Select(r => r.anchoredPosition));
 		}
+
+		static UIStretchToParent StretchInRow(float topMargin)
+		{
+			GameObject row = new GameObject("row", typeof(RectTransform));
+			((RectTransform)row.transform).sizeDelta = new Vector2(300, 100);
+			row.AddComponent<UIManualLayout>().layoutType = LayoutType.horizontal;
+			GameObject cell = new GameObject("cell", typeof(RectTransform));
+			cell.transform.SetParent(row.transform, false);
+			cell.AddComponent<UIManualLayoutElement>();
+			UIStretchToParent stretch = cell.AddComponent<UIStretchToParent>();
+			stretch.topMargin = topMargin;
+			stretch.Stretch();
+			return stretch;
+		}
+
+		[Fact]
+		public void StretchInAHorizontalLayoutPlacesTheTopMarginDownward()
+		{
+			Assert.Equal(-10f, StretchInRow(10).rectTransform.anchoredPosition.y);
+		}
 	}
 }

@@ -342,7 +342,7 @@ namespace ZALRAZO.Unity.XR.UI
                 {
                     // Inside a horizontal parent layout only y is set, inside a vertical one only
                     // x, leaving the layout's own axis untouched.
-                    rectTransform.anchoredPosition = _parentLayout != null ? (_parentLayout.layoutType == LayoutType.horizontal ? new Vector2(rectTransform.anchoredPosition.x, topMargin) : new Vector2(leftMargin, rectTransform.anchoredPosition.y)) : new Vector2(leftMargin, -topMargin);
+                    rectTransform.anchoredPosition = _parentLayout != null ? (_parentLayout.layoutType == LayoutType.horizontal ? new Vector2(rectTransform.anchoredPosition.x, -topMargin) : new Vector2(leftMargin, rectTransform.anchoredPosition.y)) : new Vector2(leftMargin, -topMargin);
                 } 
 
                 rectTransform.sizeDelta = new Vector2(width, height);
