@@ -330,15 +330,15 @@ namespace ZALRAZO.Unity.XR.UI
                     }
                     else if(_parentLayout != null)
                     {
-                        // In a vertical parent layout only y is set, and it is set to +topMargin,
-                        // not -topMargin. In any other layout type only x is set.
+                        // In a vertical parent layout only x is set, leaving the layout's own y
+                        // untouched. In any other layout type only y is set, to -topMargin.
                         if (_parentLayout.layoutType == LayoutType.DYNAMIC_VERTICAL)
                         {
-                            m_Rect.anchoredPosition = new Vector2(m_Rect.anchoredPosition.x, topMargin);
+                            m_Rect.anchoredPosition = new Vector2(leftMargin, m_Rect.anchoredPosition.y);
                         }
                         else
                         {
-                            m_Rect.anchoredPosition = new Vector2(leftMargin, m_Rect.anchoredPosition.y);
+                            m_Rect.anchoredPosition = new Vector2(m_Rect.anchoredPosition.x, -topMargin);
                         }
                     }
                     else
