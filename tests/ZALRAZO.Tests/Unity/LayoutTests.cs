@@ -99,5 +99,17 @@ namespace ZALRAZO.Tests.Unity
 		{
 			Assert.Equal(-10f, StretchInRow(10).rectTransform.anchoredPosition.y);
 		}
+
+		[Fact]
+		public void StretchUnderAPlainParentAfterAMoveSkipsTheSize()
+		{
+			UIStretchToParent stretch = StretchInRow(10);
+			stretch.transform.SetParent(new GameObject("plain").transform, false);
+			PlayerLoop.RunFrame();
+
+			stretch.Stretch();
+
+			Assert.Equal(new Vector2(300, 90), stretch.rectTransform.sizeDelta);
+		}
 	}
 }

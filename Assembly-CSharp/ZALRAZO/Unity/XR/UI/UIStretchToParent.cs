@@ -281,7 +281,7 @@ namespace ZALRAZO.Unity.XR.UI
 				{
 					// A parent with zero or negative size is skipped to avoid negative or
 					// collapsed sizes.
-					isValid = _parentRect.sizeDelta.x > 0 && _parentRect.sizeDelta.y > 0;
+					isValid = _parentRect != null && _parentRect.sizeDelta.x > 0 && _parentRect.sizeDelta.y > 0;
 				}
 			}
 

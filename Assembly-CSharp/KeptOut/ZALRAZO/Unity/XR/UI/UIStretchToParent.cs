@@ -265,7 +265,7 @@ namespace ZALRAZO.Unity.XR.UI
             if (_parentRect != null)
             {
                 // Picks up a new parent after reparenting. If the new parent is not a
-                // RectTransform, _parentRect becomes null and the size check below throws.
+                // RectTransform, _parentRect becomes null and the parent is not valid.
                 if (_parentRect.transform != transform.parent)
                     _parentRect = transform.parent as RectTransform;
                 if (PlayMode.isEditor == true && EditorUtils.prefabStageActive == true)
@@ -280,7 +280,7 @@ namespace ZALRAZO.Unity.XR.UI
                     valid = true;
                 }
                 if (valid == true)
-                    valid = _parentRect.sizeDelta.x > 0 && _parentRect.sizeDelta.y > 0;
+                    valid = _parentRect != null && _parentRect.sizeDelta.x > 0 && _parentRect.sizeDelta.y > 0;
             }
             return valid;
         }
