@@ -111,5 +111,15 @@ namespace ZALRAZO.Tests.Unity
 
 			Assert.Equal(new Vector2(300, 90), stretch.rectTransform.sizeDelta);
 		}
+
+		[Fact]
+		public void DoScaleBeforeAnyCacheMakesTheTween()
+		{
+			foreach (string cache in new[] { "_cachedLayouts", "_cachedUIStretches" })
+				typeof(UIStretchToParent).GetField(cache, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+			GameObject panel = new GameObject("panel", typeof(RectTransform));
+
+			Assert.NotNull(UIStretchToParent.DoScale(panel.transform, Vector3.one * 2, 0.1f));
+		}
 	}
 }

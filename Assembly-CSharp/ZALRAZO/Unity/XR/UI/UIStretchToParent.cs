@@ -544,12 +544,12 @@ namespace ZALRAZO.Unity.XR.UI
 			IUIManualLayout layoutComponent = null;
 			IUIStretch stretchComponent = null;
 
-			// Expects the static caches to be filled already.
-			if (_cachedLayouts.ContainsKey(key))
+			// Only components already cached for root are used; before any caching there are none.
+			if (_cachedLayouts != null && _cachedLayouts.ContainsKey(key))
 			{
 				layoutComponent = _cachedLayouts[key];
 			}
-			if (_cachedUIStretches.ContainsKey(key))
+			if (_cachedUIStretches != null && _cachedUIStretches.ContainsKey(key))
 			{
 				stretchComponent = _cachedUIStretches[key];
 			}

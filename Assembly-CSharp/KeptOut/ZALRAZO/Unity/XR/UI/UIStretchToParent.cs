@@ -514,11 +514,11 @@ namespace ZALRAZO.Unity.XR.UI
             int hash = root.GetHashCode();
             IUIManualLayout layoutComponent = null;
             IUIStretch stretchComponent = null;
-            if (_cachedLayouts.ContainsKey(hash) == true)
+            if (_cachedLayouts != null && _cachedLayouts.ContainsKey(hash) == true)
             {
                 layoutComponent = _cachedLayouts[hash];
             }
-            if (_cachedUIStretches.ContainsKey(hash) == true)
+            if (_cachedUIStretches != null && _cachedUIStretches.ContainsKey(hash) == true)
             {
                 stretchComponent = _cachedUIStretches[hash];
             }
