@@ -131,7 +131,7 @@ namespace ZALRAZO.Unity.XR.UI
             {
                 _forwardType = _forwardTypeTransform.GetComponentInChildren<ITextMeshProDropdown_Wrapper>();
                 _forwardType.ClearOptions();
-                _forwardType.AddOptions(NavigationBase.navigationTypeLabels.Values.ToList());
+                _forwardType.AddOptions(NavigationBase.navigationTypeLabels.OrderBy(x => x.Key).Select(x => x.Value).ToList());
             }
 
             foreach (Toggle invert in invertCheckbox)
@@ -475,7 +475,7 @@ namespace ZALRAZO.Unity.XR.UI
                     {
                         _forwardType = _forwardTypeTransform.GetComponentInChildren<ITextMeshProDropdown_Wrapper>();
                         _forwardType.ClearOptions();
-                        _forwardType.AddOptions(NavigationBase.navigationTypeLabels.Values.ToList());
+                        _forwardType.AddOptions(NavigationBase.navigationTypeLabels.OrderBy(x => x.Key).Select(x => x.Value).ToList());
                     }
                     _forwardType.value = (int)navigation.forwardDirection;
                     switch (navigation.navigationType)
