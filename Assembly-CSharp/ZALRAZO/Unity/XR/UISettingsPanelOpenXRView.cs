@@ -112,11 +112,11 @@ namespace ZALRAZO.Unity.XR
             {
                 for(int i = 0; i < _headsetsScriptableObject.data.Length; ++i)
                 {
-                    // The data index is used as the dropdown index; this holds only when no entry
-                    // was skipped while loading.
+                    // The option is found by its display text, as in OnHeadsetValueChanged, since
+                    // entries skipped while loading shift the option indexes.
                     if(Enum.TryParse(_headsetsScriptableObject.data[i].key, true, out UserBase.ControllerType ct) && headsetType == ct)
                     {
-                        (_headsetTypes as ITextMeshProDropdown_Wrapper).SetValueWithoutNotify(i);
+                        (_headsetTypes as ITextMeshProDropdown_Wrapper).SetValueWithoutNotify((_headsetTypes as ITextMeshProDropdown_Wrapper).options.FindIndex(o => o.text == _headsetsScriptableObject.data[i].value));
                         break;
                     }
                 }
