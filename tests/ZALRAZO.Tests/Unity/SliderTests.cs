@@ -90,15 +90,20 @@ namespace ZALRAZO.Tests.Unity
 			Assert.False(preview.gameObject.activeSelf);
 		}
 
+		static UIAdvancedButton NewButtonWithPart(UISubAdvancedImageEntity.Transition transition, out UISubAdvancedImageEntity part, out GameObject icon)
+		{
+			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
+			icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
+			icon.transform.SetParent(go.transform, false);
+			part = icon.AddComponent<UISubAdvancedImageEntity>();
+			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, transition);
+			return go.AddComponent<UIAdvancedButton>();
+		}
+
 		[Fact]
 		public void AdvancedButtonRaisesClicksAndHighlightsItsPartsOnlyWhileUsable()
 		{
-			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
-			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
-			icon.transform.SetParent(go.transform, false);
-			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
-			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.ColorTint);
-			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			UIAdvancedButton button = NewButtonWithPart(UISubAdvancedImageEntity.Transition.ColorTint, out UISubAdvancedImageEntity part, out GameObject icon);
 			PlayerLoop.RunFrames(10);
 			Assert.True(button.asyncInitDone);
 			int clicks = 0;
@@ -120,12 +125,7 @@ namespace ZALRAZO.Tests.Unity
 		[Fact]
 		public void AdvancedButtonMadeUnusableWhileHoveredStillLeavesTheHover()
 		{
-			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
-			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
-			icon.transform.SetParent(go.transform, false);
-			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
-			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.ColorTint);
-			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			UIAdvancedButton button = NewButtonWithPart(UISubAdvancedImageEntity.Transition.ColorTint, out UISubAdvancedImageEntity part, out GameObject icon);
 			PlayerLoop.RunFrames(10);
 			int exits = 0;
 			button.OnExit += (sender, ped) => exits++;
@@ -147,12 +147,7 @@ namespace ZALRAZO.Tests.Unity
 		[Fact]
 		public void AdvancedButtonShowsAHiddenScalePartOnHover()
 		{
-			GameObject go = new GameObject("button", typeof(RectTransform), typeof(Image), typeof(Button));
-			GameObject icon = new GameObject("icon", typeof(RectTransform), typeof(Image));
-			icon.transform.SetParent(go.transform, false);
-			UISubAdvancedImageEntity part = icon.AddComponent<UISubAdvancedImageEntity>();
-			typeof(UISubAdvancedImageEntity).GetField("_transition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(part, UISubAdvancedImageEntity.Transition.Scale);
-			UIAdvancedButton button = go.AddComponent<UIAdvancedButton>();
+			UIAdvancedButton button = NewButtonWithPart(UISubAdvancedImageEntity.Transition.Scale, out _, out GameObject icon);
 			PlayerLoop.RunFrames(30);
 			Assert.False(icon.activeSelf);
 

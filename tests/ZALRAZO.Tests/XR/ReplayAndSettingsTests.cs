@@ -140,28 +140,26 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new DateTime(2024, 1, 5, 14, 3, 7), january);
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
-
 		[Fact]
 		public void TheSavedHeadsetIsSelectedByItsOptionWhenEntriesWereSkipped()
 		{
 			int kept = XREnvironment.loadedSettings.headsetType;
 			try
 			{
-				Set(NotifyManager.GetOrCreateInstance(true), "_activeUser", new GameObject("User", typeof(OpenXRUser), typeof(OpenXRInputs)).GetComponent<OpenXRUser>());
+				XRPlayerTests.Set(NotifyManager.GetOrCreateInstance(true), "_activeUser", new GameObject("User", typeof(OpenXRUser), typeof(OpenXRInputs)).GetComponent<OpenXRUser>());
 				var headsets = ScriptableObject.CreateInstance(typeof(ZALRAZO.Core.Unity.GenericScriptableData));
-				Set(headsets, "_data", new[] { "HTCVive", "Cosmos", "Quest2", "Quest3", "Pico4" }.Select(key =>
+				XRPlayerTests.Set(headsets, "_data", new[] { "HTCVive", "Cosmos", "Quest2", "Quest3", "Pico4" }.Select(key =>
 				{
 					var entry = new ZALRAZO.Core.Unity.GenericScriptableData.KeyedData();
-					Set(entry, "_key", key);
-					Set(entry, "_value", key + " headset");
+					XRPlayerTests.Set(entry, "_key", key);
+					XRPlayerTests.Set(entry, "_value", key + " headset");
 					return entry;
 				}).ToArray());
 				var dropdown = new GameObject("Headsets", typeof(TMPro.TMP_Dropdown), typeof(ZALRAZO.Unity.TextMeshProDropdown_Wrapper)).GetComponent<ZALRAZO.Unity.TextMeshProDropdown_Wrapper>();
 				dropdown.AddOptions(new System.Collections.Generic.List<string> { "Quest2 headset", "Quest3 headset", "Pico4 headset" });
 				var view = new GameObject("OpenXR").AddComponent<UISettingsPanelOpenXRView>();
-				Set(view, "_headsetTypes", dropdown);
-				Set(view, "_headsetsScriptableObject", headsets);
+				XRPlayerTests.Set(view, "_headsetTypes", dropdown);
+				XRPlayerTests.Set(view, "_headsetsScriptableObject", headsets);
 				XREnvironment.loadedSettings.headsetType = (int)UserBase.ControllerType.Quest3;
 
 				view.Refresh();

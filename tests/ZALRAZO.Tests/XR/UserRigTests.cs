@@ -57,8 +57,8 @@ namespace ZALRAZO.Tests.XR
 			AvatarClothPart Part(Gender gender, AvatarClothPart.Type type)
 			{
 				AvatarClothPart part = new GameObject(type.ToString(), typeof(MeshRenderer)).AddComponent<AvatarClothPart>();
-				typeof(AvatarClothPart).GetField("_gender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, gender);
-				typeof(AvatarClothPart).GetField("_type", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, type);
+				XRPlayerTests.Set(part, "_gender", gender);
+				XRPlayerTests.Set(part, "_type", type);
 				AvatarClothPartManager.instance.RegisterClothPart(part);
 				return part;
 			}

@@ -16,7 +16,7 @@ namespace ZALRAZO.Tests.XR
 		public XRPlayerTests() { PlayerLoop.Reset(); PlayerLoop.frameDelta = 0.1f; }
 		public void Dispose() { SceneManager.scenesInBuild.Clear(); PlayerLoop.Reset(); }
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
+		internal static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 
 		[Fact]
 		public void PlayerSpawnsTheRigOfItsConfiguredUser()
