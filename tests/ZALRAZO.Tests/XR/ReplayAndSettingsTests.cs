@@ -120,6 +120,19 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new[] { 3, 5 }, ListSettings.sizes);
 		}
 
+		class InstanceSettings
+		{
+			public System.Collections.Generic.List<string> names { get; set; } = new System.Collections.Generic.List<string> { "Atelier" };
+		}
+
+		[Fact]
+		public void AnInstancesListIsSavedFromThatInstance()
+		{
+			JSONNode saved = JSONSettings.SaveToJSON(new InstanceSettings(), typeof(InstanceSettings), true);
+
+			Assert.Equal("Atelier", saved["names"]["values"][0]["value"].value);
+		}
+
 		[Fact]
 		public void AHiddenNavigationMarkIsNotSaved()
 		{

@@ -8,8 +8,8 @@ using UnityEngine;
 
 namespace ZALRAZO.Unity.XR {
     /// <summary>
-    /// Reflection-based load and save of the public and non-public properties of a type. Values are
-    /// read and written through a null target, so only static properties can be loaded.
+    /// Reflection-based load and save of the public and non-public properties of a type. Loading reads
+    /// and writes values through a null target, so only static properties can be loaded.
     /// </summary>
     public static class JSONSettings {
         public static void LoadFromJSON(JSONNode node, Type typeToLoad) {
@@ -215,11 +215,11 @@ namespace ZALRAZO.Unity.XR {
 					prop["type"] = propertyInfos[i].PropertyType.Name;
 
 					if (TypeUtils.IsTypeDictionary(propertyInfos[i].PropertyType)) {
-						SaveDictionnary(propertyInfos[i], prop, prettyPrint);
+						SaveDictionnary(propertyInfos[i], objectToSave, prop, prettyPrint);
 					}
 
 					else if (TypeUtils.IsTypeCollection(propertyInfos[i].PropertyType)) {
-						SaveCollection(propertyInfos[i], prop, prettyPrint);
+						SaveCollection(propertyInfos[i], objectToSave, prop, prettyPrint);
 					}
 
 					else {
@@ -235,11 +235,11 @@ namespace ZALRAZO.Unity.XR {
 			else {
 				for (int i = 0; i < propertyInfos.Length; i++) {
 					if (TypeUtils.IsTypeDictionary(propertyInfos[i].PropertyType)) {
-						SaveDictionnary(propertyInfos[i], result, prettyPrint);
+						SaveDictionnary(propertyInfos[i], objectToSave, result, prettyPrint);
 					}
 
 					else if (TypeUtils.IsTypeCollection(propertyInfos[i].PropertyType)) {
-						SaveCollection(propertyInfos[i], result, prettyPrint);
+						SaveCollection(propertyInfos[i], objectToSave, result, prettyPrint);
 					}
 
 					else {
@@ -307,14 +307,14 @@ namespace ZALRAZO.Unity.XR {
 			}
 		}
 
-		private static void SaveDictionnary(PropertyInfo propertyInfo, JSONNode resultNode, bool prettyPrint) {
+		private static void SaveDictionnary(PropertyInfo propertyInfo, object objectToSave, JSONNode resultNode, bool prettyPrint) {
 			Type type = propertyInfo.PropertyType;
 
 			try {
 				Type keyType = type.GetGenericArguments()[0];
 				Type valueType = type.GetGenericArguments()[1];
 
-				IDictionary dictionary = Convert.ChangeType(propertyInfo.GetValue(null), type) as IDictionary;
+				IDictionary dictionary = Convert.ChangeType(propertyInfo.GetValue(objectToSave), type) as IDictionary;
 
 				JSONNode dictionaryNode = resultNode;
 
@@ -342,7 +342,7 @@ namespace ZALRAZO.Unity.XR {
 			}
 		}
 
-		private static void SaveCollection(PropertyInfo propertyInfo, JSONNode resultNode, bool prettyPrint) {
+		private static void SaveCollection(PropertyInfo propertyInfo, object objectToSave, JSONNode resultNode, bool prettyPrint) {
 			Type type = propertyInfo.PropertyType;
 
 			try {
@@ -353,7 +353,7 @@ namespace ZALRAZO.Unity.XR {
 				else
 					valueType = type.GetGenericArguments()[0];
 
-				IEnumerable values = Convert.ChangeType(propertyInfo.GetValue(null), type) as IEnumerable;
+				IEnumerable values = Convert.ChangeType(propertyInfo.GetValue(objectToSave), type) as IEnumerable;
 				JSONNode collectionNode = resultNode;
 
 				if (prettyPrint) {
