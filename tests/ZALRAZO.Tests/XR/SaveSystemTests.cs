@@ -71,6 +71,19 @@ namespace ZALRAZO.Tests.XR
 			Assert.Equal(new Vector3(4, 5, 6), node["points"][1].ReadVector3());
 		}
 
+		class Stock { public System.Collections.Generic.Dictionary<string, int> counts = new System.Collections.Generic.Dictionary<string, int> { { "Soudure", 3 } }; }
+
+		[Fact]
+		public void ADictionaryFieldIsSavedAsKeyValueEntries()
+		{
+			JSONNode node = new JSONClass();
+
+			SaveSystemHelper.SaveObjectToJSON(new Stock(), node);
+
+			Assert.Equal("Soudure", node["counts"][0]["key"].value);
+			Assert.Equal(3, node["counts"][0]["value"].AsInt);
+		}
+
 		[Fact]
 		public void AClassManifestKeepsItsCreationDateWhenSavedAgain()
 		{

@@ -147,6 +147,18 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             {
                 AppendReplayableToNode(value, memberName, node);
             }
+            else if (value is IDictionary dictionary && value.GetType().GetGenericArguments() is { Length: 2 } pairTypes)
+            {
+                // A dictionary's elements are key/value pairs: each is written as an object with a
+                // "key" and a "value", the layout JSONSettings writes dictionaries in.
+                JSONNode memberArrayNode = node[memberName].AsArray;
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    JSONNode entryNode = memberArrayNode[memberName].AsObject;
+                    ProcessMemberInfo(isaveable, enumerable, replayable, pairTypes[0], "key", entry.Key, entryNode);
+                    ProcessMemberInfo(isaveable, enumerable, replayable, pairTypes[1], "value", entry.Value, entryNode);
+                }
+            }
             else if (enumerable.IsAssignableFrom(typeToProcess) && typeToProcess != typeof(string))
             {
                 IEnumerable enumerableValue = (IEnumerable)value;

@@ -119,8 +119,8 @@ namespace ZALRAZO.Unity.XR.SaveSystem
 
         /// <summary>
         /// The declared member type picks the branch, checked in this order: ISaveable first, then
-        /// IReplayable, then collections, then simple values; a type implementing both interfaces
-        /// is saved as ISaveable.
+        /// IReplayable, then a dictionary value, then collections, then simple values; a type
+        /// implementing both interfaces is saved as ISaveable.
         /// </summary>
         private static void ProcessMemberInfo(Type isaveable, Type enumerable, Type replayable, Type typeToProcess, string memberName, object value, JSONNode node)
         {
@@ -132,13 +132,24 @@ namespace ZALRAZO.Unity.XR.SaveSystem
             {
                 AppendReplayableToNode(value, memberName, node);
             }
+            else if (value is IDictionary dictionary && value.GetType().GetGenericArguments() is { Length: 2 } pairTypes)
+            {
+                // A dictionary's elements are key/value pairs: each is written as an object with a
+                // "key" and a "value", the layout JSONSettings writes dictionaries in.
+                var arrayNode = node[memberName].AsArray;
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    var entryNode = arrayNode[memberName].AsObject;
+                    ProcessMemberInfo(isaveable, enumerable, replayable, pairTypes[0], "key", entry.Key, entryNode);
+                    ProcessMemberInfo(isaveable, enumerable, replayable, pairTypes[1], "value", entry.Value, entryNode);
+                }
+            }
             // Is the property enumerable but not text.
             else if (enumerable.IsAssignableFrom(typeToProcess) && typeToProcess != typeof(string))
             {
                 var castValue = (IEnumerable)value;
                 // Only arrays and generic collections are written; a non-generic collection has no
-                // generic arguments and is silently skipped. The first argument is taken as the
-                // element type, so for a Dictionary<K,V> the keys' type decides the branch.
+                // generic arguments and is silently skipped.
                 var types = castValue.GetType().IsArray ? new[] { castValue.GetType().GetElementType() } : castValue.GetType().GetGenericArguments();
                 if (types != null && types.Length > 0)
                 {
