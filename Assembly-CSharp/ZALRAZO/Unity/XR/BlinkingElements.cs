@@ -560,11 +560,11 @@ namespace ZALRAZO.Unity.XR
 			// skipped; the saved timing values then replace the fresh ones. The element list
 			// itself is not restored.
 			Start();
-			// Saved timestamps are Time.time values, so they only line up if the clock is
-			// comparable when the data is loaded.
-			_startTime = node["_startTime"].AsFloat;
+			// Saved timestamps are offsets from Time.time at the save, so they line up in a session
+			// whose clock restarted.
+			_startTime = Time.time + node["_startTime"].AsFloat;
 			state = node["state"].AsBool;
-			_nextBlinkEvent = node["_nextBlinkEvent"].AsFloat;
+			_nextBlinkEvent = Time.time + node["_nextBlinkEvent"].AsFloat;
 			blinkMinimalDistance = node["blinkMinimalDistance"].AsFloat;
 			blinkRate = node["blinkRate"].AsFloat;
 			maxBlinkTime = node["maxBlinkTime"].AsFloat;
@@ -581,9 +581,9 @@ namespace ZALRAZO.Unity.XR
 			if (active)
 			{
 				node = new JSONClass();
-				node["_startTime"].AsFloat = _startTime;
+				node["_startTime"].AsFloat = _startTime - Time.time;
 				node["state"].AsBool = state;
-				node["_nextBlinkEvent"].AsFloat = _nextBlinkEvent;
+				node["_nextBlinkEvent"].AsFloat = _nextBlinkEvent - Time.time;
 				node["blinkMinimalDistance"].AsFloat = blinkMinimalDistance;
 				node["blinkRate"].AsFloat = blinkRate;
 				node["maxBlinkTime"].AsFloat = maxBlinkTime;

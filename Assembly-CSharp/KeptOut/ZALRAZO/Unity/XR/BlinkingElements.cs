@@ -519,9 +519,11 @@ namespace ZALRAZO.Unity.XR
             // Start runs first to set active and the start time, then the saved timing values
             // replace them, and Blink applies the restored phase.
             Start();
-            this._startTime = node["_startTime"].AsFloat;
+            // Saved timestamps are offsets from Time.time at the save, so they line up in a session
+            // whose clock restarted.
+            this._startTime = Time.time + node["_startTime"].AsFloat;
             this.state = node["state"].AsBool;
-            this._nextBlinkEvent = node["_nextBlinkEvent"].AsFloat;
+            this._nextBlinkEvent = Time.time + node["_nextBlinkEvent"].AsFloat;
             this.blinkMinimalDistance = node["blinkMinimalDistance"].AsFloat;
             this.blinkRate = node["blinkRate"].AsFloat;
             this.maxBlinkTime = node["maxBlinkTime"].AsFloat;
@@ -534,9 +536,9 @@ namespace ZALRAZO.Unity.XR
             // Null is returned while inactive, so stopped blinking is never saved.
             if(this.active == true) {
                 node = new JSONClass();
-                node["_startTime"].AsFloat = this._startTime;
+                node["_startTime"].AsFloat = this._startTime - Time.time;
                 node["state"].AsBool = this.state;
-                node["_nextBlinkEvent"].AsFloat = this._nextBlinkEvent;
+                node["_nextBlinkEvent"].AsFloat = this._nextBlinkEvent - Time.time;
                 node["blinkMinimalDistance"].AsFloat = this.blinkMinimalDistance;
                 node["blinkRate"].AsFloat = this.blinkRate;
                 node["maxBlinkTime"].AsFloat = maxBlinkTime;
