@@ -1454,6 +1454,10 @@ namespace ZALRAZO.Unity.XR
             UIMessage.OnCancel = () =>
             {
                 saveToFileThread.Dispose();
+                // A cancelled save goes back to recording, so the replayables unregistered for it
+                // are registered again.
+                foreach (IReplayable r in items)
+                    Register(r);
             };
         }
 
@@ -1571,6 +1575,8 @@ namespace ZALRAZO.Unity.XR
                 if (thread.requestTerminate.WaitOne(0))
                 {
                     replayData.serializedItems.Clear();
+                    foreach (IReplayable r in replayManager._replayablesToRemove)
+                        replayManager._replayablesData.Remove(r.replayId);
                     replayManager.state = State.Recording;
                 }
                 else
